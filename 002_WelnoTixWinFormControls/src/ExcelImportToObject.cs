@@ -1,0 +1,13 @@
+namespace WelnoTix.WinForm.Controls
+{
+    /// <summary>
+    /// Empty component with designer scaffolding only; it holds no import logic.
+    /// </summary>
+    internal class ExcelImportToObject
+    {
+        private System.ComponentModel.IContainer components;
+        private void InitializeComponent()
+        {
+        }
+    }
+}

@@ -1,0 +1,19 @@
+namespace WelnoTix.ObjectExtensions
+{
+    public static class NumericFunctions
+    {
+        /// <summary>
+        /// Longest side plus twice the sum of the other two, e.g. 5,3,2 gives 5 + (3+2)*2 = 15.
+        /// With ties for the longest side the last branch uses height, which still yields a valid
+        /// girth only if height is among the longest.
+        /// </summary>
+        public static decimal Girth(decimal length, decimal width, decimal height)
+        {
+            return length > width && length > height
+                ? length + (width + height) * 2
+                : width > length && width > height
+                    ? width + (length + height) * 2
+                    : height + (length + width) * 2;
+        }
+    }
+}

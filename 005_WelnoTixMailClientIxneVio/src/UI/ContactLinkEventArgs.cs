@@ -1,0 +1,16 @@
+using WelnoTix.Localization;
+using WelnoTix.MailClient.IxneVio.Model;
+
+namespace WelnoTix.MailClient.IxneVio.UI;
+
+/// <summary>
+/// Name goes with Value, the link text of the given kind.
+/// </summary>
+public class ContactLinkEventArgs(ContactLinkKind kind, string value, string name) : EventArgs
+{
+    public ContactLinkKind Kind { get; } = kind;
+
+    public string Value { get; } = value;
+
+    public string Name { get; } = name;
+}

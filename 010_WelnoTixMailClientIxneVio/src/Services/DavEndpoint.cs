@@ -1,0 +1,9 @@
+using System.Net.Http.Headers;
+using WelnoTix.MailClient.IxneVio.Utils;
+
+namespace WelnoTix.MailClient.IxneVio.Services;
+
+/// <summary>
+/// Pairs an endpoint URL with where it was found.
+/// </summary>
+public sealed record DavEndpoint(string Url, string Source);
