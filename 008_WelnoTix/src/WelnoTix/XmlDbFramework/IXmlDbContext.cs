@@ -1,0 +1,8 @@
+namespace WelnoTix.XmlDbFramework;
+
+/// <summary>
+/// Marker for the XML database contexts (see <see cref="XmlDbContext"/>).
+/// </summary>
+public interface IXmlDbContext
+{
+}
