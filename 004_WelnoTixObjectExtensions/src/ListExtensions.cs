@@ -42,8 +42,6 @@ namespace WelnoTix.ObjectExtensions
             // Null or empty input writes no file at all, not even an empty workbook.
             if (lines == null || lines.Count == 0) return;
 
-            ExcelPackage.License.SetNonCommercialPersonal("welnotix");
-
             string path = "";
             if (fileName == "")
             {

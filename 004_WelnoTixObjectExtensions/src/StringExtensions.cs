@@ -84,7 +84,7 @@ public static class StringExtensions
     /// Formats a value for display: null gives "", decimals and doubles are rounded to 2 places,
     /// true gives "X" and false "", and dates in year 1753 give "".
     /// </summary>
-    public static string ValueToString(object? value, bool date2local = true)
+    public static string ValueToString(this object? value, bool date2local = true)
     {
         if (value == null) return "";
         if (value is string s) return s;

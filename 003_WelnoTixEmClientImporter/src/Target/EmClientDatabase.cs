@@ -259,7 +259,7 @@ public sealed class EmClientDatabase
             item.ExistingUniqueId = match.UniqueId;
             item.ExistingBody = match.Body;
             item.ExistingStyles = match.Styles;
-            item.Status = match.IsServerManaged ? ItemStatus.ExistingServer : ItemStatus.ExistingLocal;
+            item.Status = match.IsServerManaged ? ItemStatus.Locked : ItemStatus.Exists;
             // An existing entry is deselected by default so an import never overwrites it unless
             // the user chooses it again.
             item.Selected = false;

@@ -83,7 +83,7 @@ public sealed class OftTemplateSource : IDisposable
             var item = new ImportItem
             {
                 Name = name,
-                Kind = ItemKind.Vorlage,
+                Kind = ItemKind.Template,
                 SourceLabel = Path.GetFileName(file)
             };
 

@@ -1,7 +1,6 @@
 using System.Runtime.InteropServices;
 
 using WelnoTix.EmClient.Importer.Conversion;
-using WelnoTix.EmClient.Importer.Input;
 using WelnoTix.EmClient.Importer.Model;
 
 namespace WelnoTix.EmClient.Importer.Sources;
@@ -100,7 +99,7 @@ public sealed class QuickPartSource : IDisposable
 			ImportItem item = new()
 			{
 				Name = name,
-				Kind = ItemKind.QuickPart,
+				Kind = ItemKind.Snippet,
 				SourceLabel = $"NormalEmail.dotm / {block.Gallery} / {block.Category}"
 			};
 
