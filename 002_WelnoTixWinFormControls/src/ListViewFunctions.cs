@@ -793,7 +793,7 @@ namespace WelnoTix.WinForm.Controls
             int k = 1;
             if (lv.Items.Count == 0)
                 return;
-            ExcelPackage.License.SetNonCommercialPersonal("ich");
+            // EPPlus 4.5 (LGPL) needs no licence setting before use.
             string dir;
             if (fileName == "")
             {

@@ -727,7 +727,7 @@ public static class PropertyBinder
                                 .OrderBy(name => name)
                                 .ToList();
                     }
-                    ComboBoxFunctions.FromStringList(wfp, items, allowEmptyValue: false);
+                    ComboBoxFunctions.FromStringList(wfp, items, addEmptyItem: false);
                     wfp.Tag = v.Name;
                     wfp.Text = v.Value;
                     // Fields sit 3 px above the row top; the label is re-centred on the field

@@ -2,10 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
-using WelnoTix.Windows.Forms.Extensions.Help;
-using WelnoTix.Windows.Forms.Extensions.Help.Editor;
-using WelnoTix.XmlDbFramework.Data;
-using WelnoTix.XmlDbFramework.Security;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
 
