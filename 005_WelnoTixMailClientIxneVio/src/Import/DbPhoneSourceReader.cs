@@ -18,7 +18,7 @@ internal sealed class DbPhoneSourceReader : IPhoneSourceReader
     /// <summary>Meldet den Leser für Datenbank- und ODBC-Quellen an.</summary>
     public static void Register()
     {
-        PhoneSourceReaders.Register(PhoneSourceKind.Database, new DbPhoneSourceReader());
+        PhoneSourceReaders.Register(PhoneSourceKind.SqlServer, new DbPhoneSourceReader());
         // Each kind gets its own instance. Connection type is decided later from source.Kind.
         PhoneSourceReaders.Register(PhoneSourceKind.Odbc, new DbPhoneSourceReader());
     }

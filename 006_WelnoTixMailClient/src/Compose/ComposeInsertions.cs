@@ -5,16 +5,16 @@ using WelnoTix.Localization;
 namespace WelnoTix.MailClient.Compose;
 
 /// <summary>One insertable object: the visible caption and the markup it inserts.</summary>
-internal sealed record InsertionItem(string Text, string Html);
+public sealed record InsertionItem(string Text, string Html);
 
 /// <summary>A titled group of insertable objects shown on one Insert tab.</summary>
-internal sealed record InsertionGroup(string Name, IReadOnlyList<InsertionItem> Items);
+public sealed record InsertionGroup(string Name, IReadOnlyList<InsertionItem> Items);
 
 /// <summary>
 /// The objects the Insert tab can add beyond pictures and plain text, and the
 /// literal markup each one inserts.
 /// </summary>
-internal static class ComposeInsertions
+public static class ComposeInsertions
 {
     private const string Blue = "#0f6cbd";
     private const string LightBlue = "#cfe4fa";

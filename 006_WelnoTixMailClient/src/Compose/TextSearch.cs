@@ -6,7 +6,7 @@ namespace WelnoTix.MailClient.Compose;
 /// <summary>
 /// What to look for: the text itself and how the comparison treats it.
 /// </summary>
-internal sealed record TextSearchQuery(string Text, bool MatchCase, bool WholeWord)
+public sealed record TextSearchQuery(string Text, bool MatchCase, bool WholeWord)
 {
     /// <summary>
     /// The expression that performs the search: regular expression metacharacters
@@ -50,7 +50,7 @@ internal sealed record TextSearchQuery(string Text, bool MatchCase, bool WholeWo
 /// <summary>
 /// Where a search found the text. The index is -1 when nothing was found.
 /// </summary>
-internal readonly record struct TextSearchResult(int Index, int Count, bool Wrapped)
+public readonly record struct TextSearchResult(int Index, int Count, bool Wrapped)
 {
     public static TextSearchResult None
     {

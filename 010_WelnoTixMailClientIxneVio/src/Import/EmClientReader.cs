@@ -7,7 +7,6 @@ using WelnoTix.EmClient.Importer.Target;
 using WelnoTix.Localization;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Services;
-using WelnoTix.MailClient.IxneVio.Tools;
 
 using Microsoft.Data.Sqlite;
 
@@ -745,9 +744,9 @@ public static class EmClientReader
                     ics.Append("LOCATION:").Append(ForeignClientHelper.IcsEscape(ForeignClientHelper.Text(reader, 4))).Append("\r\n");
                 }
                 // All-day events are written from the local date, timed ones from the UTC columns;
-                // both go out with local set to false.
-                ics.Append(ForeignClientHelper.IcsTime("DTSTART", allDay ? localStart : startUtc, allDay, local: false)).Append("\r\n");
-                ics.Append(ForeignClientHelper.IcsTime("DTEND", allDay ? localEnd : endUtc, allDay, local: false)).Append("\r\n");
+                // both go out with floating set to false.
+                ics.Append(ForeignClientHelper.IcsTime("DTSTART", allDay ? localStart : startUtc, allDay, floating: false)).Append("\r\n");
+                ics.Append(ForeignClientHelper.IcsTime("DTEND", allDay ? localEnd : endUtc, allDay, floating: false)).Append("\r\n");
                 ics.Append("END:VEVENT\r\n");
                 rows.Add((folder, ics.ToString(), ForeignClientHelper.Text(reader, 2), startUtc,
                     ForeignClientHelper.Long(reader, 9) != 0 ? L.T("Serientermin – bitte in eM Client als .ics exportieren und unter Kalender → Importieren übernehmen") : null));

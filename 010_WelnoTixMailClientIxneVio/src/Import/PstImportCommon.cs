@@ -71,7 +71,7 @@ public static class PstImportCommon
         item.IsRead = isRead;
         if (received is { } date && date.Year is > 1601 and < 4500)
             item.ReceivedUtc = date.ToUniversalTime();
-        item.Flag = flagStatus == FlagMarked ? FlagStatus.Red
+        item.Flag = flagStatus == FlagMarked ? FlagStatus.Flagged
             : flagStatus == FlagComplete ? FlagStatus.Completed
             : FlagStatus.None;
         Wait(session.Store.UpsertAsync(Collections.Messages, item));

@@ -215,7 +215,7 @@ public sealed class BookingSync
             Subject = proposal.Subject,
             Location = proposal.Location,
             TypeName = proposal.TypeName,
-            Online = proposal.Online == OnlineMeetings.Provider.None ? string.Empty : OnlineMeetings.Name(proposal.Online),
+            Online = proposal.Online == OnlineMeetingProvider.None ? string.Empty : OnlineMeetings.Name(proposal.Online),
             Slots = proposal.Slots.Select(s => new ProposalSlotInfo
             {
                 Index = proposal.ServerIndex(s),
@@ -540,7 +540,7 @@ public sealed class BookingSync
         // kept.
         if (ev.Location.Length == 0)
             ev.Location = request.Location.Length > 0 ? request.Location : request.Online;
-        if (ev.OnlineMeetingProvider == OnlineMeetings.Provider.None)
+        if (ev.OnlineMeetingProvider == OnlineMeetingProvider.None)
             ev.OnlineMeetingProvider = OnlineMeetings.FromName(request.Online);
 
         // The received time is always formatted in the de-AT culture, regardless of the UI

@@ -211,7 +211,7 @@ namespace WelnoTix.MailClient.IxneVio.Services;
                 var copy = await session.Store.GetAsync<CalendarEvent>(Collections.Events, item.Id);
                 // A copy is saved only when ApplyChanges reports a change, and with notify off.
                 if (copy is not null && ApplyChanges(set.Before, after, copy))
-                    await session.Items.SaveEventAsync(copy, notify: false);
+                    await session.Items.SaveEventAsync(copy);
             }
         }
 

@@ -183,12 +183,12 @@ public static class CalendarMoving
                 if (!ev.ExceptionDatesUtc.Contains(occurrence.StartUtc)) ev.ExceptionDatesUtc.Add(occurrence.StartUtc);
                 await session.Items.SaveEventAsync(ev);
                 await session.Items.SaveEventAsync(exception);
-                if (notify) await CalendarEditing.SendUpdateAsync(session, exception);
+                if (notify) await CalendarEditing.SendUpdateAsync(session, exception, []);
                 return true;
             }
             ShiftSeries(ev, occurrence.LocalStart, newStart, newEnd);
             await SaveWithCopiesAsync(session, ev, copies, ask, () => session.Items.SaveEventAsync(ev));
-            if (notify) await CalendarEditing.SendUpdateAsync(session, ev);
+            if (notify) await CalendarEditing.SendUpdateAsync(session, ev, []);
             return true;
         }
         var newStartUtc = RecurrenceExpander.ToStored(newStart, allDay);
@@ -202,7 +202,7 @@ public static class CalendarMoving
         ev.StartUtc = newStartUtc;
         ev.EndUtc = RecurrenceExpander.ToStored(newEnd, allDay);
         await SaveWithCopiesAsync(session, ev, copies, ask, () => session.Items.SaveEventAsync(ev));
-        if (notify) await CalendarEditing.SendUpdateAsync(session, ev);
+        if (notify) await CalendarEditing.SendUpdateAsync(session, ev, []);
         return true;
     }
 

@@ -10,7 +10,7 @@ public sealed record CitationSuggestion(CitationSource Source, string Title, str
     /// </summary>
     public string MenuText => Source switch
     {
-        CitationSource.Draft => L.T("Baustein: {0}", Title),
+        CitationSource.Snippet => L.T("Baustein: {0}", Title),
         _ => Count > 1 ? L.T("{0}× gesendet: {1}", Count, Title) : L.T("Schon gesendet: {0}", Title),
     };
 }

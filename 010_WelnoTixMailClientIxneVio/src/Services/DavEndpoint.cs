@@ -1,5 +1,4 @@
 using System.Net.Http.Headers;
-using WelnoTix.MailClient.IxneVio.Utils;
 
 namespace WelnoTix.MailClient.IxneVio.Services;
 

@@ -443,7 +443,7 @@ public sealed class ItemService
             .FirstOrDefault();
 
 
-    public static readonly (string name, int color)[] DefaultCategories =
+    public static readonly (string Name, int Color)[] DefaultCategories =
     {
         (T("Rote Kategorie"), unchecked((int)0xFFE74856)),
         (T("Orange Kategorie"), unchecked((int)0xFFF7894A)),

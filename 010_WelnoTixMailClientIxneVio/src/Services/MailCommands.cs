@@ -259,7 +259,7 @@ public sealed class MailCommands(ProfileSession session)
         FollowUp.Tomorrow => today.Date.AddDays(1),
         FollowUp.ThisWeek => EndOfThisWeek(today.Date),
         FollowUp.NextWeek => EndOfNextWeek(today.Date),
-        _ => null,
+        _ => (DateTime?)null,
     } is { } day ? DateTime.SpecifyKind(day, DateTimeKind.Local).ToUniversalTime() : null;
 
     /// <summary>

@@ -422,7 +422,7 @@ public sealed class MailFolderTree
             {
                 Key = "acc:" + account.Id,
                 Title = account.DisplayName,
-                Icon = account.Kind == AccountKind.Local ? FolderIcon.PC : FolderIcon.Envelope,
+                Icon = account.Kind == AccountKind.Local ? FolderIcon.Database : FolderIcon.Account,
                 IsHeader = true,
                 Account = account
             };

@@ -281,7 +281,7 @@ public sealed class MailListController
         }
         // A null list means the search covers every folder, so no scope restriction applies.
         HashSet<string>? scope = folderIds is null ? null : [.. folderIds];
-        return Tree.Folders.Any(f => limited.Contains(f.AccountId) && f.Kind == FolderKind.Nutzdaten
+        return Tree.Folders.Any(f => limited.Contains(f.AccountId) && f.Kind == FolderKind.Mail
             && f.RemoteId is not null && (scope is null || scope.Contains(f.Id)));
     }
 

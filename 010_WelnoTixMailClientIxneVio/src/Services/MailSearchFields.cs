@@ -1,7 +1,7 @@
 using WelnoTix.Localization;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Storage;
-using WelnoTix.MailClient.IxneVio.Storage.Collections;
+using static WelnoTix.MailClient.IxneVio.Storage.Collections;
 
 namespace WelnoTix.MailClient.IxneVio.Services;
 

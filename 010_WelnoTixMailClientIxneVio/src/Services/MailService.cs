@@ -964,7 +964,7 @@ public sealed class MailService
         foreach (var f in toDelete)
         {
             await DeleteFolderContentLocalAsync(f).ConfigureAwait(false);
-            await Store.DeleteAsync<FolderItem>(Collections.Folders, f.Id, partition: f.Id).ConfigureAwait(false);
+            await Store.DeleteAsync<FolderItem>(Collections.Folders, f.Id, folderId: f.Id).ConfigureAwait(false);
         }
         var account = await GetAccountAsync(folder.AccountId).ConfigureAwait(false);
         // One DeleteFolder operation is queued, for the top folder only, and only if that folder
@@ -986,19 +986,19 @@ public sealed class MailService
                 break;
             case FolderKind.Calendar:
                 await Store.DeleteManyAsync<CalendarEvent>(Collections.Events,
-                    StoreQuery.By("FolderId", folder.Id), partition: folder.Id).ConfigureAwait(false);
+                    StoreQuery.By("FolderId", folder.Id), folderId: folder.Id).ConfigureAwait(false);
                 break;
             case FolderKind.Contacts:
                 await Store.DeleteManyAsync<ContactItem>(Collections.Contacts,
-                    StoreQuery.By("FolderId", folder.Id), partition: folder.Id).ConfigureAwait(false);
+                    StoreQuery.By("FolderId", folder.Id), folderId: folder.Id).ConfigureAwait(false);
                 break;
             case FolderKind.Tasks:
                 await Store.DeleteManyAsync<TaskItem>(Collections.Tasks,
-                    StoreQuery.By("FolderId", folder.Id), partition: folder.Id).ConfigureAwait(false);
+                    StoreQuery.By("FolderId", folder.Id), folderId: folder.Id).ConfigureAwait(false);
                 break;
             case FolderKind.Notes:
                 await Store.DeleteManyAsync<NoteItem>(Collections.Notes,
-                    StoreQuery.By("FolderId", folder.Id), partition: folder.Id).ConfigureAwait(false);
+                    StoreQuery.By("FolderId", folder.Id), folderId: folder.Id).ConfigureAwait(false);
                 break;
         }
     }

@@ -221,7 +221,7 @@ public static class MeetingProposalActions
         }
 
         ev.BodyHtml = string.Join(Environment.NewLine, lines);
-        await items.SaveEventAsync(ev, resend: false);
+        await items.SaveEventAsync(ev);
         if (invite)
         {
             await CalendarEditing.SendAsync(session, ev, "REQUEST");
@@ -247,12 +247,12 @@ public static class MeetingProposalActions
                 MailAccount? account = accounts.FirstOrDefault(a => a.Id == ev.AccountId && GoogleAuth.IsSignedIn(a)) ?? accounts.FirstOrDefault(GoogleAuth.IsSignedIn);
                 if (account != null)
                 {
-                    url = await GoogleAuth.CreateMeetingAsync(account, session.Settings);
+                    url = await GoogleAuth.CreateMeetingAsync(account, session.Settings, CancellationToken.None);
                 }
             }
             else if (MeetingApi.IsSupported(online) && MeetingApi.IsConfigured(online, session.Settings) && await MeetingApi.IsSignedInAsync(session, online))
             {
-                url = await MeetingApi.CreateWithStoredLoginAsync(session, session.Settings, online, new MeetingRequest(ev.Subject, ev.StartUtc, ev.EndUtc));
+                url = await MeetingApi.CreateWithStoredLoginAsync(session, session.Settings, online, new MeetingRequest(ev.Subject, ev.StartUtc, ev.EndUtc), CancellationToken.None);
             }
 
             ev.OnlineMeetingUrl = url;

@@ -258,7 +258,7 @@ public static class MeetingSuggestions
         var proposal = new MeetingProposal
         {
             Subject = subject,
-            Attendees = MeetingProposal.AttendeesFrom(recipients.Select(r => (r.Address, r.Name))),
+            Attendees = MeetingProposal.AttendeesFrom(recipients.Select(r => (r.Address, r.Name)), []),
             CalendarId = options.DoNotEnter ? string.Empty : options.TargetCalendarId,
             Location = options.Location,
             Online = options.Online,

@@ -304,7 +304,7 @@ public static partial class MessageMapper
     /// Writes the body blob and upgrades the metadata from the parsed MIME. Backends that
     /// downloaded a whole message (POP3) go through here so the list and the body agree.
     /// </summary>
-    public static async Task SaveBodyAsync(IMailStore store, MailItem item, byte[] mime)
+    public static async Task SaveBodyAsync(Storage.IMailStore store, MailItem item, byte[] mime)
     {
         var message = Parse(mime);
         // Header fields are overwritten from the MIME only when the item has neither id nor

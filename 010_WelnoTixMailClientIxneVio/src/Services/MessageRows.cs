@@ -80,7 +80,7 @@ public static class MessageRows{/// <summary>
                     rows.Add(new MessageRow(L.T("{0}  ·  {1} Nachrichten",
                         topic.Length == 0 ? L.T("(kein Betreff)") : topic, group.Count)));
                 }
-                rows.AddRange(group.Select(m => new MessageRow(item: m)));
+                rows.AddRange(group.Select(m => new MessageRow(Item: m)));
             }
             // Conversation mode returns here, so no date or other group headers are mixed with
             // thread headers.
@@ -100,7 +100,7 @@ public static class MessageRows{/// <summary>
                 rows.Add(new MessageRow(group));
                 lastGroup = group;
             }
-            rows.Add(new MessageRow(item: item));
+            rows.Add(new MessageRow(Item: item));
         }
         return rows;
     }

@@ -2,31 +2,8 @@ using WelnoTix.MailClient.IxneVio.Model;
 
 namespace WelnoTix.MailClient.IxneVio.Services;
 
-/// <summary>How to lay out and sort the message list (Events → Sort).</summary>
-public enum MessageSort
-{
-    /// <summary>Newest first, as received.</summary>
-    Received,
-    /// <summary>Newest first, as sent (by the mails Date).</summary>
-    Sent,
-    Sender,
-    Subject,
-    Size,
-    Importance,
-    Folder,
-    /// <summary>§7 Stapelansicht: nur die neueste Mail je Unterhaltung.</summary>
-    Stack,
-    /// <summary>Nach Mailkonto ("Panes"-Liste: Mails gruppiert je Konto).</summary>
-    Account,
-    /// <summary>§5 Zeitstrahl.</summary>
-    Timeline,
-    Attachments,
-    /// <summary>Mails verschiedener Konten lesen.</summary>
-    AcrossAccounts,
-}
-
 /// <summary>A mail in the list: its conversation header or one message.</summary>
-public sealed record MessageRow(string? Group, MailItem Item);
+public sealed record MessageRow(string? Group = null, MailItem? Item = null);
 
 /// <summary>Everything the sort needs besides the folder's mails.</summary>
 public sealed record MessageRowOptions

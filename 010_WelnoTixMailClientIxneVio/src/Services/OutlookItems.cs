@@ -51,8 +51,8 @@ public static class OutlookItems
                 // Mail search takes a string, not null, so a missing term is passed as the empty
                 // string and the search covers all fields in all folders.
                 foreach (var m in await session.Mail.SearchAsync(search ?? string.Empty,
-                    folder: null, limit: MaxRows, pinned: false,
-                    hitField: MailSearchField.All))
+                    folderIds: null, take: MaxRows,
+                    fields: MailSearchField.All))
                     rows.Add(new OutlookItemRow
                     {
                         Kind = kind,

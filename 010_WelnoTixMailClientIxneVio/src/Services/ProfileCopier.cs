@@ -159,9 +159,9 @@ public static class ProfileCopier
                     // Körperfelder nur aus der MIME ergänzen, wenn sie im Datensatz noch fehlen
                     if (item.BodyText.Length == 0)
                     {
-                        // Only the body fields are filled in; extracting attachments is left out
-                        // during the copy.
-                        try { MessageMapper.Apply(item, MessageMapper.Parse(mime), extractAttachments: false); }
+                        // Only the body fields are filled in; the headers copied with the record
+                        // stay.
+                        try { MessageMapper.Apply(item, MessageMapper.Parse(mime), headers: false); }
                         catch (FormatException) { /* kaputte MIME: Datensatz so übernehmen, wie er ist */ }
                     }
                 }).ConfigureAwait(false);

@@ -3,6 +3,7 @@ using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Session;
 using WelnoTix.MailClient.IxneVio.Storage;
 using MimeKit;
+using MimeKit.Text;
 
 namespace WelnoTix.MailClient.IxneVio.Services;
 
@@ -146,7 +147,7 @@ public static class RuleEngine
     static async Task<List<MailRule>> IncomingRulesAsync(ProfileSession session, MailAccount account) =>
         (await session.Store.QueryAsync<MailRule>(Collections.Rules, StoreQuery.All().OrderByAsc("SortOrder"))
                       .ConfigureAwait(false))
-        .Where(r => r.Kind == RuleKind.OnArrival && r.Enabled && (r.AccountId.Length == 0 || r.AccountId == account.Id))
+        .Where(r => r.Kind == RuleKind.Incoming && r.Enabled && (r.AccountId.Length == 0 || r.AccountId == account.Id))
         .ToList();
 
     // ---- Ausführung ------------------------------------------------------------------
@@ -237,7 +238,7 @@ public static class RuleEngine
                                               ICollection<PreparedCommand>? commands = null)
     {
         // Only arrival rules can be run manually; any other kind reports zero.
-        if (rule.Kind != RuleKind.OnArrival)
+        if (rule.Kind != RuleKind.Incoming)
             return 0;
         var externalCommands = commands != null && rule.RunCommandId.Length > 0
             ? await ExternalCommands.LoadAsync(session.Store).ConfigureAwait(false)

@@ -22,7 +22,7 @@ public sealed class SenderChoiceService(IMailStore store)
 
         // The per-address record serves two roles: a fixed choice wins outright, while a learned
         // one only applies when no domain choice exists.
-        var byAddress = await Store.GetAsync<SenderChoiceItem>(Collections.SenderChoices, SenderChoiceItem.IdFor(recipient)).ConfigureAwait(false);
+        var byAddress = await Store.GetAsync<SenderChoiceItem>(Collections.SenderChoices, SenderChoiceItem.IdFor(recipient, false)).ConfigureAwait(false);
         if (byAddress is { Fixed: true })
         {
             return new SenderChoice(byAddress.FromAddress, byAddress.Key, SenderChoiceSource.Address);
@@ -100,7 +100,7 @@ public sealed class SenderChoiceService(IMailStore store)
 
         foreach (var recipient in recipients.Where(r => !string.IsNullOrWhiteSpace(r)).Distinct(StringComparer.OrdinalIgnoreCase))
         {
-            var id = SenderChoiceItem.IdFor(recipient);
+            var id = SenderChoiceItem.IdFor(recipient, false);
             var existing = await Store.GetAsync<SenderChoiceItem>(Collections.SenderChoices, id).ConfigureAwait(false);
             // Skipping fixed records keeps learning from replacing a choice the user set.
             if (existing is { Fixed: true })

@@ -17,5 +17,8 @@ public enum WebResourceKind
     Fetch,
     XmlHttpRequest,
     WebSocket,
-    Other
+    Other,
+    Object,
+    Frame,
+    Worker
 }

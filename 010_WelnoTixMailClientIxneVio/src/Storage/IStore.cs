@@ -17,22 +17,22 @@ public sealed class SearchPart<T>(string key, Func<T, string> text)
 
 public sealed class CollectionDef<T>(
     string name,
-    IndexField<T>[] fields,
+    IndexField<T>[]? fields = null,
     Func<T, string>? searchText = null,
-    Func<T, string?>? folderOf = null,
-    SearchPart<T>[]? searchParts = null) : ICollectionDef where T : Model.StoreItem
+    Func<T, string?>? scopeOf = null,
+    SearchPart<T>[]? caps = null) : ICollectionDef where T : Model.StoreItem
 {
     public string Name { get; } = name;
     /// <summary>
     /// The array is exposed as given, not copied.
     /// </summary>
-    public IReadOnlyList<IndexField<T>> Fields { get; } = fields;
+    public IReadOnlyList<IndexField<T>> Fields { get; } = fields ?? [];
     public Func<T, string>? SearchText { get; } = searchText;
-    public Func<T, string?>? FolderOf { get; } = folderOf;
+    public Func<T, string?>? FolderOf { get; } = scopeOf;
     /// <summary>
-    /// A null searchParts becomes an empty list, so PartTexts yields nothing rather than throwing.
+    /// A null caps becomes an empty list, so PartTexts yields nothing rather than throwing.
     /// </summary>
-    public IReadOnlyList<SearchPart<T>> SearchParts { get; } = searchParts ?? Array.Empty<SearchPart<T>>();
+    public IReadOnlyList<SearchPart<T>> SearchParts { get; } = caps ?? Array.Empty<SearchPart<T>>();
 
     /// <summary>Search-text parts for the given keys.</summary>
     public IEnumerable<string> PartTexts(T item, IReadOnlyList<string> keys)

@@ -150,7 +150,7 @@ public sealed class MongoMailStore : IMailStore, IDisposable
         {
             IMongoCollection<BsonDocument> coll = Coll(def);
             List<CreateIndexModel<BsonDocument>> indexes = def.IndexFields
-                .Select(f => new CreateIndexModel<BsonDocument>(Builders<BsonDocument>.IndexKeys.Ascending(f.Field)))
+                .Select(f => new CreateIndexModel<BsonDocument>(Builders<BsonDocument>.IndexKeys.Ascending(f.Name)))
                 .ToList();
             if (indexes.Count > 0)
             {

@@ -628,7 +628,7 @@ public sealed class SqliteMailStore : IMailStore
 				flag.Transaction = tx;
 				// The flag is written both into the index column and into the stored json, so a
 				// later deserialize sees the same value as a query on the column.
-				flag.CommandText = $"UPDATE [{table}] SET {Col(nameof(MessageItem.AttachmentIndexed))}=1, json=json_set(json, '$.AttachmentIndexed', json('true')) WHERE id=@id;";
+				flag.CommandText = $"UPDATE [{table}] SET {Col(nameof(MailItem.AttachmentIndexed))}=1, json=json_set(json, '$.AttachmentIndexed', json('true')) WHERE id=@id;";
 				flag.Parameters.AddWithValue("@id", messageId);
 				flag.ExecuteNonQuery();
 			}

@@ -40,7 +40,7 @@ internal static class CacheMaintenance
         // the offline date.
         var keepLoadedAfter = DateTime.UtcNow - OnlineOnlyKeep;
         var folders = (await store.GetFoldersAsync(ctx.Account.Id).ConfigureAwait(false))
-            .Where(f => f.Kind == FolderKind.Normal && f.RemoteId != null
+            .Where(f => f.Kind == FolderKind.Mail && f.RemoteId != null
                 && f.Special is not (SpecialFolder.Drafts or SpecialFolder.Outbox))
             .ToList();
 

@@ -6,7 +6,6 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 
 using WelnoTix.MailClient.IxneVio.Model;
-using WelnoTix.MailClient.IxneVio.Net;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Storage;
 
@@ -191,277 +190,6 @@ public sealed partial class GraphConnector : IAccountConnector, IAsyncDisposable
     public Task<string> ServerRulesAsync(ServerRulesRequest request, SyncContext ctx, CancellationToken ct)
         => GraphServerRules.ExecuteAsync(Http(ctx), ctx, request, ct);
 
-    public async Task ExecuteAsync(PendingOperation op, SyncContext ctx, CancellationToken ct)
-    {
-        var http = Http(ctx);
-        if (op.EntityType == OperationEntity.Message && op.Kind == OperationKind.Move)
-        {
-            // Operations with no target id are dropped silently rather than failing the queue.
-            if (op.ResultId is not { } messageId)
-                return;
-            var message = await ctx.Store.GetAsync<MailItem>(Collections.Messages, messageId).ConfigureAwait(false);
-            var folder = message is null ? null : await ctx.Store.GetAsync<FolderItem>(Collections.Folders,
-                message.FolderId).ConfigureAwait(false);
-            // A move needs both the server id of the mail and the target folder; the local folder
-            // id already holds the destination.
-            if (message?.RemoteId is null || folder?.RemoteId is null)
-                throw new InvalidOperationException("Lokale oder entfernte Mailordner-ID fehlt.");
-            var body = new JsonObject { ["destinationId"] = folder.RemoteId };
-            using var moved = await http.SendAsync(HttpMethod.Post, "/me/messages/" + Escape(message.RemoteId)
-                + "/move", body, ct).ConfigureAwait(false);
-            return;
-        }
-        if (op.EntityType == OperationEntity.Message && op.Kind == OperationKind.Update)
-        {
-            if (op.ResultId is not { } messageId)
-                return;
-            var message = await ctx.Store.GetAsync<MailItem>(Collections.Messages, messageId).ConfigureAwait(false);
-            if (message?.RemoteId is null)
-                throw new InvalidOperationException("Lokale oder entfernte Mail-ID fehlt.");
-            var body = new JsonObject
-            {
-                ["isRead"] = message.IsRead,
-                ["flag"] = new JsonObject { ["flagStatus"] = message.FlagStatus == FlagStatus.Flagged
-                    ? MessageMapper.GraphFlagStatus(message.FlagStatus) : "notFlagged" },
-            };
-            // Flag dates are sent only while the mail is flagged and the queued DueDate still
-            // matches the stored one. If a later local edit changed the date, a newer operation
-            // carries it instead.
-            if (message.FlagStatus == FlagStatus.Flagged && message.DueDate is { } flagDue
-                && op.Payload?["DueDate"]?.GetValue<DateTime?>() == flagDue)
-            {
-                var (startUtc, dueUtc) = Flags.GraphDateTimes(flagDue);
-                var flag = (JsonObject)body["flag"]!;
-                flag["startDateTime"] = Zone(startUtc, false);
-                flag["dueDateTime"] = Zone(dueUtc, false);
-                flag["isReminderOn"] = true;
-                // Erinnerungszeitpunkt nur mitschicken, wenn der Nutzer das To-Do-Feld geändert hat –
-                // sonst könnten Erinnerungen, die Outlook selbst weggeschoben hat, hochreisen.
-                if (op.Payload?["ReminderUtc"]?.GetValue<DateTime?>() == message.ReminderUtc)
-                    flag["reminderDateTime"] = message.ReminderUtc is { } alert
-                        ? Zone(alert, false) : null;
-                // Completion time is sent under the same rule as the reminder: only when the
-                // queued value matches the stored one.
-                if (op.Payload?["CompletedUtc"]?.GetValue<DateTime?>() == message.CompletedUtc)
-                    flag["completedDateTime"] = message.CompletedUtc is { } done ? Zone(done, false) : null;
-            }
-            // Categories are part of the PATCH only when this operation changed them, so
-            // server-side category edits are not overwritten by unrelated flag or read updates.
-            if (op.Payload?["Categories"] is not null)
-                body["categories"] = StringArray(message.Categories);
-            using var updated = await http.SendAsync(HttpMethod.Patch, "/me/messages/" + Escape(message.RemoteId),
-                body, ct).ConfigureAwait(false);
-            // Graph liefert den To-Do-Zustand nur über die Eigenschaft mit der MAPI-ID 0x1081
-            // (IsFlagged/Status), nicht über das flag-Objekt – den Abbilder-Zustand danach erneut lesen
-            await QueryMessageAsync(http, message, ct).ConfigureAwait(false);
-            // The mail is saved again after the re-read, so the local flag state follows what the
-            // server reports.
-            await ctx.Store.UpsertAsync(Collections.Messages, message).ConfigureAwait(false);
-            return;
-        }
-        if (op.EntityType == OperationEntity.Message && op.Kind == OperationKind.Delete)
-        {
-            if (op.ResultId is not { } messageId)
-                return;
-            var message = await ctx.Store.GetAsync<MailItem>(Collections.Messages, messageId).ConfigureAwait(false);
-            if (message?.RemoteId is not null)
-                try { await http.SendAsync(HttpMethod.Delete, "/me/messages/" + Escape(message.RemoteId),
-                    null, ct).ConfigureAwait(false); }
-                catch (GraphException e) when (e.Status == HttpStatusCode.NotFound) { }
-            return;
-        }
-        if (op.EntityType == OperationEntity.Contact)
-        {
-            var http2 = Http(ctx);
-            if (op.ResultId is not { } contactId)
-                return;
-            var contact = await ctx.Store.GetAsync<AddressContact>(Collections.Contacts, contactId).ConfigureAwait(false);
-            var folder = contact is null ? null : await ctx.Store.GetAsync<FolderItem>(Collections.Folders,
-                contact.FolderId).ConfigureAwait(false);
-            if (op.Kind is OperationKind.Create or OperationKind.Update)
-            {
-                if (contact is null || folder?.RemoteId is null)
-                    throw new InvalidOperationException("Kontakt oder Adressbuch fehlt.");
-                var body = ContactJson(contact);
-                using var doc = contact.RemoteId is null
-                    ? await http2.SendAsync(HttpMethod.Post, "/me/contactFolders/" + Escape(folder.RemoteId) + "/contacts",
-                        body, ct).ConfigureAwait(false)
-                    : await http2.SendAsync(HttpMethod.Patch, "/me/contactFolders/" + Escape(folder.RemoteId)
-                        + "/contacts/" + Escape(contact.RemoteId), body, ct).ConfigureAwait(false);
-                // After a create, the server id is stored on the in-memory contact; persisting it
-                // is left to the caller.
-                if (contact.RemoteId is null)
-                    contact.RemoteId = doc.RootElement.GetProperty("id").GetString();
-            }
-            else if (contact?.RemoteId is not null)
-            {
-                try { await http2.SendAsync(HttpMethod.Delete, "/me/contacts/" + Escape(contact.RemoteId),
-                    null, ct).ConfigureAwait(false); }
-                catch (GraphException e) when (e.Status == HttpStatusCode.NotFound) { }
-            }
-        }
-        else if (op.EntityType == OperationEntity.Event)
-        {
-            // Zeitpunkt ins Zielformat: Zeitzonenversatz anwenden, ganze Tage auf 12:00 legen
-            static DateTime At(DateTime value, int utcOffsetSeconds)
-            {
-                // Utc and Local values get the offset added after conversion to UTC; Unspecified
-                // values are taken as already in the target time.
-                if (value.Kind == DateTimeKind.Utc)
-                    value = value.AddSeconds(utcOffsetSeconds);
-                else if (value.Kind == DateTimeKind.Local)
-                    value = value.ToUniversalTime().AddSeconds(utcOffsetSeconds);
-                // After the offset is applied, a value at exactly midnight is moved to 12:00 the
-                // same day. Example: 2024-05-03 00:00 becomes 2024-05-03 12:00. A whole-day date
-                // then cannot slip into the previous or next day when time zones are converted.
-                return value.TimeOfDay == TimeSpan.Zero ? value.Date.AddHours(12) : value;
-            }
-
-            if (op.Kind == OperationKind.Create)
-            {
-                var payload = op.Payload!;
-                var id = payload["id"]!.GetValue<string>();
-                var calendarRemote = payload["folderRemoteId"]!.GetValue<string>();
-                var subject = payload["subject"]?.GetValue<string>() ?? string.Empty;
-                bool allDay = payload["allDay"]?.GetValue<bool>() ?? false;
-                var start = At(payload["start"]!.GetValue<DateTime>(), payload["startOffset"]?.GetValue<int>() ?? 0);
-                var end = At(payload["end"]!.GetValue<DateTime>(), payload["endOffset"]?.GetValue<int>() ?? 0);
-                string eventTimeZone = TimeZoneInfo.Local.Id;
-                // Throws if the local zone id is unknown to the time-zone lookup, so the event is
-                // never posted with a zone name that cannot be resolved.
-                TimeZoneInfo.FindSystemTimeZoneById(eventTimeZone); // muss am Zielsystem existieren
-
-                var body = new JsonObject
-                {
-                    ["subject"] = subject,
-                    ["body"] = new JsonObject
-                    {
-                        ["contentType"] = "text",
-                        ["content"] = payload["body"]?.GetValue<string>() ?? string.Empty,
-                    },
-                    ["start"] = new JsonObject
-                    {
-                        ["dateTime"] = (allDay ? start.Date : start).ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture),
-                        ["timeZone"] = eventTimeZone,
-                    },
-                    ["end"] = new JsonObject
-                    {
-                        ["dateTime"] = (allDay ? end.Date : end).ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture),
-                        ["timeZone"] = eventTimeZone,
-                    },
-                    ["isAllDay"] = allDay,
-                    ["location"] = new JsonObject
-                    {
-                        ["displayName"] = payload["location"]?.GetValue<string>() ?? string.Empty,
-                    },
-                    ["showAs"] = payload["showAs"] is { } showAs
-                        ? showAs.GetValue<int>() switch { 0 => "free", 1 => "tentative", 3 => "oof", 4 => "workingElsewhere", _ => "busy" }
-                        : "busy",
-                    ["iCalUId"] = payload["iCalUId"]?.GetValue<string>() ?? id, // CalDAV-UID bleibt wiedererkennbar
-                    ["singleValueExtendedProperties"] = new JsonArray(new JsonObject
-                    {
-                        ["id"] = "PublicStrings 0x00410001",
-                        ["value"] = $"<evralia:{id}>",
-                    }),
-                };
-                // Empty or "Calendar" map to the default calendar path segment; any other value is
-                // used as the calendar id.
-                string targetFolder = calendarRemote is "Calendar" or "" ? "calendar" : calendarRemote;
-                using var created = await http.SendAsync(HttpMethod.Post, $"/me/calendars/{targetFolder}/events", body, ct)
-                    .ConfigureAwait(false);
-            }
-            else if (op.Kind == OperationKind.Delete)
-            {
-                if (op.ResultId is not { } eventId)
-                    return;
-                var found = (await ctx.Store.QueryAsync<CalendarEvent>(Collections.Events, StoreQuery.By("Id", eventId)
-                    .Limit(1)).ConfigureAwait(false)).FirstOrDefault();
-                if (found?.RemoteId is not null)
-                    try
-                    {
-                        await http.SendAsync(HttpMethod.Delete, $"/me/events/{found.RemoteId}", null, ct)
-                            .ConfigureAwait(false);
-                    }
-                    catch (GraphException e) when (e.Status == System.Net.HttpStatusCode.NotFound)
-                    {
-                        // Termin wurde auf einem anderen Weg schon entfernt – Aufräumen reicht
-                    }
-            }
-            else
-            {
-                if (op.ResultId is not { } eventId)
-                    return;
-                var found = (await ctx.Store.QueryAsync<CalendarEvent>(Collections.Events, StoreQuery.By("Id", eventId)
-                    .Limit(1)).ConfigureAwait(false)).FirstOrDefault();
-                // An update for an event not yet known on the server is skipped, because there is
-                // no id to patch.
-                if (found?.RemoteId is null)
-                    return;
-                var start = At(op.Payload!["start"]!.GetValue<DateTime>(), op.Payload["startOffset"]?.GetValue<int>() ?? 0);
-                var end = At(op.Payload["end"]!.GetValue<DateTime>(), op.Payload["endOffset"]?.GetValue<int>() ?? 0);
-                var body = new JsonObject
-                {
-                    ["subject"] = op.Payload["subject"]!.GetValue<string>(),
-                    ["start"] = new JsonObject
-                    {
-                        ["dateTime"] = start.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture),
-                        ["timeZone"] = TimeZoneInfo.Local.Id,
-                    },
-                    ["end"] = new JsonObject
-                    {
-                        ["dateTime"] = end.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture),
-                        ["timeZone"] = TimeZoneInfo.Local.Id,
-                    },
-                    ["isAllDay"] = op.Payload["allDay"]?.GetValue<bool>() ?? false,
-                    ["location"] = new JsonObject
-                    {
-                        ["displayName"] = op.Payload["location"]?.GetValue<string>() ?? string.Empty,
-                    },
-                    ["body"] = new JsonObject
-                    {
-                        ["contentType"] = "text",
-                        ["content"] = op.Payload["body"]?.GetValue<string>() ?? string.Empty,
-                    },
-                    ["showAs"] = op.Payload["showAs"] is { } showAs
-                        ? showAs.GetValue<int>() switch { 0 => "free", 1 => "tentative", 3 => "oof", 4 => "workingElsewhere", _ => "busy" }
-                        : "busy",
-                };
-                await http.SendAsync(HttpMethod.Patch, $"/me/events/{found.RemoteId}", body, ct).ConfigureAwait(false);
-            }
-        }
-        else if (op.EntityType == OperationEntity.Task)
-        {
-            if (op.ResultId is not { } taskId)
-                return;
-            var task = await ctx.Store.GetAsync<TaskItem>(Collections.Tasks, taskId).ConfigureAwait(false);
-            if (op.Kind is OperationKind.Create or OperationKind.Update)
-            {
-                // Create and update need the task plus a list that exists on the server; otherwise
-                // the operation fails so it can be retried.
-                if (task is null || await ctx.Store.GetAsync<FolderItem>(Collections.Folders,
-                        task.FolderId).ConfigureAwait(false) is not { RemoteId: { } remote } folder)
-                    throw new InvalidOperationException("Aufgabe oder Aufgabenliste fehlt.");
-                if (task.RemoteId is null)
-                {
-                    using var created = await http.SendAsync(HttpMethod.Post,
-                        "/me/todo/lists/" + Escape(remote) + "/tasks", TaskJson(task), ct).ConfigureAwait(false);
-                    // As with contacts, the new server id is only set in memory here.
-                    task.RemoteId = created.RootElement.GetProperty("id").GetString();
-                }
-                else
-                    using (await http.SendAsync(HttpMethod.Patch, "/me/todo/lists/" + Escape(remote)
-                        + "/tasks/" + Escape(task.RemoteId), TaskJson(task), ct).ConfigureAwait(false)) { }
-            }
-            else if (task?.RemoteId is not null && await ctx.Store.GetAsync<FolderItem>(Collections.Folders,
-                task.FolderId).ConfigureAwait(false) is { RemoteId: { } remote })
-            {
-                try { await http.SendAsync(HttpMethod.Delete, "/me/todo/lists/" + Escape(remote)
-                    + "/tasks/" + Escape(task.RemoteId), null, ct).ConfigureAwait(false); }
-                catch (GraphException e) when (e.Status == HttpStatusCode.NotFound) { }
-            }
-        }
-    }
-
     private static async Task PatchIgnoreMissingAsync(GraphHttp http, string path, JsonObject body, CancellationToken ct)
     {
         try { using var doc = await http.SendAsync(HttpMethod.Patch, path, body, ct).ConfigureAwait(false); }
@@ -499,7 +227,7 @@ public sealed partial class GraphConnector : IAccountConnector, IAsyncDisposable
     }
 
     /// <summary>Nächste ältere Seite eines offline begrenzten Ordners.</summary>
-    public async Task<(List<MailItem> items, bool more)> FetchOlderAsync(FolderItem folder, int max,
+    public async Task<(List<MailItem> New, bool HasMore)> FetchOlderAsync(FolderItem folder, int max,
         SyncContext ctx, CancellationToken ct)
     {
         if (folder.RemoteId is null || IsGroupMailbox(folder.Mailbox))
@@ -545,11 +273,11 @@ public sealed partial class GraphConnector : IAccountConnector, IAsyncDisposable
         var http = Http(ctx);
         var terms = await ctx.Store.QueryAsync<FolderItem>(Collections.Folders, StoreQuery.By(nameof(FolderItem.AccountId),
             ctx.Account.Id)).ConfigureAwait(false);
-        var defaults = terms.Where(f => f.Role is FolderRole.Inbox or FolderRole.Sent or FolderRole.Archive).ToList();
+        var defaults = terms.Where(f => f.Special is SpecialFolder.Inbox or SpecialFolder.Sent or SpecialFolder.Archive).ToList();
         // With explicit folders, only inbox, sent and archive are searched. Because && binds
         // tighter than or, the RemoteId check applies to the archive case only.
-        var targets = folders.Count > 0 ? folders.Where(f => f.Role is FolderRole.Inbox or FolderRole.Sent
-            or FolderRole.Archive && f.RemoteId is not null) : defaults;
+        var targets = folders.Count > 0 ? folders.Where(f => f.Special is SpecialFolder.Inbox or SpecialFolder.Sent
+            or SpecialFolder.Archive && f.RemoteId is not null) : defaults;
         var results = new List<MailItem>();
         foreach (var folder in targets)
         {

@@ -289,8 +289,8 @@ public sealed partial class GraphConnector : IAccountConnector, IAsyncDisposable
         }
     }
 
-    private static string FormatWithMailbox(string name, ref MailboxHolder a)
-        => a.mailbox.Length != 0 ? name + " (" + a.mailbox + ")" : name;
+    private static string FormatWithMailbox(string name, string mailbox)
+        => mailbox.Length != 0 ? name + " (" + mailbox + ")" : name;
 
     private sealed class WellKnownIds
     {

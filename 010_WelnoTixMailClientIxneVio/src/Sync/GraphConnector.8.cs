@@ -12,7 +12,7 @@ public sealed partial class GraphConnector : IAccountConnector, IAsyncDisposable
     /// identities miss this account but match another enabled Microsoft 365 account, connecting is
     /// refused so items are not stored twice.
     /// </summary>
-    private static async Task CheckMailboxIdentityAsync(SyncContext ctx, GraphHttp http, CancellationToken ct)
+    private static async Task CheckMailboxIdentityAsync(GraphHttp http, SyncContext ctx, CancellationToken ct)
     {
         // Without an own address there is nothing to compare, so the check is skipped.
         if (ctx.Account.EmailAddress.Length == 0) return;

@@ -13,7 +13,7 @@ namespace WelnoTix.MailClient.IxneVio.Sync;
 
 public sealed partial class GraphConnector : IAccountConnector, IAsyncDisposable
 {
-    public async Task SendPendingAsync(SyncContext ctx, PendingOperation op, CancellationToken ct)
+    public async Task ExecuteAsync(PendingOperation op, SyncContext ctx, CancellationToken ct)
     {
         GraphHttp http = Http(ctx);
         IMailStore store = ctx.Store;

@@ -63,7 +63,7 @@ public sealed partial class GraphConnector : IAccountConnector, IAsyncDisposable
         // never starts an initial sync. The mailbox match ignores case, and an empty mailbox means
         // the own account.
         var sent = folders.FirstOrDefault(f =>
-            f.Kind == FolderType.Mail && f.Special == SpecialFolder.Sent && !f.NoSync &&
+            f.Kind == FolderKind.Mail && f.Special == SpecialFolder.Sent && !f.NoSync &&
             f.RemoteId != null && f.SyncState.Length > 0 &&
             string.Equals(f.Mailbox, mailbox, StringComparison.OrdinalIgnoreCase));
         if (sent == null) return;

@@ -134,7 +134,7 @@ public sealed class GraphHttp
     }
 
     /// <summary>JSON-Body-Anfrage; 204 liefert null.</summary>
-    public async Task<JsonDocument?> SendAsync(HttpMethod method, string pathOrUrl, JsonNode? body, CancellationToken ct)
+    public async Task<JsonDocument?> SendAsync(HttpMethod method, string pathOrUrl, JsonNode? body = null, CancellationToken ct = default)
     {
         using var response = await SendRawAsync(() =>
         {

@@ -27,7 +27,7 @@ internal static class GraphServerRules
         // Only mail folders that already have a server id can be rule targets; a local-only folder
         // is left out, so a rule pointing at it fails in ToJson instead of sending an empty id.
         var folders = (await ctx.Store.GetFoldersAsync(ctx.Account.Id).ConfigureAwait(false))
-            .Where(f => f.Kind == MailFolderKind.Mail && !string.IsNullOrEmpty(f.RemoteId)).ToList();
+            .Where(f => f.Kind == FolderKind.Mail && !string.IsNullOrEmpty(f.RemoteId)).ToList();
 
         switch (request.Action)
         {

@@ -25,7 +25,7 @@ public interface IAccountConnector : IAsyncDisposable {
   /// <summary>Gleicht Termine und Aufgaben des Kontos ab.</summary>
   Task SyncPimAsync(SyncContext ctx, CancellationToken ct) => Task.CompletedTask;
   /// <summary>Lädt ältere als die bereits geladenen Nachrichten.</summary>
-  Task<(List<MailItem> New, bool AtEnd)> FetchOlderAsync(FolderItem folder, int max, SyncContext ctx, CancellationToken ct)
+  Task<(List<MailItem> New, bool HasMore)> FetchOlderAsync(FolderItem folder, int max, SyncContext ctx, CancellationToken ct)
     => Task.FromResult((new List<MailItem>(), false));
   /// <summary>
   /// The default finds nothing, so an account without server search yields an empty list rather

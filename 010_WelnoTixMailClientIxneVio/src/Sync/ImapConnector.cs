@@ -73,14 +73,14 @@ public sealed class ImapConnector : IAccountConnector, IAsyncDisposable
 
         List<FolderItem> folders = await SyncFolderListAsync(client, ctx, ct).ConfigureAwait(false);
         foreach (FolderItem folder in folders.Where(f => !f.NoSync && f.RemoteId != null
-                     && (ctx.Account.SyncJunk || f.Special != SpecialFolder.Junk))
+                     && (ctx.Account.SyncJunk || f.Special != Model.SpecialFolder.Junk))
                      .OrderBy(f => FolderNames.Order(f.Special)).ThenBy(f => f.Name))
         {
             ct.ThrowIfCancellationRequested();
             ctx.Report($"{ctx.Account.DisplayName}: {folder.Name}");
             await SyncFolderAsync(client, folder, ctx, ct).ConfigureAwait(false);
             // Neue Nachrichten im Posteingang prüfen, bevor der nächste Ordner an der Reihe ist.
-            if (folder.Special == SpecialFolder.Inbox)
+            if (folder.Special == Model.SpecialFolder.Inbox)
                 await ctx.HandleNewMessagesAsync().ConfigureAwait(false);
         }
         await DownloadBodiesAsync(client, ctx, ct).ConfigureAwait(false);
@@ -91,7 +91,7 @@ public sealed class ImapConnector : IAccountConnector, IAsyncDisposable
     {
         IReadOnlyList<FolderItem> local = await ctx.Store.GetFoldersAsync(ctx.Account.Id).ConfigureAwait(false);
         FolderItem? inbox = local.FirstOrDefault(f => f.Kind == FolderKind.Mail
-            && f.Special == SpecialFolder.Inbox && !f.NoSync && f.RemoteId != null && f.LastUid > 0);
+            && f.Special == Model.SpecialFolder.Inbox && !f.NoSync && f.RemoteId != null && f.LastUid > 0);
         if (inbox is null) return;
 
         ImapClient client = await ClientAsync(ctx, ct).ConfigureAwait(false);
@@ -99,25 +99,25 @@ public sealed class ImapConnector : IAccountConnector, IAsyncDisposable
         await SyncFolderAsync(client, inbox, ctx, ct).ConfigureAwait(false);
     }
 
-    static SpecialFolder SpecialOf(ImapClient client, IMailFolder f)
+    static Model.SpecialFolder SpecialOf(ImapClient client, IMailFolder f)
     {
         if (f == client.Inbox || f.Attributes.HasFlag(FolderAttributes.Inbox))
-            return SpecialFolder.Inbox;
-        if (f.Attributes.HasFlag(FolderAttributes.Sent)) return SpecialFolder.Sent;
-        if (f.Attributes.HasFlag(FolderAttributes.Drafts)) return SpecialFolder.Drafts;
-        if (f.Attributes.HasFlag(FolderAttributes.Trash)) return SpecialFolder.Trash;
-        if (f.Attributes.HasFlag(FolderAttributes.Junk)) return SpecialFolder.Junk;
-        if (f.Attributes.HasFlag(FolderAttributes.Archive)) return SpecialFolder.Archive;
+            return Model.SpecialFolder.Inbox;
+        if (f.Attributes.HasFlag(FolderAttributes.Sent)) return Model.SpecialFolder.Sent;
+        if (f.Attributes.HasFlag(FolderAttributes.Drafts)) return Model.SpecialFolder.Drafts;
+        if (f.Attributes.HasFlag(FolderAttributes.Trash)) return Model.SpecialFolder.Trash;
+        if (f.Attributes.HasFlag(FolderAttributes.Junk)) return Model.SpecialFolder.Junk;
+        if (f.Attributes.HasFlag(FolderAttributes.Archive)) return Model.SpecialFolder.Archive;
         // Unterordner außerhalb des Posteingangs nicht nach dem Namen als Sonderordner einordnen.
         if (f.ParentFolder is { FullName.Length: > 0 } && f.ParentFolder != client.Inbox)
-            return SpecialFolder.None;
+            return Model.SpecialFolder.None;
         return FolderNames.Guess(f.Name);
     }
 
     static async Task<List<FolderItem>> SyncFolderListAsync(ImapClient client, SyncContext ctx,
         CancellationToken ct)
     {
-        IMailStore store = ctx.Store;
+        Storage.IMailStore store = ctx.Store;
         List<FolderItem> local = await store.GetFoldersAsync(ctx.Account.Id).ConfigureAwait(false);
         Dictionary<string, FolderItem> byRemote = local.Where(f => f.RemoteId != null && f.Kind == FolderKind.Mail)
             .ToDictionary(f => f.RemoteId!);
@@ -129,7 +129,7 @@ public sealed class ImapConnector : IAccountConnector, IAsyncDisposable
         // is always synced.
         if (!remote.Contains(client.Inbox)) remote.Insert(0, client.Inbox);
 
-        var taken = new HashSet<SpecialFolder>();
+        var taken = new HashSet<Model.SpecialFolder>();
         var result = new List<FolderItem>();
         var touched = new List<FolderItem>();
         // Parents are handled before children (fewest separators first), so a parent's local id is
@@ -137,16 +137,16 @@ public sealed class ImapConnector : IAccountConnector, IAsyncDisposable
         foreach (IMailFolder f in remote.OrderBy(f => f.FullName.Count(c => c == f.DirectorySeparator)))
         {
             if (f.Attributes.HasFlag(FolderAttributes.NonExistent)) continue;
-            SpecialFolder special = SpecialOf(client, f);
+            Model.SpecialFolder special = SpecialOf(client, f);
             // Each special role goes to the first folder that claims it; later claimants become
             // normal folders.
-            if (special != SpecialFolder.None && !taken.Add(special)) special = SpecialFolder.None;
+            if (special != Model.SpecialFolder.None && !taken.Add(special)) special = Model.SpecialFolder.None;
 
             string? parentId = null;
             if (f.ParentFolder is { FullName.Length: > 0 } && byRemote.TryGetValue(f.ParentFolder.FullName, out FolderItem? parent))
                 parentId = parent.Id;
 
-            string name = special != SpecialFolder.None ? FolderNames.Display(special) : f.Name;
+            string name = special != Model.SpecialFolder.None ? FolderNames.Display(special) : f.Name;
             bool noSelect = f.Attributes.HasFlag(FolderAttributes.NoSelect);
 
             if (!byRemote.TryGetValue(f.FullName, out FolderItem? item))
@@ -186,7 +186,7 @@ public sealed class ImapConnector : IAccountConnector, IAsyncDisposable
         return result;
     }
 
-    internal static async Task DeleteFolderContentAsync(IMailStore store, FolderItem folder)
+    internal static async Task DeleteFolderContentAsync(Storage.IMailStore store, FolderItem folder)
     {
         // Blobs per Schlüssel gesucht statt die Nachrichten einzeln nachzuladen.
         IReadOnlyList<KeyValuePair<string, string>> bodies = await store.QueryKeysAsync<MailItem>(Collections.Messages,
@@ -209,7 +209,7 @@ public sealed class ImapConnector : IAccountConnector, IAsyncDisposable
 
     static async Task SyncFolderAsync(ImapClient client, FolderItem folder, SyncContext ctx, CancellationToken ct)
     {
-        IMailStore store = ctx.Store;
+        Storage.IMailStore store = ctx.Store;
         IMailFolder imap;
         try
         {
@@ -385,7 +385,7 @@ public sealed class ImapConnector : IAccountConnector, IAsyncDisposable
         ? SearchQuery.DeliveredAfter(ctx.OfflineSinceUtc.ToLocalTime())
         : SearchQuery.All;
 
-    static async Task<HashSet<string>> KnownUidsAsync(IMailStore store, FolderItem folder)
+    static async Task<HashSet<string>> KnownUidsAsync(Storage.IMailStore store, FolderItem folder)
         => (await store.QueryKeysAsync<MailItem>(Collections.Messages,
             StoreQuery.By("FolderId", folder.Id), nameof(MailItem.RemoteId)).ConfigureAwait(false))
             .Select(k => k.Value).ToHashSet();
@@ -394,7 +394,7 @@ public sealed class ImapConnector : IAccountConnector, IAsyncDisposable
         List<KeyValuePair<string, string>> localKeys, SyncContext ctx, CancellationToken ct)
     {
         if (localKeys.Count == 0) return;
-        IMailStore store = ctx.Store;
+        Storage.IMailStore store = ctx.Store;
         Dictionary<string, string> idByUid = localKeys.ToDictionary(k => k.Value, k => k.Key);
         // CONDSTORE is used only after a ModSeq has been stored once; a zero value means no
         // baseline, so all flags are fetched.
@@ -532,7 +532,7 @@ public sealed class ImapConnector : IAccountConnector, IAsyncDisposable
 
     /// <summary>Noch nicht lokal vorhandene Nachrichten eines Ordners nachladen („Mehr laden“). Zurück:
     /// die neuen Kopfzeilen und ob es weitere gibt.</summary>
-    public async Task<(List<MailItem> Items, bool HasMore)> FetchOlderAsync(FolderItem folder, int max,
+    public async Task<(List<MailItem> New, bool HasMore)> FetchOlderAsync(FolderItem folder, int max,
         SyncContext ctx, CancellationToken ct)
     {
         if (folder.RemoteId is null) return ([], false);
@@ -641,7 +641,7 @@ public sealed class ImapConnector : IAccountConnector, IAsyncDisposable
 
     public async Task ExecuteAsync(PendingOperation op, SyncContext ctx, CancellationToken ct)
     {
-        IMailStore store = ctx.Store;
+        Storage.IMailStore store = ctx.Store;
         ImapClient client;
         switch (op.Kind)
         {
@@ -817,7 +817,7 @@ public sealed class ImapConnector : IAccountConnector, IAsyncDisposable
         }
     }
 
-    static async Task UpdateRemoteNamesAsync(IMailStore store, string accountId, string oldName, string newName)
+    static async Task UpdateRemoteNamesAsync(Storage.IMailStore store, string accountId, string oldName, string newName)
     {
         List<FolderItem> all = await store.GetFoldersAsync(accountId).ConfigureAwait(false);
         var changed = new List<FolderItem>();
@@ -843,7 +843,7 @@ public sealed class ImapConnector : IAccountConnector, IAsyncDisposable
 
     async Task SendAsync(PendingOperation op, SyncContext ctx, CancellationToken ct)
     {
-        IMailStore store = ctx.Store;
+        Storage.IMailStore store = ctx.Store;
         MailItem? item = await store.GetAsync<MailItem>(Collections.Messages, op.ItemId).ConfigureAwait(false);
         byte[]? mime = item is null ? null : await store.GetBlobAsync(item.Id).ConfigureAwait(false);
         if (item is null || mime is null) return;
@@ -852,7 +852,7 @@ public sealed class ImapConnector : IAccountConnector, IAsyncDisposable
         ctx.Report(L.T("{0}: Senden \"{1}\"", ctx.Account.DisplayName, item.Subject));
         await SmtpSender.SendAsync(ctx, message, ct).ConfigureAwait(false);
 
-        FolderItem? sent = await store.GetSpecialFolderAsync(ctx.Account.Id, SpecialFolder.Sent).ConfigureAwait(false);
+        FolderItem? sent = await store.GetSpecialFolderAsync(ctx.Account.Id, Model.SpecialFolder.Sent).ConfigureAwait(false);
         string? remoteId = null;
         // For a gmail SMTP host the copy is not appended, as that server files sent mail itself;
         // the local item then stays in Sent without a UID.
@@ -866,7 +866,7 @@ public sealed class ImapConnector : IAccountConnector, IAsyncDisposable
     }
 
     /// <summary>Den soeben gesendeten Postausgangs-Eintrag in den Sendeordner umlegen.</summary>
-    internal static async Task MoveOutboxItemToSentAsync(IMailStore store, MailItem item, FolderItem? sent, string? remoteId)
+    internal static async Task MoveOutboxItemToSentAsync(Storage.IMailStore store, MailItem item, FolderItem? sent = null, string? remoteId = null)
     {
         string outboxFolderId = item.FolderId;
         // When a Sent folder exists on the server but the append failed or was skipped, the local

@@ -23,7 +23,7 @@ public sealed class Pop3Connector : IAccountConnector
     public async Task SyncAsync(SyncContext ctx, CancellationToken ct)
     {
         var store = ctx.Store;
-        var inbox = await store.GetSpecialFolderAsync(ctx.Account.Id, SpecialFolder.Inbox).ConfigureAwait(false);
+        var inbox = await store.GetSpecialFolderAsync(ctx.Account.Id, Model.SpecialFolder.Inbox).ConfigureAwait(false);
         if (inbox is null)
             return;
 
@@ -120,7 +120,7 @@ public sealed class Pop3Connector : IAccountConnector
         ctx.Report(L.T("{0}: Senden \"{1}\"", ctx.Account.DisplayName, save.Subject));
         await SmtpSender.SendAsync(ctx, MessageMapper.Parse(data), ct).ConfigureAwait(false);
 
-        var sent = await store.GetSpecialFolderAsync(ctx.Account.Id, SpecialFolder.Sent).ConfigureAwait(false);
+        var sent = await store.GetSpecialFolderAsync(ctx.Account.Id, Model.SpecialFolder.Sent).ConfigureAwait(false);
         await ImapConnector.MoveOutboxItemToSentAsync(store, save, sent, null).ConfigureAwait(false);
     }
 

@@ -133,9 +133,9 @@ public sealed class SyncEngine : IAsyncDisposable {
   private async Task ProcessGlobalOperationsAsync() {
     var items = await _session.Store.QueryAsync<PendingOperation>(Collections.Pending, StoreQuery.By("AccountId", string.Empty)).ConfigureAwait(false);
     foreach (var op in items) {
-      if (op.Kind == OperationKind.SyncNow) {
+      if (op.Kind == PendingOperationKind.SyncNow) {
         // Data equal to "resume" asks for a full sync; anything else asks for a normal one.
-        foreach (var worker in _workers.Values) { worker.RequestSync(full: op.Data == "resume"); }
+        foreach (var worker in _workers.Values) { worker.RequestSync(resumed: op.Data == "resume"); }
       }
       // Every global operation is deleted once seen, including kinds that are not handled here.
       await _session.Store.DeleteAsync<PendingOperation>(Collections.Pending, op.Id).ConfigureAwait(false);

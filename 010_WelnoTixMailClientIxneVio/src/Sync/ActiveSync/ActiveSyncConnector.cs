@@ -307,7 +307,7 @@ public sealed class ActiveSyncConnector : IAccountConnector, IAsyncDisposable
 
     private static int CalendarFilter(SyncContext ctx)
     {
-        var start = WelnoTix.MailClient.IxneVio.Services.OfflineWindow.CalendarRange(ctx.Account, DateTime.UtcNow).Start;
+        var start = WelnoTix.MailClient.IxneVio.Services.OfflineWindow.CalendarRange(ctx.Account, DateTime.UtcNow).Since;
         var days = (int)Math.Ceiling((DateTime.UtcNow - start).TotalDays);
         // Maps the length of the calendar window to a calendar FilterType; for example a window
         // starting 60 days back gives 6, and more than 186 days gives 0.
@@ -995,7 +995,7 @@ public sealed class ActiveSyncConnector : IAccountConnector, IAsyncDisposable
             var bodyType = int.TryParse(body.Element(Base + "Type")?.Value, out var t) ? t : type;
             return bodyType == 4 ? raw
                 : ActiveSyncMapping.BuildMime(item, Encoding.UTF8.GetString(raw),
-                    isHtml: bodyType == 2);
+                    html: bodyType == 2);
         }
         return null;
     }

@@ -871,7 +871,7 @@ public sealed class JmapConnector : IAccountConnector, IAsyncDisposable
 
     /// <summary>Ältere Nachrichten eines Ordners vor dem bisher geladenen Stand nachholen.
     /// Kommt nichts mehr, gilt der Ordner als ganz geladen.</summary>
-    public async Task<(List<MailItem> Added, bool HasMore)> FetchOlderAsync(FolderItem folder, int max, SyncContext ctx, CancellationToken ct)
+    public async Task<(List<MailItem> New, bool HasMore)> FetchOlderAsync(FolderItem folder, int max, SyncContext ctx, CancellationToken ct)
     {
         if (folder.RemoteId == null) return ([], false);
         JmapClient client = Client(ctx);

@@ -22,6 +22,30 @@ public sealed partial class MapiClient : IDisposable
 
     public const uint NoHandle = 0xFFFFFFFF;
 
+    /// <summary>
+    /// Credentials go through the handler as with EWS (Basic/NTLM/Negotiate as the server asks);
+    /// the session cookies the server sets on Connect are kept for the following requests.
+    /// </summary>
+    public MapiClient(MailAccount account, string password)
+    {
+        _account = account;
+        _clientGuid = Guid.NewGuid().ToString("D");
+        _storeUrl = string.Empty;
+        UserDn = string.Empty;
+        var user = account.UserName.Length > 0 ? account.UserName : account.EmailAddress;
+        var handler = new HttpClientHandler
+        {
+            Credentials = Services.ExchangeDiscovery.Credential(user, password),
+            PreAuthenticate = true,
+            UseCookies = true,
+            AllowAutoRedirect = false
+        };
+        if (account.AcceptAllCertificates)
+            handler.ServerCertificateCustomValidationCallback = (_, _, _, _) => true;
+        _http = new HttpClient(handler) { Timeout = TimeSpan.FromMinutes(5) };
+        _http.DefaultRequestHeaders.UserAgent.ParseAdd("IxneVio");
+    }
+
     /// <summary>Die per Autodiscover ermittelte Zusammenstellung des Nutzerpostfachs (LegacyDN).</summary>
     public string UserDn { get; private set; }
 
