@@ -41,7 +41,7 @@ namespace WelnoTix.MailClient
 		}
 
 		/// <summary>Die gewählte Grundschrift als persönliche Standardschrift für Von merken (Konto).</summary>
-		async Task SetSenderBaseFont(MailBaseFont font, bool lineSpacingOnly = false)
+		async Task SaveDefaultFontAsync(MailBaseFont font, bool lineSpacingOnly = false)
 		{
 			MailDbContext mailDb = MailDb;
 			try

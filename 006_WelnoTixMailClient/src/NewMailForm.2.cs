@@ -183,7 +183,7 @@ public partial class NewMailForm : Form {
         set => Provider = value switch {
             MailClientType.Graph => EmailProvider.Graph,
             MailClientType.Outlook => EmailProvider.Outlook,
-            _ => EmailProvider.Smtp
+            _ => EmailProvider.SMTP
         };
     }
 

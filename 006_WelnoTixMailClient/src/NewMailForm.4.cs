@@ -3,9 +3,7 @@ using WelnoTix.Localization;
 using WelnoTix.Localization.WinForms;
 using System.Timers;
 using WelnoTix.MailClient.Winform;
-using WelnoTix.MailClient.Winform.CodeClasse;
 using WelnoTix.MailClient.Winform.Controls;
-using WelnoTix.WinForm.Controls.AddressBox;
 using Microsoft.Extensions.Logging;
 
 namespace WelnoTix.MailClient;
@@ -600,7 +598,7 @@ public partial class NewMailForm : Form
 
     // ---------------------------------------------------------- greeting
 
-    private async Task UpdateGreetingsAsync(bool caretBelow)
+    private async Task UpdateGreetingsAsync(bool caretBelow = false)
     {
         if (GreetingProvider is null || _greetingsDetached) return;
 
@@ -670,7 +668,7 @@ public partial class NewMailForm : Form
         return entries;
     }
 
-    private async Task ApplyGreetingsAsync(bool caretBelow)
+    private async Task ApplyGreetingsAsync(bool caretBelow = false)
     {
         if (_greetingsDetached)
         {

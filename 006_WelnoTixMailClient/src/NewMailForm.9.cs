@@ -1,8 +1,5 @@
 using System.ComponentModel;
 using System.Net.Http.Headers;
-using WelnoTix.MailClient.Models;
-using WelnoTix.MailClient.Services;
-using WelnoTix.MailClient.Utilities;
 using WelnoTix.WinForm.Controls;
 using MimeKit;
 

@@ -348,7 +348,7 @@ namespace WelnoTix.MailClient
 
         static string ProviderName(EmailProvider provider) => provider switch
         {
-            EmailProvider.Microsoft => "Microsoft Graph",
+            EmailProvider.Graph => "Microsoft Graph",
             EmailProvider.Outlook => L.T("Outlook (lokal)"),
             _ => "SMTP"
         };
@@ -590,7 +590,7 @@ namespace WelnoTix.MailClient
             {
                 return;
             }
-            var entries = CurrentGreetingEntries(withGreeting: true);
+            var entries = CurrentGreetingEntries(create: true);
             if (entries.Count == 0)
             {
                 MessageBox.Show(this, L.T("Zuerst Empfänger in „An“ eingeben"), L.T("Anrede"),
@@ -745,7 +745,7 @@ namespace WelnoTix.MailClient
                 await ResolveVariablesAsync();
                 await editor.CaretToStartAsync();
                 _greetingsReady = true;
-                await UpdateGreetingsAsync(suggest: true);
+                await UpdateGreetingsAsync(caretBelow: true);
                 _dirty = false;
 
                 if (editor.IsRichAvailable)

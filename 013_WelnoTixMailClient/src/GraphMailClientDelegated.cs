@@ -87,7 +87,7 @@ namespace WelnoTix.MailClient
         /// Maps an EmailMessage to a Graph Message. Cc, Bcc, body and attachments are set only when
         /// there is content, so empty lists are never sent.
         /// </summary>
-        private Message CreateGraphMessage(EmailMessage message)
+        internal static Message CreateGraphMessage(EmailMessage message)
         {
             var graphMessage = new Message
             {

@@ -20,7 +20,7 @@ namespace WelnoTix.MailClient
         /// The lookahead requires a space, slash or closing bracket after the tag name, so "&lt;b"
         /// matches but "&lt;bx" and text such as "a &lt; b" do not.
         /// </summary>
-        private static readonly Regex HtmlTagRegex = new("<\\s*/?\\s*(html|body|div|p|br|table|td|span|a|img|b|i|u|ul|ol|li|h[1-6]|font|blockquote|style)(?=[\\s/>])", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        private static readonly Regex HtmlTagRegex = new("</?(html|body|div|p|br|table|td|span|a|img|b|i|u|ul|ol|li|h[1-6]|font|blockquote|style)(?=[\\s/>])", RegexOptions.IgnoreCase | RegexOptions.Compiled);
         private static readonly Regex InvisibleRegex = new("<\\s*(script|style|head|title)\\b[^>]*>.*?</\\s*\\1\\s*>|<!--.*?-->", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline);
         private static readonly Regex LinkRegex = new("<a\\b[^>]*?\\bhref\\s*=\\s*(?<q>[\"'])(?<url>(https?|mailto):[^\"']*)\\k<q>[^>]*>(?<text>.*?)</a\\s*>", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline);
         private static readonly Regex ListItemRegex = new("<\\s*li\\b[^>]*>", RegexOptions.IgnoreCase | RegexOptions.Compiled);

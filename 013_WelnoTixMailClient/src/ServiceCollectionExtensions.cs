@@ -178,7 +178,7 @@ public static class ServiceCollectionExtensions
         services
             .AddMicrosoftIdentityWebAppAuthentication(configuration, "AzureAd", "OpenIdConnect", "Cookies", subscribeToOpenIdConnectMiddlewareDiagnosticsEvents: false, displayName: null)
             .EnableTokenAcquisitionToCallDownstreamApi(["Mail.Send", "User.Read", "MailboxSettings.Read"]) // WICHTIG: Absender E-Mail laden
-            .AddMicrosoftGraph("https://graph.microsoft.com/v1.0", "user.read") // Explizite Scope angeben!
+            .AddMicrosoftGraph("https://graph.microsoft.com/v1.0", ["user.read"]) // Explizite Scope angeben!
             .AddInMemoryTokenCaches(); // Für Delegated ohne Session
 
         // Register Graph Delegated implementation (nutzt ITokenAcquisition aus Microsoft.Identity.Web)

@@ -1,5 +1,4 @@
 using System.Drawing;
-using MailTheme = WelnoTix.MailClient.Winform.Views.MailTheme;
 
 namespace WelnoTix.MailClient.Winform;
 

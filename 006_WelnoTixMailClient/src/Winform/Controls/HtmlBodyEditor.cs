@@ -9,6 +9,7 @@ using System.Text;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using WelnoTix.Localization;
+using WelnoTix.MailClient.Compose;
 
 namespace WelnoTix.MailClient.Winform.Controls;
 

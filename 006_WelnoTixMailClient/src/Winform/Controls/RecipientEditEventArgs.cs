@@ -2,7 +2,7 @@ namespace WelnoTix.MailClient.Winform.Controls;
 
 public class RecipientEditEventArgs : System.EventArgs
 {
-    public RecipientEditEventArgs(Controls.EmailContact contact)
+    public RecipientEditEventArgs(EmailContact contact)
     {
         Contact = contact;
     }
