@@ -32,7 +32,7 @@ public sealed class OutlookImporter : ClientImporter
     /// <summary>Sind Outlook-Signaturen einlesbar?</summary>
     public static bool HasSignatures => WelnoTix.EmClient.Importer.Sources.OutlookSignatureSource.IsAvailable;
 
-    protected override List<(string TargetName, string New, string ReplyForward)> SignatureDefaults(
+    protected override List<(string Address, string AsClient, string AsReply)> SignatureDefaults(
         IReadOnlyList<OutlookImportEntry> entries) =>
         Source == ImportSource.Outlook ? ReadOutlookSignatureDefaults() : base.SignatureDefaults(entries);
 
@@ -84,8 +84,8 @@ public sealed class OutlookImporter : ClientImporter
                 else
                     quickParts = [.. WelnoTix.EmClient.Importer.Sources.QuickPartOpenXmlSource.Scan(progress: progress)];
                 foreach (var item in quickParts)
-                    result.Add(FromTextItem(item.ToForeign(), OutlookImportKind.QuickPart,
-                        existingTemplates.Contains((TemplateKind.NewMail, item.Name.ToLowerInvariant())), ""));
+                    result.Add(FromTextItem(item.ToForeign(), OutlookImportKind.Snippet,
+                        existingTemplates.Contains((TemplateKind.Snippet, item.Name.ToLowerInvariant())), ""));
             }
 
             // Vorlagen-Formatdateien (.oft): Betreff/Inhalt per Outlook-Automation
@@ -99,7 +99,7 @@ public sealed class OutlookImporter : ClientImporter
                     using var importer = new WelnoTix.EmClient.Importer.Sources.OftTemplateSource();
                     foreach (var item in importer.Scan(files, progress))
                         result.Add(FromTextItem(item.ToForeign(), OutlookImportKind.Template,
-                            existingTemplates.Contains((TemplateKind.OutlookTemplate, item.Name.ToLowerInvariant())), ""));
+                            existingTemplates.Contains((TemplateKind.Message, item.Name.ToLowerInvariant())), ""));
                 }
             }
 
@@ -300,7 +300,7 @@ public sealed class OutlookImporter : ClientImporter
             foreach (var rule in outlook.ReadRules())
                 result.Add(new OutlookImportEntry
                 {
-                    Kind = OutlookImportKind.SpamRule, Name = rule.Rule.Name, Source = rule.Mailbox,
+                    Kind = OutlookImportKind.Rule, Name = rule.Rule.Name, Source = rule.Mailbox,
                     Detail = rule.Error is null ? RuleDetail(rule) : string.Empty, Payload = rule,
                     Error = rule.Error, Exists = existingRules.Contains(rule.Rule.Name)
                 });
@@ -342,7 +342,7 @@ public sealed class OutlookImporter : ClientImporter
         return result;
     }
 
-    private static List<(string TargetName, string New, string ReplyForward)> ReadOutlookSignatureDefaults()
+    private static List<(string Address, string AsClient, string AsReply)> ReadOutlookSignatureDefaults()
     {
         // Standardsignaturen der Outlook-Konten aus der Registry.
         var result = new List<(string, string, string)>();

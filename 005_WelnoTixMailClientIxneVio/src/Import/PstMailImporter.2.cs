@@ -89,4 +89,61 @@ public static partial class PstMailImporter
         }
     }
 
+    /// <summary>
+    /// Imports the mail items of one Outlook folder, as <see cref="PstFileReader"/> does for the file: items
+    /// that are not mail are counted, an item that cannot be read gets one error entry and the rest still
+    /// import. Cancellation ends the folder; every item is released after use.
+    /// </summary>
+    static void ImportItems(ProfileSession session, dynamic folder, FolderItem target, string folderName,
+                            PstImportResult result, string temp, IProgress<string>? progress, CancellationToken ct)
+    {
+        dynamic items = folder.Items;
+        try
+        {
+            int total = (int)items.Count;
+            if (total <= 0) return;
+            // Message-IDs already in the target folder, so PstImportCommon.Save counts re-imported
+            // messages as duplicates.
+            var existing = PstImportCommon.ExistingMessageIds(session, target);
+            for (int i = 1; i <= total; i++)
+            {
+                ct.ThrowIfCancellationRequested();
+                if (progress is not null) PstImportCommon.ReportItem(progress, folderName, i, total);
+                dynamic? item = null;
+                try
+                {
+                    MimeKit.MimeMessage message;
+                    try
+                    {
+                        item = items.Item(i);
+                        if ((int)item.Class != ClassMail)
+                        {
+                            result.NotMail++;
+                            continue;
+                        }
+                        message = ToMime((object)item, temp);
+                    }
+                    catch (Exception ex) when (ex is not OperationCanceledException)
+                    {
+                        string subject;
+                        // Reading the subject may fail for the same broken item.
+                        try { subject = S(item?.Subject); } catch (Exception) { subject = "?"; }
+                        result.Errors.Add($"{folderName}: „{subject}“ – {ex.Message}");
+                        continue;
+                    }
+                    DateTime received = item.ReceivedTime;
+                    PstImportCommon.Save(session, target, existing, message, !(bool)item.UnRead,
+                        received, (int)item.FlagStatus, result);
+                }
+                finally
+                {
+                    Release(item);
+                }
+            }
+        }
+        finally
+        {
+            Release(items);
+        }
+    }
 }

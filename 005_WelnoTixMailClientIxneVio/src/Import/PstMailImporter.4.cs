@@ -1,14 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
 using WelnoTix.EmClient.Importer;
-using WelnoTix.EmClient.Importer.Common;
-using WelnoTix.EmClient.Importer.Common.Models;
 using Microsoft.CSharp.RuntimeBinder;
 using MimeKit;
-using WelnoTix.MailClient.Account;
-using WelnoTix.MailClient.Contact;
-using WelnoTix.MailClient.Debugging;
-using WelnoTix.MailClient.Mail;
 
 namespace WelnoTix.MailClient.IxneVio.Import
 {

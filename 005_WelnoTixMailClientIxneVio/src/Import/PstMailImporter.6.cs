@@ -2,7 +2,6 @@
 using System.Runtime.InteropServices;
 using WelnoTix.Localization;
 using WelnoTix.MailClient.IxneVio.Model;
-using WelnoTix.MailClient.IxneVio.Protocols;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Session;
 using MailKit.Security;

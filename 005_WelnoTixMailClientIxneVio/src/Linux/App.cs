@@ -55,9 +55,9 @@ public sealed class App : Avalonia.Application
                         return;
                     }
                     var session = await LinuxHost.OpenAsync(window, profile);
-                    // Only the first window claims the active role; later windows attach with
-                    // claimActive false.
-                    await window.AttachAsync(session, claimActive: true);
+                    // Only the first window offers the first-run account guide; later windows
+                    // attach with offerAccounts false.
+                    await window.AttachAsync(session, offerAccounts: true);
                     ReminderService.Start(LinuxHost.Session);
                     TrayService.Start(LinuxHost.Session);
                     UpdateCoordinator.Start();
@@ -182,7 +182,7 @@ public sealed class App : Avalonia.Application
         {
             try
             {
-                await window.AttachAsync(LinuxHost.Session, claimActive: false);
+                await window.AttachAsync(LinuxHost.Session, offerAccounts: false);
                 if (module != null) window.ShowModule(module);
             }
             catch (Exception ex)
@@ -281,7 +281,7 @@ public sealed class App : Avalonia.Application
     {
         var session = LinuxHost.Session;
         var contacts = Services.VCardConverter.ImportVCard(Services.VCardConverter.ReadText(path));
-        var folder = await session.Items.GetDefaultFolderAsync(Model.FolderKind.Contacts, createIfMissing: true);
+        var folder = await session.Items.GetDefaultFolderAsync(Model.FolderKind.Contacts, createLocal: true);
         // An empty file and a missing contacts folder both end in the same "no contacts" message.
         if (contacts.Count == 0 || folder == null)
         {

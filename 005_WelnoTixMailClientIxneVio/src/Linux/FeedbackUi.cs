@@ -5,6 +5,7 @@ using Avalonia.Threading;
 using WelnoTix.Feedback.Client;
 using WelnoTix.Localization;
 using WelnoTix.MailClient.IxneVio.Linux.Views;
+using WelnoTix.MailClient.IxneVio.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -247,7 +247,7 @@ public static class LinuxServices
         return L.T("das Konto „{0}“", account.Name);
     }
 
-    internal static void WriteLog(string text, Exception? ex)
+    internal static void WriteLog(string text, Exception? ex = null)
     {
         if (ex is null)
             Log.Info(text);
@@ -283,12 +283,12 @@ public static class UpdateCoordinator
     /// <summary>Ob am Server nachgesehen wird.</summary>
     public static UpdatePolicy Policy => UpdateService.Policy(Program.Settings);
 
-    public static bool Supported => UpdateInstaller.PlatformKey is not null && Policy != UpdatePolicy.Disabled;
+    public static bool Supported => UpdateInstaller.PlatformKey is not null && Policy != UpdatePolicy.Off;
     public static string ServerUrl => LinuxHost.Session.LicenseApiUrl;
 
     public static void Start()
     {
-        if (_timer is not null || !Supported || Policy != UpdatePolicy.Automatic)
+        if (_timer is not null || !Supported || Policy != UpdatePolicy.Auto)
             return;
 
         _timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(20) };

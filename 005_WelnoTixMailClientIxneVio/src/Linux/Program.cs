@@ -106,6 +106,9 @@ internal static class Program
             ProfileManager.Configure(Path.Combine(data, "config"), Path.Combine(data, "data"));
         }
 
+        // Passwords and tokens are protected with a key from the platform keyring (Secret Service);
+        // without a keyring the key lies in a file that only this user can read.
+        SecretProtector.Provider = new KeyringProtection();
         Settings = AppSettings.Load();
         // Order of preference: profile language, app setting, system UI culture. The first one
         // L.Find knows is used; if none is known, null is passed.

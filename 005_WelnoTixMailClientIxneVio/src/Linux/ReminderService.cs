@@ -113,7 +113,7 @@ public static class ReminderService
             return;
         // Settings changes and changes to events, tasks or folders can alter which reminders are
         // due.
-        if (!changes.Any(c => c.Kind == ChangeKind.Settings
+        if (!changes.Any(c => c.Collection == Collections.Settings.Name
             || c.Collection == Collections.Events.Name
             || c.Collection == Collections.Tasks.Name
             || c.Collection == Collections.Folders.Name))
@@ -255,7 +255,7 @@ public static class ReminderService
             return;
         }
         var options = await AppOptions.LoadAsync(session.Store);
-        var mode = AppointmentEditMode.SelfOrNonRecurring;
+        var mode = AppointmentEditMode.Single;
         var edit = ev;
         CalendarEvent? master = null;
         if (CalendarEditing.IsLocalSeries(ev) || ev.IsOccurrence)

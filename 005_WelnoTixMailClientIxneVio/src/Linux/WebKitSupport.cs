@@ -28,9 +28,9 @@ public static class WebKitSupport
         }
 
         // Adapter passend zum Betriebssystem
-        var adapter = OperatingSystem.IsLinux() ? WebViewAdapterType.Gtk
-                    : OperatingSystem.IsWindows() ? WebViewAdapterType.WindowsRuntime
-                    : OperatingSystem.IsMacOS() ? WebViewAdapterType.WebKit
+        var adapter = OperatingSystem.IsLinux() ? WebViewAdapterType.WebKitGtk
+                    : OperatingSystem.IsWindows() ? WebViewAdapterType.WebView2
+                    : OperatingSystem.IsMacOS() ? WebViewAdapterType.WkWebView
                     : WebViewAdapterType.Unknown;
         try
         {

@@ -43,7 +43,7 @@ namespace WelnoTix.MailClient.IxneVio.UI
             }
             var session = app.Session;
             lblProfile.Text = session.Profile.Name;
-            lblStorage.Text = session.Profile.Storage == StorageKind.DataFile
+            lblStorage.Text = session.Profile.Storage == StorageKind.File
                 ? L.T("Datendatei: ") + session.Profile.FilePath
                 : "MongoDB: " + session.Store.Description;
             // The window count is built here and passed as {0} into the translated sentence, so

@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using WelnoTix.MailClient;
-using WelnoTix.MailClient.IxneVio.Graphics;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Profiles;
 using WelnoTix.MailClient.IxneVio.Services;
@@ -83,7 +82,7 @@ public partial class AccountEditDialog : Form
             // Abruf des Eingangs: ein POP-Konto braucht einen POP-Server – den IMAP-Server für POP einzutragen
             // (und den POP-Port von Hand nachzupflegen) ist die häufigste Fehlbedienung. Anbieter ohne POP
             // werden erklärt, Port und Verschlüsselung kommen kontogenau aus der Anbietertabelle.
-            bool pop = _account.Kind == AccountKind.PopAccount;
+            bool pop = _account.Kind == AccountKind.Pop3;
             // A POP account whose provider offers no POP3 stops here before any field is touched.
             // Pop3Host is null only in that case, which is why the null-forgiving read on the next
             // lines holds.

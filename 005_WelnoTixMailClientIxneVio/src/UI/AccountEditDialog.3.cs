@@ -33,7 +33,7 @@ public partial class AccountEditDialog : Form
         try
         {
             _harborCts = cts;
-            UpdateHarborStatus();
+            UpdateHarborStatus(null);
             string? error = null;
             try
             {
@@ -92,7 +92,7 @@ public partial class AccountEditDialog : Form
             return;
         btnHarborLogout.Enabled = false;
         await HarborAuth.LogoutAsync(_account, VelveVo.Current?.Settings);
-        if (!IsDisposed) UpdateHarborStatus();
+        if (!IsDisposed) UpdateHarborStatus(null);
     }
 
     private async void btnGoogleLogout_Click(object? sender, EventArgs e)
@@ -111,7 +111,7 @@ public partial class AccountEditDialog : Form
         // Remembers the client id entered at logout time, so the status display can relate a later
         // sign-in to the client id in the field.
         _googleLoginClientId = txtGoogleClientId.Text.Trim();
-        if (!IsDisposed) UpdateGoogleStatus();
+        if (!IsDisposed) UpdateGoogleStatus(null);
     }
 
     // Kurzanleitung für einen eigenen Google-OAuth-Client, mit Rückfrage
@@ -170,7 +170,7 @@ public partial class AccountEditDialog : Form
 
         // Graph accounts keep tenant, client and shared mailboxes; all host, port and credential
         // fields apply only to the other kinds and are left unchanged here.
-        if (account.Kind == AccountKind.Graph)
+        if (account.Kind == AccountKind.Microsoft365)
         {
             account.TenantId = txtTenant.Text.Trim();
             account.ClientId = txtClientId.Text.Trim();
@@ -216,7 +216,7 @@ public partial class AccountEditDialog : Form
         };
         // Graph accounts never keep this flag, even if the box was ticked while another kind was
         // shown.
-        account.AcceptAllCertificates = chkAcceptAll.Checked && account.Kind != AccountKind.Graph;
+        account.AcceptAllCertificates = chkAcceptAll.Checked && account.Kind != AccountKind.Microsoft365;
         ReadGoogleInto(account);
     }
 

@@ -7,6 +7,10 @@ using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Profiles;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Sync;
+using WelnoTix.MailClient.IxneVio.Sync.ActiveSync;
+using WelnoTix.MailClient.IxneVio.Sync.Ews;
+using WelnoTix.MailClient.IxneVio.Sync.Jmap;
+using WelnoTix.MailClient.IxneVio.Sync.MapiHttp;
 
 namespace WelnoTix.MailClient.IxneVio.UI;
 
@@ -163,9 +167,25 @@ public partial class AccountEditDialog : Form
 		var allOk = true;
 		using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(45));
 		var ct = cts.Token;
+
+		// Jede Prüfung schreibt genau eine Zeile (✓ oder ✗ mit Grund); ein Fehler hält die weiteren nicht auf.
+		async Task Probe(string title, Func<Task> test)
+		{
+			try
+			{
+				await test();
+				lines.Add("✓ " + title);
+			}
+			catch (Exception ex)
+			{
+				allOk = false;
+				lines.Add("✗ " + title + ": " + ErrorText.Describe(ex));
+			}
+		}
+
 		try
 		{
-			if (temp.Kind == AccountKind.M365)
+			if (temp.Kind == AccountKind.Microsoft365)
 			{
 				if (app == null)
 				{
@@ -173,9 +193,7 @@ public partial class AccountEditDialog : Form
 				}
 				await Probe(
 					L.T("Microsoft 365 (Anmeldung)"),
-					() => temp.SmtpViaGraph
-						? GraphSession.GetTokenAsync(app.GraphScopes, ct)
-						: GraphSession.TestSmtpAsync(temp.SmtpHost, temp.SmtpPort, IpFamilyPreference.ParseOrDefault(temp.IpVersion), ct));
+					() => GraphAuth.GetTokenAsync(temp, app.Settings, ct));
 			}
 			else if (temp.Kind == AccountKind.ExchangeMapiHttp)
 			{
@@ -189,14 +207,14 @@ public partial class AccountEditDialog : Form
 				string? summary = null;
 				await Probe(
 					L.T("Exchange MAPI over HTTP {0}", temp.IncomingHost),
-					async () => summary = await ExchangeMapiService.TestConnectivityAsync(temp, ct));
+					async () => summary = await MapiClient.TestAsync(temp, inPassword, ct));
 				if (summary != null)
 				{
 					lines[^1] += $" ({summary})";
 				}
 				await Probe(
 					L.T("Postausgangsserver (SMTP) {0}:{1}", temp.SmtpHost, temp.SmtpPort),
-					() => new SmtpService(temp, smtpPassword).TestConnectionAsync(IpFamilyPreference.ParseOrDefault(temp.IpVersion), ct));
+					() => SmtpSender.TestAsync(temp, smtpUser, smtpPassword, ct, app?.Settings));
 			}
 			else if (temp.Kind == AccountKind.ExchangeActiveSync)
 			{
@@ -207,7 +225,7 @@ public partial class AccountEditDialog : Form
 				string? easSummary = null;
 				await Probe(
 					L.T("Exchange ActiveSync {0}", temp.IncomingHost),
-					async () => easSummary = await ExchangeActiveSyncService.TestConnectionAsync(temp, ct));
+					async () => easSummary = await ActiveSyncConnector.TestAsync(temp, inPassword, ct));
 				if (easSummary != null)
 				{
 					lines[^1] += $" ({easSummary})";
@@ -222,7 +240,7 @@ public partial class AccountEditDialog : Form
 				string? ewsSummary = null;
 				await Probe(
 					L.T("Exchange-Webdienste (EWS) {0}", temp.IncomingHost),
-					async () => ewsSummary = await ExchangeEwsService.TestConnectionAsync(temp, ct));
+					async () => ewsSummary = await EwsConnector.TestAsync(temp, inPassword, ct));
 				if (ewsSummary != null)
 				{
 					lines[^1] += $" ({ewsSummary})";
@@ -237,13 +255,13 @@ public partial class AccountEditDialog : Form
 				string? jmapSummary = null;
 				await Probe(
 					L.T("JMAP {0}", temp.IncomingHost),
-					async () => jmapSummary = await JmapMailService.TestConnectionAsync(temp, ct));
+					async () => jmapSummary = await JmapConnector.TestAsync(temp, inPassword, ct));
 				if (jmapSummary != null)
 				{
 					lines[^1] += $" ({jmapSummary})";
 				}
 			}
-			else if (temp.Kind == AccountKind.Dav)
+			else if (temp.Kind == AccountKind.CalDav)
 			{
 				// Ohne Benutzernamen meldet der Server schlicht „keine Berechtigung“ (401, § 19.14).
 				var davLogin = temp.UserName.Length > 0 ? temp.UserName : temp.EmailAddress;
@@ -251,7 +269,7 @@ public partial class AccountEditDialog : Form
 				string? davSummary = null;
 				await Probe(
 					L.T("CalDAV/CardDAV {0}", temp.IncomingHost),
-					async () => davSummary = await DavSyncService.TestConnectionAsync(temp, ct));
+					async () => davSummary = await DavConnector.TestAsync(temp, inPassword, ct));
 				if (davSummary != null)
 				{
 					lines[^1] += $" ({davSummary})";
@@ -263,18 +281,30 @@ public partial class AccountEditDialog : Form
 				{
 					await Probe(
 						L.T("Posteingangsserver (POP3) {0}:{1}", temp.IncomingHost, temp.IncomingPort),
-						() => new Pop3Service(temp, inPassword).TestConnectionAsync(IpFamilyPreference.ParseOrDefault(temp.IpVersion), ct));
+						async () =>
+						{
+							using var pop = new MailKit.Net.Pop3.Pop3Client();
+							SmtpSender.ConfigureCertificates(pop, temp);
+							await pop.ConnectAsync(temp.IncomingHost, temp.IncomingPort,
+								SmtpSender.Map(temp.IncomingSecurity, temp.IncomingPort), ct);
+							await MailOAuth.AuthenticateAsync(pop, temp, temp.UserName, inPassword, OAuthContext.Of(app?.Settings), ct);
+							await pop.DisconnectAsync(true, ct);
+						});
 				}
 				else
 				{
 					await Probe(
 						L.T("Posteingangsserver (IMAP) {0}:{1}", temp.IncomingHost, temp.IncomingPort),
-						() => new ImapService(temp, inPassword).TestConnectionAsync(IpFamilyPreference.ParseOrDefault(temp.IpVersion), ct));
+						async () =>
+						{
+							using var imap = await ImapConnector.ConnectAsync(temp, temp.UserName, inPassword, ct, app?.Settings);
+							await imap.DisconnectAsync(true, ct);
+						});
 				}
 
 				await Probe(
 					L.T("Postausgangsserver (SMTP) {0}:{1}", temp.SmtpHost, temp.SmtpPort),
-					() => new SmtpService(temp, smtpPassword).TestConnectionAsync(IpFamilyPreference.ParseOrDefault(temp.IpVersion), ct));
+					() => SmtpSender.TestAsync(temp, smtpUser, smtpPassword, ct, app?.Settings));
 
 				// Eine eigene Serveradresse für Kalender und Kontakte wird so geprüft, wie sie im
 				// Feld steht — gegen das Kopie-Konto, nicht gegen _account selbst.
@@ -284,7 +314,7 @@ public partial class AccountEditDialog : Form
 					string? davSummary = null;
 					await Probe(
 						L.T("CalDAV/CardDAV {0}", dav.IncomingHost),
-						async () => davSummary = await DavSyncService.TestConnectionAsync(dav, ct));
+						async () => davSummary = await DavConnector.TestAsync(dav, inPassword, ct));
 					if (davSummary != null)
 					{
 						lines[^1] += $" ({davSummary})";
@@ -305,7 +335,7 @@ public partial class AccountEditDialog : Form
 			return;
 		}
 
-		if (temp.Kind == AccountKind.M365 && !allOk)
+		if (temp.Kind == AccountKind.Microsoft365 && !allOk)
 		{
 			lines.Add(L.T("Bitte melden Sie sich über „Anmelden…“ (Registerkarte „Microsoft 365“) an."));
 		}
@@ -334,7 +364,7 @@ public partial class AccountEditDialog : Form
 			_account.GoogleEmail = string.Empty;
 		}
 
-		if (_account.Kind != AccountKind.M365)
+		if (_account.Kind != AccountKind.Microsoft365)
 		{
 			var inPass = txtPassword.Text;
 			if (inPass.Length > 0)

@@ -25,7 +25,7 @@ public partial class AccountEditDialog : Form
     /// the caller. The method first fills every control synchronously, and only then awaits the
     /// signature, calendar, contact folder and consent loads.
     /// </summary>
-    private async void LoadIntoForm()
+    private async void AccountEditDialog_Load(object? sender, EventArgs e)
     {
         if (_account is null) return;
         // Holds the flag while fields are filled, so change handlers that check _loading do not
@@ -105,11 +105,11 @@ public partial class AccountEditDialog : Form
             cboComposeLineHeight.Items.Add(new ComboEntry<double>(MailBaseFont.LineHeightText(factor), factor));
         DialogHelper.SelectValue(cboComposeLineHeight, _account.ComposeFont?.LineHeight ?? 0);
 
-        grpIncoming.Text = _account.Kind == AccountKind.Mapi ? L.T("Server (Exchange MAPI over HTTP)")
-            : _account.Kind == AccountKind.Eas ? L.T("Server (Exchange ActiveSync)")
-            : _account.Kind == AccountKind.Ews ? L.T("Server (Exchange-Webdienste, EWS)")
+        grpIncoming.Text = _account.Kind == AccountKind.ExchangeMapiHttp ? L.T("Server (Exchange MAPI over HTTP)")
+            : _account.Kind == AccountKind.ExchangeActiveSync ? L.T("Server (Exchange ActiveSync)")
+            : _account.Kind == AccountKind.ExchangeEws ? L.T("Server (Exchange-Webdienste, EWS)")
             : _account.Kind == AccountKind.Jmap ? L.T("Server (JMAP)")
-            : _account.Kind == AccountKind.Dav ? L.T("Server (CalDAV/CardDAV)")
+            : _account.Kind == AccountKind.CalDav ? L.T("Server (CalDAV/CardDAV)")
             : _account.Kind == AccountKind.Pop3 ? L.T("Posteingangsserver (POP3)")
             : L.T("Posteingangsserver (IMAP)");
         txtInHost.Text = _account.IncomingHost;
@@ -182,7 +182,7 @@ public partial class AccountEditDialog : Form
             <= 30 => 2,
             _ => 3
         };
-        lblQuickPoll.Visible = cboQuickPoll.Visible = lblQuickPollHint.Visible = _account.Kind == AccountKind.M365;
+        lblQuickPoll.Visible = cboQuickPoll.Visible = lblQuickPollHint.Visible = _account.Kind == AccountKind.Microsoft365;
         chkAcceptAll.Checked = _account.AcceptAllCertificates;
         chkLeaveOnServer.Visible = _account.Kind == AccountKind.Pop3;
         lblRemoveDays.Visible = numRemoveDays.Visible = chkRemoveFromServer.Visible = _account.Kind == AccountKind.Pop3;

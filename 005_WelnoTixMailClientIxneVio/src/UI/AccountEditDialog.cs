@@ -1,11 +1,8 @@
 using System.ComponentModel;
-using WelnoTix.MailClient.IxneVio.Graphics;
-using WelnoTix.MailClient.IxneVio.Helpers;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Sync;
-using WelnoTix.MailClient.IxneVio.Sync.Dav;
 using Microsoft.Web.WebView2.WinForms;
 using Microsoft.Web.WebView2.Core;
 using WelnoTix.Localization;
@@ -185,7 +182,7 @@ public partial class AccountEditDialog : Form
     private bool IsDav => _account?.Kind == AccountKind.CalDav;
     private bool IsEas => _account?.Kind == AccountKind.ExchangeActiveSync;
     private bool IsEws => _account?.Kind == AccountKind.ExchangeEws;
-    private bool IsMapi => _account?.Kind == AccountKind.ExchangeMapi;
+    private bool IsMapi => _account?.Kind == AccountKind.ExchangeMapiHttp;
     private bool IsJmap => _account?.Kind == AccountKind.Jmap;
 
     /// <summary>
@@ -249,7 +246,7 @@ public partial class AccountEditDialog : Form
         cboDefaultCalendar.Items.Add(new ComboEntry<string>(main != null ? $"Hauptkalender ({main.Name})" : L.T("Hauptkalender"), string.Empty));
         foreach (var f in calendars.Where(f => !ReferenceEquals(f, main)))
             cboDefaultCalendar.Items.Add(new ComboEntry<string>(f.Name, f.Id));
-        cboDefaultCalendar.SelectValue(_account.DefaultCalendarId);
+        DialogHelper.SelectValue(cboDefaultCalendar, _account.DefaultCalendarId);
         // The choice is shown only when there are at least two writable calendars. With a single
         // one, the "main calendar" entry already covers it.
         _calendarChoice = calendars.Count > 1;
@@ -286,7 +283,7 @@ public partial class AccountEditDialog : Form
             main != null ? L.T("Eigene Kontakte ({0})", main.Name) : L.T("Eigene Kontakte"), string.Empty));
         foreach (var f in folders.Where(f => !ReferenceEquals(f, main)))
             cboDefaultContacts.Items.Add(new ComboEntry<string>(f.Name, f.Id));
-        cboDefaultContacts.SelectValue(_account.DefaultContactFolderId);
+        DialogHelper.SelectValue(cboDefaultContacts, _account.DefaultContactFolderId);
         // Unlike calendars, the contact box is shown as soon as one folder exists. It stays
         // disabled until there are two, so the default is visible but cannot be changed.
         _contactChoice = folders.Count > 0;
@@ -320,8 +317,8 @@ public partial class AccountEditDialog : Form
             // Both boxes receive the same entry objects; only the selected value differs per box.
             box.Items.AddRange(entries.Cast<object>().ToArray());
         }
-        cboSigNew.SelectValue(_account.SignatureIdNew);
-        cboSigReply.SelectValue(_account.SignatureIdReply);
+        DialogHelper.SelectValue(cboSigNew, _account.SignatureIdNew);
+        DialogHelper.SelectValue(cboSigReply, _account.SignatureIdReply);
     }
 
     private void ShowComposeFont()

@@ -249,7 +249,7 @@ public partial class AccountWizardDialog : Form
             (choice.Detail.Length > 0 ? " (" + choice.Detail + ")" : string.Empty);
         lblUserHint.Text = choice.Kind switch
         {
-            SetupChoiceKind.OwnServer or SetupChoiceKind.ExchangeOnPremises => L.T(
+            SetupChoiceKind.ActiveSync or SetupChoiceKind.Ews => L.T(
                 "Meist die E-Mail-Adresse, bei manchen Exchange-Servern DOMÄNE\\benutzer. Die Serveradresse sucht IxneVio per Autodiscover."),
             SetupChoiceKind.CalDav => L.T(
                 "Meist die E-Mail-Adresse oder der Benutzername am Server (bei Stalwart der Kontoname)."),
@@ -265,12 +265,12 @@ public partial class AccountWizardDialog : Form
         VelveVo? app = VelveVo.Current;
         if (app == null) return;
         MailAccount account = AccountAutoSetup.CreateAccount(
-            choice, txtName.Text, txtEmail.Text, account: txtAccountName.Text);
+            choice, txtName.Text, txtEmail.Text, accountName: txtAccountName.Text);
         SetBusy(true, L.T("Anmeldung im Browser läuft … Bitte dort anmelden und den Zugriff bestätigen."));
         CancellationToken token = NewToken(TimeSpan.FromMinutes(5));
         try
         {
-            if (choice.Kind == SetupChoiceKind.MicrosoftGraph)
+            if (choice.Kind == SetupChoiceKind.Microsoft365)
                 await GraphAuth.LoginInteractiveAsync(account, app.Settings, Handle, token);
             else if (choice.IsHarbor)
                 await HarborAuth.LoginInteractiveAsync(account, url =>
@@ -286,13 +286,13 @@ public partial class AccountWizardDialog : Form
             if (!IsDisposed) { SetBusy(false); SetStatus(L.T("Die Anmeldung wurde abgebrochen."), true); }
             return;
         }
-        catch (Exception ex) when (choice.Kind == SetupChoiceKind.MicrosoftGraph &&
+        catch (Exception ex) when (choice.Kind == SetupChoiceKind.Microsoft365 &&
                                   GraphAuth.IsConsentRequired(ex))
         {
             if (IsDisposed) return;
             SetBusy(false);
             SetStatus(L.T("Ihre Organisation muss IxneVio erst freigeben (Administratorzustimmung)."), true);
-            AdminConsentDialog.ShowFor(this, account, app.Settings, retry: true);
+            AdminConsentDialog.ShowFor(this, account, app.Settings, afterFailedLogin: true);
             return;
         }
         catch (Exception ex)
@@ -400,8 +400,7 @@ public partial class AccountWizardDialog : Form
             account.DisplayName, AccountsDialog.KindText(account.Kind));
         // These kinds sync mail, calendar, contacts and tasks over one connection; other kinds
         // mention calendar sync only when a separate DAV account was found.
-        if (account.Kind is AccountKind.MicrosoftGraph or AccountKind.GoogleWorkspace
-            or AccountKind.StalwartOidc)
+        if (account.Kind is AccountKind.Microsoft365 or AccountKind.Jmap)
         {
             message += Environment.NewLine + Environment.NewLine +
                 L.T("E-Mail, Kalender, Kontakte und Aufgaben werden abgeglichen.");
@@ -425,12 +424,12 @@ public partial class AccountWizardDialog : Form
         SetupChoice? choice = tabs.SelectedTab == tabEmail ? null : SelectedChoice;
         // Ohne gewählte Kontoart: IMAP vorschlagen und – falls die Adresse zu einem
         // Anbieter gehört – dessen Angaben hinterlegen.
-        choice ??= new SetupChoice { Kind = SetupChoiceKind.ImapGeneric, Mail = MailProviderDetector.Detect(email) };
+        choice ??= new SetupChoice { Kind = SetupChoiceKind.Imap, Mail = MailProviderDetector.Detect(email) };
         // A kept partial result is reused only when its account kind matches the current choice;
         // otherwise a fresh account is built, so a failed attempt for one kind never leaks host or
         // DAV settings into another kind.
         AutoSetupResult? kept = _partial?.Account.Kind == choice.AccountKind ? _partial : null;
-        MailAccount account = kept?.Account ?? AccountAutoSetup.CreateAccount(choice, txtName.Text, email, account: txtAccountName.Text);
+        MailAccount account = kept?.Account ?? AccountAutoSetup.CreateAccount(choice, txtName.Text, email, accountName: txtAccountName.Text);
         // The user name is taken only from the login page, where the user has seen and possibly
         // edited it.
         if (txtUser.Text.Trim().Length > 0 && tabs.SelectedTab == tabLogin)

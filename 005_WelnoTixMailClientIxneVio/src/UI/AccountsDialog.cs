@@ -74,7 +74,7 @@ public partial class AccountsDialog : Form
                 }
                 else if (choice == FirstRunChoice.Settings)
                 {
-                    using var transfer = new SettingsTransferDialog(session, fromProfileFolder: false);
+                    using var transfer = new SettingsTransferDialog(session, export: false);
                     transfer.ShowDialog(owner);
                 }
                 else if (choice == FirstRunChoice.Program)
@@ -229,7 +229,7 @@ public partial class AccountsDialog : Form
                 var needsLogin = account.Kind != AccountKind.Local && account.Enabled
                     && (account.NeedsLogin || account.LastError.Length > 0);
                 var iconKey = needsLogin ? "Warning" : account.Kind == AccountKind.Local
-                    ? "Database" : account.Kind == AccountKind.Microsoft ? "Globe" : "Account";
+                    ? "Database" : account.Kind == AccountKind.Microsoft365 ? "Globe" : "Account";
                 var isDefault = account.Id == _defaultAccountId;
                 var item = new ListViewItem(isDefault ? account.DisplayName + " (Standard)" : account.DisplayName,
                     iconKey)
@@ -277,10 +277,10 @@ public partial class AccountsDialog : Form
     {
         AccountKind.Imap => "IMAP/SMTP",
         AccountKind.Pop3 => "POP3/SMTP",
-        AccountKind.Microsoft => "Microsoft 365",
+        AccountKind.Microsoft365 => "Microsoft 365",
         AccountKind.CalDav => "CalDAV/CardDAV",
-        AccountKind.Exchange => "Exchange (ActiveSync)",
-        AccountKind.ExchangeHttp => "Exchange (MAPI/HTTP)",
+        AccountKind.ExchangeActiveSync => "Exchange (ActiveSync)",
+        AccountKind.ExchangeMapiHttp => "Exchange (MAPI/HTTP)",
         AccountKind.ExchangeEws => "Exchange (EWS)",
         AccountKind.Jmap => "JMAP",
         _ => L.T("Lokal"),
@@ -429,7 +429,7 @@ public partial class AccountsDialog : Form
             return;
         }
 
-        using (var edit = new AccountEditDialog(account, newAccount: true))
+        using (var edit = new AccountEditDialog(account, isNew: true))
         {
             // An existing derived DAV account's host takes precedence over the URL found by the
             // wizard.
@@ -484,7 +484,7 @@ public partial class AccountsDialog : Form
             // saved again.
             var account = fresh ?? selected;
 
-            using (var dialog = new AccountEditDialog(account, newAccount: false))
+            using (var dialog = new AccountEditDialog(account, isNew: false))
             {
                 if (dialog.ShowDialog(this) != DialogResult.OK)
                     return;

@@ -12,6 +12,8 @@ public class LetterClickedEventArgs(char letter) : EventArgs
     public char Letter { get; } = letter;
 }
 
+public delegate void LetterClickedEventHandler(object? sender, LetterClickedEventArgs e);
+
 /// <summary>
 ///   Alphabet-Leiste am rechten Rand der Kontaktliste: ein Klick auf einen
 ///   Buchstaben meldet diesen über <see cref="LetterClicked"/>.

@@ -172,11 +172,11 @@ namespace WelnoTix.MailClient.IxneVio.UI
                 var organizer = _event.OrganizerName.Length > 0 ? _event.OrganizerName : _event.OrganizerAddress;
                 info = L.T("Einladung von {0}. Ihre Antwort: {1}.", organizer, ResponseText(_event.MyResponse));
             }
-            else if (_mode == AppointmentEditMode.EntireSeries && _event.IsOccurrence)
+            else if (_mode == AppointmentEditMode.Series && _event.IsOccurrence)
                 info = L.T("Sie bearbeiten die ganze Serie. Beginn, Ende und Wiederholung der Serie können hier nicht geändert werden.");
-            else if (_mode == AppointmentEditMode.EntireSeries)
+            else if (_mode == AppointmentEditMode.Series)
                 info = L.T("Sie bearbeiten die ganze Serie.");
-            else if (_mode == AppointmentEditMode.SingleOccurrence)
+            else if (_mode == AppointmentEditMode.Occurrence)
                 info = L.T("Sie bearbeiten nur dieses Vorkommen der Serie.");
             else if (!_isNew && _event.Attendees.Count > 0)
             {

@@ -311,7 +311,7 @@ public partial class AppointmentForm
             return false;
         }
         // Onlinebesprechung: Link prüfen
-        if (!IsReceived && !TeamsFixed && SelectedOnline != OnlineMeeting.None && !TeamsByServer)
+        if (!IsReceived && !TeamsFixed && SelectedOnline != OnlineMeetingProvider.None && !TeamsByServer)
         {
             var name = OnlineMeetings.Name(SelectedOnline);
             var url = txtOnlineUrl.Text.Trim();
@@ -450,7 +450,7 @@ public partial class AppointmentForm
             }
             await ApplyToEventAsync(attendees);
             var items = _host.Session.Items;
-            if (_mode == AppointmentEditMode.SingleOccurrence && _master != null)
+            if (_mode == AppointmentEditMode.Occurrence && _master != null)
             {
                 // nur dieses Vorkommen: Ausnahme in der Serie vermerken, dann das Vorkommen speichern
                 if (!_exceptionSaved && _occurrenceStartUtc.HasValue)
@@ -466,7 +466,7 @@ public partial class AppointmentForm
             else
                 await CalendarCopies.SaveAsync(_host.Session, _event,
                     q => Task.FromResult(CalendarActions.AskCopies(this, q)),
-                    () => items.SaveEventAsync(_event, _mode == AppointmentEditMode.WholeSeries && _event.IsOccurrence));
+                    () => items.SaveEventAsync(_event, _mode == AppointmentEditMode.Series && _event.IsOccurrence));
             // Reset before the extra calendars are saved, so a later save treats the appointment
             // as existing.
             _isNew = false;

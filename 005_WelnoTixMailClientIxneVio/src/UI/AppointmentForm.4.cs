@@ -515,6 +515,8 @@ public partial class AppointmentForm : Form
         }
     }
 
+    private void rbnBookmark_Click(object sender, EventArgs e) => InsertBookmark();
+
     private async void rbnTextBox_Click(object sender, EventArgs e)
     {
         await InsertSnippetAsync(ComposeInsertions.TextBox());

@@ -357,7 +357,7 @@ namespace WelnoTix.MailClient.IxneVio.UI
         private async void AppointmentForm_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.KeyData == (Keys.Control | Keys.S))
-            { e.Handled = e.SuppressKeyPress = true; await SaveAsync(closeAfter: false); }
+            { e.Handled = e.SuppressKeyPress = true; await SaveAsync(sendInvitation: false); }
             else if (e.KeyData == (Keys.Control | Keys.P))
             { e.Handled = e.SuppressKeyPress = true; editor.Print(); }
             else if (e.KeyData == (Keys.Alt | Keys.Q))
@@ -381,7 +381,7 @@ namespace WelnoTix.MailClient.IxneVio.UI
 
             e.Cancel = true;  // erst speichern, danach selbst schließen; bei Abbrechen offen bleiben
             bool mitSpeichern = antwort == DialogResult.Yes;
-            if (mitSpeichern) mitSpeichern = await SaveAsync(closeAfter: false);
+            if (mitSpeichern) mitSpeichern = await SaveAsync(sendInvitation: false);
             if (mitSpeichern) BeginInvoke(new Action(CloseConfirmed));
         }
 

@@ -53,7 +53,7 @@ namespace WelnoTix.MailClient.IxneVio.UI
                 _calendarChoices.Add(new CalendarChoice(
                     folder,
                     folder.Name + " (" + accountName + ")",
-                    account != null && account.Kind == AccountKind.Exchange));
+                    account != null && account.Kind == AccountKind.Microsoft365));
             }
 
             // Only a new appointment ticks this box, and only when no loaded calendar is visible;
@@ -63,7 +63,7 @@ namespace WelnoTix.MailClient.IxneVio.UI
             FillCalendars(_calendarChoices.FirstOrDefault(c => c.Folder.Id == _event.FolderId));
 
             byId.TryGetValue(_event.AccountId, out MailAccount eventAccount);
-            _remote = eventAccount != null && eventAccount.Kind == AccountKind.Exchange;
+            _remote = eventAccount != null && eventAccount.Kind == AccountKind.Microsoft365;
         }
 
         /// <summary>Fuegt an der Schreibmarke eine benannte Textmarke ein.</summary>

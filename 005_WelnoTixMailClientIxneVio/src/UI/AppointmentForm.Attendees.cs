@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Net;
 using System.Text.RegularExpressions;
 using WelnoTix.Localization;
-using WelnoTix.MailClient.IxneVio.Graphics;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Sync;
@@ -50,11 +49,11 @@ public partial class AppointmentForm {
         this.txtOnlineUrl.PlaceholderText = provider switch {
             OnlineMeetingProvider.Teams when TeamsByServer => L.T("Wird beim Speichern von Microsoft 365 erstellt"),
             OnlineMeetingProvider.Teams => L.T("Link der Teams-Besprechung einfügen"),
-            OnlineMeetingProvider.Meet when _meetCts is not null && _meetLogin
+            OnlineMeetingProvider.GoogleMeet when _meetCts is not null && _meetLogin
                 => L.T("Bitte im Browser bei Google anmelden ({0})…",
                     GoogleAccount is null ? string.Empty : GoogleAuth.AddressOf(GoogleAccount)),
-            OnlineMeetingProvider.Meet when _meetCts is not null => L.T("Google-Meet-Link wird erstellt…"),
-            OnlineMeetingProvider.Meet when MeetByGoogle
+            OnlineMeetingProvider.GoogleMeet when _meetCts is not null => L.T("Google-Meet-Link wird erstellt…"),
+            OnlineMeetingProvider.GoogleMeet when MeetByGoogle
                 => L.T("Wird beim Speichern über Google erstellt ({0})", GoogleAuth.AddressOf(GoogleAccount)),
             _ when _meetCts is not null && _meetLogin
                 => L.T("Bitte im Browser bei {0} anmelden…", OnlineMeetings.Name(provider)),
@@ -263,7 +262,7 @@ public partial class AppointmentForm {
             }, cts.Token);
             // The link is only entered if Google Meet is still selected; a switch during login or
             // creation discards it.
-            if (cts.IsCancellationRequested || SelectedOnline != OnlineMeetingProvider.Meet) return false;
+            if (cts.IsCancellationRequested || SelectedOnline != OnlineMeetingProvider.GoogleMeet) return false;
             this.txtOnlineUrl.Text = url;
             // The account list is reloaded, since a browser login in this run may have added or
             // refreshed an account.

@@ -1,12 +1,10 @@
 using System.Runtime.InteropServices;
 using WelnoTix.Localization;
 using WelnoTix.Localization.WinForms;
-using WelnoTix.MailClient.IxneVio.Composition;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Storage;
 using WelnoTix.MailClient.IxneVio.Sync;
-using WelnoTix.MailClient.IxneVio.UI.Views;
 using WelnoTix.MailClient.Winform;
 using WelnoTix.MailClient.Winform.Controls;
 
@@ -323,7 +321,7 @@ public partial class AppointmentForm : Form
     /// Recurrence can only be set on a series master edited as a series. Remote events that already
     /// have a server id cannot get one.
     /// </summary>
-    private bool CanRecur => _mode != AppointmentEditMode.ThisEvent && !_event.IsOccurrence
+    private bool CanRecur => _mode != AppointmentEditMode.Occurrence && !_event.IsOccurrence
                              && (!_remote || _event.RemoteId == null);
     /// <summary>
     /// The combo index is cast straight to the provider enum, so the item order in cboOnline must
@@ -333,12 +331,12 @@ public partial class AppointmentForm : Form
     /// <summary>
     /// For remote calendars a Teams link is created by the server instead of locally.
     /// </summary>
-    private bool TeamsByServer => _remote && SelectedOnline == OnlineMeetingProvider.MicrosoftTeams;
+    private bool TeamsByServer => _remote && SelectedOnline == OnlineMeetingProvider.Teams;
     /// <summary>
     /// A remote Teams meeting that already exists with a join link keeps its provider and link
     /// fixed.
     /// </summary>
-    private bool TeamsFixed => _remote && _event.RemoteId != null && _event.OnlineMeetingProvider == OnlineMeetingProvider.MicrosoftTeams
+    private bool TeamsFixed => _remote && _event.RemoteId != null && _event.OnlineMeetingProvider == OnlineMeetingProvider.Teams
                                && _event.OnlineMeetingUrl.Length > 0;
     /// <summary>
     /// For a new item the account comes from the calendar currently picked, otherwise from the

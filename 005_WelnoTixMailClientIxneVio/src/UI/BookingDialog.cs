@@ -316,11 +316,11 @@ public partial class BookingDialog : Form
             await _settings.SaveAsync(_session.Store);
             // A 403 or 409 raised here leaves the dialog open, so the user can click OK again
             // after access is granted.
-            await new BookingSync(_session).RunAsync(forceSeats: true);
+            await new BookingSync(_session).RunAsync(uploadBusy: true);
             DialogResult = DialogResult.OK;
             Close();
         }
-        catch (BookingApiException ex) when (ex.Status is 403 or 409)
+        catch (BookingApiException ex) when (ex.Status is System.Net.HttpStatusCode.Forbidden or System.Net.HttpStatusCode.Conflict)
         {
             // This runs only for HTTP 403 or 409. Those two statuses become an access-request
             // offer instead of the "unreachable" prompt. It must stay ahead of the broader

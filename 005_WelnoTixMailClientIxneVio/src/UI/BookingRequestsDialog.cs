@@ -173,7 +173,7 @@ public partial class BookingRequestsDialog : Form
         return status switch
         {
             BookingStatus.Pending => "offen",
-            BookingStatus.Booked => L.T("bestätigt"),
+            BookingStatus.Confirmed => L.T("bestätigt"),
             BookingStatus.Rejected => "abgelehnt",
             _ => L.T("zurückgezogen"),
         };

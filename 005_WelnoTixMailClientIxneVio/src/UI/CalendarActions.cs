@@ -104,7 +104,7 @@ internal static class CalendarActions
             copy.OrganizerAddress = string.Empty;
         }
         // A manual meeting provider with no URL has nothing to show, so it is downgraded to none.
-        if (copy.OnlineMeetingProvider == OnlineMeetingProvider.Manual && copy.OnlineMeetingUrl.Length == 0)
+        if (copy.OnlineMeetingProvider == OnlineMeetingProvider.Teams && copy.OnlineMeetingUrl.Length == 0)
             copy.OnlineMeetingProvider = OnlineMeetingProvider.None;
         return copy;
     }
@@ -126,7 +126,7 @@ internal static class CalendarActions
             MessageBox.Show(owner, L.T("Der Termin ist nicht mehr vorhanden."), Title, MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
-        var mode = AppointmentEditMode.Plain;
+        var mode = AppointmentEditMode.Single;
         var target = ev;
         CalendarEvent? importedMaster = null;
         if (IsLocalSeries(ev))
@@ -145,9 +145,9 @@ internal static class CalendarActions
                 // the master is passed along.
                 importedMaster = ev;
                 target = CreateException(ev, occurrence.StartUtc, occurrence.EndUtc);
-                mode = AppointmentEditMode.OccurrenceException;
+                mode = AppointmentEditMode.Occurrence;
             }
-            else mode = AppointmentEditMode.WholeSeries;
+            else mode = AppointmentEditMode.Series;
         }
         else if (ev.IsOccurrence)
         {
@@ -158,7 +158,7 @@ internal static class CalendarActions
                 L.T("(Bei der Serie lassen sich Beginn und Ende nicht ändern.)"),
                 null, null, SeriesChoice.Occurrence);
             if (answer == null) return;
-            mode = answer == SeriesChoice.Series ? AppointmentEditMode.WholeSeries : AppointmentEditMode.OccurrenceException;
+            mode = answer == SeriesChoice.Series ? AppointmentEditMode.Series : AppointmentEditMode.Occurrence;
         }
         // When no form can be found behind owner, the main window is used as the parent.
         new AppointmentForm(host, target, mode, importedMaster, occurrence.StartUtc, false, ev.IsMeeting).Show(OwnerForm(owner) ?? host);
@@ -195,7 +195,7 @@ internal static class CalendarActions
         ev.ReminderMinutes = host.Options.DefaultReminderMinutes < 0 ? null : host.Options.DefaultReminderMinutes;
         ev.ICalUid = NewUid();
         ev.MyResponse = AttendeeResponse.Organizer;
-        new AppointmentForm(host, ev, AppointmentEditMode.Plain, null, null, true, meeting).Show(OwnerForm(owner) ?? host);
+        new AppointmentForm(host, ev, AppointmentEditMode.Single, null, null, true, meeting).Show(OwnerForm(owner) ?? host);
     }
 
     /// <summary>Löscht das Vorkommen. Bei einer Serie wird gefragt, ob nur dieses Vorkommen oder die Serie gelöscht wird.</summary>
@@ -310,7 +310,7 @@ internal static class CalendarActions
         {
             RefusedAsync = (block, calendar) =>
             {
-                var text = block == CalendarMoveBlock.ReadOnlyFolder
+                var text = block == CalendarMoveBlock.ReadOnlyCalendar
                     ? L.T("In den Kalender „{0}“ können keine Termine eingetragen werden.", calendar)
                     : L.T("Besprechungen, zu denen Sie eingeladen wurden, kann nur der Organisator verschieben.");
                 MessageBox.Show(owner, text, Title, MessageBoxButtons.OK, MessageBoxIcon.Information);

@@ -73,7 +73,7 @@ public partial class CalendarModuleView : UserControl, IModuleView
 
 	// Ergebnis einer „Auf dem Server suchen“-Anfrage – bleibt sichtbar, nachdem die lokalen
 	// Ergebnisse neu in die Liste eingefügt wurden.
-	ItemSearchScope _searchScope = ItemSearchScope.AllFolders;
+	ItemSearchScope _searchScope = ItemSearchScope.All;
 	int _searchFields;
 	bool _serverSearching;
 	string? _serverSearchKey;

@@ -1,15 +1,8 @@
-using WelnoTix.Booking.Client.Http;
 using WelnoTix.Localization;
-using WelnoTix.MailClient.IxneVio.Graphics.Charts;
-using WelnoTix.MailClient.IxneVio.Graphics.SmartArt;
-using WelnoTix.MailClient.IxneVio.Graphics.Surveys;
-using WelnoTix.MailClient.IxneVio.Graphics.WordArt;
 using WelnoTix.MailClient.IxneVio.Model;
-using WelnoTix.MailClient.IxneVio.Model.MapCrm;
-using WelnoTix.MailClient.IxneVio.Model.OutlookBooking.Api;
-using WelnoTix.MailClient.IxneVio.Model.OutlookBooking.Mapping;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Session;
+using WelnoTix.MailClient.IxneVio.Storage;
 using WelnoTix.MailClient.Winform;
 using WelnoTix.MailClient.Winform.Controls;
 using Microsoft.Extensions.Options;
@@ -352,7 +345,7 @@ public sealed class ComposeService
         };
         form.GreetingSaver = (contact, text) => suggestions.TryGetValue(contact.Email, out var suggestion)
             ? _session.Salutations.SaveAsync(contact.Email, text, suggestion.Form, suggestion.Person)
-            : _session.Salutations.SaveAsync(contact.Email, text);
+            : _session.Salutations.SaveAsync(contact.Email, text, AddressForm.Unknown);
 
         // Opens the editor locked to this person (the name feeds the suggestion), returns null
         // when it is cancelled: the greeting in the mail stays as it is.
@@ -562,11 +555,11 @@ public sealed class ComposeService
         else
         {
             menu.AddRange(snapshot.ForCompose().Select(t => new MailTemplateInfo(t.Id,
-                string.IsNullOrWhiteSpace(t.Description) ? t.Id : t.Description, Anchor: null)));
+                string.IsNullOrWhiteSpace(t.Description) ? t.Id : t.Description)));
         }
 
-        menu.AddRange(imported.Where(t => t.Kind == TemplateKind.Template)
-            .Select(t => new MailTemplateInfo(ImportedTemplatePrefix + t.Id, t.Name, Anchor: null)));
+        menu.AddRange(imported.Where(t => t.Kind == TemplateKind.Message)
+            .Select(t => new MailTemplateInfo(ImportedTemplatePrefix + t.Id, t.Name)));
         return menu;
     }
 
@@ -1075,7 +1068,7 @@ public sealed class ComposeService
         form.DefaultSignatureHtml = string.Empty;
         form.DefaultSignatureProvider = null;
 
-        Fill(form, ComposeLogic.DraftFrom(message, ownMessageId: true));
+        Fill(form, ComposeLogic.DraftFrom(message));
         Show(form, owner);
     }
 
@@ -1090,8 +1083,8 @@ public sealed class ComposeService
         form.DefaultSignatureHtml = string.Empty;
         form.DefaultSignatureProvider = null;
 
-        // ownMessageId false gives the resent mail a new identity instead of the original's.
-        Fill(form, ComposeLogic.DraftFrom(message, ownMessageId: false));
+        // The draft carries no Message-ID, so the resent mail gets a new identity instead of the original's.
+        Fill(form, ComposeLogic.DraftFrom(message));
         Show(form, owner);
     }
 

@@ -9,8 +9,6 @@ using WelnoTix.Localization;
 using WelnoTix.Localization.WinForms;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Services;
-using WelnoTix.MailClient.IxneVio.UI.Forms;
-using WelnoTix.MailClient.IxneVio.UI.Theme;
 
 namespace WelnoTix.MailClient.IxneVio.UI;
 
@@ -161,7 +159,7 @@ public class ContactForm : Form
         {
             return;
         }
-        Theme.Theme.Apply(toolStrip);
+        Theme.Apply(toolStrip);
         btnSaveClose.Image = AppIcons.Large(AppIcon.Save);
         btnSaveNew.Image = AppIcons.Large(AppIcon.Plus);
         btnDelete.Image = AppIcons.Large(AppIcon.Delete);

@@ -31,7 +31,7 @@ internal static class ContactFromSignature
             // plain mail item is parsed as whole body text.
             if (!string.IsNullOrWhiteSpace(selection))
             {
-                found = SignatureParser.Parse(selection!, name, mail, signatureOnly: true);
+                found = SignatureParser.Parse(selection!, name, mail, mustContainEmail: true);
             }
             else if (message is not null)
             {
@@ -39,7 +39,7 @@ internal static class ContactFromSignature
             }
             else if (item is not null)
             {
-                found = SignatureParser.Parse(item.BodyText, name, mail, signatureOnly: false);
+                found = SignatureParser.Parse(item.BodyText, name, mail, mustContainEmail: false);
             }
             else
             {

@@ -3,7 +3,6 @@ using System.Globalization;
 using WelnoTix.Localization;
 using WelnoTix.Localization.WinForms;
 using WelnoTix.MailClient.IxneVio.Model;
-using WelnoTix.MailClient.IxneVio.Resources;
 using WelnoTix.Windows.Forms.Extensions;
 using MimeKit;
 

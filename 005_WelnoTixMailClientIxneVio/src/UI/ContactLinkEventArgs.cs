@@ -14,3 +14,12 @@ public class ContactLinkEventArgs(ContactLinkKind kind, string value, string nam
 
     public string Name { get; } = name;
 }
+
+/// <summary>Was ein Verweis der Kontaktansicht öffnet.</summary>
+public enum ContactLinkKind
+{
+    Email,
+    Web
+}
+
+public delegate void ContactLinkEventHandler(object? sender, ContactLinkEventArgs e);

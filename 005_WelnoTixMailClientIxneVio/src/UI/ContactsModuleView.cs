@@ -287,14 +287,14 @@ public partial class ContactsModuleView : UserControl, IModuleView
         _foldersStale = false;
         _accounts = (await S.Accounts.GetAllAsync()).OrderBy(a => a.Kind == AccountKind.Local ? 1 : 0)
             .ThenBy(a => a.SortOrder).ToList();
-        _folders = await S.Items.GetFoldersAsync(FolderKind.Contact);
+        _folders = await S.Items.GetFoldersAsync(FolderKind.Contacts);
         // The stored folder stays selected only if it still exists and, when only selected folders
         // are shown, is still visible; otherwise the default contact folder is chosen, or "all
         // contacts" if there is none.
         if (_selectedFolderId == null || (_selectedFolderId != AllContactsKey
             && _folders.All(f => f.Id != _selectedFolderId || (!_host!.Options.ContactsShowAllFolders && !f.IsVisible))))
         {
-            _selectedFolderId = (await S.Items.GetDefaultFolderAsync(FolderKind.Contact))?.Id ?? AllContactsKey;
+            _selectedFolderId = (await S.Items.GetDefaultFolderAsync(FolderKind.Contacts))?.Id ?? AllContactsKey;
         }
         BuildTree();
     }
@@ -411,7 +411,7 @@ public partial class ContactsModuleView : UserControl, IModuleView
         List<ContactItem> list;
         // "All contacts" or a search in scope AllItems ignores the folder; a search is capped at
         // 5000 hits, a plain listing reads every loaded folder in turn.
-        if (_selectedFolderId == AllContactsKey || (query != null && _searchScope == ItemSearchScope.AllItems))
+        if (_selectedFolderId == AllContactsKey || (query != null && _searchScope == ItemSearchScope.All))
         {
             if (query != null)
             {
@@ -790,7 +790,7 @@ public partial class ContactsModuleView : UserControl, IModuleView
         // neither resolves the local account is taken.
         string? accountId = CurrentFolder?.AccountId ?? (treeFolders.SelectedNode?.Tag as MailAccount)?.Id;
         var account = _accounts.FirstOrDefault(a => a.Id == accountId);
-        if (account is { Kind: AccountKind.Remote or AccountKind.Local }) return account;
+        if (account is { Kind: AccountKind.Imap or AccountKind.Pop3 or AccountKind.Local }) return account;
         return await S.Accounts.GetLocalAccountAsync();
     }
 
@@ -804,7 +804,7 @@ public partial class ContactsModuleView : UserControl, IModuleView
                 L.T("Name des neuen Kontaktordners in „{0}“:", account.DisplayName), "")?.Trim();
             if (string.IsNullOrEmpty(name)) return;
 
-            var folder = await S.Mail.CreateFolderAsync(account, null, name, FolderKind.Contact);
+            var folder = await S.Mail.CreateFolderAsync(account, null, name, FolderKind.Contacts);
             _selectedFolderId = folder.Id;
             _foldersStale = true;
             await ReloadAllAsync();
@@ -903,7 +903,7 @@ public partial class ContactsModuleView : UserControl, IModuleView
     /// <summary>Der Ordner für neue sowie für nach der Bearbeitung gesicherte Kontakte: der gewählte, sonst der Standardordner.</summary>
     private async Task<FolderItem?> TargetFolderAsync()
     {
-        var folder = CurrentFolder ?? await S.Items.GetDefaultFolderAsync(FolderKind.Contact, true);
+        var folder = CurrentFolder ?? await S.Items.GetDefaultFolderAsync(FolderKind.Contacts, true);
         if (folder == null) MessageBox.Show(FindForm(), L.T("Es ist kein Kontaktordner vorhanden."), L.T("Kontakte"), MessageBoxButtons.OK, MessageBoxIcon.Information);
         return folder;
     }
@@ -990,7 +990,7 @@ public partial class ContactsModuleView : UserControl, IModuleView
     private void detailView_LinkClicked(object? sender, ContactLinkEventArgs e)
     {
         if (_host == null) return;
-        if (e.Kind == ContactLinkKind.Mail)
+        if (e.Kind == ContactLinkKind.Email)
             _ = SafeAsync(L.T("E-Mail senden"), () => _host.Compose.NewMessageAsync(_host, new[] { new AddressInfo(e.Name, e.Value) }));
         else OpenWebPage(e.Value);
     }

@@ -181,8 +181,8 @@ internal static class DemoData
         if (inbox is null || sent is null)
             return;
 
-        var project = await session.Mail.CreateFolderAsync(account, inbox, ProjectName).ConfigureAwait(false);
-        var newsletters = await session.Mail.CreateFolderAsync(account, inbox, "Newsletter").ConfigureAwait(false);
+        var project = await session.Mail.CreateFolderAsync(account, inbox, ProjectName, FolderKind.Mail).ConfigureAwait(false);
+        var newsletters = await session.Mail.CreateFolderAsync(account, inbox, "Newsletter", FolderKind.Mail).ConfigureAwait(false);
         foreach (var folder in new[] { inbox, project, newsletters })
         {
             folder.IsFavorite = true;
@@ -419,7 +419,7 @@ internal static class DemoData
 
     private static async Task SeedCalendarAsync(ProfileSession session)
     {
-        var folder = await session.Items.GetDefaultFolderAsync(FolderKind.Calendar, create: true).ConfigureAwait(false);
+        var folder = await session.Items.GetDefaultFolderAsync(FolderKind.Calendar, createLocal: true).ConfigureAwait(false);
         if (folder is null)
             return;
 
@@ -481,7 +481,7 @@ internal static class DemoData
 
     private static async Task SeedContactsAsync(ProfileSession session)
     {
-        var folder = await session.Items.GetDefaultFolderAsync(FolderKind.Contact, create: true).ConfigureAwait(false);
+        var folder = await session.Items.GetDefaultFolderAsync(FolderKind.Contacts, createLocal: true).ConfigureAwait(false);
         if (folder is null)
             return;
 
@@ -538,7 +538,7 @@ internal static class DemoData
 
     private static async Task SeedTasksAsync(ProfileSession session)
     {
-        var folder = await session.Items.GetDefaultFolderAsync(FolderKind.Task, create: true).ConfigureAwait(false);
+        var folder = await session.Items.GetDefaultFolderAsync(FolderKind.Tasks, createLocal: true).ConfigureAwait(false);
         if (folder is null)
             return;
 
@@ -568,7 +568,7 @@ internal static class DemoData
 
     private static async Task SeedNotesAsync(ProfileSession session)
     {
-        var folder = await session.Items.GetDefaultFolderAsync(FolderKind.Note, create: true).ConfigureAwait(false);
+        var folder = await session.Items.GetDefaultFolderAsync(FolderKind.Notes, createLocal: true).ConfigureAwait(false);
         if (folder is null)
             return;
 
@@ -576,7 +576,7 @@ internal static class DemoData
         {
             (Text: NoteTitle + L.T("\r\n- Großer Bildschirm mit Referenzprojekten\r\n- Modell einer PV-Anlage\r\n- Gewinnspiel: Energieberatung"), Color: NoteColor.Yellow),
             (Text: L.T("WLAN Besprechungsraum\r\nNetz: Gaeste-Demo\r\nKennwort steht an der Tafel"), Color: NoteColor.Green),
-            (Text: L.T("Rückruf Petra Maier\r\nWärmepumpe, Besichtigung nächste Woche vereinbaren"), Color: NoteColor.Orange),
+            (Text: L.T("Rückruf Petra Maier\r\nWärmepumpe, Besichtigung nächste Woche vereinbaren"), Color: NoteColor.Pink),
             (Text: L.T("Bücherliste\r\n- Energiewende kompakt\r\n- Speicher richtig planen"), Color: NoteColor.Blue)
         };
         // Creation times start three days back and step forward 7 hours per note, so the four
@@ -723,7 +723,7 @@ internal static class DemoData
         // Anrufer-Erkennung über die Kontakte.
         await session.Items.SaveRuleAsync(new MailRule
         {
-            Name = L.T("Anrufer aus den Kontakten"), Kind = RuleKind.PhoneCall, SortOrder = 3,
+            Name = L.T("Anrufer aus den Kontakten"), Kind = RuleKind.PhoneLookup, SortOrder = 3,
             PhoneLookup = new PhoneLookupSettings
             {
                 CountryCode = "43", AreaCode = "7242",

@@ -3,6 +3,7 @@ using WelnoTix.Localization;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Profiles;
 using WelnoTix.MailClient.IxneVio.Services;
+using WelnoTix.MailClient.IxneVio.UI.Demo;
 using WelnoTix.MailClient.Winform.Controls;
 using WelnoTix.ObjectExtensions;
 
@@ -88,7 +89,7 @@ internal static class DemoScript
                 // The full message is loaded here because the signature is read from its body, not
                 // from the list entry.
                 var message = await c.Session.Mail.LoadMessageAsync(mail);
-                await ContactFromSignature.CreateAsync(c.Main, c.Main, message, mail);
+                await ContactFromSignature.CreateAsync(c.Main, c.Main, message, mail, null);
                 await c.PauseAsync(300, ct);
 
                 // The contact form is looked up as the newest ContactForm, because CreateAsync

@@ -91,6 +91,15 @@ internal static class DialogHelper
         if (focus is TextBox box) box.SelectAll();
     }
 
+    /// <summary>Setzt den Fokus auf ein Feld, sofern es noch besteht, und holt seine Registerkarte nach vorn.</summary>
+    public static void FocusSafely(Control? focus)
+    {
+        if (focus is null || focus.IsDisposed) return;
+        for (var parent = focus.Parent; parent is not null; parent = parent.Parent)
+            if (parent is TabPage page && page.Parent is TabControl tabs) tabs.SelectedTab = page;
+        if (focus.CanFocus) focus.Focus();
+    }
+
     /// <summary>Ja/Nein-Rückfrage (Standard: Nein).</summary>
     public static bool Confirm(IWin32Window owner, string text, string title)
         => MessageBox.Show(owner, text, title, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.Yes;

@@ -1,5 +1,6 @@
 using WelnoTix.Localization;
 using WelnoTix.Localization.WinForms;
+using WelnoTix.MailClient.IxneVio.Services;
 
 namespace WelnoTix.MailClient.IxneVio.UI;
 

@@ -27,7 +27,7 @@ public partial class FolderPickerDialog : Form
    public FolderPickerDialog()
    {
       InitializeComponent();
-      this.Apply();
+      Localizer.Apply(this);
       Icon = VelveVo.WindowIcon;
    }
 
@@ -142,7 +142,7 @@ public partial class FolderPickerDialog : Form
       var session = _session!;
       var accountsAll = await session.Accounts.GetAllAsync();
       var accounts = accountsAll
-         .OrderBy(a => a.Kind == AccountKind.ServerDatabase ? 1 : 0)
+         .OrderBy(a => a.Kind == AccountKind.Local ? 1 : 0)
          .ThenBy(a => a.SortOrder).ThenBy(a => a.DisplayName).ToList();
       var folders = await session.Items.GetFoldersAsync(_kind);
       // The dialog can be closed while the account and folder queries are still running. Without
@@ -162,7 +162,7 @@ public partial class FolderPickerDialog : Form
             var ours = folders.Where(f => f.AccountId == account.Id).ToList();
             // Accounts with no folder of the requested kind get no node at all.
             if (ours.Count == 0) continue;
-            string accIcon = account.Kind == AccountKind.ServerDatabase ? AppIcon.Database.ToString() : AppIcon.Account.ToString();
+            string accIcon = account.Kind == AccountKind.Local ? AppIcon.Database.ToString() : AppIcon.Account.ToString();
             var accountNode = new TreeNode(account.DisplayName) { Tag = account, ImageKey = accIcon, SelectedImageKey = accIcon };
             // An account is preselected only when no folder id was given. A matching folder found
             // later in AddChildren overrides it anyway.
@@ -213,7 +213,7 @@ public partial class FolderPickerDialog : Form
    /// <summary>Icon nach Ordner-Art (Mail, Kalender, Kontakte, …) und Systemordner.</summary>
    private static AppIcon IconOf(FolderItem folder) => folder.Kind switch
    {
-      FolderKind.Appointments => AppIcon.Calendar,
+      FolderKind.Calendar => AppIcon.Calendar,
       FolderKind.Contacts => AppIcon.Contacts,
       FolderKind.Tasks => AppIcon.Tasks,
       FolderKind.Notes => AppIcon.Notes,
@@ -223,7 +223,7 @@ public partial class FolderPickerDialog : Form
          SpecialFolder.Sent => AppIcon.Sent,
          SpecialFolder.Drafts => AppIcon.Drafts,
          SpecialFolder.Outbox => AppIcon.Outbox,
-         SpecialFolder.Deleted => AppIcon.Trash,
+         SpecialFolder.Trash => AppIcon.Trash,
          SpecialFolder.Junk => AppIcon.Junk,
          SpecialFolder.Archive => AppIcon.Archive,
          _ => AppIcon.Folder

@@ -299,7 +299,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
             _total = await Session.Mail.GetTotalCountsAsync();
             // The same account and folder filter as in ReloadFoldersAsync, so the structure
             // comparison compares like with like.
-            var accounts = (await Session.Accounts.GetAllAsync()).Where(a => a.Enabled || a.Kind == AccountKind.Windows).ToList();
+            var accounts = (await Session.Accounts.GetAllAsync()).Where(a => a.Enabled || a.Kind == AccountKind.Local).ToList();
             var folders = new List<FolderItem>();
             foreach (var account in accounts)
                 folders.AddRange((await Session.Store.GetFoldersAsync(account.Id)).Where(f => f.Kind == FolderKind.Mail));
@@ -330,7 +330,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
 
     /// <summary>Lädt Konten und Ordner und baut den Baum neu auf. <paramref name="selectDefault"/>: beim ersten Laden den Posteingang
     /// auswählen; danach die letzte Auswahl beibehalten.</summary>
-    private async Task ReloadFoldersAsync(bool selectDefault)
+    private async Task ReloadFoldersAsync(bool selectDefault = false)
     {
         // Reentry guard. A second call while loading returns without doing anything, and the
         // periodic refresh checks the same flag.
@@ -341,7 +341,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
             await LoadCategoriesAsync();
             // Aktive E-Mail-Konten und das Windows-Konto.
             var allAccounts = await Session.Accounts.GetAllAsync();
-            _accounts = allAccounts.Where(a => a.Enabled || a.Kind == AccountKind.Windows).ToList();
+            _accounts = allAccounts.Where(a => a.Enabled || a.Kind == AccountKind.Local).ToList();
             var folders = new List<FolderItem>();
             foreach (var account in _accounts)
                 folders.AddRange((await Session.Store.GetFoldersAsync(account.Id)).Where(f => f.Kind == FolderKind.Mail));

@@ -7,8 +7,6 @@ using System.Windows.Forms;
 using WelnoTix.Localization;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Services;
-using WelnoTix.MailClient.Mail;
-using WelnoTix.MailClient.Winform.Model;
 
 namespace WelnoTix.MailClient.IxneVio.UI;
 
@@ -76,7 +74,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
         => _ = SetFlagAsync(Selection, FlagStatus.Completed);
 
     private void mnuFlagClear_Click(object sender, EventArgs e)
-        => _ = SetFlagAsync(Selection, FlagStatus.NotFlagged);
+        => _ = SetFlagAsync(Selection, FlagStatus.None);
 
     private void btnSync_Click(object sender, EventArgs e)
         => Session.RequestSyncAsync(null);
@@ -130,14 +128,14 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
             Program.ShowError(L.T("Verschieben"), ex);
             // preserveScroll keeps the user's place while the removed rows come back after a
             // failed move.
-            await ReloadMessagesAsync(preserveScroll: true);
+            await ReloadMessagesAsync(keepSelection: true);
         }
     }
 
     private async void mnuMoveTo_Click(object sender, EventArgs e)
     {
         if (Selection.Count == 0) return;
-        var target = FolderPickerDialog.Pick(this, Session, FolderKind.Any, L.T("In Ordner verschieben"));
+        var target = FolderPickerDialog.Pick(this, Session, FolderKind.Mail, L.T("In Ordner verschieben"));
         if (target != null)
             await MoveSelectionAsync(target);
     }
@@ -163,7 +161,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
                     _folders.FirstOrDefault(f => f.Id == map.FolderOf(group.Key));
                 if (target == null)
                 {
-                    target = FolderPickerDialog.Pick(this, Session, FolderKind.Any,
+                    target = FolderPickerDialog.Pick(this, Session, FolderKind.Mail,
                         group.Key.Length == 0
                             ? L.T("In Ordner verschieben")
                             : L.T("Standardordner für {0}", group.Key));
@@ -198,7 +196,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
             // Normalised the same way as in mnuMoveDefault_Click, so both menus read and write the
             // same map keys.
             var old = _folders.FirstOrDefault(f => f.Id == map.FolderOf(address));
-            using var dialog = new FolderPickerDialog(Session, FolderKind.Any,
+            using var dialog = new FolderPickerDialog(Session, FolderKind.Mail,
                 L.T("Standardordner für {0}", address)) { InitialFolderId = old?.Id };
             if (old != null)
                 dialog.OptionText = L.T("Mails aus dem alten Zielordner verschieben");
@@ -218,7 +216,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
                 await MoveItemsAsync(moved, target);
                 // The moved mails are searched for in the store, not taken from the selection, so
                 // the list is reloaded to show the result.
-                await ReloadMessagesAsync(preserveScroll: true);
+                await ReloadMessagesAsync(keepSelection: true);
             }
         }
         catch (Exception ex)
@@ -231,7 +229,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
     {
         var selected = Selection;
         if (selected.Count == 0) return;
-        var target = FolderPickerDialog.Pick(this, Session, FolderKind.Any, L.T("In Ordner kopieren"));
+        var target = FolderPickerDialog.Pick(this, Session, FolderKind.Mail, L.T("In Ordner kopieren"));
         if (target == null) return;
         try
         {

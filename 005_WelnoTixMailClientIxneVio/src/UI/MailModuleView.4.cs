@@ -38,7 +38,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
         // The folder decides the direction. An item whose folder is not in _folders counts as
         // received.
         bool sent = _folders.FirstOrDefault(f => f.Id == item.FolderId)?.Special
-                is SpecialFolder.SentItems or SpecialFolder.Outbox or SpecialFolder.Drafts;
+                is SpecialFolder.Sent or SpecialFolder.Outbox or SpecialFolder.Drafts;
         // Received mail from someone else: the sender is the partner, but only if the address has
         // an '@'. Otherwise null, and the recipients are not tried.
         if (!sent && !own.Contains(item.FromAddress.Trim()))
@@ -108,7 +108,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
             // Preparing the tasks can change the messages, so their rows are redrawn before the
             // task windows open.
             foreach (var item in items) messageList.UpdateItem(item);
-            foreach (var task in tasks) TaskForm.ShowTask(Session, task);
+            foreach (var task in tasks) TaskForm.ShowTask(Session, task, isNew: true);
         }
         catch (Exception ex) { Program.ShowError(L.T("Aufgabe erstellen"), ex); }
     }
@@ -119,7 +119,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
         if (item is null || _host is null) return;
         try
         {
-            var folder = await Session.Items.GetDefaultFolderAsync(FolderKind.Calendar, create: true);
+            var folder = await Session.Items.GetDefaultFolderAsync(FolderKind.Calendar, createLocal: true);
             if (folder is null) return;
 
             // The appointment starts tomorrow, one hour after the start of the work day. With
@@ -158,7 +158,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
         try { message = await Session.Mail.LoadMessageAsync(item); }
         catch (Exception ex) { Log.Error("Nachricht laden", ex); }
 
-        await ContactFromSignature.CreateAsync(_host, this, message, item);
+        await ContactFromSignature.CreateAsync(_host, this, message, item, null);
     }
 
     private async void mnuSalutation_Click(object sender, EventArgs e)

@@ -1,10 +1,7 @@
 using WelnoTix.Localization;
-using WelnoTix.MailClient.IxneVio.Graph;
-using WelnoTix.MailClient.IxneVio.Mail;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Sync;
-using WelnoTix.MailClient.IxneVio.Graphics;
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -36,7 +33,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
         else
         {
             // vor „Status" einfügen — der Empfangsstatus schließt die Zeile; fehlt er, ans Ende
-            var status = columns.FindIndex(c => c.Column == MailListColumn.Status);
+            var status = columns.FindIndex(c => c.Column == MailListColumn.Icon);
             // With Status at index 3 the new column takes index 3 and Status shifts to 4; without
             // Status, index = Count appends at the end.
             columns.Insert(status >= 0 ? status : columns.Count, new MailListColumnSetting
@@ -106,7 +103,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
             if ((fields & (1 << i)) != 0) selected |= MailSearchFields.Order[i];
         // An empty selection is never stored: no bit set means searching every field, so both the
         // dropdown and the inline button always end with at least one field.
-        if (selected == MailSearchField.None) selected = MailSearchFields.All;
+        if (selected == MailSearchField.None) selected = MailSearchField.All;
         if (selected != _list.Fields) SaveSearchFields(selected);
     }
 
@@ -114,14 +111,14 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
     {
         // Same rule as in SetSearchFields, repeated here because this path is also reached
         // directly with a stored option value that may be None.
-        if (fields == MailSearchField.None) fields = MailSearchFields.All;
+        if (fields == MailSearchField.None) fields = MailSearchField.All;
         // Capture the difference before overwriting the field; the reload and the change event
         // only fire when the value actually differs.
         var changed = fields != _list.Fields;
         _list.Fields = fields;
         // A reload only matters when a search text is active; without one the list is unaffected
         // by the searched fields.
-        if (changed && _list.Search.Length > 0) _ = ReloadMessagesAsync(reselect: true);
+        if (changed && _list.Search.Length > 0) _ = ReloadMessagesAsync(keepSelection: true);
         if (changed) SearchScopeChanged?.Invoke(this, EventArgs.Empty);
     }
 
@@ -148,16 +145,16 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
         var changed = scope != _list.Scope || includeDeleted != _list.IncludeDeleted;
         _list.Scope = scope;
         _list.IncludeDeleted = includeDeleted;
-        mnuScopeFolder.Checked = scope == MailSearchScope.Folder;
+        mnuScopeFolder.Checked = scope == MailSearchScope.CurrentFolder;
         mnuScopeSubfolders.Checked = scope == MailSearchScope.Subfolders;
-        mnuScopeMailbox.Checked = scope == MailSearchScope.Mailbox;
-        mnuScopeAll.Checked = scope == MailSearchScope.All;
+        mnuScopeMailbox.Checked = scope == MailSearchScope.CurrentMailbox;
+        mnuScopeAll.Checked = scope == MailSearchScope.AllMailboxes;
         mnuScopeIncludeDeleted.Checked = includeDeleted;
         // "Include deleted" only applies to mailbox-wide and global searches; for folder scopes
         // the item is disabled but keeps its checked state.
-        mnuScopeIncludeDeleted.Enabled = scope is MailSearchScope.Mailbox or MailSearchScope.All;
+        mnuScopeIncludeDeleted.Enabled = scope is MailSearchScope.CurrentMailbox or MailSearchScope.AllMailboxes;
         btnScope.Text = MailListController.ScopeShortName(scope);
-        if (changed && _list.Search.Length > 0) _ = ReloadMessagesAsync(reselect: true);
+        if (changed && _list.Search.Length > 0) _ = ReloadMessagesAsync(keepSelection: true);
         if (changed) SearchScopeChanged?.Invoke(this, EventArgs.Empty);
     }
 
@@ -180,9 +177,9 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
     private void mnuScope_Click(object sender, EventArgs e)
         => SaveSearchScope(
             sender == mnuScopeSubfolders ? MailSearchScope.Subfolders
-            : sender == mnuScopeMailbox ? MailSearchScope.Mailbox
-            : sender == mnuScopeAll ? MailSearchScope.All
-            : MailSearchScope.Folder,
+            : sender == mnuScopeMailbox ? MailSearchScope.CurrentMailbox
+            : sender == mnuScopeAll ? MailSearchScope.AllMailboxes
+            : MailSearchScope.CurrentFolder,
             _list.IncludeDeleted);
 
     private void mnuScopeIncludeDeleted_Click(object sender, EventArgs e)
@@ -197,7 +194,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
         var changed = include != _list.IncludeAttachments;
         _list.IncludeAttachments = include;
         mnuScopeAttachments.Checked = include;
-        if (changed && _list.Search.Length > 0) _ = ReloadMessagesAsync(reselect: true);
+        if (changed && _list.Search.Length > 0) _ = ReloadMessagesAsync(keepSelection: true);
     }
 
     private async void mnuScopeAttachments_Click(object sender, EventArgs e)
@@ -236,17 +233,17 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
         // delete, empty, import and mark-all-read.
         var isExternal = folder?.RemoteId?.StartsWith("mbx:", StringComparison.Ordinal) == true;
         var isGroup = GraphConnector.IsGroupMailbox(folder?.Mailbox);
-        mnuFolderNew.Enabled = account != null && special != SpecialFolder.RemoteFolders && !isGroup;
+        mnuFolderNew.Enabled = account != null && special != SpecialFolder.Outbox && !isGroup;
         mnuFolderRename.Enabled = mnuFolderDelete.Enabled = folder != null && special == SpecialFolder.None && !isExternal && !isGroup;
         // The group root row may be emptied but not marked read; individual group folders are the
         // other way round.
         var isGroups = folder?.RemoteId == GraphConnector.GroupRoot;
         mnuFolderMarkAllRead.Enabled = folder != null && !isExternal && !isGroups;
         mnuFolderEmpty.Enabled = folder != null && !isExternal && !isGroup;
-        mnuFolderEmpty.Text = special == SpecialFolder.Deleted || special == SpecialFolder.Junk
+        mnuFolderEmpty.Text = special == SpecialFolder.Trash || special == SpecialFolder.Junk
             ? L.T("Ordner l&eeren…") : L.T("Alle Elemente &löschen…");
         // Remote-folder rows can only be favourites when they belong to a named mailbox.
-        mnuFolderFavorite.Enabled = folder != null && (special != SpecialFolder.RemoteFolders || folder.Mailbox.Length > 0);
+        mnuFolderFavorite.Enabled = folder != null && (special != SpecialFolder.Inbox || folder.Mailbox.Length > 0);
         mnuFolderFavorite.Checked = folder?.IsFavorite ?? false;
 
         // „Alle Posteingänge“: Zugehörigkeit und Farbe der markierten Zeile
@@ -366,7 +363,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
         if (string.IsNullOrWhiteSpace(name)) return;
         try
         {
-            var folder = await Session.Mail.CreateFolderAsync(account, SelectedFolder, name.Trim());
+            var folder = await Session.Mail.CreateFolderAsync(account, SelectedFolder, name.Trim(), FolderKind.Mail);
             await ReloadFoldersAsync();
             SelectFolder(folder.Id);
         }
@@ -399,7 +396,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
             // try to show messages of a folder that no longer exists.
             if (_list.CurrentFolderId == folder.Id) _list.CurrentFolderId = null;
             await Session.Mail.DeleteFolderAsync(folder);
-            await ReloadFoldersAsync(clearList: true);
+            await ReloadFoldersAsync(selectDefault: true);
         }
         catch (Exception exception) { Program.ShowError(L.T("Ordner löschen"), exception); }
     }
@@ -414,7 +411,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
             await ReloadCountsAsync();
             // Counts are refreshed for every folder, while the message list only reloads when it
             // is showing this folder.
-            if (folder.Id == _list.CurrentFolderId) await ReloadMessagesAsync(reselect: true);
+            if (folder.Id == _list.CurrentFolderId) await ReloadMessagesAsync(keepSelection: true);
         }
         catch (Exception exception) { Program.ShowError(L.T("Alle als gelesen markieren"), exception); }
     }
@@ -433,7 +430,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
             // The reading pane is cleared first, because the message it showed may just have been
             // deleted.
             readingPane.Clear();
-            await ReloadMessagesAsync(reselect: false);
+            await ReloadMessagesAsync(keepSelection: false);
             await ReloadCountsAsync();
         }
         catch (Exception exception) { Program.ShowError(L.T("Ordner leeren"), exception); }
@@ -514,7 +511,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
             await tree.SetInAllInboxesAsync(Session, inbox, !tree.IsInAllInboxes(inbox));
             await ReloadFoldersAsync();
             // steht gerade die Sammelansicht offen, ändert sich ihr Inhalt
-            if (_list.CurrentFolderId == AllInboxesId) await ReloadMessagesAsync(reselect: true); // Mail-Delta #13
+            if (_list.CurrentFolderId == AllInboxesId) await ReloadMessagesAsync(keepSelection: true); // Mail-Delta #13
         }
         catch (Exception exception) { Program.ShowError(L.T("In „Alle Posteingänge“ anzeigen"), exception); }
     }

@@ -126,7 +126,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
         {
             // The error title follows the effect that was attempted.
             Program.ShowError(e.Effect == DragDropEffects.Copy ? L.T("Kopieren") : L.T("Verschieben"), ex);
-            await ReloadMessagesAsync(refresh: true);
+            await ReloadMessagesAsync(keepSelection: true);
         }
     }
 

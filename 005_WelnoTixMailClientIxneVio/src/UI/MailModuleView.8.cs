@@ -1,8 +1,6 @@
 using WelnoTix.Localization;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Services;
-using WelnoTix.MailClient.IxneVio.Settings;
-using WelnoTix.MailClient.IxneVio.Theme;
 using MailKit;
 using MailKit.Search;
 

@@ -1,15 +1,12 @@
 using System.Drawing;
 using System.Drawing.Printing;
 using System.Runtime.InteropServices;
-using WelnoTix.MailClient.IxneVio.Data;
-using WelnoTix.MailClient.IxneVio.Importing;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Session;
 using MimeKit;
 using MongoDB.Bson;
 using MongoDB.Driver;
-using Timer = System.Windows.Forms.Timer;
 
 namespace WelnoTix.MailClient.IxneVio.UI;
 
@@ -242,7 +239,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
         ApplyOptions();
         host.OptionsChanged += (_, _) => ApplyOptions();
 
-        ReloadFoldersAsync(select: true);
+        ReloadFoldersAsync(selectDefault: true);
     }
 
     private void ApplyOptions()
@@ -258,7 +255,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
         readingPane.Options = options;
         readingPane.RefreshAttachmentTips();
         messageList.ShowConversations = options.ShowConversations;
-        messageList.ColorRowsByCategory = options.CategoryDisplay == CategoryDisplay.Row;
+        messageList.ColorRowsByCategory = options.CategoryDisplay == CategoryDisplay.RowColor;
         messageList.SetUnreadMarker(options.ShowsUnreadBar, options.ShowsUnreadBold,
             options.UnreadBarColor.Length > 0 ? System.Drawing.ColorTranslator.FromHtml(options.UnreadBarColor) : null);
         ApplyListView(options);
@@ -406,11 +403,11 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
         {
             // Select a folder only if none is current yet, so the user's folder stays selected
             // across a reload.
-            ReloadFoldersAsync(select: _list.CurrentFolderId is null);
+            ReloadFoldersAsync(selectDefault: _list.CurrentFolderId is null);
         }
         else if (_messagesDirty)
         {
-            ReloadMessagesAsync(restoreSelection: true);
+            ReloadMessagesAsync(keepSelection: true);
         }
 
         UpdateStatus();

@@ -58,7 +58,7 @@ public static class CalendarInvitations
                     Info(owner, await InvitationMessages.ApplyReplyAsync(session, info));
                     break;
 
-                case InvitationKind.Cancellation:
+                case InvitationKind.Cancel:
                     await CancelAsync(owner, session, info);
                     break;
 

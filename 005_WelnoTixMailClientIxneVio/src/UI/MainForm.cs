@@ -80,7 +80,7 @@ public partial class MainForm : Form, IFeedbackContext
         Text = L.T("{0} – IxneVio", Session.Profile.Name);
 
         lblProfile.Text = Session.Profile.Name + "  ·  " +
-                          (Session.Profile.Storage == StorageKind.LocalFile ? L.T("Datendatei") : "MongoDB");
+                          (Session.Profile.Storage == StorageKind.File ? L.T("Datendatei") : "MongoDB");
 
         // Kopfzeile passend zur gewählten Designvorlage.
         Theme.Apply(menuStrip);
@@ -142,7 +142,7 @@ public partial class MainForm : Form, IFeedbackContext
     {
         try
         {
-            await Task.Run(() => Session.Salutations.UpdateFromServerAsync());
+            await Task.Run(() => Session.Salutations.UpdateFromServerAsync(force: false));
         }
         catch (Exception ex)
         {
@@ -188,7 +188,7 @@ public partial class MainForm : Form, IFeedbackContext
         mnuMySupport.Image = AppIcons.Small(AppIcon.Info);
         mnuCheckUpdates.Image = AppIcons.Small(AppIcon.Refresh);
         lblUpdate.Image = AppIcons.Small(AppIcon.Refresh);
-        mnuCompact.Visible = Session.Profile.Storage == StorageKind.LocalFile;
+        mnuCompact.Visible = Session.Profile.Storage == StorageKind.File;
     }
 
     public void ShowModule(AppModule module)
@@ -271,7 +271,7 @@ public partial class MainForm : Form, IFeedbackContext
             Log.Error($"Bereich {module.Module} aktualisieren", ex);
         }
 
-        if (changes.Any(c => c.Kind == ChangeKind.Progress)) UpdateSyncStatus();
+        if (changes.Any(c => c.Kind == ChangeKind.Status)) UpdateSyncStatus();
         if (changes.Any(c => c.Collection == Collections.Accounts.Name)) _ = UpdateAccountStateAsync();
         // Neue Nachrichten oder Wechsel von Gelesen/Ungelesen ändern die Zähler
         // in der Leiste.
@@ -1424,7 +1424,7 @@ public partial class MainForm : Form, IFeedbackContext
                 {
                     foreach (var account in await Session.Accounts.GetAllAsync())
                     {
-                        var trash = await Session.Store.GetSpecialFolderAsync(account.Id, SpecialFolder.DeletedItems);
+                        var trash = await Session.Store.GetSpecialFolderAsync(account.Id, SpecialFolder.Trash);
                         if (trash is not null) await Session.Mail.EmptyFolderAsync(trash);
                     }
                 }).Wait(TimeSpan.FromSeconds(10));

@@ -24,7 +24,7 @@ namespace WelnoTix.MailClient.IxneVio.UI {
       Localizer.Apply(this);
       Icon = VelveVo.WindowIcon;
 
-      foreach (ProposalFilter Option in new[] { ProposalFilter.Open, ProposalFilter.Past, ProposalFilter.All }) {
+      foreach (ProposalFilter Option in new[] { ProposalFilter.Open, ProposalFilter.Handled, ProposalFilter.All }) {
         cmbFilter.Items.Add(new FilterItem(Option));
       }
       cmbFilter.SelectedIndex = 0;

@@ -520,14 +520,14 @@ public class MessageListView : Control
     private static AppIcon HeaderIcon(MailListColumn column) => column switch
     {
         MailListColumn.Importance => AppIcon.ImportanceHigh,
-        MailListColumn.State => AppIcon.Mail,
+        MailListColumn.Icon => AppIcon.Mail,
         MailListColumn.Attachment => AppIcon.Attachment,
         MailListColumn.Flag => AppIcon.Flag,
         _ => AppIcon.None,
     };
 
     private string HeaderText(MailListColumn column)
-        => column == MailListColumn.Sender && _showRecipients ? L.T("An") : MessageRows.ColumnName(column);
+        => column == MailListColumn.From && _showRecipients ? L.T("An") : MessageRows.ColumnName(column);
 
     protected override void OnPaint(PaintEventArgs e)
     {
@@ -771,10 +771,10 @@ public class MessageListView : Control
     private string CompactNames(MailItem m)
     {
         var parts = new List<string>();
-        if (Shows(MailListColumn.Sender))
+        if (Shows(MailListColumn.From))
             parts.Add(Sender(m));
         // Recipients are left out when the sender column already shows them as "To".
-        if (Shows(MailListColumn.Recipients) && (!_showRecipients || !Shows(MailListColumn.Sender)) && m.To.Count > 0)
+        if (Shows(MailListColumn.To) && (!_showRecipients || !Shows(MailListColumn.From)) && m.To.Count > 0)
             parts.Add(L.T("An: {0}", Addresses(m.To)));
         if (Shows(MailListColumn.Cc) && m.Cc.Count > 0)
             parts.Add(L.T("Cc: {0}", Addresses(m.Cc)));
@@ -798,8 +798,8 @@ public class MessageListView : Control
         string meta = string.Join("   ", new[]
         {
             Shows(MailListColumn.Size) ? MessageRows.FormatSize(m.Size) : string.Empty,
-            Shows(MailListColumn.Date) ? MessageRows.FormatDate(m.ReceivedUtc, DateTime.Now)
-            : Shows(MailListColumn.SentDate) ? MessageRows.FormatDate(m.SentUtc, DateTime.Now) : string.Empty,
+            Shows(MailListColumn.Received) ? MessageRows.FormatDate(m.ReceivedUtc, DateTime.Now)
+            : Shows(MailListColumn.Sent) ? MessageRows.FormatDate(m.SentUtc, DateTime.Now) : string.Empty,
         }.Where(s => s.Length > 0));
         var metaSize = meta.Length == 0 ? Size.Empty : TextRenderer.MeasureText(meta, Theme.SmallFont);
         if (meta.Length > 0)
@@ -816,9 +816,9 @@ public class MessageListView : Control
         {
             timeRight -= itemSize;
             var flagRect = new Rectangle(timeRight, lead + (line - itemSize) / 2, itemSize, itemSize);
-            if (m.Flag == FlagStatus.Active)
+            if (m.Flag == FlagStatus.Flagged)
                 AppIcons.Draw(g, AppIcon.Flag, flagRect, Theme.FlagColor);
-            else if (m.Flag == FlagStatus.Complete)
+            else if (m.Flag == FlagStatus.Completed)
                 AppIcons.Draw(g, AppIcon.FlagComplete, flagRect, Theme.Accent);
             else if (index == _hover)
                 AppIcons.Draw(g, AppIcon.Flag, flagRect, Color.FromArgb(150, Theme.TextMuted));
@@ -834,7 +834,7 @@ public class MessageListView : Control
             timeRight -= itemSize;
             AppIcons.Draw(g, AppIcon.ImportanceHigh, new Rectangle(timeRight, lead + (line - itemSize) / 2, itemSize, itemSize), Theme.Danger);
         }
-        if ((m.IsAnswered || m.IsForwarded) && Shows(MailListColumn.State))
+        if ((m.IsAnswered || m.IsForwarded) && Shows(MailListColumn.Icon))
         {
             timeRight -= itemSize;
             AppIcons.Draw(g, m.IsForwarded ? AppIcon.Forward : AppIcon.Reply, new Rectangle(timeRight, lead + (line - itemSize) / 2, itemSize, itemSize), Theme.TextMuted);
@@ -913,7 +913,7 @@ public class MessageListView : Control
                     if (m.Importance == Importance.High) PaintLineCell(cell, AppIcon.ImportanceHigh, Theme.Danger);
                     else if (m.Importance == Importance.Low) PaintLineCell(cell, AppIcon.ImportanceLow, Theme.TextMuted);
                     break;
-                case MailListColumn.State:
+                case MailListColumn.Icon:
                     var state = m.IsDraft ? AppIcon.Draft : m.IsForwarded ? AppIcon.Forward : m.IsAnswered ? AppIcon.Reply
                         : m.IsRead ? AppIcon.MailOpen : AppIcon.Mail;
                     PaintLineCell(cell, state, m.IsRead ? Theme.TextMuted : Theme.Unread);
@@ -921,10 +921,10 @@ public class MessageListView : Control
                 case MailListColumn.Attachment:
                     if (m.HasAttachments) PaintLineCell(cell, AppIcon.Attachment, Theme.TextMuted);
                     break;
-                case MailListColumn.Sender:
+                case MailListColumn.From:
                     PaintLineText(cell, ShowRecipients ? Addresses(m.To) : Sender(m), nameFont, Theme.Text);
                     break;
-                case MailListColumn.Recipients:
+                case MailListColumn.To:
                     PaintLineText(cell, Addresses(m.To), Theme.UiFont, Theme.Text);
                     break;
                 case MailListColumn.Cc:
@@ -936,10 +936,10 @@ public class MessageListView : Control
                     var subject = MessageRows.SubjectText(m, _showFolder && _folderName is not null && !folderHandled ? _folderName(m.FolderId) : null);
                     PaintLineText(cell, subject, nameFont, m.IsRead ? Theme.Text : Theme.Unread);
                     break;
-                case MailListColumn.Date:
+                case MailListColumn.Received:
                     PaintLineText(cell, MessageRows.FormatDateLong(m.ReceivedUtc), Theme.UiFont, m.IsRead ? Theme.TextMuted : Theme.Unread);
                     break;
-                case MailListColumn.SentDate:
+                case MailListColumn.Sent:
                     PaintLineText(cell, MessageRows.FormatDateLong(m.SentUtc), Theme.UiFont, Theme.TextMuted);
                     break;
                 case MailListColumn.Size:
@@ -954,12 +954,12 @@ public class MessageListView : Control
                 case MailListColumn.Folder:
                     PaintLineText(cell, FolderName(m), Theme.UiFont, Theme.TextMuted);
                     break;
-                case MailListColumn.Via:
+                case MailListColumn.Alias:
                     PaintLineText(cell, Alias(m), Theme.UiFont, Theme.TextMuted);
                     break;
                 case MailListColumn.Flag:
-                    if (m.Flag == FlagStatus.Active) PaintLineCell(cell, AppIcon.Flag, Theme.FlagColor);
-                    else if (m.Flag == FlagStatus.Complete) PaintLineCell(cell, AppIcon.FlagComplete, Theme.Accent);
+                    if (m.Flag == FlagStatus.Flagged) PaintLineCell(cell, AppIcon.Flag, Theme.FlagColor);
+                    else if (m.Flag == FlagStatus.Completed) PaintLineCell(cell, AppIcon.FlagComplete, Theme.Accent);
                     else if (index == _hover) PaintLineCell(cell, AppIcon.Flag, Color.FromArgb(150, Theme.TextMuted));
                     break;
             }

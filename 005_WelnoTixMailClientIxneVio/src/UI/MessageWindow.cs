@@ -115,7 +115,7 @@ public class MessageWindow : Form
         {
             // The command list is passed a single-element list holding this item, so the lookup
             // always sees exactly this one message.
-            _externalCommands = await ExternalCommands.ForItemsAsync(_host.Session, [_item]);
+            _externalCommands = [.. await ExternalCommands.ForItemsAsync(_host.Session, [_item])];
         }
         catch (Exception ex)
         {
@@ -204,13 +204,13 @@ public class MessageWindow : Form
     private void btnReply_Click(object? sender, EventArgs e)
     {
         if (_item is null || _host is null) return;
-        _host.Compose.ReplyAsync(this, _item, all: false);
+        _host.Compose.ReplyAsync(this, _item, replyAll: false);
     }
 
     private void btnReplyAll_Click(object? sender, EventArgs e)
     {
         if (_item is null || _host is null) return;
-        _host.Compose.ReplyAsync(this, _item, all: true);
+        _host.Compose.ReplyAsync(this, _item, replyAll: true);
     }
 
     private void btnForward_Click(object? sender, EventArgs e)
@@ -338,7 +338,7 @@ public class MessageWindow : Form
         if (local is not null)
             await FlagAsync(FlagStatus.Flagged, MailCommands.FollowUpDueUtc(local.Value));
     }
-    private async void mnuFlagComplete_Click(object? sender, EventArgs e) => await FlagAsync(FlagStatus.Complete);
+    private async void mnuFlagComplete_Click(object? sender, EventArgs e) => await FlagAsync(FlagStatus.Completed);
     private async void mnuFlagClear_Click(object? sender, EventArgs e) => await FlagAsync(FlagStatus.None);
 
     private async void btnCreateTask_Click(object? sender, EventArgs e)
@@ -371,7 +371,7 @@ public class MessageWindow : Form
 
     private void btnSave_Click(object? sender, EventArgs e) => readingPane.SaveAsEml();
 
-    private void btnFind_Click(object? sender, EventArgs e) => FindReplaceDialog.Open(this, readingPane);
+    private void btnFind_Click(object? sender, EventArgs e) => FindReplaceDialog.Open(this, readingPane, false);
 
     private void btnCreateContact_Click(object? sender, EventArgs e) => readingPane.CreateContact();
     private void readingPane_QuoteClicked(object? sender, string text)

@@ -121,7 +121,7 @@ public partial class NotesModuleView : UserControl, IModuleView
         if (_host == null)
             return;
         bool folders = changes.Any(c =>
-            c.Kind == ChangeKind.Bulk ||
+            c.Kind == ChangeKind.Reset ||
             c.Collection == Collections.Folders.Name ||
             c.Collection == Collections.Accounts.Name ||
             c.Collection == Collections.Categories.Name);
@@ -248,7 +248,7 @@ public partial class NotesModuleView : UserControl, IModuleView
         try
         {
             var folder = SelectedFolder
-                ?? await Session.Items.GetDefaultFolderAsync(FolderKind.Notes, ensure: true);
+                ?? await Session.Items.GetDefaultFolderAsync(FolderKind.Notes, createLocal: true);
             if (folder == null)
             {
                 MessageBox.Show(this, L.T("Es gibt noch keinen Notizordner."), L.T("Neue Notiz"),
@@ -357,7 +357,7 @@ public partial class NotesModuleView : UserControl, IModuleView
         {
             // With no remembered selection, the default notes folder is chosen first; ensure:
             // false only looks it up.
-            var def = await Session.Items.GetDefaultFolderAsync(FolderKind.Notes, ensure: false);
+            var def = await Session.Items.GetDefaultFolderAsync(FolderKind.Notes, createLocal: false);
             if (def != null)
                 _selectedKey = "f:" + def.Id;
         }
@@ -426,7 +426,7 @@ public partial class NotesModuleView : UserControl, IModuleView
         // With a search text and the "all notes" scope, every loaded notes folder is searched one
         // after the other and the results are joined; without a search text, only the selected
         // folder is shown.
-        if (_search.Length > 0 && _searchScope == ItemSearchScope.AllItems)
+        if (_search.Length > 0 && _searchScope == ItemSearchScope.All)
         {
             // Search across all notes folders.
             notes = [];
@@ -764,7 +764,7 @@ public partial class NotesModuleView : UserControl, IModuleView
         try
         {
             var parent = SelectedFolder
-                ?? await Session.Items.GetDefaultFolderAsync(FolderKind.Notes, ensure: true);
+                ?? await Session.Items.GetDefaultFolderAsync(FolderKind.Notes, createLocal: true);
             // A selected account node decides the account; otherwise the parent folder's account
             // is used, and the local account is the last fallback.
             string? accountId = (tvFolders.SelectedNode?.Tag as MailAccount)?.Id ?? parent?.AccountId;

@@ -115,7 +115,7 @@ public class OptionsDialog : Form
         // case btnOk_Click leaves the per-user setting untouched.
         chkAutoUpdate.Enabled = policy == UpdatePolicy.Auto && !(VelveVo.Current?.IsDemo ?? false);
         chkAutoUpdate.Checked = policy == UpdatePolicy.Auto && UpdateCheck.AutoCheckEnabled;
-        if (policy == UpdatePolicy.ManualOnly)
+        if (policy == UpdatePolicy.Manual)
             lblUpdatePolicy.Text = L.T("Vom Administrator vorgegeben: nur über Hilfe → Nach Updates suchen.");
         else if (policy == UpdatePolicy.Off)
             lblUpdatePolicy.Text = L.T("Vom Administrator abgeschaltet – Updates verteilt Ihre IT.");
@@ -503,7 +503,7 @@ public class OptionsDialog : Form
         string? entry = null;
         foreach (DataGridViewRow row in gridWorkHours.Rows)
             if (!WorkHours.TryParse((DayOfWeek)row.Tag!, row.Cells[colWorkHours.Index].Value as string,
-                    workHours, ref entry))
+                    workHours, out entry))
             {
                 tabs.SelectedTab = tabCalendar;
                 DialogHelper.Warn(this, L.T("{0}: „{1}“ ist keine gültige Zeit (z. B. 08:00-12:00).",

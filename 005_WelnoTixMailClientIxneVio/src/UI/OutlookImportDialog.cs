@@ -327,7 +327,7 @@ public partial class OutlookImportDialog : Form
         // abgeglichen – sie aus Outlook zu holen, ergaebe Dubletten.
         if (Source == ImportSource.Outlook
             && (chkContacts.Checked || chkAppointments.Checked)
-            && (await _session.Accounts.GetAllAsync()).Any(a => a.Kind == AccountKind.Graph)
+            && (await _session.Accounts.GetAllAsync()).Any(a => a.Kind == AccountKind.Microsoft365)
             && MessageBox.Show(this, "Kontakte und Termine eines Microsoft-365-Kontos gleicht IxneVio bereits mit dem Server ab. Aus Outlook übernommen würden sie zusätzlich in „Persönliche Ordner“ kopiert (doppelt)." + Environment.NewLine + Environment.NewLine + Localization.L.T("Trotzdem einlesen?"), Text,
                     MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
             return;
@@ -388,7 +388,7 @@ public partial class OutlookImportDialog : Form
             var group = new ListViewGroup(grouping.Key switch
             {
                 OutlookImportKind.Signature => Localization.L.T("Signaturen"),
-                OutlookImportKind.QuickPart => Source == ImportSource.EmClient
+                OutlookImportKind.Snippet => Source == ImportSource.EmClient
                     ? Localization.L.T("Schnelltexte (aus Textbausteinen)")
                 : Localization.L.T("Schnelltexte (aus Schnellbausteinen)"),
                 OutlookImportKind.Template => Localization.L.T("Vorlagen"),
@@ -479,7 +479,7 @@ public partial class OutlookImportDialog : Form
                 messages.Add(Localization.L.T("{0} bereits vorhanden, nicht ersetzt", result.Skipped));
             if (result.Imported.ContainsKey(OutlookImportKind.Account))
                 messages.Add(string.Empty + Environment.NewLine + Localization.L.T("Neue Konten: beim ersten Abgleich wird nach Kennwort bzw. Microsoft-365-Anmeldung gefragt."));
-            if (result.Imported.ContainsKey(OutlookImportKind.QuickPart))
+            if (result.Imported.ContainsKey(OutlookImportKind.Snippet))
                 messages.Add(Localization.L.T("Schnellbausteine finden Sie beim Verfassen unter „Einfügen → Schnellbausteine“ oder mit F3 nach dem Namen."));
             messages.AddRange(result.Notes);
             if (result.Errors.Count > 0)

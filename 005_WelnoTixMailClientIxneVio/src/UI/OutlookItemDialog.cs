@@ -30,14 +30,14 @@ public partial class OutlookItemDialog : Form
         Text = OutlookItems.Title(kind);
         txtSearch.PlaceholderText = kind switch
         {
-            OutlookItemKind.Message => L.T("Betreff, Absender oder Text"),
+            OutlookItemKind.Mail => L.T("Betreff, Absender oder Text"),
             OutlookItemKind.Contact => L.T("Name, E-Mail-Adresse oder Firma"),
             _ => L.T("Suchbegriff")
         };
 
         rdoAttachment.Text = kind switch
         {
-            OutlookItemKind.Message => L.T("Anlage (.eml)"),
+            OutlookItemKind.Mail => L.T("Anlage (.eml)"),
             OutlookItemKind.Contact => L.T("Anlage (.vcf)"),
             OutlookItemKind.Event => L.T("Anlage (.ics)"),
             _ => L.T("Anlage (.txt)")

@@ -12,7 +12,7 @@ internal static class PeriodicRefresh
         // Contact accounts and disabled accounts do not count; values below one are raised to one
         // minute, and with no accounts left the timer uses one minute.
         var interval = accounts
-                           .Where(a => a.Enabled && a.Kind != AccountKind.Contact)
+                           .Where(a => a.Enabled && a.Kind != AccountKind.Local)
                            .Select(a => Math.Max(1, a.SyncIntervalMinutes))
                            .DefaultIfEmpty(1)
                            .Min() *

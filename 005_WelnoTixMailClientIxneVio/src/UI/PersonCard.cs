@@ -270,7 +270,7 @@ namespace WelnoTix.MailClient.IxneVio.UI
          {
             switch ( row.Kind )
             {
-               case ContactCardRowKind.Mail:
+               case ContactCardRowKind.Email:
                   // A known contact is addressed with its stored name; otherwise the name from the
                   // message is used.
                   SendMailClicked?.Invoke(
@@ -278,11 +278,11 @@ namespace WelnoTix.MailClient.IxneVio.UI
                      new AddressInfo( _info.Contact != null ? _info.Name : _info.MessageName , row.Value ) ) ;
                   break ;
 
-               case ContactCardRowKind.Telephone:
+               case ContactCardRowKind.Phone:
                   Process.Start( new ProcessStartInfo( ContactCards.TelUri( row.Value ) ) { UseShellExecute = true } ) ;
                   break ;
 
-               case ContactCardRowKind.Website:
+               case ContactCardRowKind.Web:
                   Process.Start( new ProcessStartInfo( ContactCards.WebUri( row.Value ) ) { UseShellExecute = true } ) ;
                   break ;
             }

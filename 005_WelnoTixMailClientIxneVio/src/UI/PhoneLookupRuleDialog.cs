@@ -97,7 +97,7 @@ public class PhoneLookupRuleDialog : Form
       chkHighImportance.Checked = rule.OnlyHighImportance;
 
       var accounts = (await _session.Accounts.GetAllAsync())
-        .Where(a => a.Kind != AccountKind.Composite)
+        .Where(a => a.Kind != AccountKind.Local)
         .OrderBy(a => a.SortOrder)
         .ToList();
       // The form may have been closed while the accounts were being read; adding items to disposed

@@ -106,7 +106,7 @@ public class PhoneSourceDialog : Form
     {
         var kind = Kind;
         var file = kind is PhoneSourceKind.Csv or PhoneSourceKind.Excel;
-        var relational = kind is PhoneSourceKind.Mongo or PhoneSourceKind.SqlServer or PhoneSourceKind.OdbcDsn;
+        var relational = kind is PhoneSourceKind.MongoDb or PhoneSourceKind.SqlServer or PhoneSourceKind.Odbc;
         // Layout is suspended while many rows change visibility, so the table lays out once at
         // ResumeLayout.
         tlpFields.SuspendLayout();
@@ -115,21 +115,21 @@ public class PhoneSourceDialog : Form
         chkHeader.Visible = file;
         lblSheet.Visible = txtSheet.Visible = kind == PhoneSourceKind.Excel;
         lblConnection.Visible = txtConnection.Visible = relational;
-        lblDatabase.Visible = txtDatabase.Visible = kind == PhoneSourceKind.Mongo;
+        lblDatabase.Visible = txtDatabase.Visible = kind == PhoneSourceKind.MongoDb;
         lblTable.Visible = txtTable.Visible = relational;
-        lblFilter.Visible = txtFilter.Visible = kind == PhoneSourceKind.Mongo;
-        lblTable.Text = kind == PhoneSourceKind.Mongo ? L.T("&Collection:") : L.T("Tabelle oder &Abfrage:");
-        txtTable.PlaceholderText = kind == PhoneSourceKind.Mongo ? L.T("z. B. kontakte") : "z. B. dbo.Kunden oder SELECT Name, Telefon FROM …";
+        lblFilter.Visible = txtFilter.Visible = kind == PhoneSourceKind.MongoDb;
+        lblTable.Text = kind == PhoneSourceKind.MongoDb ? L.T("&Collection:") : L.T("Tabelle oder &Abfrage:");
+        txtTable.PlaceholderText = kind == PhoneSourceKind.MongoDb ? L.T("z. B. kontakte") : "z. B. dbo.Kunden oder SELECT Name, Telefon FROM …";
         txtConnection.PlaceholderText = kind switch
         {
-            PhoneSourceKind.Mongo => "mongodb://server:27017/datenbank",
+            PhoneSourceKind.MongoDb => "mongodb://server:27017/datenbank",
             PhoneSourceKind.SqlServer => L.T("Server=server;Database=crm;Integrated Security=true;TrustServerCertificate=true"),
-            PhoneSourceKind.OdbcDsn => L.T("DSN=Kunden oder Driver={…};Server=…;Database=…"),
+            PhoneSourceKind.Odbc => L.T("DSN=Kunden oder Driver={…};Server=…;Database=…"),
             _ => string.Empty,
         };
         // Shared contacts get default column names only where the user left a field blank, so
         // switching kinds never overwrites an entered mapping.
-        if (kind == PhoneSourceKind.SharedContacts)
+        if (kind == PhoneSourceKind.Contacts)
         {
             if (txtNumbers.Text.Trim().Length == 0) txtNumbers.Text = "Telefon, Mobil, Privat, Fax";
             if (txtDisplay.Text.Trim().Length == 0) txtDisplay.Text = "{Name} ({Firma})";
@@ -138,9 +138,9 @@ public class PhoneSourceDialog : Form
         lblHint.Text = (kind switch
         {
             PhoneSourceKind.Csv or PhoneSourceKind.Excel => L.T("Spalten über den Namen aus der Kopfzeile, die Nummer (1, 2, …) oder den Buchstaben (A, B, …) angeben. "),
-            PhoneSourceKind.Mongo => L.T("Felder auch verschachtelt („kontakt.telefon“) oder in Arrays („telefone.nummer“) angeben. "),
-            PhoneSourceKind.SqlServer or PhoneSourceKind.OdbcDsn => L.T("Spaltennamen der Tabelle bzw. Abfrage angeben. Die Daten werden beim ersten Anzeigen gelesen und 15 Minuten zwischengespeichert. "),
-            PhoneSourceKind.SharedContacts => "Spalten: " + string.Join(", ", ContactsPhoneSourceReader.Columns) + ". ",
+            PhoneSourceKind.MongoDb => L.T("Felder auch verschachtelt („kontakt.telefon“) oder in Arrays („telefone.nummer“) angeben. "),
+            PhoneSourceKind.SqlServer or PhoneSourceKind.Odbc => L.T("Spaltennamen der Tabelle bzw. Abfrage angeben. Die Daten werden beim ersten Anzeigen gelesen und 15 Minuten zwischengespeichert. "),
+            PhoneSourceKind.Contacts => "Spalten: " + string.Join(", ", ContactsPhoneSourceReader.Columns) + ". ",
             _ => string.Empty,
         }) + L.T("Mehrere Nummernspalten mit Komma trennen. Der Name ist eine Spalte oder eine Vorlage mit {Spalte}. ")
           + L.T("Mit Spalten für PLZ/Ort bekommen Nummern ohne Vorwahl die Ortsvorwahl aus der Liste der Regel („Ortsvorwahlen nach PLZ/Ort“). ")
@@ -173,7 +173,7 @@ public class PhoneSourceDialog : Form
     {
         var kind = Kind;
         var file = kind is PhoneSourceKind.Csv or PhoneSourceKind.Excel;
-        var relational = kind is PhoneSourceKind.Mongo or PhoneSourceKind.SqlServer or PhoneSourceKind.OdbcDsn;
+        var relational = kind is PhoneSourceKind.MongoDb or PhoneSourceKind.SqlServer or PhoneSourceKind.Odbc;
         var delimiterText = cboDelimiter.Text.Trim();
         // Empty text or the localised "automatic" entry stores an empty delimiter; the localised
         // tab entry stores a real tab character; any other text keeps only its first character, so
@@ -190,9 +190,9 @@ public class PhoneSourceDialog : Form
             HasHeader = chkHeader.Checked,
             Sheet = kind == PhoneSourceKind.Excel ? txtSheet.Text.Trim() : string.Empty,
             ProtectedConnectionString = relational ? SecretProtector.Protect(txtConnection.Text.Trim()) : string.Empty,
-            Database = kind == PhoneSourceKind.Mongo ? txtDatabase.Text.Trim() : string.Empty,
+            Database = kind == PhoneSourceKind.MongoDb ? txtDatabase.Text.Trim() : string.Empty,
             Table = relational ? txtTable.Text.Trim() : string.Empty,
-            Filter = kind == PhoneSourceKind.Mongo ? txtFilter.Text.Trim() : string.Empty,
+            Filter = kind == PhoneSourceKind.MongoDb ? txtFilter.Text.Trim() : string.Empty,
             NumberFields = txtNumbers.Text.Trim(),
             DisplayFormat = txtDisplay.Text.Trim(),
             AreaFields = txtAreaFields.Text.Trim(),
@@ -212,7 +212,7 @@ public class PhoneSourceDialog : Form
         // Without number or name columns the test still reads the source, mapping column 1 as both
         // number and name, so the user can see which columns exist; the message below then asks
         // for the real mapping.
-        if (fieldsMissing && source.Kind != PhoneSourceKind.SharedContacts) { source.NumberFields = "1"; source.DisplayFormat = "{1}"; }
+        if (fieldsMissing && source.Kind != PhoneSourceKind.Contacts) { source.NumberFields = "1"; source.DisplayFormat = "{1}"; }
         btnTest.Enabled = false;
         UseWaitCursor = true;
         txtTestResult.Text = L.T("Quelle wird gelesen…");
@@ -224,7 +224,7 @@ public class PhoneSourceDialog : Form
             if (IsDisposed || cts.IsCancellationRequested) return;
             var text = new StringBuilder();
             text.AppendLine(L.T("Spalten: ") + (data.Columns.Count == 0 ? "(keine)" : string.Join(", ", data.Columns.Where(c => c.Length > 0))));
-            if (fieldsMissing && source.Kind != PhoneSourceKind.SharedContacts)
+            if (fieldsMissing && source.Kind != PhoneSourceKind.Contacts)
             {
                 text.AppendLine(L.T("Bitte die Spalten mit den Nummern und für den Namen angeben und erneut testen."));
             }
@@ -287,10 +287,10 @@ public class PhoneSourceDialog : Form
         var kind = Kind;
         // Checks run in field order and stop at the first gap, focusing that control.
         if ((kind == PhoneSourceKind.Csv || kind == PhoneSourceKind.Excel) && txtPath.Text.Trim().Length == 0) { DialogHelper.Warn(this, L.T("Bitte die Datei auswählen."), txtPath); return; }
-        if ((kind == PhoneSourceKind.Mongo || kind == PhoneSourceKind.SqlServer || kind == PhoneSourceKind.OdbcDsn))
+        if ((kind == PhoneSourceKind.MongoDb || kind == PhoneSourceKind.SqlServer || kind == PhoneSourceKind.Odbc))
         {
             if (txtConnection.Text.Trim().Length == 0) { DialogHelper.Warn(this, L.T("Bitte die Verbindungszeichenfolge angeben."), txtConnection); return; }
-            if (txtTable.Text.Trim().Length == 0) { DialogHelper.Warn(this, kind == PhoneSourceKind.Mongo ? L.T("Bitte die Collection angeben.") : L.T("Bitte die Tabelle oder Abfrage angeben."), txtTable); return; }
+            if (txtTable.Text.Trim().Length == 0) { DialogHelper.Warn(this, kind == PhoneSourceKind.MongoDb ? L.T("Bitte die Collection angeben.") : L.T("Bitte die Tabelle oder Abfrage angeben."), txtTable); return; }
         }
         if (txtNumbers.Text.Trim().Length == 0) { DialogHelper.Warn(this, L.T("Bitte die Spalten mit den Telefonnummern angeben (mit „Testen / Spalten“ werden die vorhandenen angezeigt)."), txtNumbers); return; }
         if (txtDisplay.Text.Trim().Length == 0) { DialogHelper.Warn(this, L.T("Bitte angeben, welche Spalten den angezeigten Namen bilden."), txtDisplay); return; }

@@ -100,8 +100,8 @@ public partial class ProfileCopyDialog : Form
         // one.
         var profile = new MailProfile
         {
-            Name = _source.Name + (_source.Storage == StorageKind.Mongo ? " (Datei)" : " (MongoDB)"),
-            Storage = _source.Storage == StorageKind.Mongo ? StorageKind.File : StorageKind.Mongo
+            Name = _source.Name + (_source.Storage == StorageKind.MongoDb ? " (Datei)" : " (MongoDB)"),
+            Storage = _source.Storage == StorageKind.MongoDb ? StorageKind.File : StorageKind.MongoDb
         };
         if (profile.Storage == StorageKind.File)
         {

@@ -91,7 +91,7 @@ public class ProfileEditDialog : Form
         txtConnection.Text = string.IsNullOrWhiteSpace(connection) ? AppSettings.Load().Defaults.MongoConnectionString : connection;
         txtDatabase.Text = string.IsNullOrWhiteSpace(p.MongoDatabase) ? _suggestedDatabase : p.MongoDatabase;
         rbFile.Checked = p.Storage == StorageKind.File;
-        rbMongo.Checked = p.Storage == StorageKind.Mongo;
+        rbMongo.Checked = p.Storage == StorageKind.MongoDb;
         // Templates are edited on a private copy so that Cancel leaves the profile untouched; the
         // copy is written back only in btnOk_Click.
         _templateSettings.CopyTemplateSettingsFrom(p);
@@ -146,7 +146,7 @@ public class ProfileEditDialog : Form
         // The template dialog gets the current, unsaved name, storage kind and connection, not the
         // values stored in the profile.
         _templateSettings.Name = txtName.Text.Trim();
-        _templateSettings.Storage = rbMongo.Checked ? StorageKind.Mongo : StorageKind.File;
+        _templateSettings.Storage = rbMongo.Checked ? StorageKind.MongoDb : StorageKind.File;
         _templateSettings.MongoConnectionString = txtConnection.Text.Trim();
 
         if (TemplateStorageDialog.Edit(this, _templateSettings))
@@ -331,7 +331,7 @@ public class ProfileEditDialog : Form
         _profile.CopyTemplateSettingsFrom(_templateSettings);
         // Only the fields of the chosen storage kind are written; the other kind keeps its earlier
         // values.
-        _profile.Storage = rbFile.Checked ? StorageKind.File : StorageKind.Mongo;
+        _profile.Storage = rbFile.Checked ? StorageKind.File : StorageKind.MongoDb;
         if (rbFile.Checked)
         {
             _profile.FilePath = file;

@@ -388,7 +388,7 @@ namespace WelnoTix.MailClient.IxneVio.UI
                     return;
                 deleteFile = answer == DialogResult.Yes;
             }
-            else if (profile.Storage == StorageKind.Mongo)
+            else if (profile.Storage == StorageKind.MongoDb)
             {
                 MessageBox.Show(this,
                     L.T("Die MongoDB-Datenbank „{0}“ bleibt erhalten und kann von anderen Profilen weiter verwendet werden.", profile.MongoDatabase),

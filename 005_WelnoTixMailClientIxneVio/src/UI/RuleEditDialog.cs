@@ -9,7 +9,6 @@ using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Session;
 using WelnoTix.MailClient.IxneVio.Storage;
-using WelnoTix.MailClient.IxneVio.Storage.Native;
 
 namespace WelnoTix.MailClient.IxneVio.UI;
 
@@ -34,7 +33,7 @@ public class RuleEditDialog : Form
     public RuleEditDialog()
     {
         InitializeComponent();
-        this.Apply();
+        Localizer.Apply(this);
         Icon = VelveVo.WindowIcon;
     }
 
@@ -108,7 +107,7 @@ public class RuleEditDialog : Form
         try
         {
             // Imported accounts are not offered as rule targets.
-            var accounts = (await _session.Accounts.GetAllAsync()).Where(a => a.Kind != AccountKind.Imported).OrderBy(a => a.SortOrder).ToList();
+            var accounts = (await _session.Accounts.GetAllAsync()).Where(a => a.Kind != AccountKind.Local).OrderBy(a => a.SortOrder).ToList();
             var categories = (await _session.Items.GetCategoriesAsync()).Select(c => c.Name).ToList();
             var commands = await ExternalCommands.LoadAsync(_session.Store);
             string path = _moveFolderId.Length > 0 ? await FolderPathAsync(_moveFolderId) : string.Empty;
@@ -127,7 +126,7 @@ public class RuleEditDialog : Form
                 cboAccount.Items.Add(new ComboEntry<string>(L.T("(entferntes Konto)"), rule.AccountId));
             // A server rule is always tied to ServerAccountId, whatever account the rule held
             // before.
-            cboAccount.SelectValue(ServerMode ? ServerAccountId : rule.AccountId);
+            DialogHelper.SelectValue(cboAccount, ServerMode ? ServerAccountId : rule.AccountId);
             if (ServerMode)
                 ApplyServerMode();
 
@@ -145,7 +144,7 @@ public class RuleEditDialog : Form
             if (rule.RunCommandId.Length > 0 && commands.All(c => c.Id != rule.RunCommandId))
                 cboCommand.Items.Add(new ComboEntry<string>(L.T("(Befehl entfernt)"), rule.RunCommandId));
             if (rule.RunCommandId.Length > 0)
-                cboCommand.SelectValue(rule.RunCommandId);
+                DialogHelper.SelectValue(cboCommand, rule.RunCommandId);
             chkRunCommand.Checked = rule.RunCommandId.Length > 0;
             // With no commands at all, the action cannot be chosen, and the OK check for a missing
             // command is never reached.
@@ -375,7 +374,7 @@ public class RuleEditDialog : Form
                 || string.Equals(Path.GetExtension(expanded), ".wav", StringComparison.OrdinalIgnoreCase) == false)
             { DialogHelper.Warn(this, L.T("Bitte eine vorhandene Tondatei (.wav) für „Ton abspielen“ wählen."), txtSound); return; }
         }
-        string commandId = chkRunCommand.Checked ? cboCommand.SelectedValue<string>() ?? string.Empty : string.Empty;
+        string commandId = chkRunCommand.Checked ? DialogHelper.SelectedValue<string>(cboCommand) ?? string.Empty : string.Empty;
         if (chkRunCommand.Checked && commandId.Length == 0)
         { DialogHelper.Warn(this, L.T("Bitte den externen Befehl auswählen."), cboCommand); return; }
 
@@ -390,7 +389,7 @@ public class RuleEditDialog : Form
         var rule = _rule;
         // The value written here matches what the dialog showed: server mode forces the account,
         // and an empty value means all accounts.
-        rule.AccountId = ServerMode ? ServerAccountId : cboAccount.SelectedValue<string>() ?? string.Empty;
+        rule.AccountId = ServerMode ? ServerAccountId : DialogHelper.SelectedValue<string>(cboAccount) ?? string.Empty;
         rule.IncludeSharedMailboxes = ServerMode == false && chkSharedMailboxes.Checked;
         rule.FromContains = from;
         rule.ToContains = to;

@@ -170,7 +170,7 @@ public class SalutationDialog : Form
     {
         NameGender.Male => 0,
         NameGender.Female => 1,
-        NameGender.Divers => 2,
+        NameGender.Diverse => 2,
         _ => 3
     };
 
@@ -178,7 +178,7 @@ public class SalutationDialog : Form
     {
         0 => NameGender.Male,
         1 => NameGender.Female,
-        2 => NameGender.Divers,
+        2 => NameGender.Diverse,
         _ => NameGender.Unknown
     };
 

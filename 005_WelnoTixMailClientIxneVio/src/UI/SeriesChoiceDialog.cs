@@ -49,3 +49,13 @@ namespace WelnoTix.MailClient.IxneVio.UI
         }
     }
 }
+
+namespace WelnoTix.MailClient.IxneVio.UI
+{
+    /// <summary>Was eine Änderung an einem Serientermin trifft.</summary>
+    public enum SeriesChoice
+    {
+        Occurrence,
+        Series
+    }
+}

@@ -14,7 +14,7 @@ using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using MailBaseFont = WelnoTix.MailClient.Compose.MailBaseFont;
+using MailBaseFont = WelnoTix.MailClient.MailBaseFont;
 
 namespace WelnoTix.MailClient.IxneVio.UI;
 
@@ -373,15 +373,15 @@ public partial class SignatureManagerDialog : Form
         tbLineSpacing.DropDownItems.Clear();
         foreach (var lineHeight in MailBaseFont.LineHeights)
             tbLineSpacing.DropDownItems.Add(new ToolStripMenuItem(MailBaseFont.LineHeightText(lineHeight),
-                null, async (_, _) => await ApplySpacingAsync(() => edtSignature.SetLineHeightAsync(lineHeight, retidy: true))));
+                null, async (_, _) => await ApplySpacingAsync(() => edtSignature.SetLineHeightAsync(lineHeight, wholeTextWithoutSelection: true))));
         tbLineSpacing.DropDownItems.Add(new ToolStripMenuItem(L.T("Wie der übrige Text"),
-            null, async (_, _) => await ApplySpacingAsync(() => edtSignature.SetLineHeightAsync(0, retidy: true))));
+            null, async (_, _) => await ApplySpacingAsync(() => edtSignature.SetLineHeightAsync(0, wholeTextWithoutSelection: true))));
         tbLineSpacing.DropDownItems.Add(new ToolStripSeparator());
         var spacingMenu = new ToolStripMenuItem(L.T("Abstand zwischen den Absätzen"));
         foreach (var points in new double[] { 0, 3, 6, 12 })
             spacingMenu.DropDownItems.Add(new ToolStripMenuItem(
                 points == 0 ? L.T("Keiner") : L.T("{0} pt", points),
-                null, async (_, _) => await ApplySpacingAsync(() => edtSignature.SetBlockSpacingAsync(points, retidy: true))));
+                null, async (_, _) => await ApplySpacingAsync(() => edtSignature.SetBlockSpacingAsync(points, wholeTextWithoutSelection: true))));
         tbLineSpacing.DropDownItems.Add(spacingMenu);
         tbLineSpacing.DropDownItems.Add(new ToolStripSeparator());
         tbLineSpacing.DropDownItems.Add(new ToolStripMenuItem(L.T("Abstände aus Outlook/Word vereinheitlichen"),

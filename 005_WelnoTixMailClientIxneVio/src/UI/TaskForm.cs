@@ -389,7 +389,7 @@ public class TaskForm : Form
             // 100 percent means done; lowering from done falls back to in progress above 0 and not
             // started at 0, and any progress on a not-started task moves it to in progress.
             if (numPercent.Value == 100) cboStatus.SelectedIndex = 2;
-            else if (current == TaskState.Complete) cboStatus.SelectedIndex = numPercent.Value > 0 ? 1 : 0;
+            else if (current == TaskState.Completed) cboStatus.SelectedIndex = numPercent.Value > 0 ? 1 : 0;
             else if (numPercent.Value > 0 && current == TaskState.NotStarted) cboStatus.SelectedIndex = 1;
         }
         finally { _syncing = false; }

@@ -178,7 +178,7 @@ internal static class TaskNoteUi
     {
         TaskState.InProgress => L.T("In Bearbeitung"),
         TaskState.Completed => L.T("Erledigt"),
-        TaskState.WaitingOnOther => L.T("Wartet auf jemand anderen"),
+        TaskState.Waiting => L.T("Wartet auf jemand anderen"),
         TaskState.Deferred => L.T("Zurückgestellt"),
         _ => L.T("Nicht begonnen"),
     };

@@ -226,7 +226,7 @@ public class TasksModuleView : UserControl, IModuleView
             // Reload with folders so the tree selects the new key and the pending id gets
             // selected.
             await ReloadAsync(foldersToo: true);
-            TaskForm.ShowTask(Session!, task, openEditor: false);
+            TaskForm.ShowTask(Session!, task, isNew: false);
         }
         catch (Exception ex)
         {
@@ -239,7 +239,7 @@ public class TasksModuleView : UserControl, IModuleView
     {
         // Read before _search is replaced: leaving an all-tasks search also needs a reload, since
         // _rows still hold every task.
-        bool wasAll = _search.Length > 0 && _searchScope == ItemSearchScope.AllItems;
+        bool wasAll = _search.Length > 0 && _searchScope == ItemSearchScope.All;
         _search = text?.Trim() ?? string.Empty;
         if (_host is null)
         {
@@ -247,7 +247,7 @@ public class TasksModuleView : UserControl, IModuleView
         }
         // Only the all-tasks scope reads a different set from the store; any other search just
         // filters the rows already loaded.
-        if (wasAll || (_search.Length > 0 && _searchScope == ItemSearchScope.AllItems))
+        if (wasAll || (_search.Length > 0 && _searchScope == ItemSearchScope.All))
         {
             // Bei der Suche über alle Aufgaben den Inhalt neu laden, statt nur die sichtbare Liste zu filtern.
             _ = LoadListOnlyAsync();
@@ -388,7 +388,7 @@ public class TasksModuleView : UserControl, IModuleView
         // no number.
         Dictionary<string, long> counts = await Session.Store.CountByAsync<TaskItem>(
             Collections.Tasks, nameof(TaskItem.FolderId),
-            StoreQuery.All().Where(nameof(TaskItem.Status), QueryOp.NotEqual, TaskState.Completed));
+            StoreQuery.All().Where(nameof(TaskItem.Status), QueryOp.Ne, TaskState.Completed));
         _accounts = accounts;
         _folders = folders;
         _categories = categories;
@@ -466,7 +466,7 @@ public class TasksModuleView : UserControl, IModuleView
         var folderNames = _folders.ToDictionary(f => f.Id, f => f.Name);
         DateTime today = DateTime.Today;
         List<TaskRow> rows;
-        if (_search.Length > 0 && _searchScope == ItemSearchScope.AllItems)
+        if (_search.Length > 0 && _searchScope == ItemSearchScope.All)
         {
             var all = new List<TaskItem>();
             foreach (var folder in _folders)
@@ -679,7 +679,7 @@ public class TasksModuleView : UserControl, IModuleView
     }
 
     private bool IsTaskList => _selectedKey.StartsWith("f:", StringComparison.Ordinal) &&
-        !(_search.Length > 0 && _searchScope == ItemSearchScope.AllItems);
+        !(_search.Length > 0 && _searchScope == ItemSearchScope.All);
 
     private void chkShowDone_CheckedChanged(object? sender, EventArgs e)
     {
@@ -906,7 +906,7 @@ public class TasksModuleView : UserControl, IModuleView
         FolderItem? folder = SelectedFolder;
         // Fixed views and account nodes have no folder; then the default task list is used and
         // created if missing.
-        folder ??= await Session!.Items.GetDefaultFolderAsync(FolderKind.Tasks, create: true);
+        folder ??= await Session!.Items.GetDefaultFolderAsync(FolderKind.Tasks, createLocal: true);
         return folder;
     }
 
@@ -918,7 +918,7 @@ public class TasksModuleView : UserControl, IModuleView
             // Account of the new list: the selected account node, else the account of the selected
             // list, else that of the default list, else the local account.
             string? accountId = tvFolders.SelectedNode?.Tag is MailAccount selectedAccount ? selectedAccount.Id
-                : SelectedFolder?.AccountId ?? (await Session!.Items.GetDefaultFolderAsync(FolderKind.Tasks, create: true))?.AccountId;
+                : SelectedFolder?.AccountId ?? (await Session!.Items.GetDefaultFolderAsync(FolderKind.Tasks, createLocal: true))?.AccountId;
             var account = _accounts.FirstOrDefault(a => a.Id == accountId) ?? await Session!.Accounts.GetLocalAccountAsync();
             string? name = TextInputDialog.Ask(FindForm(), L.T("Neue Aufgabenliste"),
                 L.T("Name der neuen Aufgabenliste in „{0}“:", TaskNoteUi.AccountName(account)), string.Empty);
@@ -1081,7 +1081,7 @@ public class TasksModuleView : UserControl, IModuleView
         {
             if (row.Task is { } task)
             {
-                TaskForm.ShowTask(Session!, task, openEditor: false);
+                TaskForm.ShowTask(Session!, task, isNew: false);
             }
             else
             {
@@ -1273,7 +1273,7 @@ public class TasksModuleView : UserControl, IModuleView
             // keeps the mails unflagged.
             if (mails.Count > 0)
             {
-                await Session!.Mail.SetFlagAsync(mails, FlagStatus.NoFlag);
+                await Session!.Mail.SetFlagAsync(mails, FlagStatus.None);
             }
             var tasks = rows.Where(r => r.Task != null).Select(r => r.Task!).ToList();
             if (tasks.Count > 0)

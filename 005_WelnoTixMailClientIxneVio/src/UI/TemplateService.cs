@@ -32,7 +32,7 @@ public sealed class TemplateService
     public static IMailTemplateStore? CreateStore(MailProfile profile) => profile.TemplateStorage switch
     {
         TemplateStorageKind.File when !string.IsNullOrWhiteSpace(profile.TemplateFilePath) => new FileMailTemplateStore(profile.TemplateFilePath),
-        TemplateStorageKind.Mongo when !string.IsNullOrWhiteSpace(profile.TemplateMongoConnectionString) && !string.IsNullOrWhiteSpace(profile.TemplateMongoDatabase) => MongoMailTemplateStore.Create(profile.TemplateMongoConnectionString, profile.TemplateMongoDatabase),
+        TemplateStorageKind.MongoDb when !string.IsNullOrWhiteSpace(profile.TemplateMongoConnectionString) && !string.IsNullOrWhiteSpace(profile.TemplateMongoDatabase) => MongoMailTemplateStore.Create(profile.TemplateMongoConnectionString, profile.TemplateMongoDatabase),
         _ => null,
     };
 

@@ -12,27 +12,21 @@ namespace WelnoTix.MailClient.IxneVio.UI
         private const int DefaultWidth = 600;
 
         [System.Text.RegularExpressions.GeneratedRegex("<img\\b[^>]*>", System.Text.RegularExpressions.RegexOptions.IgnoreCase)]
-        [System.CodeDom.Compiler.GeneratedCode("System.Text.RegularExpressions.Generator", "10.0.15.3008")]
         private static partial System.Text.RegularExpressions.Regex ImgTag();
 
         [System.Text.RegularExpressions.GeneratedRegex("src\\s*=\\s*\"data:image/(png|jpe?g|gif|bmp);base64,([^\"]+)\"", System.Text.RegularExpressions.RegexOptions.IgnoreCase)]
-        [System.CodeDom.Compiler.GeneratedCode("System.Text.RegularExpressions.Generator", "10.0.15.3008")]
         private static partial System.Text.RegularExpressions.Regex DataSrc();
 
         [System.Text.RegularExpressions.GeneratedRegex("\\bwidth\\s*=\\s*\"?(\\d+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase)]
-        [System.CodeDom.Compiler.GeneratedCode("System.Text.RegularExpressions.Generator", "10.0.15.3008")]
         private static partial System.Text.RegularExpressions.Regex WidthAttribute();
 
         [System.Text.RegularExpressions.GeneratedRegex("\\bheight\\s*=\\s*\"?(\\d+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase)]
-        [System.CodeDom.Compiler.GeneratedCode("System.Text.RegularExpressions.Generator", "10.0.15.3008")]
         private static partial System.Text.RegularExpressions.Regex HeightAttribute();
 
         [System.Text.RegularExpressions.GeneratedRegex("[;\"\\s]width\\s*:\\s*(\\d+(?:\\.\\d+)?)px", System.Text.RegularExpressions.RegexOptions.IgnoreCase)]
-        [System.CodeDom.Compiler.GeneratedCode("System.Text.RegularExpressions.Generator", "10.0.15.3008")]
         private static partial System.Text.RegularExpressions.Regex WidthStyle();
 
         [System.Text.RegularExpressions.GeneratedRegex("[;\"\\s]height\\s*:\\s*(\\d+(?:\\.\\d+)?)px", System.Text.RegularExpressions.RegexOptions.IgnoreCase)]
-        [System.CodeDom.Compiler.GeneratedCode("System.Text.RegularExpressions.Generator", "10.0.15.3008")]
         private static partial System.Text.RegularExpressions.Regex HeightStyle();
 
         public static string Shrink(string html, double scale)

@@ -5,6 +5,7 @@ using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Session;
 using WelnoTix.MailClient.IxneVio.Storage;
 using WelnoTix.MailClient.IxneVio.Sync;
+using WelnoTix.MailClient.IxneVio.UI.Demo;
 using WelnoTix.Localization;
 
 namespace WelnoTix.MailClient.IxneVio.UI;
@@ -99,7 +100,7 @@ public sealed class VelveVo : ApplicationContext, ISyncHost
             session.Coordinator.Start(this);
             _updateTimer.Tick += async (_, _) => await CheckForUpdateAsync();
             // The timer starts only when the update policy is Startup.
-            if (UpdateCheck.Policy(settings) == UpdatePolicy.Startup) _updateTimer.Start();
+            if (UpdateCheck.Policy(settings) == UpdatePolicy.Auto) _updateTimer.Start();
             _openChannel = OpenRequestChannel.Listen(args =>
                 OnUi(() => HandleOpen(StartOptions.Parse(args), forwarded: true)));
             _apiChannel = ApiChannel.Listen(HandleApiRequestAsync);
@@ -275,7 +276,7 @@ public sealed class VelveVo : ApplicationContext, ISyncHost
                 // a new local contact in the default folder's account, even if the file came from
                 // a server.
                 contact.RemoteId = null;
-                var form = new ContactForm(window, contact, creating: true);
+                var form = new ContactForm(window, contact, isNew: true);
                 form.Show();
                 form.Activate();
             }
@@ -399,7 +400,7 @@ public sealed class VelveVo : ApplicationContext, ISyncHost
         var menu = new ContextMenuStrip();
         menu.Items.Add(L.T("Öffnen"), AppIcons.Small(AppIcon.Mail), (_, _) => ActivateWindow());
         menu.Items.Add(L.T("Neue E-Mail"), AppIcons.Small(AppIcon.NewMail),
-            (_, _) => Compose.NewMessageAsync());
+            (_, _) => Compose.NewMessageAsync(_windows.FirstOrDefault(w => w.Handle == _ownerHandle) ?? _windows.FirstOrDefault()!));
         menu.Items.Add("Senden/Empfangen", AppIcons.Small(AppIcon.Sync),
             (_, _) => Session.RequestSyncAsync());
         menu.Items.Add(new ToolStripSeparator());
@@ -581,7 +582,7 @@ public sealed class VelveVo : ApplicationContext, ISyncHost
         {
             try { tcs.TrySetResult(await PromptLoginAsync(account, reason)); }
             catch (Exception ex) { Log.Error("Anmeldung", ex); tcs.TrySetResult(false); }
-            finally { _loginPrompts.TryRemove(account.Id, out _); }
+            finally { _loginPrompts.TryRemove(account.Id, out byte _); }
         }, null);
         return tcs.Task;
     }

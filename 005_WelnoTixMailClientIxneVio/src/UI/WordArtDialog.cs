@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using WelnoTix.Localization;
 using WelnoTix.Localization.WinForms;
 using WelnoTix.MailClient.IxneVio.Imaging;
 using WelnoTix.MailClient.IxneVio.Services;
@@ -74,9 +75,9 @@ public class WordArtDialog : Form
       Italic = chkItalic.Checked, Style = lstStyle.SelectedIndex, Shape = (WordArtShape)cmbShape.SelectedIndex,
     };
     int height = 0;
-    // The renderer sets the width through ref; btnOK_Click passes this stored width on, so it must
+    // The renderer sets the width through out; btnOK_Click passes this stored width on, so it must
     // belong to the same render as _png.
-    _png = WordArtRenderer.Render(spec, ref _width, ref height);
+    _png = WordArtRenderer.Render(spec, out _width, out height);
     Image? old = picPreview.Image;
     // The copied Bitmap no longer depends on the stream, which can be closed at once.
     using (var ms = new MemoryStream(_png))

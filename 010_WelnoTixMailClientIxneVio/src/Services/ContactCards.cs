@@ -88,6 +88,15 @@ public static class ContactCards
         };
     }
 
+    /// <summary>Ein neuer, noch nicht gespeicherter Kontakt zu Name und Adresse im Ordner <paramref name="folder"/>.</summary>
+    public static ContactItem NewContact(FolderItem folder, string name, string address)
+    {
+        var contact = SignatureParser.Parse(string.Empty, name, address.Trim(), mustContainEmail: false);
+        contact.FolderId = folder.Id;
+        contact.AccountId = folder.AccountId;
+        return contact;
+    }
+
     /// <summary>Die Person, auf deren Eintrag in einer Adresszeile („A; B; C“) die Zeichenposition fällt.</summary>
     public static AddressInfo? PersonAt(string line, int offset, IReadOnlyList<AddressInfo> people)
     {

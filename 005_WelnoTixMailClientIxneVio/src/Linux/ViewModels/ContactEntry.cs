@@ -7,6 +7,8 @@ using WelnoTix.Localization;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Services;
 
+using WelnoTix.MailClient.IxneVio.Linux.Views;
+
 namespace WelnoTix.MailClient.IxneVio.Linux.ViewModels;
 
 /// <summary>

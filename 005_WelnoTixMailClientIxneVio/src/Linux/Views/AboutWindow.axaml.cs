@@ -41,7 +41,7 @@ public partial class AboutWindow : Window {
 		// If the session cannot be read, return early; the rows keep their "–" placeholders.
 		try { session = LinuxHost.Session; } catch (InvalidOperationException) { return; }
 		ProfileText.Text = session.Profile.Name;
-		StorageText.Text = session.Profile.Storage == WelnoTix.MailClient.IxneVio.Profiles.StorageKind.Json
+		StorageText.Text = session.Profile.Storage == WelnoTix.MailClient.IxneVio.Profiles.StorageKind.File
 			? L.T("Datendatei: ") + session.Profile.FilePath
 			: "MongoDB: " + session.Store.Description;
 		var instances = App.Windows.Count;

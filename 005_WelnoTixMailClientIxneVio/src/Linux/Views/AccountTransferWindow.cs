@@ -94,11 +94,10 @@ public partial class AccountTransferWindow : Window
             // BlackHole accounts never get a checkbox, so filtering them here keeps the indices
             // aligned.
             _accounts = accounts
-                .Where(a => a.Kind != AccountKind.BlackHole)
                 .OrderBy(a => a.SortOrder)
                 .ToList();
             foreach (var graph in _accounts.Where(a =>
-                         a.Kind == AccountKind.MicrosoftGraph && a.LoginName.Length == 0))
+                         a.Kind == AccountKind.Microsoft365 && a.LoginName.Length == 0))
             {
                 // Anmeldename nachholen, falls er beim Neuanlegen noch nicht
                 // feststand.
@@ -128,7 +127,7 @@ public partial class AccountTransferWindow : Window
         var kind = a.Kind switch
         {
             AccountKind.Pop3 => "POP3",
-            AccountKind.MicrosoftGraph => "Microsoft 365",
+            AccountKind.Microsoft365 => "Microsoft 365",
             _ => "IMAP"
         };
         return a.EmailAddress.Length > 0 && a.EmailAddress != a.DisplayName

@@ -28,7 +28,7 @@ public partial class AccountWindow : Avalonia.Controls.Window
         {
             if (_session is not null && _account is not null && !_isNew)
             {
-                var all = await _session.Items.GetFoldersAsync(FolderKind.Contact);
+                var all = await _session.Items.GetFoldersAsync(FolderKind.Contacts);
                 // Folders without a mailbox come first, then by mailbox; inside one, the "default"
                 // remote folder precedes the rest by name.
                 folders = [.. all.Where(f => f.AccountId == _account.Id && !f.ReadOnly)
@@ -150,7 +150,7 @@ public partial class AccountWindow : Avalonia.Controls.Window
         SmtpUserCaption.Opacity = SmtpPasswordCaption.Opacity = SmtpPasswordHint.Opacity = own ? 1 : 0.5;
     }
 
-    void UpdateLoginStatus(string? error)
+    void UpdateLoginStatus(string? error = null)
     {
         if (_account is null) return;
         // Order: an explicit error wins, then a missing sign-in, then an expired one.
@@ -208,8 +208,8 @@ public partial class AccountWindow : Avalonia.Controls.Window
         // POP3 takes 995 with TLS and 110 otherwise, IMAP 993 and 143; any other security value
         // leaves the port as entered.
         int? defaultPort = _account.Kind == AccountKind.Pop3
-            ? security switch { ConnectionSecurity.Tls => 995, ConnectionSecurity.StartTls or ConnectionSecurity.None => 110, _ => null }
-            : security switch { ConnectionSecurity.Tls => 993, ConnectionSecurity.StartTls or ConnectionSecurity.None => 143, _ => null };
+            ? security switch { ConnectionSecurity.SslTls => 995, ConnectionSecurity.StartTls or ConnectionSecurity.None => 110, _ => null }
+            : security switch { ConnectionSecurity.SslTls => 993, ConnectionSecurity.StartTls or ConnectionSecurity.None => 143, _ => null };
         if (defaultPort is int port) InPortBox.Value = port;
     }
 
@@ -218,7 +218,7 @@ public partial class AccountWindow : Avalonia.Controls.Window
         if (_loading) return;
         var security = (ConnectionSecurity)Math.Max(0, OutSecurityBox.SelectedIndex);
         // TLS gets 465; none and STARTTLS get 587; anything else keeps the entered port.
-        if (security switch { ConnectionSecurity.Tls => (int?)465,
+        if (security switch { ConnectionSecurity.SslTls => (int?)465,
                               ConnectionSecurity.None or ConnectionSecurity.StartTls => 587,
                               _ => null } is int port)
             OutPortBox.Value = port;

@@ -39,7 +39,7 @@ public partial class AccountWindow : Window
         _cts = new CancellationTokenSource(TimeSpan.FromMinutes(5));
         try
         {
-            await GraphAuth.LoginInteractiveAsync(temp, Program.Settings, cancellationToken: _cts.Token);
+            await GraphAuth.LoginInteractiveAsync(temp, Program.Settings, null, _cts.Token);
             _account.MsalAccountId = temp.MsalAccountId;
             _account.NeedsLogin = false;
             // Address and name are only filled when empty, so user input wins. The account then
@@ -57,7 +57,7 @@ public partial class AccountWindow : Window
         catch (Exception ex) when (GraphAuth.IsConsentRequired(ex))
         {
             UpdateLoginStatus(L.T("Ihre Organisation muss IxneVio erst freigeben (Administratorzustimmung)."));
-            await AdminConsentWindow.ShowForAsync(this, temp, Program.Settings, consentAlreadyNeeded: true);
+            await AdminConsentWindow.ShowForAsync(this, temp, Program.Settings, afterFailedLogin: true);
         }
         catch (Exception ex)
         {
@@ -308,6 +308,25 @@ public partial class AccountWindow : Window
             : DefaultGoogleClientId.Length > 0
                 ? L.T("Leer = Standard-App von WelnoTix.at (empfohlen).")
                 : L.T("Leer = Standard-App – in dieser Version ist noch keine hinterlegt, bitte eigenen Client eintragen.");
+    }
+
+    /// <summary>Prüft die Google-Felder: eine eigene Client-Id hat die Form „….apps.googleusercontent.com“ und
+    /// braucht einen Clientschlüssel (neu eingetragen oder schon gespeichert).</summary>
+    private async Task<bool> ValidateGoogleAsync()
+    {
+        string clientId = Text(GoogleClientIdBox);
+        if (clientId.Length == 0) return true;
+        if (!clientId.EndsWith(".apps.googleusercontent.com", StringComparison.OrdinalIgnoreCase))
+        {
+            await WarnAsync(L.T("Die Google-Client-Id endet auf „.apps.googleusercontent.com“."), GoogleClientIdBox);
+            return false;
+        }
+        if (Text(GoogleSecretBox).Length == 0 && string.IsNullOrEmpty(_account?.GoogleProtectedClientSecret))
+        {
+            await WarnAsync(L.T("Bitte zur eigenen Client-Id auch den Clientschlüssel eintragen."), GoogleSecretBox);
+            return false;
+        }
+        return true;
     }
 
     private async Task GoogleLoginAsync()

@@ -1,3 +1,7 @@
+using WelnoTix.MailClient.IxneVio.Sync.Jmap;
+using WelnoTix.MailClient.IxneVio.Sync.Ews;
+using WelnoTix.MailClient.IxneVio.Sync.ActiveSync;
+using WelnoTix.MailClient.IxneVio.Sync.MapiHttp;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Documents;
@@ -316,7 +320,7 @@ public partial class AccountWindow : Window
             catch (Exception ex)
             {
                 allOk = false;
-                lines.Add("✗ " + title + ": " + AccountService.DescribeError(ex));
+                lines.Add("✗ " + title + ": " + ErrorText.Describe(ex));
             }
         }
         try
@@ -325,45 +329,40 @@ public partial class AccountWindow : Window
             {
                 await Step(L.T("Microsoft 365 (Anmeldung)"), async () =>
                 {
-                    if (await Microsoft365Authenticator.GetTokenSilentAsync(temp, settings.Graph.Scopes, ct) is null)
-                        throw new MessageException(L.T("Anmeldung fehlt oder ist abgelaufen."));
+                    // Throws when the sign-in is missing or has expired.
+                    await GraphAuth.GetTokenAsync(temp, settings, ct);
                 });
             }
-            else if (temp.Kind == AccountKind.Exchange)
+            else if (temp.Kind == AccountKind.ExchangeMapiHttp)
             {
                 // The email fallback for the user name only affects temp.
                 if (temp.UserName.Length == 0) temp.UserName = temp.EmailAddress;
                 string? exchangeSummary = null;
                 await Step(L.T("Exchange MAPI over HTTP {0}", temp.IncomingHost ?? ""), async () =>
-                    exchangeSummary = await ExchangePreviewService.TestAsync(temp, inPassword, ct));
+                    exchangeSummary = await MapiClient.TestAsync(temp, inPassword, ct));
                 // lines[^1] is the line the step just added. The summary is only set when the
                 // service call returned, so only successful lines get it.
                 if (exchangeSummary is not null)
                     lines[^1] += " (" + exchangeSummary + ")";
-                await Step(L.T("Postausgangsserver (SMTP) {0}:{1}", temp.SmtpHost ?? "", temp.SmtpPort), async () =>
-                {
-                    // Without an SMTP user name, the connection is made anonymously.
-                    using var client = smtpUser.Length > 0
-                        ? await AccountService.ConnectSmtpAsync(temp, smtpUser, smtpPassword, false, ct)
-                        : await AccountService.ConnectSmtpAnonymousAsync(temp, false, ct);
-                    await client.DisconnectAsync(true, ct);
-                });
+                await Step(L.T("Postausgangsserver (SMTP) {0}:{1}", temp.SmtpHost ?? "", temp.SmtpPort), () =>
+                    // Without SMTP authentication the connection stays anonymous.
+                    SmtpSender.TestAsync(temp, smtpUser, smtpPassword, ct, settings));
             }
-            else if (temp.Kind == AccountKind.ActiveSync)
+            else if (temp.Kind == AccountKind.ExchangeActiveSync)
             {
                 if (temp.UserName.Length == 0) temp.UserName = temp.EmailAddress;
                 string? easSummary = null;
                 await Step(L.T("Exchange ActiveSync {0}", temp.IncomingHost ?? ""), async () =>
-                    easSummary = await ActiveSyncPreviewService.TestAsync(temp, inPassword, ct));
+                    easSummary = await ActiveSyncConnector.TestAsync(temp, inPassword, ct));
                 if (easSummary is not null)
                     lines[^1] += " (" + easSummary + ")";
             }
-            else if (temp.Kind == AccountKind.Ews)
+            else if (temp.Kind == AccountKind.ExchangeEws)
             {
                 if (temp.UserName.Length == 0) temp.UserName = temp.EmailAddress;
                 string? ewsSummary = null;
                 await Step(L.T("Exchange-Webdienste (EWS) {0}", temp.IncomingHost ?? ""), async () =>
-                    ewsSummary = await EwsPreviewService.TestAsync(temp, inPassword, ct));
+                    ewsSummary = await EwsConnector.TestAsync(temp, inPassword, ct));
                 if (ewsSummary is not null)
                     lines[^1] += " (" + ewsSummary + ")";
             }
@@ -372,30 +371,30 @@ public partial class AccountWindow : Window
                 if (temp.UserName.Length == 0) temp.UserName = temp.EmailAddress;
                 string? jmapSummary = null;
                 await Step(L.T("JMAP {0}", temp.IncomingHost ?? ""), async () =>
-                    jmapSummary = await JmapPreviewService.TestAsync(temp, inPassword, ct));
+                    jmapSummary = await JmapConnector.TestAsync(temp, inPassword, ct));
                 if (jmapSummary is not null)
                     lines[^1] += " (" + jmapSummary + ")";
             }
-            else if (temp.Kind == AccountKind.Dav)
+            else if (temp.Kind == AccountKind.CalDav)
             {
                 if (temp.UserName.Length == 0) temp.UserName = temp.EmailAddress;
                 string? davSummary = null;
                 await Step(L.T("CalDAV/CardDAV {0}", temp.IncomingHost ?? ""), async () =>
-                    davSummary = await DavService.TestAsync(temp.IncomingHost ?? "", temp.UserName, inPassword, false, ct));
+                    davSummary = await DavConnector.TestAsync(temp, inPassword, ct));
                 if (davSummary is not null)
                     lines[^1] += " (" + davSummary + ")";
             }
             else
             {
-                if (temp.Kind == AccountKind.Pop)
+                if (temp.Kind == AccountKind.Pop3)
                 {
                     await Step(L.T("Posteingangsserver (POP3) {0}:{1}", temp.IncomingHost ?? "", temp.IncomingPort), async () =>
                     {
-                        // Auto security uses the auto-connect variant; any other choice connects
-                        // as configured.
-                        using var pop = temp.IncomingSecurity == ConnectionSecurity.Auto
-                            ? await AccountService.ConnectPopAutoAsync(temp, temp.UserName, inPassword, ct)
-                            : await AccountService.ConnectPopAsync(temp, temp.UserName, inPassword, ct);
+                        using var pop = new MailKit.Net.Pop3.Pop3Client();
+                        SmtpSender.ConfigureCertificates(pop, temp);
+                        await pop.ConnectAsync(temp.IncomingHost, temp.IncomingPort,
+                            SmtpSender.Map(temp.IncomingSecurity, temp.IncomingPort), ct);
+                        await MailOAuth.AuthenticateAsync(pop, temp, temp.UserName, inPassword, OAuthContext.Of(settings), ct);
                         await pop.DisconnectAsync(true, ct);
                     });
                 }
@@ -403,19 +402,12 @@ public partial class AccountWindow : Window
                 {
                     await Step(L.T("Posteingangsserver (IMAP) {0}:{1}", temp.IncomingHost ?? "", temp.IncomingPort), async () =>
                     {
-                        using var imap = temp.IncomingSecurity == ConnectionSecurity.Auto
-                            ? await AccountService.ConnectImapAutoAsync(temp, temp.UserName, inPassword, false, ct)
-                            : await AccountService.ConnectImapAsync(temp, temp.UserName, inPassword, false, ct);
+                        using var imap = await ImapConnector.ConnectAsync(temp, temp.UserName, inPassword, ct, settings);
                         await imap.DisconnectAsync(true, ct);
                     });
                 }
-                await Step(L.T("Postausgangsserver (SMTP) {0}:{1}", temp.SmtpHost ?? "", temp.SmtpPort), async () =>
-                {
-                    using var smtp = smtpUser.Length > 0
-                        ? await AccountService.ConnectSmtpAsync(temp, smtpUser, smtpPassword, false, ct)
-                        : await AccountService.ConnectSmtpAnonymousAsync(temp, false, ct);
-                    await smtp.DisconnectAsync(true, ct);
-                });
+                await Step(L.T("Postausgangsserver (SMTP) {0}:{1}", temp.SmtpHost ?? "", temp.SmtpPort), () =>
+                    SmtpSender.TestAsync(temp, smtpUser, smtpPassword, ct, settings));
                 if (DavTab.IsVisible && DavBox.IsChecked == true)
                 {
                     // The companion is derived from the tested settings and the DAV URL, and it
@@ -423,7 +415,7 @@ public partial class AccountWindow : Window
                     var dav = AccountService.CreateDavCompanion(temp, Text(DavUrlBox));
                     string? davSummary = null;
                     await Step(L.T("CalDAV/CardDAV {0}", dav.IncomingHost ?? ""), async () =>
-                        davSummary = await DavService.TestAsync(dav.IncomingHost ?? "", dav.UserName, inPassword, false, ct));
+                        davSummary = await DavConnector.TestAsync(dav, inPassword, ct));
                     if (davSummary is not null)
                         lines[^1] += " (" + davSummary + ")";
                 }

@@ -75,7 +75,7 @@ public partial class AccountWindow : Window
     // Neue E-Mail-Konten sind IMAP.
     private static MailAccount NewImapAccount() => new()
     {
-        Kind = AccountKind.Imap, IncomingPort = 993, IncomingSecurity = ConnectionSecurity.Tls,
+        Kind = AccountKind.Imap, IncomingPort = 993, IncomingSecurity = ConnectionSecurity.SslTls,
         SmtpPort = 587, SmtpSecurity = ConnectionSecurity.StartTls
     };
 
@@ -90,7 +90,7 @@ public partial class AccountWindow : Window
             // _account is unset when the parameterless constructor was used, so every kind check
             // then yields false.
             MailAccount? a = this._account;
-            return a is null ? false : a.Kind == AccountKind.M365;
+            return a is null ? false : a.Kind == AccountKind.Microsoft365;
         }
     }
 
@@ -99,7 +99,7 @@ public partial class AccountWindow : Window
         get
         {
             MailAccount? a = this._account;
-            return a is null ? false : a.Kind == AccountKind.Dav;
+            return a is null ? false : a.Kind == AccountKind.CalDav;
         }
     }
 
@@ -108,7 +108,7 @@ public partial class AccountWindow : Window
         get
         {
             MailAccount? a = this._account;
-            return a is null ? false : a.Kind == AccountKind.Eas;
+            return a is null ? false : a.Kind == AccountKind.ExchangeActiveSync;
         }
     }
 
@@ -117,7 +117,7 @@ public partial class AccountWindow : Window
         get
         {
             MailAccount? a = this._account;
-            return a is null ? false : a.Kind == AccountKind.Ews;
+            return a is null ? false : a.Kind == AccountKind.ExchangeEws;
         }
     }
 
@@ -126,7 +126,7 @@ public partial class AccountWindow : Window
         get
         {
             MailAccount? a = this._account;
-            return a is null ? false : a.Kind == AccountKind.Mapi;
+            return a is null ? false : a.Kind == AccountKind.ExchangeMapiHttp;
         }
     }
 

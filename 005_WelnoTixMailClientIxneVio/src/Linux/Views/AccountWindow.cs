@@ -5,7 +5,6 @@ using WelnoTix.Localization;
 using L = WelnoTix.Localization.L;
 using Avalonia.Layout;
 using Avalonia.Media;
-using WelnoTix.MailClient.IxneVio.Graphics;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Sync;
@@ -137,7 +136,7 @@ public partial class AccountWindow
 		// The comparison uses a 0.001 tolerance because the values are doubles. An unmatched value
 		// falls back to "Ohne Angabe" (0.0).
 		LineHeightBox.SelectedItem = choices.FirstOrDefault((Entry<double> e) => Math.Abs(e.Value - (account.ComposeFont?.LineHeight ?? 0.0)) < 0.001) ?? choices[0];
-		IncomingGroup.Text = ((account.Kind == AccountKind.Mapi) ? L.T("Server (Exchange MAPI over HTTP)") : ((account.Kind == AccountKind.ActiveSync) ? L.T("Server (Exchange ActiveSync)") : ((account.Kind == AccountKind.Ews) ? L.T("Server (Exchange-Webdienste, EWS)") : ((account.Kind == AccountKind.Jmap) ? L.T("Server (JMAP)") : ((account.Kind == AccountKind.Dav) ? L.T("Server (CalDAV/CardDAV)") : ((account.Kind != AccountKind.Pop3) ? L.T("Posteingangsserver (IMAP)") : L.T("Posteingangsserver (POP3)")))))));
+		IncomingGroup.Text = ((account.Kind == AccountKind.ExchangeMapiHttp) ? L.T("Server (Exchange MAPI over HTTP)") : ((account.Kind == AccountKind.ExchangeActiveSync) ? L.T("Server (Exchange ActiveSync)") : ((account.Kind == AccountKind.ExchangeEws) ? L.T("Server (Exchange-Webdienste, EWS)") : ((account.Kind == AccountKind.Jmap) ? L.T("Server (JMAP)") : ((account.Kind == AccountKind.CalDav) ? L.T("Server (CalDAV/CardDAV)") : ((account.Kind != AccountKind.Pop3) ? L.T("Posteingangsserver (IMAP)") : L.T("Posteingangsserver (POP3)")))))));
 		InHostBox.Text = account.IncomingHost;
 		// Clamping keeps a stored 0 or out-of-range port inside the valid TCP range of 1–65535.
 		InPortBox.Value = Math.Clamp(account.IncomingPort, 1, 65535);
@@ -185,7 +184,7 @@ public partial class AccountWindow
 		// Maps seconds to a fixed index: 0 or less gives 0, 1–15 gives 1, 16–30 gives 2, and
 		// anything above 30 gives 3.
 		QuickPollBox.SelectedIndex = ((account.QuickPollSeconds > 30) ? 3 : ((account.QuickPollSeconds > 15) ? 2 : ((account.QuickPollSeconds <= 0) ? 0 : 1)));
-		QuickPollCaption.IsVisible = (QuickPollBox.IsVisible = (QuickPollHint.IsVisible = account.Kind == AccountKind.Exchange));
+		QuickPollCaption.IsVisible = (QuickPollBox.IsVisible = (QuickPollHint.IsVisible = account.Kind == AccountKind.ExchangeMapiHttp));
 		AcceptAllBox.IsChecked = account.AcceptAllCertificates;
 		LeaveOnServerBox.IsVisible = (RemoveFromServerPanel.IsVisible = account.Kind == AccountKind.Pop3);
 		UpdateRemoveFromServer();

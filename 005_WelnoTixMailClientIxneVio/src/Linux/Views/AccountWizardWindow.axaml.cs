@@ -232,9 +232,9 @@ public partial class AccountWizardWindow : Window
         }
         LoginIntro.Text = L.T("Anmeldung für {0} über {1}.", Text(EmailBox), choice.Title)
             + (choice.Detail.Length > 0 ? " (" + choice.Detail + ")" : string.Empty);
-        UserHint.Text = choice.Kind == SetupChoiceKind.StalwartPassword
+        UserHint.Text = choice.Kind == SetupChoiceKind.Jmap
             ? L.T("Meist die E-Mail-Adresse oder der Benutzername am Server (bei Stalwart der Kontoname).")
-            : (choice.Kind == SetupChoiceKind.EasSecureLogon || choice.Kind == SetupChoiceKind.NtlmSecureLogon)
+            : (choice.Kind == SetupChoiceKind.ActiveSync || choice.Kind == SetupChoiceKind.Ews)
                 ? L.T("Meist die E-Mail-Adresse, bei manchen Exchange-Servern DOMÄNE\\benutzer. Die Serveradresse sucht IxneVio per Autodiscover.")
                 : (!string.IsNullOrEmpty(choice.Mail?.Note) ? choice.Mail!.Note! : L.T("Meist die E-Mail-Adresse."));
         ShowPage(LoginPage);
@@ -248,8 +248,8 @@ public partial class AccountWizardWindow : Window
         var token = NewToken(TimeSpan.FromMinutes(5));
         try
         {
-            if (choice.Kind == SetupChoiceKind.MicrosoftOAuth)
-                await GraphAuth.LoginInteractiveAsync(account, Program.Settings, token: token);
+            if (choice.Kind == SetupChoiceKind.Microsoft365)
+                await GraphAuth.LoginInteractiveAsync(account, Program.Settings, null, token);
             else if (choice.IsHarbor)
                 await HarborAuth.LoginInteractiveAsync(account, Shell.Open, token, Program.Settings);
             else
@@ -261,7 +261,7 @@ public partial class AccountWizardWindow : Window
             SetStatus(L.T("Die Anmeldung wurde abgebrochen."), true);
             return;
         }
-        catch (Exception ex) when (choice.Kind == SetupChoiceKind.MicrosoftOAuth && GraphAuth.IsConsentRequired(ex))
+        catch (Exception ex) when (choice.Kind == SetupChoiceKind.Microsoft365 && GraphAuth.IsConsentRequired(ex))
         {
             SetBusy(false);
             SetStatus(L.T("Ihre Organisation muss IxneVio erst freigeben (Administratorzustimmung)."), true);
@@ -282,7 +282,7 @@ public partial class AccountWizardWindow : Window
             return;
         }
         SetBusy(false);
-        if (choice.Kind == SetupChoiceKind.GoogleOAuth)
+        if (choice.Kind == SetupChoiceKind.Google)
             account.UserName = GoogleAuth.AddressOf(account);
         Finish(new AutoSetupResult { Account = account, Complete = true });
     }
@@ -363,7 +363,7 @@ public partial class AccountWizardWindow : Window
         var text = L.T("Das Konto „{0}“ ({1}) ist eingerichtet.", account.DisplayName, AccountsWindow.KindText(account.Kind));
         // These kinds sync everything themselves. Other kinds only mention the extra calendar and
         // contacts sync when a DAV account came along.
-        if (account.Kind is AccountKind.Graph or AccountKind.Harbor or AccountKind.Google)
+        if (account.Kind == AccountKind.Microsoft365 || HarborAuth.UsesHarbor(account) || GoogleAuth.IsGoogleAccount(account))
             text += Environment.NewLine + Environment.NewLine + L.T("E-Mail, Kalender, Kontakte und Aufgaben werden abgeglichen.");
         else if (result.DavAccount is not null)
             text += Environment.NewLine + Environment.NewLine + L.T("Kalender und Kontakte werden zusätzlich über {0} abgeglichen.", result.DavAccount.IncomingHost);
@@ -377,7 +377,7 @@ public partial class AccountWizardWindow : Window
         var email = Text(EmailBox);
         // Von der Adressseite aus ist noch nichts ausgewählt: die Vorlage ergibt sich aus der Adresse.
         var choice = _page != EmailPage ? SelectedChoice : null;
-        choice ??= new SetupChoice { Kind = SetupChoiceKind.ImapPassword, Mail = MailProviderDetector.Detect(email) };
+        choice ??= new SetupChoice { Kind = SetupChoiceKind.Imap, Mail = MailProviderDetector.Detect(email) };
         // A partial result from a failed sign-in is reused only if its account kind matches the
         // chosen type. Otherwise a fresh account is built from the template, and no DavUrl is
         // passed on.

@@ -223,9 +223,9 @@ public partial class AccountsWindow : Window
             AccountKind.Pop3 => "POP3/SMTP",
             AccountKind.Microsoft365 => "Microsoft 365",
             AccountKind.CalDav => "CalDAV/CardDAV",
-            AccountKind.ActiveSync => "Exchange (ActiveSync)",
-            AccountKind.Mapi => "Exchange (MAPI/HTTP)",
-            AccountKind.Ews => "Exchange (EWS)",
+            AccountKind.ExchangeActiveSync => "Exchange (ActiveSync)",
+            AccountKind.ExchangeMapiHttp => "Exchange (MAPI/HTTP)",
+            AccountKind.ExchangeEws => "Exchange (EWS)",
             AccountKind.Jmap => "JMAP",
             _ => L.T("Lokal")
         };

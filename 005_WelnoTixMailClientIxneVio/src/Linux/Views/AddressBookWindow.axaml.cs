@@ -3,10 +3,11 @@ using Avalonia.Input;
 using Avalonia.Markup.Xaml;
 using Avalonia.Threading;
 using WelnoTix.Localization;
-using WelnoTix.MailClient.IxneVio.Linux.Services;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Session;
 using WelnoTix.MailClient.IxneVio.Services;
+
+using WelnoTix.MailClient.IxneVio.Linux.ViewModels;
 
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;
 

@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Input.Platform;
 using Avalonia.Interactivity;
 using WelnoTix.Localization;
 using WelnoTix.MailClient.IxneVio.Model;
@@ -66,7 +67,7 @@ public partial class AdminConsentWindow : Window
     }
 
     /// <summary>Erklärungsdialog – <paramref name="afterFailedLogin"/>: die Zustimmung fehlte noch.</summary>
-    public static Task ShowForAsync(Window owner, MailAccount account, AppSettings settings, bool afterFailedLogin)
+    public static Task ShowForAsync(Window owner, MailAccount account, AppSettings settings, bool afterFailedLogin = false)
         => new AdminConsentWindow(account, settings, afterFailedLogin).ShowDialog(owner);
 
     private async Task CopyAsync(string text)

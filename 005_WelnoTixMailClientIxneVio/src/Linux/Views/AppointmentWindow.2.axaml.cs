@@ -12,8 +12,6 @@ using Avalonia.Interactivity;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using WelnoTix.MailClient.Compose;
-using WelnoTix.MailClient.IxneVio.Graphics;
-using WelnoTix.MailClient.IxneVio.Models;
 using WelnoTix.MailClient.IxneVio.Services;
 using FluentIcons.Avalonia;
 using FluentIcons.Common;

@@ -159,7 +159,7 @@ public partial class AppointmentWindow : Window
     }
 
     private async Task<List<QuickPart>> LoadQuickPartsAsync() =>
-        (await Session.Items.GetTemplatesAsync(TemplateKind.Quick)).Select(t => new QuickPart(t.Name, t.Html)).ToList();
+        (await Session.Items.GetTemplatesAsync(TemplateKind.Snippet)).Select(t => new QuickPart(t.Name, t.Html)).ToList();
 
     private async Task<string> QuickPartHtmlAsync(QuickPart part)
     {
@@ -190,7 +190,7 @@ public partial class AppointmentWindow : Window
         {
             new(L.T("Schnellbausteine verwalten..."), async () =>
             {
-                await new TemplatesWindow(Session, TemplateKind.Quick).ShowDialog(this);
+                await new TemplatesWindow(Session, TemplateKind.Snippet).ShowDialog(this);
                 Editor.FocusEditor();
             }),
             new(L.T("Auswahl als Schnellbaustein speichern…"), SaveQuickPartAsync)
@@ -267,7 +267,7 @@ public partial class AppointmentWindow : Window
         {
             // An existing name (ignoring case) is reused after confirmation, so it is overwritten
             // rather than duplicated.
-            var existing = (await Session.Items.GetTemplatesAsync(TemplateKind.Quick))
+            var existing = (await Session.Items.GetTemplatesAsync(TemplateKind.Snippet))
                 .FirstOrDefault(t => t.Name.Equals(name, StringComparison.CurrentCultureIgnoreCase));
             if (existing is not null && !await Dialogs.ConfirmAsync(this, L.T("Schnellbausteine"),
                     L.T("Es gibt bereits einen Schnellbaustein \"{0}\". Ersetzen?", name)))
@@ -275,7 +275,7 @@ public partial class AppointmentWindow : Window
                 Editor.FocusEditor();
                 return;
             }
-            var template = existing ?? new MailTemplateItem { Kind = TemplateKind.Quick, Name = name };
+            var template = existing ?? new MailTemplateItem { Kind = TemplateKind.Snippet, Name = name };
             template.Html = html;
             await Session.Items.SaveTemplateAsync(template);
             ShowHint(L.T("Schnellbaustein „{0}“ gespeichert.", name));

@@ -13,7 +13,6 @@ using System.Threading.Tasks;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Sync;
 using WelnoTix.MailClient.IxneVio.Services;
-using WelnoTix.MailClient.IxneVio.ViewModel;
 
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;
 
@@ -143,8 +142,8 @@ public partial class AppointmentWindow : Window
         OnlineUrlBox.IsReadOnly = received || TeamsByServer;
         OnlineUrlBox.PlaceholderText = provider switch
         {
-            OnlineMeetingProvider.TeamsMeeting when TeamsByServer => L.T("Wird beim Speichern von Microsoft 365 erstellt"),
-            OnlineMeetingProvider.TeamsMeeting => L.T("Link der Teams-Besprechung einfügen"),
+            OnlineMeetingProvider.Teams when TeamsByServer => L.T("Wird beim Speichern von Microsoft 365 erstellt"),
+            OnlineMeetingProvider.Teams => L.T("Link der Teams-Besprechung einfügen"),
             OnlineMeetingProvider.GoogleMeet when _meetCts != null && _meetLogin => L.T("Bitte im Browser bei Google anmelden ({0})…", GoogleAccount != null ? GoogleAuth.AddressOf(GoogleAccount) : string.Empty),
             OnlineMeetingProvider.GoogleMeet when _meetCts != null => L.T("Google-Meet-Link wird erstellt…"),
             OnlineMeetingProvider.GoogleMeet when MeetByGoogle => L.T("Wird beim Speichern über Google erstellt ({0})", GoogleAuth.AddressOf(GoogleAccount)),

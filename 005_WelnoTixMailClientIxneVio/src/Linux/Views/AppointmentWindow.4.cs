@@ -10,7 +10,6 @@ using Avalonia.LogicalTree;
 using Avalonia.Media;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
-using WelnoTix.Booking.Client;
 using WelnoTix.Localization;
 using WelnoTix.MailClient.Compose;
 using WelnoTix.MailClient.IxneVio.Model;
@@ -120,7 +119,7 @@ public partial class AppointmentWindow
         ChartButton.Click += async (_, _) => await InsertObjectAsync(() => new ChartWindow().ShowDialog<string?>(this));
         SmartArtButton.Click += async (_, _) => await InsertObjectAsync(() => new SmartArtWindow().ShowDialog<string?>(this));
         InsertLinkButton.Click += async (_, _) => await InsertLinkAsync();
-        BookmarkButton.Click += async (_, _) => await InsertBookmarkAsync();
+        BookmarkButton.Click += async (_, _) => await BookmarkAsync();
         TextBoxButton.Click += async (_, _) => await InsertSnippetAsync(ComposeInsertions.TextBox());
         WordArtButton.Click += async (_, _) => await InsertObjectAsync(() => new WordArtWindow().ShowDialog<string?>(this));
         DropCapButton.Click += async (_, _) => await InsertDropCapAsync();
@@ -221,12 +220,12 @@ public partial class AppointmentWindow
     {
         var menu = new MenuFlyout();
         // The same action as SaveButton. The key gesture here is only shown next to the item.
-        menu.Items.Add(Item(L.T("Speichern"), () => SaveAsync(false), Icon.Save, new KeyGesture(Key.S, PlatformKeys.Command)));
-        menu.Items.Add(Item(L.T("Speichern & schließen"), SaveAndCloseAsync, Icon.SaveCopy));
+        menu.Items.Add(Item(L.T("Speichern"), () => SaveAsync(false), FluentIcons.Common.Symbol.Save, new KeyGesture(Key.S, PlatformKeys.Command)));
+        menu.Items.Add(Item(L.T("Speichern & schließen"), SaveAndCloseAsync, FluentIcons.Common.Symbol.SaveCopy));
         menu.Items.Add(new Separator());
-        menu.Items.Add(Item(L.T("Drucken..."), () => { Print(); return Task.CompletedTask; }, Icon.Print, new KeyGesture(Key.P, PlatformKeys.Command)));
+        menu.Items.Add(Item(L.T("Drucken..."), () => { Print(); return Task.CompletedTask; }, FluentIcons.Common.Symbol.Print, new KeyGesture(Key.P, PlatformKeys.Command)));
         menu.Items.Add(new Separator());
-        menu.Items.Add(Item(L.T("Schließen"), () => { Close(); return Task.CompletedTask; }, Icon.Dismiss, new KeyGesture(Key.Escape)));
+        menu.Items.Add(Item(L.T("Schließen"), () => { Close(); return Task.CompletedTask; }, FluentIcons.Common.Symbol.Dismiss, new KeyGesture(Key.Escape)));
         // Take(2) depends on Speichern and Speichern & schließen being the first two menu items.
         // Separators are not MenuItems and are skipped. Reordering the items would lock the wrong
         // commands. The menu is rebuilt on every opening, so _busy is read when it opens.

@@ -67,7 +67,7 @@ public partial class AppointmentWindow : Window
         }
         string? id = null;
         // Bookmark sets id, which the hint then shows; a null snippet cancels the insert.
-        string? snippet = ComposeInsertions.Bookmark(name, ref id);
+        string? snippet = ComposeInsertions.Bookmark(name, out id);
         if (snippet is null)
         {
             return;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using WelnoTix.MailClient.IxneVio.Core.Support;
 using System.Net.Http;
 using System.Text.Json;
 using System.Threading.Tasks;

@@ -286,7 +286,7 @@ public partial class AutoReplyWindow : Window
                 await _session.EnqueueAsync(new PendingOperation
                 {
                     AccountId = accountId,
-                    Kind = PendingOperationKind.UpdateAutoReply,
+                    Kind = PendingOperationKind.SetAutoReply,
                     Data = JsonSerializer.Serialize(_settings[accountId]),
                 });
             }

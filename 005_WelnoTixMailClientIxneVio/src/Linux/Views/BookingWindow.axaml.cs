@@ -99,8 +99,8 @@ public partial class BookingWindow : Window
                 var defaultId = await _session.Accounts.GetDefaultAccountIdAsync();
                 // Uses the default account unless it is a feed, otherwise the first non-feed
                 // account. The result may be null.
-                var account = accounts.FirstOrDefault(a => a.Id == defaultId && a.Kind != AccountKind.Feed)
-                    ?? accounts.FirstOrDefault(a => a.Kind != AccountKind.Feed);
+                var account = accounts.FirstOrDefault(a => a.Id == defaultId)
+                    ?? accounts.FirstOrDefault();
                 _settings = BookingSettings.CreateDefault(appOptions, account);
                 // Ticks at most one main calendar per account.
                 foreach (var group in calendars.GroupBy(c => c.AccountId))
@@ -381,6 +381,56 @@ public partial class BookingWindow : Window
         Cursor = busy ? new Cursor(StandardCursorType.Wait) : Cursor.Default;
         // OK is off while a server call runs.
         OkButton.IsEnabled = !busy;
+    }
+
+    /// <summary>Prüft die Eingaben, speichert sie, legt die Seite auf dem Terminserver an oder überträgt sie und gleicht ab.</summary>
+    private async Task OkAsync()
+    {
+        if (!Collect(out var error, out var focus))
+        {
+            await Dialogs.InfoAsync(this, Title ?? string.Empty, error);
+            focus?.Focus();
+            return;
+        }
+        if (_session is null || _busy)
+            return;
+        SetBusy(true);
+        CancelButton.IsEnabled = false;
+        try
+        {
+            // Saved before the server is asked, so the settings persist when it fails.
+            await _settings.SaveAsync(_session.Store);
+            var sync = new BookingSync(_session);
+            // An enabled page is created or updated on the server; a connected one learns that it was switched off.
+            if (_settings.Enabled || Connected)
+                await sync.PublishAsync(_settings, Identity().Email, string.Empty);
+            await sync.RunAsync(uploadBusy: true);
+            Close(true);
+        }
+        catch (BookingApiException ex) when (ex.Status is System.Net.HttpStatusCode.Forbidden or System.Net.HttpStatusCode.Conflict)
+        {
+            // 403 or 409: the dialog stays open and offers to ask the operator for access.
+            SetBusy(false);
+            await OfferAccessRequestAsync(ex.Message);
+        }
+        catch (Exception ex) when (ex is BookingApiException or HttpRequestException or TaskCanceledException)
+        {
+            SetBusy(false);
+            if (await Dialogs.ConfirmAsync(this, Title ?? string.Empty,
+                    L.T("Der Terminserver {0} ist nicht erreichbar:", ServerUrl) + Environment.NewLine + ex.Message +
+                    Environment.NewLine + Environment.NewLine +
+                    L.T("Die Einstellungen sind gespeichert und werden übernommen, sobald der Server wieder erreichbar ist. Schließen?")))
+                Close(true);
+        }
+        catch (Exception ex)
+        {
+            await Dialogs.ErrorAsync(this, L.T("Terminvereinbarung einrichten"), ex);
+        }
+        finally
+        {
+            SetBusy(false);
+            CancelButton.IsEnabled = true;
+        }
     }
 
     /// <summary>Bietet an, beim Betreiber des Terminservers den Zugang anzufragen, und merkt sich den Zeitpunkt der Anfrage.</summary>

@@ -38,7 +38,7 @@ public sealed class CalendarAllDayBand : Control
         }
     }
 
-    List<CalendarBandItem> Items => Model == null ? new() : CalendarLayout.Band(Model.Days, Model.Occurrences);
+    List<CalendarBandItem> Items => Model == null ? new() : CalendarLayout.Band(Model.Days, Model.Occurrences, true);
 
     protected override Size MeasureOverride(Size availableSize)
     {
@@ -60,7 +60,7 @@ public sealed class CalendarAllDayBand : Control
         ctx.FillRectangle(CalendarPaint.Background, new Rect(Bounds.Size));
         if (m == null || m.Days.Count == 0) return;
         var col = ColumnWidth;
-        var label = CalendarPaint.Text2(L.T("ganztägig"), 10, CalendarPaint.Muted, bold: false, width: 50);
+        var label = CalendarPaint.Text2(L.T("ganztägig"), 10, CalendarPaint.Muted, bold: false, maxWidth: 50);
         ctx.DrawText(label, new Point(4, 6));
         for (var i = 0; i < m.Days.Count; i++)
         {
@@ -142,7 +142,7 @@ public sealed class CalendarAllDayBand : Control
             if (e.ClickCount == 2) m.Activate(hit);
             else if (point.IsLeftButtonPressed && DayAt(p, true) is { } pressedDay)
             {
-                _drag.StartItem(hit, p, pressedDay);
+                _drag.StartItem(hit, p, pressedDay, false);
                 e.Pointer.Capture(this);
             }
             return;
@@ -155,8 +155,8 @@ public sealed class CalendarAllDayBand : Control
             && day >= selectedRange.Item1.Date && day < selectedRange.Item2.Date)
             return;
 
-        m.SelectRange(day, day.AddDays(1));
-        if (e.ClickCount == 2) m.RequestNew(day, day.AddDays(1));
+        m.SelectRange(day, day.AddDays(1), true);
+        if (e.ClickCount == 2) m.RequestNew(day, day.AddDays(1), true);
         else if (point.IsLeftButtonPressed)
         {
             _drag.StartRange(p, day, day.AddDays(1));
@@ -180,19 +180,19 @@ public sealed class CalendarAllDayBand : Control
                 // Re-selects only when the span has changed, not on every pointer move.
                 if (m.Range is not { } current ||
                     current.Item1 != target.Start || current.Item2 != target.End)
-                    m.SelectRange(target.Start, target.End);
+                    m.SelectRange(target.Start, target.End, true);
             }
             break;
 
         case CalendarDrag.Kind.PendingMove or CalendarDrag.Kind.Move:
             // Nothing moves until Promote returns true; until then the press stays pending.
             if (!_drag.Promote(p) || _drag.Occurrence is not { } moving ||
-                DayAt(p, true) is not { } target)
+                DayAt(p, true) is not { } targetDay)
                 break;
 
             ToolTip.SetTip(this, null);
             _tip = null;
-            var span = CalendarMoving.MoveDays(moving, _drag.Pressed, target);
+            var span = CalendarMoving.MoveDays(moving, _drag.Pressed, targetDay);
             // Redraws only when the previewed span changes.
             if (_drag.Preview is not { } old
                 || old.Start != span.Start
@@ -220,7 +220,7 @@ public sealed class CalendarAllDayBand : Control
         e.Pointer.Capture(null);
         InvalidateVisual();
         if (finish is { } drop)
-            Model?.RequestMove(drop.Occurrence, drop.Target, drop.Start, drop.AllDay);
+            Model?.RequestMove(drop.Occurrence, drop.Start, drop.End, drop.Resized);
     }
 
     protected override void OnPointerCaptureLost(PointerCaptureLostEventArgs e)

@@ -114,7 +114,7 @@ public sealed class CalendarMonthGrid : Control
                 if (day == DateTime.Today) ctx.FillRectangle(CalendarPaint.Accent, new Rect(cell.X + 4, top + 3, number.Width + 8, 17), 8);
                 ctx.DrawText(number, new Point(cell.X + 8, top + 3));
             }
-            var band = CalendarLayout.Band(days, model.Occurrences);
+            var band = CalendarLayout.Band(days, model.Occurrences, false);
             var more = new int[7];
             foreach (var item in band)
             {
@@ -131,16 +131,17 @@ public sealed class CalendarMonthGrid : Control
                 var o = item.Occurrence;
                 var color = model.ColorOf(o);
                 var selected = model.IsSelected(o);
+                Rect place;
                 // Band items and items spanning several days are drawn as one block across their
                 // columns. Single-day timed items get a dot, their start time and the subject.
                 if (CalendarLayout.IsBandItem(o) || item.Last > item.First)
                 {
-                    var place = new Rect(item.First * columnWidth + 3, y, (item.Last - item.First + 1) * columnWidth - 6, 17);
-                    CalendarPaint.Block(ctx, place, o, color, selected);
+                    place = new Rect(item.First * columnWidth + 3, y, (item.Last - item.First + 1) * columnWidth - 6, 17);
+                    CalendarPaint.Block(ctx, place, o, color, selected, false);
                 }
                 else
                 {
-                    var place = new Rect(item.First * columnWidth + 3, y, columnWidth - 6, 17);
+                    place = new Rect(item.First * columnWidth + 3, y, columnWidth - 6, 17);
                     if (selected) ctx.FillRectangle(CalendarPaint.Selection, place, 3);
                     CalendarPaint.Dot(ctx, new Point(place.X + 6, place.Y + place.Height / 2), 4, color, o.Event.ShowAs == ShowAs.Tentative);
                     // The clip keeps long subjects inside their own cell.
@@ -171,7 +172,7 @@ public sealed class CalendarMonthGrid : Control
                 // Ghost every grid day the preview touches. An end at exactly midnight does not
                 // claim that day unless it is also the start day. Mon 10:00–Wed 00:00 ghosts Mon
                 // and Tue.
-                if (preview.StartLocal >= dayStart.AddDays(1) || (preview.EndLocal <= dayStart && preview.StartLocal.Date != dayStart)) continue;
+                if (preview.Start >= dayStart.AddDays(1) || (preview.End <= dayStart && preview.Start.Date != dayStart)) continue;
                 CalendarDrag.Ghost(ctx, Cell(i).Deflate(2), color);
             }
         }
@@ -220,7 +221,7 @@ public sealed class CalendarMonthGrid : Control
             else if (properties.IsLeftButtonPressed)
             {
                 // A left press only arms the drag. The item moves later, on pointer-move.
-                _drag.StartItem(hit, p, DayAt(p), arrange: false);
+                _drag.StartItem(hit, p, DayAt(p), resize: false);
                 e.Pointer.Capture(this);
             }
             return;
@@ -277,7 +278,7 @@ public sealed class CalendarMonthGrid : Control
         Cursor = null;
         e.Pointer.Capture(null);
         InvalidateVisual();
-        if (move is not null) Model?.RequestMove(move.Value.Occurrence, move.Value.StartLocal, move.Value.EndLocal, move.Value.AllDay);
+        if (move is not null) Model?.RequestMove(move.Value.Occurrence, move.Value.Start, move.Value.End, move.Value.Resized);
     }
 
     protected override void OnPointerCaptureLost(PointerCaptureLostEventArgs e)

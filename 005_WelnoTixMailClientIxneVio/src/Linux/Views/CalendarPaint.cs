@@ -45,7 +45,7 @@ internal static class CalendarPaint
         return ft;
     }
 
-    // Tentative, and unknown when timed, are white so busy blocks stand out from them; every
+    // Tentative blocks are white so busy blocks stand out from them; every
     // other status is shades of its own colour. In a dark theme the fill and the text swap the
     // palette's own two colours, which is how the contrast holds.
     public static void Block(DrawingContext ctx, Rect rect, CalendarOccurrence o, Color color,
@@ -55,8 +55,8 @@ internal static class CalendarPaint
         var e = o.Event;
         var dark = SeldaZo.Current.IsDark;
 
-        // && binds before ||, so Tentative always gets the background and Unknown only when timed.
-        var fill = e.ShowAs == ShowAs.Tentative || e.ShowAs == ShowAs.Unknown && timed
+        // Tentative gets the background.
+        var fill = e.ShowAs == ShowAs.Tentative
             ? SeldaZo.ColorOf("Background")
             : dark ? Colors2.Dark(color, 0.6) : Colors2.Light(color, 0.78);
         ctx.FillRectangle(new SolidColorBrush(fill), rect, 3);
@@ -90,7 +90,7 @@ internal static class CalendarPaint
             rect.Deflate(0.5), 3);
 
         // Declined meetings use muted text whatever their colour.
-        IBrush ev = e.MyResponse == AttendeeResponse.Decline
+        IBrush ev = e.MyResponse == AttendeeResponse.Declined
             ? Muted
             : new SolidColorBrush(dark ? Colors2.Light(color, 0.75) : Colors2.Dark(color, 0.55));
 

@@ -87,10 +87,10 @@ public sealed class CalendarTimeGrid : Control
 
             // A range is drawn only in the column of its start date, and only when its third flag
             // is false.
-            if (m.Range is { } r && !r.Item3 && r.start.Date == day)
+            if (m.Range is { } r && !r.AllDay && r.Start.Date == day)
             {
-                var y = (r.start - day).TotalHours * h;
-                var y2 = (r.end - day).TotalHours * h;
+                var y = (r.Start - day).TotalHours * h;
+                var y2 = (r.End - day).TotalHours * h;
                 ctx.FillRectangle(CalendarPaint.Selection, new Rect(x + 1, y, cw - 2, Math.Max(2, y2 - y)));
             }
         }
@@ -136,7 +136,7 @@ public sealed class CalendarTimeGrid : Control
                 var w = inner / seg.Columns;
                 // Minimum sizes keep very short occurrences visible and clickable.
                 var rect = new Rect(left + 2 + seg.Column * w, top + 1, Math.Max(4, w - 2), Math.Max(10, bottom - top - 2));
-                CalendarPaint.Block(ctx, rect, seg.Occurrence, m.ColorOf(seg.Occurrence), m.IsSelected(seg.Occurrence));
+                CalendarPaint.Block(ctx, rect, seg.Occurrence, m.ColorOf(seg.Occurrence), m.IsSelected(seg.Occurrence), true);
                 _hits.Add((rect, seg.Occurrence, seg.End >= CalendarLayout.EffectiveEnd(seg.Occurrence)));
             }
 
@@ -152,15 +152,15 @@ public sealed class CalendarTimeGrid : Control
         if (_drag.Moving && _drag.Preview is { } preview && _drag.Occurrence is { } occ)
         {
             var color = m.ColorOf(occ);
-            var label = $"{preview.start:t} – {preview.end:t}";
+            var label = $"{preview.Start:t} – {preview.End:t}";
             for (var i = 0; i < m.Days.Count; i++)
             {
                 var day = m.Days[i];
                 var next = day.AddDays(1);
                 // The preview is clipped to each day, so a multi-day move draws one ghost per
                 // column it touches.
-                var s = preview.start > day ? preview.start : day;
-                var e = preview.end < next ? preview.end : next;
+                var s = preview.Start > day ? preview.Start : day;
+                var e = preview.End < next ? preview.End : next;
                 if (e <= s) continue;
                 var top = (s - day).TotalHours * h;
                 // A minimum height of 18 px leaves room for the time label.
@@ -266,7 +266,7 @@ public sealed class CalendarTimeGrid : Control
         else if (TimeAt(p) is { } t)
         {
             // A right click inside the selected range keeps it for the context menu.
-            if (point.Properties.IsRightButtonPressed && m.Range is { Timed: false } r && t >= r.start && t < r.end) return;
+            if (point.Properties.IsRightButtonPressed && m.Range is { AllDay: false } r && t >= r.Start && t < r.End) return;
             m.SelectRange(t, t.AddMinutes(m.SlotMinutes), false);
             if (e.ClickCount == 2)
             {
@@ -308,7 +308,7 @@ public sealed class CalendarTimeGrid : Control
                 // dragging upward still covers the pressed slot.
                 var end = t.AddMinutes(m.SlotMinutes) > _drag.AnchorEnd ? t.AddMinutes(m.SlotMinutes) : _drag.AnchorEnd;
                 // SelectRange is called only when the range actually changes.
-                if (m.Range is not { } cur || cur.start != start || cur.end != end)
+                if (m.Range is not { } cur || cur.Start != start || cur.End != end)
                     m.SelectRange(start, end, false);
                 return;
             default:
@@ -339,7 +339,7 @@ public sealed class CalendarTimeGrid : Control
         e.Pointer.Capture(null);
         InvalidateVisual();
         if (drop is { } d)
-            Model?.RequestMove(d.occ, d.start, d.end, d.allDay);
+            Model?.RequestMove(d.Occurrence, d.Start, d.End, d.Resized);
     }
 
     protected override void OnPointerCaptureLost(PointerCaptureLostEventArgs e)

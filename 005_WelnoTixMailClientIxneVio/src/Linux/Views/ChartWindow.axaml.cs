@@ -2,7 +2,6 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using WelnoTix.Localization;
 using WelnoTix.MailClient.IxneVio.Imaging;
-using WelnoTix.MailClient.IxneVio.Linux.Localization;
 using WelnoTix.MailClient.IxneVio.Services;
 using System;
 

@@ -70,7 +70,7 @@ public partial class ComposeWindow : Window
         Editor.AutoEmoji = _options.AutoEmoji;
         // Tab 0 is never restored. For example, LastTab 0 gives 1 and 9 gives 6.
         RibbonTabs.SelectedIndex = Math.Clamp(LastTab, 1, 6);
-        SetRibbonVisible(DefaultRibbonVisible, persist: false);
+        SetRibbonVisible(DefaultRibbonVisible, remember: false);
     }
 
     private void Present(Window owner)
@@ -115,7 +115,7 @@ public partial class ComposeWindow : Window
         await ApplySenderSuggestionAsync();
 
         SalutationButton.IsVisible = _greetingsEnabled;
-        if (_greetingsEnabled) await UpdateGreetingsAsync(forceMotion: true);
+        if (_greetingsEnabled) await UpdateGreetingsAsync(caretBelow: true);
 
         // Signature, font and sender set during setup do not count as user changes.
         _dirty = false;
@@ -383,7 +383,7 @@ public partial class ComposeWindow : Window
             // list.
             var current = new Dictionary<string, SenderChoice?>(StringComparer.OrdinalIgnoreCase);
             foreach (string address in addresses)
-                current[address] = await Task.Run(() => service.ForRecipientAsync(address));
+                current[address] = await Task.Run(() => service.GetAsync(address));
 
             foreach (string address in addresses)
             {
@@ -397,7 +397,7 @@ public partial class ComposeWindow : Window
                 };
                 item.Click += async (_, _) =>
                 {
-                    await Task.Run(() => service.RememberAsync(address, from));
+                    await Task.Run(() => service.SetFixedAsync(address, false, from));
                     // Lets the sender suggestion choose again, now with the stored binding.
                     _fromChosenByUser = false;
                     Toast.Info(T("Bei {0} wird immer {1} als Absender gewählt.", address, from));
@@ -422,7 +422,7 @@ public partial class ComposeWindow : Window
                     .Equals(domain, StringComparison.OrdinalIgnoreCase));
                 item.Click += async (_, _) =>
                 {
-                    await Task.Run(() => service.RememberDomainAsync(sample, from));
+                    await Task.Run(() => service.SetFixedAsync(sample, true, from));
                     _fromChosenByUser = false;
                     Toast.Info(T("Für alle Adressen @{0} wird immer {1} verwendet.", domain, from));
                 };
@@ -447,7 +447,7 @@ public partial class ComposeWindow : Window
                 };
                 item.Click += async (_, _) =>
                 {
-                    await Task.Run(() => service.ForgetAsync(domain, address));
+                    await Task.Run(() => service.RemoveFixedAsync(address, domain));
                     _fromChosenByUser = false;
                     Toast.Info(T("Die Zuordnung gilt nicht mehr. Ohne Zuordnung wird der zuletzt benutzte Absender gewählt."));
                 };

@@ -5,13 +5,8 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
 using WelnoTix.Localization;
-using WelnoTix.MailClient.IxneVio.Actions;
-using WelnoTix.MailClient.IxneVio.Actions.Business;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Services;
-using WelnoTix.MailClient.IxneVio.Settings;
-using static WelnoTix.MailClient.IxneVio.Actions.Theme;
-using FluentIcons.Avalonia.Fluent;
 
 
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;
@@ -237,10 +232,6 @@ public partial class ComposeWindow : Window
         BarUndoButton.Click += async (_, _) => await Editor.ExecAsync("undo");
         BarRedoButton.Click += async (_, _) => await Editor.ExecAsync("redo");
     }
-
-    /// Remembers the last painter press so a second one within the grace
-    /// window is recognized as a double-click (see method below).
-    private DateTime _painterClick;
 
     /// The format painter: one press copies the formatting onto the next
     /// selection, a double-click keeps it on until it is clicked again.

@@ -97,7 +97,7 @@ public partial class ComposeWindow : Window
     private async Task ShowTemplateMenuAsync(Control anchor)
     {
         // Vorlagen bei jedem Öffnen frisch laden, damit spätere Änderungen erscheinen
-        var templates = (await Session.Items.GetTemplatesAsync(TemplateKind.Template)).OrderBy(t => t.Name, StringComparer.CurrentCultureIgnoreCase).ToList();
+        var templates = (await Session.Items.GetTemplatesAsync(TemplateKind.Message)).OrderBy(t => t.Name, StringComparer.CurrentCultureIgnoreCase).ToList();
 
         var menu = new MenuFlyout();
         // The disabled placeholder only fills an empty list. The separator and the manage entry
@@ -114,7 +114,7 @@ public partial class ComposeWindow : Window
         }
         menu.Items.Add(new Separator());
         var manage = new MenuItem { Header = L.T("Vorlagen verwalten...") };
-        manage.Click += async (_, _) => await new TemplatesWindow(Session, TemplateKind.Template).ShowDialog(this);
+        manage.Click += async (_, _) => await new TemplatesWindow(Session, TemplateKind.Message).ShowDialog(this);
         menu.Items.Add(manage);
         menu.ShowAt(anchor);
     }
@@ -243,7 +243,7 @@ public partial class ComposeWindow : Window
     /// </summary>
     private async Task<List<QuickPart>> LoadQuickPartsAsync()
     {
-        var parts = (await Session.Items.GetTemplatesAsync(TemplateKind.QuickPart))
+        var parts = (await Session.Items.GetTemplatesAsync(TemplateKind.Snippet))
             .Select(t => new QuickPart(t.Name, t.Html)).ToList();
         return parts;
     }
@@ -282,7 +282,7 @@ public partial class ComposeWindow : Window
         {
             new(L.T("Schnellbausteine verwalten..."), async () =>
             {
-                await new TemplatesWindow(Session, TemplateKind.QuickPart).ShowDialog(this);
+                await new TemplatesWindow(Session, TemplateKind.Snippet).ShowDialog(this);
                 Editor.FocusEditor();
             }),
             new(L.T("Auswahl als Schnellbaustein speichern…"), SaveQuickPartAsync),
@@ -380,13 +380,13 @@ public partial class ComposeWindow : Window
         {
             // Names match case-insensitively under the current culture, so "MFG" finds "mfg". The
             // existing item keeps its stored name and only its HTML is replaced.
-            var existing = (await Session.Items.GetTemplatesAsync(TemplateKind.QuickPart)).FirstOrDefault(t => t.Name.Equals(name, StringComparison.CurrentCultureIgnoreCase));
+            var existing = (await Session.Items.GetTemplatesAsync(TemplateKind.Snippet)).FirstOrDefault(t => t.Name.Equals(name, StringComparison.CurrentCultureIgnoreCase));
             if (existing != null && !await Dialogs.ConfirmAsync(this, L.T("Schnellbausteine"), L.T("Es gibt bereits einen Schnellbaustein \"{0}\". Ersetzen?", name)))
             {
                 Editor.FocusEditor();
                 return;
             }
-            var item = existing ?? new MailTemplateItem { Kind = TemplateKind.QuickPart, Name = name };
+            var item = existing ?? new MailTemplateItem { Kind = TemplateKind.Snippet, Name = name };
             item.Html = html;
             await Session.Items.SaveTemplateAsync(item);
             StatusText.Text = L.T("Schnellbaustein „{0}“ gespeichert.", name);

@@ -6,11 +6,8 @@ using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using FluentIcons.Common;
 using MailKit.Net.Smtp;
-using XTable = WelnoTix.MailClient.IxneVio.Linux.ReportView.XTable;
 using Color = Avalonia.Media.Color;
 using MimeKit;
-using WelnoTix.Booking.Client;
-using WelnoTix.Common.Libs;
 using System.Collections.Concurrent;
 using WelnoTix.Feedback.Client;
 using WelnoTix.Licensing.Client;
@@ -20,7 +17,6 @@ using System.Net.Http;
 using System.Net.Mail;
 using System.Net.Http.Json;
 using System.Text.Json;
-using Popup = Avalonia.Controls.Popup;
 using RadioButton = Avalonia.Controls.RadioButton;
 
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;
@@ -31,10 +27,6 @@ namespace WelnoTix.MailClient.IxneVio.Linux.Views;
 /// </summary>
 public partial class ComposeWindow : Window
 {
-	/// <summary>
-	/// Static, so one map is shared by every compose window in the process.
-	/// </summary>
-	private static readonly Dictionary<string, ComposeWindow> OpenReplies = new Dictionary<string, ComposeWindow>();
 	/// <summary>
 	/// Static, so a value set in one window carries into windows opened later in the same process.
 	/// </summary>

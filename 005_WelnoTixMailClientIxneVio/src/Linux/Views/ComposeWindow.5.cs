@@ -208,7 +208,7 @@ public partial class ComposeWindow
         var recipientCount = ToBox.Recipients.Count + CcBox.Recipients.Count + BccBox.Recipients.Count;
         // Unresolved typed text is checked before the recipient count. Otherwise text that was
         // typed but never accepted would be reported as "no recipient".
-        var pendingBox = new[] { ToBox, CcBox, BccBox }.FirstOrDefault(b => b.Pending);
+        var pendingBox = new[] { ToBox, CcBox, BccBox }.FirstOrDefault(b => b.PendingText.Length > 0);
         if (pendingBox is not null)
         {
             await Dialogs.InfoAsync(this, L.T("Senden"),
@@ -224,7 +224,7 @@ public partial class ComposeWindow
         }
         // Invalid addresses only trigger a question; if the user confirms, they are sent as they
         // are.
-        if ((ToBox.Items.Concat(CcBox.Items).Concat(BccBox.Items)).Any(a => !a.IsValid)
+        if ((ToBox.Items.Concat(CcBox.Items).Concat(BccBox.Items)).Any(a => !RecipientBox.IsValid(a.Address))
             && !await Dialogs.ConfirmAsync(this, L.T("Senden"),
                 L.T("Mindestens eine Adresse ist formal ungültig (rot markiert). Trotzdem senden?")))
             return false;
@@ -253,7 +253,7 @@ public partial class ComposeWindow
         var (missingVars, missingBlocks) = TemplateVariables.FindMissing(new[] { SubjectBox.Text, plain });
         if (missingVars.Count + missingBlocks.Count > 0)
         {
-            var names = missingVars.Concat(missingBlocks.Select(b => b.File));
+            var names = missingVars.Concat(missingBlocks.Select(b => b.Name));
             if (!await Dialogs.ConfirmAsync(this, L.T("Senden"),
                     L.T("Diese Variablen sind noch nicht belegt:{0}{1}", Environment.NewLine, string.Join(", ", names)) +
                     L.T("{0}{1}Trotzdem senden?", Environment.NewLine, Environment.NewLine)))
@@ -400,7 +400,7 @@ public partial class ComposeWindow
             FromAccount?.Kind switch
             {
                 null => string.Empty,
-                AccountKind.MicrosoftGraph => "Microsoft Graph",
+                AccountKind.Microsoft365 => "Microsoft Graph",
                 AccountKind.Local => L.T("Lokal"),
                 _ => "SMTP"
             }

@@ -46,7 +46,7 @@ public partial class ComposeWindow : Window
     /// <summary>
     /// Keys are compared ignoring case, so keys that differ only in letter case share one entry.
     /// </summary>
-    private readonly Dictionary<string, (Task<SalutationSuggestion> Task, SalutationSuggestion? Value, bool Shown, bool Used)> _greetings = new(StringComparer.OrdinalIgnoreCase);
+    private readonly Dictionary<string, (Task<SalutationSuggestion> Task, SalutationSuggestion? Value, bool Resolved, bool Declined)> _greetings = new(StringComparer.OrdinalIgnoreCase);
     /// <summary>
     /// Continuations run asynchronously, so code waiting on this task never runs inline on the
     /// thread that completes it.

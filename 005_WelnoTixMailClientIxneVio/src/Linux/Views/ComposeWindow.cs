@@ -10,13 +10,14 @@ using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.Compose;
 using static WelnoTix.Localization.L;
 using Avalonia.Platform.Storage;
-using Winform = WelnoTix.MailClient.Winform.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using FluentIcons.Avalonia;
 using FluentIcons.Common;
 
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;
+
+using Winform = WelnoTix.MailClient.Winform.Controls;
 
 /// <summary>
 /// The "New Message" window.
@@ -50,7 +51,7 @@ public partial class ComposeWindow : Window
         SourceButton.IsEnabled = html;
         DefaultFontButton.IsEnabled = rich;
         SpellingButton.Classes.Set("active", Editor.SpellCheck);
-        foreach (var button in new[] { TableButton, PictureButton, InsertLinkButton, LinkButton, StyleNormalButton,
+        foreach (var button in new Button[] { TableButton, PictureButton, InsertLinkButton, LinkButton, StyleNormalButton,
                                        StyleH1Button, StyleH2Button, StyleH3Button, PainterButton, LineSpacingButton })
             button.IsEnabled = html;
     }
@@ -63,7 +64,7 @@ public partial class ComposeWindow : Window
     {
         var menu = new MenuFlyout();
         menu.Items.Add(Item(T("Senden"), SendAsync, Symbol.Send, "Compose.Send"));
-        menu.Items.Add(Item(T("Speichern"), () => SaveDraftAsync(explicitSave: false), Symbol.Save, "Compose.Save"));
+        menu.Items.Add(Item(T("Speichern"), () => SaveDraftAsync(false), Symbol.Save, "Compose.Save"));
         menu.Items.Add(Item(T("Speichern unter (.eml)..."), SaveAsEmlAsync, Symbol.Document));
         menu.Items.Add(new Separator());
         menu.Items.Add(Item(T("Drucken..."), () => { Print(); return Task.CompletedTask; }, Symbol.Print, "Compose.Print"));
@@ -111,8 +112,8 @@ public partial class ComposeWindow : Window
         menu.Items.Add(new Separator());
         menu.Items.Add(Item(_replyTo == null ? T("Antwortadresse festlegen...") : T("Antwortadresse: {0}", _replyTo.Address), EditReplyToAsync));
         menu.Items.Add(new Separator());
-        menu.Items.Add(Item(T("Cc-Feld anzeigen"), () => { ShowCcBcc(show: !CcBox.IsVisible); return Task.CompletedTask; }, isChecked: CcBox.IsVisible));
-        menu.Items.Add(Item(T("Bcc-Feld anzeigen"), () => { ShowCcBcc(showBcc: !BccBox.IsVisible); return Task.CompletedTask; }, isChecked: BccBox.IsVisible));
+        menu.Items.Add(Item(T("Cc-Feld anzeigen"), () => { ShowCcBcc(!CcBox.IsVisible, null); return Task.CompletedTask; }, isChecked: CcBox.IsVisible));
+        menu.Items.Add(Item(T("Bcc-Feld anzeigen"), () => { ShowCcBcc(null, !BccBox.IsVisible); return Task.CompletedTask; }, isChecked: BccBox.IsVisible));
         menu.Items.Add(new Separator());
         menu.Items.Add(Item(T("Absender als Standard speichern"), SaveDefaultFromAsync));
         return menu;

@@ -162,9 +162,9 @@ public partial class ComposeWindow
         // Null leaves Bcc as it is, so only Cc is flipped. Bcc is handled the same way below with
         // Cc passed as null.
         CcButton.Click += (_, _) =>
-            ShowCcBcc(!CcBox.IsVisible, null, userChosen: true);
+            ShowCcBcc(!CcBox.IsVisible, null);
         BccButton.Click += (_, _) =>
-            ShowCcBcc(null, !BccBox.IsVisible, userChosen: true);
+            ShowCcBcc(null, !BccBox.IsVisible);
         ReplyToButton.Click += async (_, _) => await EditReplyToAsync();
         ReadReceiptButton.Click += (_, _) => ToggleReadReceipt();
         DeliveryReceiptButton.Click += (_, _) => ToggleDeliveryReceipt();
@@ -226,7 +226,7 @@ public partial class ComposeWindow
     /// The full ribbon and the compact command bar are mutually exclusive, so exactly one is shown.
     /// Only a user action passes remember as true, which makes the choice the default.
     /// </summary>
-    private void SetRibbonVisible(bool visible, bool remember)
+    private void SetRibbonVisible(bool visible, bool remember = false)
     {
         RibbonPanel.IsVisible = visible;
         CommandBar.IsVisible = !visible;

@@ -44,7 +44,7 @@ public partial class ContactsView : UserControl, IModuleView
             // Every recipient of the selection is added as a required attendee.
             evt.Attendees = recipients.Select(a => new Attendee { Name = a.Name, Address = a.Address, Required = true }).ToList();
             var editor = new AppointmentWindow(Session, _options, evt,
-                AppointmentEditMode.NewAppointment, null, null, true, true);
+                AppointmentEditMode.Single, null, null, true, true);
             editor.Show(Owner);
         }
         catch (Exception ex)
@@ -195,7 +195,7 @@ public partial class ContactsView : UserControl, IModuleView
             Header = L.T("CSV-Datei (.csv) …"),
             Icon = new FluentIcons.Avalonia.SymbolIcon { Symbol = Symbol.TableSimple, FontSize = 16 }
         };
-        csv.Click += async (_, _) => await ImportCsvAsync();
+        csv.Click += OnImportCsvClick;
         menu.Items.Add(vcard);
         menu.Items.Add(csv);
         menu.ShowAt(ImportButton);

@@ -442,7 +442,7 @@ namespace WelnoTix.MailClient.IxneVio.Linux.Views
                 // not deleted, the earlier deletions stay, and the list is not reloaded.
                 foreach (var c in selected)
                     await Session.Items.DeleteContactAsync(c);
-                await LoadContactsAsync(resetCategories: false);
+                await LoadContactsAsync(keepSelection: false);
             }
             catch (Exception ex)
             {

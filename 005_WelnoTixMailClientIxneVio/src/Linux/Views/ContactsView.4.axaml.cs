@@ -13,12 +13,10 @@ using Avalonia.Media;
 using Avalonia.Platform.Storage;
 using Avalonia.Styling;
 using Avalonia.Threading;
-using WelnoTix.MailClient.IxneVio.Core.Backend;
-using WelnoTix.MailClient.IxneVio.Core.Contacts;
-using WelnoTix.MailClient.IxneVio.Core.Properties;
-using WelnoTix.MailClient.IxneVio.Graphics;
 using SkiaSharp;
 using Symbol = FluentIcons.Common.Symbol;
+
+using WelnoTix.MailClient.IxneVio.Linux.ViewModels;
 
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;
 
@@ -194,7 +192,7 @@ public partial class ContactsView : UserControl, IModuleView
         {
             Setters =
             {
-                new Setter(TreeViewItem.IsExpandedProperty, new Binding("IsExpanded", BindingMode.TwoWay))
+                new Setter(TreeViewItem.IsExpandedProperty, new Binding("IsExpanded") { Mode = BindingMode.TwoWay })
             }
         });
         FolderList.ItemTemplate = new FuncTreeDataTemplate<PimFolderEntry>(

@@ -5,7 +5,6 @@ using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Platform.Storage;
-using WelnoTix.MailClient.IxneVio.Graphics;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Services;
 using Avalonia.Markup.Xaml;
@@ -61,7 +60,7 @@ public partial class ContactsView : UserControl, IModuleView
             // ImportCsv takes headers by ref and must assign it, because headers.Count is read
             // below.
             List<string> headers = null!;
-            var records = VCardConverter.ImportCsv(text, ref headers);
+            var records = VCardConverter.ImportCsv(text, out headers);
             // Headers were read but no records came out, so no column was recognised. A file
             // without headers goes on to ImportAsync instead.
             if (records.Count == 0 && headers.Count > 0)

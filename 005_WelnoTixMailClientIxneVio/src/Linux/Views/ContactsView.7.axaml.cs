@@ -6,7 +6,6 @@ using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
-using WelnoTix.MailClient.IxneVio.Core.Modules;
 using FluentIcons.Avalonia;
 using FluentIcons.Common;
 

@@ -7,11 +7,12 @@ using Avalonia.Input;
 using Avalonia.Media;
 using WelnoTix.Localization;
 using WelnoTix.MailClient.IxneVio.Core;
-using WelnoTix.MailClient.IxneVio.Graphics;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Session;
 using FluentIcons.Common;
+
+using WelnoTix.MailClient.IxneVio.Linux.ViewModels;
 
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;
 
@@ -80,7 +81,7 @@ public partial class ContactsView : UserControl, IModuleView
                 e.Handled = true;
                 await DeleteFolderAsync();
             }
-            else if (ShortcutMap.Current.Find(KeyChords.From(e), ShortcutScope.Adressbuch) == "Contacts.RenameFolder")
+            else if (ShortcutMap.Current.Find(KeyChords.From(e), ShortcutScope.Contacts) == "Contacts.RenameFolder")
             {
                 e.Handled = true;
                 await RenameFolderAsync();
@@ -144,7 +145,7 @@ public partial class ContactsView : UserControl, IModuleView
                     e.Handled = true;
                     _ = CopySelectedAsync();
                 }
-                else if (ShortcutMap.Current.Find(KeyChords.From(e), ShortcutScope.Adressbuch) == "Contacts.SelectAll")
+                else if (ShortcutMap.Current.Find(KeyChords.From(e), ShortcutScope.Contacts) == "Contacts.SelectAll")
                 {
                     e.Handled = true;
                     list.SelectAll();
@@ -235,7 +236,7 @@ public partial class ContactsView : UserControl, IModuleView
         {
             await LoadFoldersAsync();
             // Folders are loaded first so that the contact load sees the current folder set.
-            await LoadContactsAsync(reloadFolders: true);
+            await LoadContactsAsync(keepSelection: true);
         }
         catch (Exception ex)
         {

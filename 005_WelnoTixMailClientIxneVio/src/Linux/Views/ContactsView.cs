@@ -8,6 +8,8 @@ using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Services;
 using FluentIcons.Common;
 
+using WelnoTix.MailClient.IxneVio.Linux.ViewModels;
+
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;
 
 public partial class ContactsView : UserControl, IModuleView
@@ -35,7 +37,7 @@ public partial class ContactsView : UserControl, IModuleView
                 continue;
             }
 
-            PimFolderEntry group = new("a:" + account.Id, account.DisplayName, account.Kind == AccountKind.ExchangeWeb ? Symbol.Globe : Symbol.Person, null, true);
+            PimFolderEntry group = new("a:" + account.Id, account.DisplayName, account.Kind == AccountKind.ExchangeEws ? Symbol.Globe : Symbol.Person, null, true);
             Dictionary<string, PimFolderEntry> byId = new();
             // A folder nests under its parent only if the parent was already added. A child whose
             // parent is hidden, or comes later in the sequence, is attached directly to the
@@ -72,7 +74,7 @@ public partial class ContactsView : UserControl, IModuleView
     }
 
     /// <summary>Lädt die Kontakte des gewählten Ordners, aller Ordner oder die Suchtreffer und zeigt sie sortiert an.</summary>
-    private async Task LoadContactsAsync(bool keepSelection)
+    private async Task LoadContactsAsync(bool keepSelection = false)
     {
         if (_session is null)
         {
@@ -87,7 +89,7 @@ public partial class ContactsView : UserControl, IModuleView
         List<ContactItem> contacts;
         // Searches across all folders in the "All contacts" view, or when the search scope is set
         // to all loaded items. Such a search returns at most 5000 hits.
-        if (_selectedKey == AllKey || (query is not null && _options.ContactsSearchScope == ItemSearchScope.AllLoaded))
+        if (_selectedKey == AllKey || (query is not null && _options.ContactsSearchScope == ItemSearchScope.All))
         {
             if (query is not null)
             {

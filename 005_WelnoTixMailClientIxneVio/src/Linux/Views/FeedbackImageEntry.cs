@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using WelnoTix.MailClient.IxneVio.Graphics;
 using WelnoTix.Feedback.Client;
 
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;

@@ -1,4 +1,7 @@
+using System.Collections.Generic;
+using System.IO;
 using Avalonia.Controls;
+using Avalonia.Input.Platform;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Media.Imaging;
@@ -203,6 +206,32 @@ public partial class FeedbackImagesPanel : UserControl
         }
         _screenshots++;
         await AddAsync(FeedbackImages.FromBitmap(bitmap, FeedbackImages.ScreenshotName(_screenshots), MaxBytes));
+    }
+
+    /// <summary>Fügt gewählte, gezogene oder eingefügte Dateien an: Bilder verkleinert, andere Dateien nur, wenn die
+    /// Tafel Dateien annimmt und sie klein genug sind.</summary>
+    private async Task AddStorageItemsAsync(IEnumerable<IStorageItem> items)
+    {
+        foreach (var item in items)
+        {
+            if (item.TryGetLocalPath() is not { } path || !File.Exists(path))
+                continue;
+            FeedbackAttachment? attachment;
+            string? error;
+            if (FeedbackImages.IsImageFile(path))
+                (attachment, error) = FeedbackImages.FromFile(path, MaxBytes);
+            else if (!AcceptFiles)
+                (attachment, error) = (null, L.T("„{0}“ ist kein Bild – angehängt werden können nur Bilder.", Path.GetFileName(path)));
+            else if (new FileInfo(path).Length > MaxBytes)
+                (attachment, error) = (null, L.T("„{0}“ ist zu groß (höchstens {1}).", Path.GetFileName(path), FeedbackAttachments.SizeText(MaxBytes)));
+            else
+                (attachment, error) = (new FeedbackAttachment(Path.GetFileName(path), await File.ReadAllBytesAsync(path)), null);
+            if (error is not null)
+                await Dialogs.InfoAsync(Owner, L.T("Anhänge"), error);
+            // A refused attachment (too many) stops the remaining ones.
+            else if (attachment is not null && !await AddAsync(attachment))
+                return;
+        }
     }
 
     private async Task<bool> AddAsync(FeedbackAttachment attachment)

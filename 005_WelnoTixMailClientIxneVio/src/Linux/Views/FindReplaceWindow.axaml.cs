@@ -70,7 +70,7 @@ public partial class FindReplaceWindow : Window
     }
 
     /// <summary>Öffnet das Fenster oder macht das bereits offene wieder sichtbar.</summary>
-    public static void Open(Window owner, ITextFindTarget target, bool replace)
+    public static void Open(Window owner, ITextFindTarget target, bool replace = false)
     {
         // Each owner has at most one find window. Opening again reuses it and only switches the
         // mode.

@@ -1,6 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
+using WelnoTix.MailClient.IxneVio.Services;
 
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;
 

@@ -74,17 +74,13 @@ public sealed class FolderEntry : Observable
   /// </summary>
   private static Symbol SymbolOf(FolderIcon icon) => icon switch
   {
-    FolderIcon.VirtualFolder => Symbol.MailMultiple,
-    FolderIcon.OutBox => Symbol.MailArrowRight,
-    FolderIcon.Draft => Symbol.Document,
-    FolderIcon.SentItems => Symbol.MailArrowForward,
-    FolderIcon.Favourite => Symbol.Star,
-    FolderIcon.Outbound => Symbol.Send,
+    FolderIcon.Outbox => Symbol.MailArrowForward,
+    FolderIcon.Drafts => Symbol.Document,
+    FolderIcon.Sent => Symbol.MailArrowForward,
+    FolderIcon.Star => Symbol.Star,
     FolderIcon.Junk => Symbol.Prohibited,
-    FolderIcon.Bin => Symbol.Delete,
-    FolderIcon.Archiv => Symbol.Archive,
-    FolderIcon.Todo => Symbol.Mail,
-    FolderIcon.Encrypted => Symbol.LockClosed,
+    FolderIcon.Trash => Symbol.Delete,
+    FolderIcon.Archive => Symbol.Archive,
     _ => Symbol.Folder,
   };
 }

@@ -170,9 +170,3 @@ public partial class HelpWindow : Window
     }
 }
 
-internal sealed class HelpNode(string id, string name)
-{
-    public string Id { get; } = id;
-    public string Name { get; } = name;
-    public List<HelpNode> Children { get; } = [];
-}

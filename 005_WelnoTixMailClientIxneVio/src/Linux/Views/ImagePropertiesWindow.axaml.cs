@@ -1,6 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using WelnoTix.MailClient.IxneVio.Graphics;
 
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;
 

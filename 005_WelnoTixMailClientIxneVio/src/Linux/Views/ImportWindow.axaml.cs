@@ -1,9 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using WelnoTix.Localization;
-using WelnoTix.MailClient.IxneVio.Core.Models;
 using WelnoTix.MailClient.IxneVio.Import;
-using WelnoTix.MailClient.IxneVio.Markup;
 using WelnoTix.MailClient.IxneVio.Session;
 
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;
@@ -231,7 +229,7 @@ public partial class ImportWindow : Window
             rows.Add(ImportRow.ForHeader(group.Key switch
             {
                 OutlookImportKind.Signature => L.T("Signaturen"),
-                OutlookImportKind.QuickPart => L.T("Schnelltexte (aus Schnellbausteinen)"),
+                OutlookImportKind.Snippet => L.T("Schnelltexte (aus Schnellbausteinen)"),
                 OutlookImportKind.Template => L.T("Vorlagen"),
                 OutlookImportKind.Category => L.T("Kategorien"),
                 OutlookImportKind.Rule => L.T("Regeln"),

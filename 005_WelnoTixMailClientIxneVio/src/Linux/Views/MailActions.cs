@@ -63,7 +63,7 @@ public static class MailActions
 
 			// With only a message and no item, the account is null and the default contacts folder
 			// is used without an account.
-			var target = await session.Items.GetDefaultFolderAsync(FolderKind.Contacts, create: true,
+			var target = await session.Items.GetDefaultFolderAsync(FolderKind.Contacts, createLocal: true,
 				accountId: item?.AccountId);
 			if (target == null) return;
 
@@ -110,7 +110,7 @@ public static class MailActions
 		int pick = await choice.ShowDialog<int>(owner);
 		if (pick == 1) return false;                            // neuen anlegen
 		if (pick == 0)
-			new ContactWindow(session, filled.Count == 0 ? ContactWindow.Clone(existing) : copy).Show(owner);
+			new ContactWindow(session, filled.Count == 0 ? ContactWindow.Clone(existing) : copy, isNew: false).Show(owner);
 		return true;                                            // ergänzt – oder abgebrochen
 	}
 
@@ -132,10 +132,10 @@ public static class MailActions
 			var existing = await FindContactAsync(session, address);
 			if (existing != null)
 			{
-				new ContactWindow(session, ContactWindow.Clone(existing)).Show(owner);
+				new ContactWindow(session, ContactWindow.Clone(existing), isNew: false).Show(owner);
 				return;
 			}
-			var target = await session.Items.GetDefaultFolderAsync(FolderKind.Contacts, create: true,
+			var target = await session.Items.GetDefaultFolderAsync(FolderKind.Contacts, createLocal: true,
 				accountId: accountId);
 			if (target == null) return;
 			var candidate = ContactCards.NewContact(target, name, address);
@@ -192,7 +192,7 @@ public static class MailActions
 		// own this way.
 		if (item == null) return false;
 		var folder = await session.Store.GetAsync<FolderItem>(Collections.Folders, item.FolderId);
-		return folder?.Special == SpecialFolder.SentMail;
+		return folder?.Special == SpecialFolder.Sent;
 	}
 
 	/// <summary>
@@ -209,11 +209,11 @@ public static class MailActions
 			item.Click += async (_, _) => await clicked();
 			flyout.Items.Add(item);
 		}
-		Add(L.T("Heute"), Symbol.Today, () => apply(FollowUp.Today));
+		Add(L.T("Heute"), Symbol.CalendarToday, () => apply(FollowUp.Today));
 		Add(L.T("Morgen"), Symbol.CalendarAgenda, () => apply(FollowUp.Tomorrow));
-		Add(L.T("Diese Woche"), Symbol.CalendarWeek, () => apply(FollowUp.ThisWeek));
+		Add(L.T("Diese Woche"), Symbol.CalendarWorkWeek, () => apply(FollowUp.ThisWeek));
 		Add(L.T("Nächste Woche"), Symbol.Calendar, () => apply(FollowUp.NextWeek));
-		Add(L.T("An einem Tag…"), Symbol.CalendarRtl, async () =>
+		Add(L.T("An einem Tag…"), Symbol.CalendarArrowRight, async () =>
 		{
 			DateTime? day = await DatePickerWindow.PickAsync(owner, L.T("Wiedervorlage"));
 			// A cancelled date picker returns null, and then nothing is applied.
@@ -269,7 +269,7 @@ public static class MailActions
 	{
 		try
 		{
-			FolderItem? target = await session.Items.GetDefaultFolderAsync(FolderKind.Calendar, create: true);
+			FolderItem? target = await session.Items.GetDefaultFolderAsync(FolderKind.Calendar, createLocal: true);
 			if (target == null) return;
 			// For example, a workday start of 8 gives a start of tomorrow at 09:00. A start hour
 			// of 23 would give 24, which the clamp limits to 23 on the same day.
@@ -281,7 +281,7 @@ public static class MailActions
 			candidate.Subject = item.Subject;
 			// If the mail has no body text, its preview is used instead.
 			candidate.BodyHtml = HtmlUtil.FromText(item.BodyText.Length > 0 ? item.BodyText : item.Preview);
-			new AppointmentWindow(session, options, candidate, AppointmentEditMode.WholeSeries,
+			new AppointmentWindow(session, options, candidate, AppointmentEditMode.Series,
 				null, null, true, false).Show(owner);
 		}
 		catch (Exception ex) { await Dialogs.ErrorAsync(owner, L.T("Termin erstellen"), ex); }

@@ -50,7 +50,7 @@ public partial class MailListViewWindow : Window
 
     CompactRadio.IsChecked = options.Layout is MailListLayout.Compact;
     SingleLineRadio.IsChecked = options.Layout is MailListLayout.SingleLine;
-    AutomaticRadio.IsChecked = options.Layout is MailListLayout.Auto;
+    AutomaticRadio.IsChecked = options.Layout is MailListLayout.Automatic;
     PreviewBox.IsChecked = options.ShowPreview;
     GroupsBox.IsChecked = options.ShowGroups;
     FillColumns(options.Columns);
@@ -158,7 +158,7 @@ public partial class MailListViewWindow : Window
     // and direction are copied from the incoming options because this dialog never edits them.
     Close(new MailListOptions()
     {
-      Layout = SingleLineRadio.IsChecked.GetValueOrDefault() ? MailListLayout.SingleLine : AutomaticRadio.IsChecked.GetValueOrDefault() ? MailListLayout.Auto : MailListLayout.Compact,
+      Layout = SingleLineRadio.IsChecked.GetValueOrDefault() ? MailListLayout.SingleLine : AutomaticRadio.IsChecked.GetValueOrDefault() ? MailListLayout.Automatic : MailListLayout.Compact,
       ShowPreview = PreviewBox.IsChecked.GetValueOrDefault(),
       ShowGroups = GroupsBox.IsChecked.GetValueOrDefault(),
       Columns = visible,

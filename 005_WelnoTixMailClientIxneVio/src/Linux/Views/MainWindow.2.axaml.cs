@@ -14,7 +14,7 @@ public partial class MainWindow : Window
         (MailFilter.All, "Alle"),
         (MailFilter.Unread, "Ungelesen"),
         (MailFilter.Flagged, "Gekennzeichnet"),
-        (MailFilter.WithAttachments, "Mit Anlagen"),
+        (MailFilter.Attachments, "Mit Anlagen"),
     };
 
     /// <summary>

@@ -120,7 +120,7 @@ public partial class MainWindow : Window
             _list.Search = (SearchBox.Text ?? string.Empty).Trim();
             if (_list.Search.Length > 0)
                 _list.Correspondence = null; // eine schriftliche Suche löst den Verkehr ab
-            await ReloadMessagesAsync(manual: true);
+            await ReloadMessagesAsync(keepSelection: true);
         };
 
         _reloadTimer.Tick += async (_, _) =>
@@ -129,7 +129,7 @@ public partial class MainWindow : Window
             // Only the parts flagged dirty since the last tick are reloaded, so one tick covers
             // many change notifications.
             if (_foldersDirty) await RefreshFoldersAsync();
-            if (_messagesDirty) await ReloadMessagesAsync(manual: true);
+            if (_messagesDirty) await ReloadMessagesAsync(keepSelection: true);
         };
 
         NewButton.Click += (_, _) => ComposeWindow.NewAsync(this, Session, null, null);
@@ -178,7 +178,7 @@ public partial class MainWindow : Window
         MenuMarkRead.Click += async (_, _) => await MarkReadAsync(Selection, true);
         MenuMarkUnread.Click += async (_, _) => await MarkReadAsync(Selection, false);
         MenuFlag.Click += async (_, _) => await FlagAsync(FlagStatus.Flagged);
-        MenuFlagClear.Click += async (_, _) => await FlagAsync(FlagStatus.Cleared);
+        MenuFlagClear.Click += async (_, _) => await FlagAsync(FlagStatus.None);
         MenuMove.Click += async (_, _) => await MoveAsync();
         MenuMoveDefault.Click += async (_, _) => await MoveToDefaultAsync();
         MenuChangeDefault.Click += async (_, _) => await ChangeDefaultFolderAsync();
@@ -218,7 +218,7 @@ public partial class MainWindow : Window
             // Only changes to messages, folders or accounts, or a resync, trigger a reload. All
             // other collections are ignored.
             if (changes.Where(c => c.Collection is "messages" or "folders" or "accounts"
-                || c.Kind == ChangeKind.Resync).ToList().Count == 0)
+                || c.Kind == ChangeKind.Reset).ToList().Count == 0)
                 return;
             _foldersDirty = true;
             _messagesDirty = true;
@@ -239,9 +239,9 @@ public partial class MainWindow : Window
                 {
                     var choice = await new FirstRunWindow().ShowDialog<FirstRunChoice>(this);
                     if (choice == FirstRunChoice.Account)
-                        await new AccountsWindow(Session, adding: true).ShowDialog(this);
+                        await new AccountsWindow(Session, firstRun: true).ShowDialog(this);
                     else if (choice == FirstRunChoice.Settings)
-                        await new SettingsTransferWindow(Session, import: false).ShowDialog(this);
+                        await new SettingsTransferWindow(Session, export: false).ShowDialog(this);
                     else if (choice == FirstRunChoice.Program)
                         await new ImportWindow(Session).ShowDialog(this);
                     // Reloading after each choice lets the loop condition see any account that was
@@ -249,7 +249,7 @@ public partial class MainWindow : Window
                     await ReloadFoldersAsync(selectDefault: true);
                     // Quit closes the window only while there is still no non-local account. Any
                     // other choice shows the dialog again.
-                    if (_tree.Accounts.All(a => a.Kind == AccountKind.Local) && choice == FirstRunChoice.Quit)
+                    if (_tree.Accounts.All(a => a.Kind == AccountKind.Local) && choice == FirstRunChoice.None)
                     {
                         Close();
                         return;
@@ -311,7 +311,7 @@ public partial class MainWindow : Window
             }
             FolderTree.SelectedItem = FindEntry(_list.CurrentFolderId);
             _selectingFolder = false;
-            await ReloadMessagesAsync(manual: true);
+            await ReloadMessagesAsync(keepSelection: true);
         }
         catch (Exception ex)
         {

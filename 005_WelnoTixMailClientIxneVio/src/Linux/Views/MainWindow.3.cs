@@ -376,8 +376,8 @@ public partial class MainWindow : Window
 
     void UpdateFilterUi()
     {
-        FilterButton.Content = IconText.With(_list.Filter == MailFilter.None ? Symbol.Filter : Symbol.FilterSparkle,
-            L.T(FilterChoices.First(c => c.Filter == _list.Filter).Name));
+        FilterButton.Content = IconText.With(_list.Filter == MailFilter.All ? Symbol.Filter : Symbol.FilterAdd,
+            L.T(FilterChoices.First(c => c.Filter == _list.Filter).Label));
         ScopeButton.Content = IconText.With(Symbol.FolderSearch, MailListController.ScopeShortName(_list.Scope));
         // Setting SelectedIndex raises SelectionChanged; the flag keeps the handler from saving
         // the scope again while it is only being displayed.

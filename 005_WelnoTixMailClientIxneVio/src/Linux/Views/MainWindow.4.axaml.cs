@@ -14,7 +14,7 @@ public partial class MainWindow : Window
 {
     /// <summary>Rebuilds the list; <paramref name="keepSelection"/> keeps the checked entries and the
     /// selection anchor.</summary>
-    public async Task RefreshAsync(bool keepSelection = false)
+    public async Task ReloadMessagesAsync(bool keepSelection = false)
     {
         if (_session == null) return;
         // Cleared before the await, so a change flagged while the load runs sets it again and is

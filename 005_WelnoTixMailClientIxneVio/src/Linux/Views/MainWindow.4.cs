@@ -60,7 +60,7 @@ public partial class MainWindow
         {
             MailListColumn column = columns[index].Column;
             MessageSort sort = MessageRows.SortOf(column);
-            bool symbolic = column is MailListColumn.Importance or MailListColumn.Read
+            bool symbolic = column is MailListColumn.Importance or MailListColumn.Icon
                 or MailListColumn.Attachment or MailListColumn.Flag;
             // Symbolic columns get no caption. Their name is used only for the tooltip.
             string name = symbolic ? string.Empty : MessageRows.ColumnName(column);
@@ -227,7 +227,7 @@ public partial class MainWindow
     {
         MailListColumn.Importance => IconCell(nameof(MessageEntry.ImportanceSymbol),
             nameof(MessageEntry.ImportanceVisible), "#C42B1C"),
-        MailListColumn.Read => IconCell(nameof(MessageEntry.ReadSymbol), null, null),
+        MailListColumn.Icon => IconCell(nameof(MessageEntry.ReadSymbol), null, null),
         MailListColumn.Attachment => IconCell(null, nameof(MessageEntry.HasAttachment), null, Symbol.Attach),
         MailListColumn.Flag => IconCell(nameof(MessageEntry.FlagSymbol),
             nameof(MessageEntry.FlagVisible), "#C42B1C"),
@@ -264,7 +264,7 @@ public partial class MainWindow
         // here, because Cell routes them to IconCell.
         string path = column switch
         {
-            MailListColumn.Sender => nameof(MessageEntry.Sender),
+            MailListColumn.From => nameof(MessageEntry.Sender),
             MailListColumn.To => nameof(MessageEntry.ToText),
             MailListColumn.Cc => nameof(MessageEntry.CcText),
             MailListColumn.Subject => nameof(MessageEntry.Subject),
@@ -377,5 +377,18 @@ public partial class MainWindow
         // ShowSessionDialogAsync, so they do not depend on a session.
         MenuAbout.Click += async (_,_) => await new AboutWindow().ShowDialog(this);
         SetUpUpdates();
+    }
+
+    /// <summary>Zeigt „Abstimmen“ im Hilfe-Menü nur, wenn die Tafel Abstimmungen anbietet.</summary>
+    private async void ShowVotesMenuAsync()
+    {
+        try
+        {
+            MenuVotes.IsVisible = await LinuxServices.IsVotingOfferedAsync();
+        }
+        catch (Exception ex)
+        {
+            Log.Error("Abstimmungen", ex);
+        }
     }
 }

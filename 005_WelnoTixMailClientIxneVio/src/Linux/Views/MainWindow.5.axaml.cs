@@ -11,7 +11,7 @@ using WelnoTix.Localization;
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;
 public partial class MainWindow : Window
 {
-    async Task MailMenuInit()
+    async Task UpdateContextMenuAsync()
     {
         // The selection must hold at least one mail, because the folder and the single-mail checks
         // read the first entry.

@@ -17,10 +17,8 @@ using WelnoTix.MailClient.IxneVio.Profiles;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Storage;
 using WelnoTix.MailClient.IxneVio.Sync;
-using WelnoTix.MailClient.IxneVio.ViewModel;
 using WelnoTix.Localization;
 using FluentIcons.Common;
-using WelnoTix.MailClient.IxneVio.MailCore;
 
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;
 
@@ -44,11 +42,11 @@ public partial class MainWindow : Window
         };
         MenuTemplates.Click += async (_, _) =>
         {
-            if (_session != null) await new TemplatesWindow(Session, TemplateKind.Template).ShowDialog(this);
+            if (_session != null) await new TemplatesWindow(Session, TemplateKind.Message).ShowDialog(this);
         };
         MenuQuickParts.Click += async (_, _) =>
         {
-            if (_session != null) await new TemplatesWindow(Session, TemplateKind.QuickPart).ShowDialog(this);
+            if (_session != null) await new TemplatesWindow(Session, TemplateKind.Snippet).ShowDialog(this);
         };
         MenuAccounts.Click += async (_, _) => await ShowAccountsAsync();
         MenuResetSalutationData.Click += async (_, _) => await ResetSalutationDataAsync();
@@ -112,7 +110,7 @@ public partial class MainWindow : Window
     {
         // „Komprimieren" wirkt nur auf die lokale Datendatei.
         MenuCompact.IsVisible = CompactSeparator.IsVisible =
-            Session.Profile.Storage == StorageKind.Local;
+            Session.Profile.Storage == StorageKind.File;
         MenuResetSalutationData.IsVisible = Program.Settings.TestMode;
         ApplyReadingPane();
     }

@@ -5,30 +5,20 @@ using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
-using WelnoTix.Booking.Client;
-using WelnoTix.Booking.Client.Configuration;
 using WelnoTix.Feedback.Client.Configuration;
 using WelnoTix.Licensing.Client;
 using WelnoTix.Licensing.Client.Configuration;
 using WelnoTix.Localization;
-using WelnoTix.MailClient.IxneVio.Configuration;
 using WelnoTix.MailClient.IxneVio.Core;
-using WelnoTix.MailClient.IxneVio.Linux.ProViews;
 using WelnoTix.MailClient.IxneVio.Linux.ViewModels;
 using FluentIcons.Avalonia;
 using FluentIcons.Common;
-using Constants = WelnoTix.MailClient.IxneVio.Constants;
 
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;
 
 public partial class MainWindow : Window
 {
     private static readonly IBrush AlertBrush = new ImmutableSolidColorBrush(0xFFC42B1Cu);
-
-    public MainWindow()
-    {
-        InitializeComponent();
-    }
 
     /// <summary>
     /// Builds one list item that serves both group headers and messages. Every binding resolves by

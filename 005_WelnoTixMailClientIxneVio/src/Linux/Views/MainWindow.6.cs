@@ -5,9 +5,7 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Platform.Storage;
 using WelnoTix.Localization;
-using WelnoTix.MailClient.IxneVio.Desktop.Services;
 using WelnoTix.MailClient.IxneVio.Services;
-using WelnoTix.MailClient.IxneVio.ViewModels;
 
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;
 

@@ -6,11 +6,9 @@ using WelnoTix.MailClient.IxneVio.Linux.Views;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Profiles;
 using WelnoTix.MailClient.IxneVio.Services;
-using WelnoTix.MailClient.IxneVio.Support;
 using Avalonia.Input;
 using Avalonia.Input.Platform;
 using Avalonia.Platform.Storage;
-using Event = WelnoTix.MailClient.IxneVio.Model.Event;
 using Task = System.Threading.Tasks.Task;
 
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;
@@ -310,10 +308,10 @@ public partial class MainWindow
         };
 
         MenuOpen.Click += (_, _) => OpenSelected();
-        MenuShowTopic.Click += async (_, _) => await ShowCorrespondenceAsync(topic: true);
-        MenuShowContact.Click += async (_, _) => await ShowCorrespondenceAsync(topic: false);
+        MenuShowTopic.Click += async (_, _) => await ShowCorrespondenceAsync(withTopic: true);
+        MenuShowContact.Click += async (_, _) => await ShowCorrespondenceAsync(withTopic: false);
         MenuShowAll.Click += async (_, _) => await CloseCorrespondenceAsync();
-        MenuFlagComplete.Click += async (_, _) => await FlagAsync(FlagStatus.Complete);
+        MenuFlagComplete.Click += async (_, _) => await FlagAsync(FlagStatus.Completed);
         MenuCopy.Click += async (_, _) => await CopyAsync();
         MenuArchive.Click += async (_, _) => await ArchiveAsync();
         MenuJunk.Click += async (_, _) => await JunkAsync();
@@ -370,7 +368,7 @@ public partial class MainWindow
             _tree.Accounts.Select(a => a.EmailAddress.Trim()).Where(a => a.Length > 0),
             StringComparer.OrdinalIgnoreCase);
         // A folder that can't be found counts as a received folder.
-        bool sent = _tree.Find(item.FolderId)?.Special is SpecialFolder.SentItems or SpecialFolder.Drafts or SpecialFolder.Outbox;
+        bool sent = _tree.Find(item.FolderId)?.Special is SpecialFolder.Sent or SpecialFolder.Drafts or SpecialFolder.Outbox;
         // A foreign sender without '@' yields no partner, and the recipients are then not
         // searched.
         if (!sent && !own.Contains(item.FromAddress.Trim()))

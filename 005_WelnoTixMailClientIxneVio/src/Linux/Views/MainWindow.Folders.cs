@@ -361,7 +361,7 @@ public partial class MainWindow
         MenuFolderDelete.IsEnabled = folder != null && special == SpecialFolder.None && !ordered && !isGroup;
         MenuFolderMarkAllRead.IsEnabled = folder != null && !isGroup && !isMyMailbox;
         MenuFolderEmpty.IsEnabled = folder != null && !isGroup && !ordered;
-        MenuFolderEmpty.Header = special is SpecialFolder.Junk or SpecialFolder.Deleted
+        MenuFolderEmpty.Header = special is SpecialFolder.Junk or SpecialFolder.Trash
             ? L.T("Ordner leeren…") : L.T("Alle Elemente löschen…");
         // The Inbox can only become a favourite when it belongs to a named mailbox, that is, when
         // Mailbox is non-empty.
@@ -371,10 +371,10 @@ public partial class MainWindow
         var target = AllInboxesTarget;
         MenuFolderAllInboxes.IsVisible = MenuFolderAllInboxesColor.IsVisible = target != null;
         MenuFolderAllInboxes.IsChecked = target != null && _tree.IsInAllInboxes(target);
-        MenuFolderSync.IsEnabled = account != null && account.Kind != AccountKind.LocalMail;
+        MenuFolderSync.IsEnabled = account != null && account.Kind != AccountKind.Local;
         MenuFolderImport.IsEnabled = folder != null && !isGroup && !ordered;
-        MenuFolderAccount.IsEnabled = account != null && account.Kind != AccountKind.LocalMail;
-        MenuFolderShowEmpty.IsVisible = account != null && account.Kind == AccountKind.LocalMail;
+        MenuFolderAccount.IsEnabled = account != null && account.Kind != AccountKind.Local;
+        MenuFolderShowEmpty.IsVisible = account != null && account.Kind == AccountKind.Local;
         MenuFolderShowEmpty.IsChecked = _options.ShowEmptyLocalMailFolders;
         UpdateMarkReadMenu();
         // Postfach verschieben: nur auf Knoten, die im Baum eine feste Geschwisterliste haben.
@@ -473,7 +473,7 @@ public partial class MainWindow
             var folder = await Session.Mail.CreateFolderAsync(account, SelectedFolder, name.Trim(), FolderKind.Mail);
             // The reload does not select anything automatically, so that the newly created folder
             // can be selected right after it.
-            await ReloadFoldersAsync(select: false);
+            await ReloadFoldersAsync(selectDefault: false);
             SelectFolder(folder.Id);
         });
     }
@@ -492,7 +492,7 @@ public partial class MainWindow
         await RunAsync(L.T("Ordner umbenennen"), async () =>
         {
             await Session.Mail.RenameFolderAsync(folder, name.Trim());
-            await ReloadFoldersAsync(select: false);
+            await ReloadFoldersAsync(selectDefault: false);
         });
     }
 
@@ -530,7 +530,7 @@ public partial class MainWindow
         {
             await Session.Mail.MarkAllReadAsync(folder);
             // select: false keeps the current selection, because only the unread counts change.
-            await ReloadFoldersAsync(select: false);
+            await ReloadFoldersAsync(selectDefault: false);
         });
     }
 }

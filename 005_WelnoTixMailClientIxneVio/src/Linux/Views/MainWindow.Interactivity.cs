@@ -1,16 +1,13 @@
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Shapes;
 using Avalonia.Media;
 using Avalonia.Threading;
-using WelnoTix.Booking.Client;
 using WelnoTix.Feedback.Client;
 using WelnoTix.Localization;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Profiles;
-using WelnoTix.MailClient.IxneVio.Resources;
 using WelnoTix.MailClient.IxneVio.Services;
-using WelnoTix.MailClient.IxneVio.Support;
-using Settings = WelnoTix.MailClient.IxneVio.Profiles.Settings;
 using Task = System.Threading.Tasks.Task;
 
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;
@@ -74,10 +71,25 @@ public partial class MainWindow
         {
             // One call covers all selected ids. The status counts the selection, not the messages
             // actually changed.
-            await Session.Items.CategorizeAsync(items.Select(i => i.Id), name, add);
+            foreach (var item in items)
+            {
+                var categories = item.Categories.Where(c => !c.Equals(name, StringComparison.OrdinalIgnoreCase)).ToList();
+                if (add) categories.Add(name);
+                await Session.Mail.SetCategoriesAsync(item, categories);
+            }
             StatusText.Text = add
                 ? L.T("„{0}“ auf {1} Nachrichten angewendet.", name, items.Count)
                 : L.T("„{0}“ von {1} Nachrichten entfernt.", name, items.Count);
+            await ReloadMessagesAsync(keepSelection: true);
+        });
+
+    /// <summary>Entfernt alle Kategorien der ausgewählten Nachrichten.</summary>
+    private Task ClearCategoriesAsync(IReadOnlyList<MailItem> items)
+        => RunAsync(L.T("Kategorisieren"), async () =>
+        {
+            foreach (var item in items)
+                await Session.Mail.SetCategoriesAsync(item, new List<string>());
+            StatusText.Text = L.T("Kategorien von {0} Nachrichten entfernt.", items.Count);
             await ReloadMessagesAsync(keepSelection: true);
         });
 }

@@ -18,7 +18,8 @@ public partial class MainWindow
     {
         // The template from the markup is kept so it can be restored when the list leaves the
         // single-line layout.
-        _compactTemplate = MessageList.ItemTemplate;
+        _compactTemplate = MessageList.ItemTemplate
+            ?? new Avalonia.Controls.Templates.FuncDataTemplate<object>((_, _) => BuildMessageListItem());
 
         // Der Knopf zeigt die aktuelle Sortierung und öffnet das Menü dazu.
         SortButton.Click += (_, _) => ShowSortMenu();
@@ -44,7 +45,7 @@ public partial class MainWindow
         // && binds tighter than ||. The layout is single-line when it is Compact, or when it is
         // Auto and the reading pane is shown.
         _singleLine = list.Layout == MailListLayout.Compact
-                      || list.Layout == MailListLayout.Auto && _options.ReadingPane != ReadingPane.Hidden;
+                      || list.Layout == MailListLayout.Automatic && _options.ReadingPane != ReadingPanePosition.Off;
         MessageList.Classes.Set("singleline", _singleLine);
         MessageList.ItemTemplate = _singleLine ? SingleLineTemplate(list.Columns) : _compactTemplate;
         ColumnHeaderHost.Child = _singleLine ? ColumnHeader(list.Columns) : null;
@@ -224,7 +225,7 @@ public partial class MainWindow
         // folder ID, which matches a row's FolderId.
         return colors.Count == 0
             ? null
-            : colors.ToDictionary(c => c.Key, c => (IBrush)new SolidColorBrush(Colors.FromArgb(c.Value)));
+            : colors.ToDictionary(c => c.Key, c => (IBrush)new SolidColorBrush(Color.FromUInt32(unchecked((uint)c.Value))));
     }
 
 }

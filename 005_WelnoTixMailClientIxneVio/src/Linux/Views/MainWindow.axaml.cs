@@ -16,7 +16,6 @@ using WelnoTix.Localization;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Session;
-using WelnoTix.MailClient.IxneVio.TextCode;
 using DLocalizationStatic = WelnoTix.Localization.L;
 
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;
@@ -257,7 +256,7 @@ public partial class MainWindow : Window
         {
             switch (_list.FooterClickAction)
             {
-                case MailListController.FooterAction.ClearCorrespondence:
+                case MailListController.FooterAction.CloseCorrespondence:
                     _list.Correspondence = null;
                     break;
                 case MailListController.FooterAction.SearchOnServer:

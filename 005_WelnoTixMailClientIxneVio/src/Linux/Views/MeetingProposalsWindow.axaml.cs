@@ -14,7 +14,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading.Tasks;
 using WelnoTix.Localization;
-using WelnoTix.MailClient.IxneVio.Linux.Services;
 
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;
 
@@ -43,7 +42,7 @@ public partial class MeetingProposalsWindow : Window
         _session = session;
         UiText.Apply(this);
 
-        foreach (ProposalFilter filter in new[] { ProposalFilter.Open, ProposalFilter.Booked, ProposalFilter.All })
+        foreach (ProposalFilter filter in new[] { ProposalFilter.Open, ProposalFilter.Handled, ProposalFilter.All })
         {
             FilterBox.Items.Add(MeetingProposalActions.FilterText(filter));
         }
@@ -76,7 +75,7 @@ public partial class MeetingProposalsWindow : Window
 
     private ProposalFilter CurrentFilter => FilterBox.SelectedIndex switch
     {
-        (int)ProposalFilter.Booked => ProposalFilter.Booked,
+        (int)ProposalFilter.Handled => ProposalFilter.Handled,
         (int)ProposalFilter.All => ProposalFilter.All,
         _ => ProposalFilter.Open
     };

@@ -33,7 +33,7 @@ namespace WelnoTix.MailClient.IxneVio.Linux.Views
                     MinWidth = 0,
                     Padding = new Thickness(0),
                     VerticalAlignment = VerticalAlignment.Center,
-                    [!ToggleButton.IsCheckedProperty] = new Binding("IsSelected", BindingMode.TwoWay)
+                    [!ToggleButton.IsCheckedProperty] = new Binding("IsSelected") { Mode = BindingMode.TwoWay }
                 },
                 new TextBlock
                 {
@@ -77,7 +77,7 @@ namespace WelnoTix.MailClient.IxneVio.Linux.Views
             }
         }
 
-        private async Task<MeetingSuggestionOptions?> CollectOptionsAsync()
+        private async Task<MeetingSuggestionOptions?> ReadOptionsAsync()
         {
             // DayBoxes needs seven boxes in DayOfWeek order, Sunday first, because Days casts each
             // index.

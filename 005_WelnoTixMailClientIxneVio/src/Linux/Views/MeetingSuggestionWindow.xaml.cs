@@ -35,7 +35,7 @@ public partial class MeetingSuggestionWindow : Window
 
     readonly string _subject = string.Empty;
     readonly List<AddressInfo> _recipients = [];
-    readonly List<(CheckBox Box, string AccountId)> _busy = [];
+    readonly List<(CheckBox Box, string Id)> _busy = [];
     readonly ObservableCollection<SlotEntry> _slots = [];
 
     MeetingSuggestionOptions _options = new();

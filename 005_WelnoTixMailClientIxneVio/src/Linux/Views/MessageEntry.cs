@@ -163,7 +163,7 @@ public sealed class MessageEntry : Observable
   public bool IsReplied => _item is { IsAnswered: true, IsForwarded: false };
   public bool IsForwarded => _item?.IsForwarded == true;
   public bool IsFlagged => _item?.Flag == FlagStatus.Flagged;
-  public bool IsCompleted => _item?.Flag == FlagStatus.Complete;
+  public bool IsCompleted => _item?.Flag == FlagStatus.Completed;
 
   /// <summary>
   /// Group headers have an empty Preview, so this is false for them whatever the option says.
@@ -183,11 +183,11 @@ public sealed class MessageEntry : Observable
 
   public bool ShowAttachment => HasAttachment && Fields.Contains(MailListColumn.Attachment);
   public bool ShowImportant => IsImportant && Fields.Contains(MailListColumn.Importance);
-  public bool ShowReplied => IsReplied && Fields.Contains(MailListColumn.Replied);
+  public bool ShowReplied => IsReplied && Fields.Contains(MailListColumn.Icon);
   /// <summary>
   /// The forwarded mark is governed by the Replied column; there is no separate forwarded column.
   /// </summary>
-  public bool ShowForwarded => IsForwarded && Fields.Contains(MailListColumn.Replied);
+  public bool ShowForwarded => IsForwarded && Fields.Contains(MailListColumn.Icon);
   public bool ShowFlagged => IsFlagged && Fields.Contains(MailListColumn.Flag);
   /// <summary>
   /// The completed mark shares the Flag column with the flagged mark.
@@ -239,8 +239,8 @@ public sealed class MessageEntry : Observable
   public Symbol ReadSymbol => _item switch
   {
     null => Symbol.Mail,
-    { IsForwarded: true } => Symbol.Forward,
-    { IsAnswered: true } => Symbol.MailReply,
+    { IsForwarded: true } => Symbol.ArrowForward,
+    { IsAnswered: true } => Symbol.ArrowReply,
     { IsRead: false } => Symbol.Mail,
     _ => Symbol.MailRead,
   };

@@ -492,7 +492,7 @@ public partial class MessageReader : UserControl, ITextFindTarget
         {
             // Einladungen bekommen Antwortknöpfe, andere Kalendernachrichten einen Link
             ReadingInfoText.IsVisible = false;
-            if (InvitationMessages.KindOf(_invitationIcs) == InvitationKind.Invitation)
+            if (InvitationMessages.KindOf(_invitationIcs) == InvitationKind.Request)
                 InvitationPanel.IsVisible = true;
             else
             {
@@ -915,10 +915,10 @@ public partial class MessageReader : UserControl, ITextFindTarget
         // unopened.
         switch (MessageView.LinkActionOf(link))
         {
-            case LinkAction.NewMail:
+            case LinkAction.Compose:
                 await ComposeWindow.NewFromMailtoAsync(Host, Session, link);
                 break;
-            case LinkAction.BrowserRequest:
+            case LinkAction.OpenExternal:
                 await ExternalLinks.OpenAsync(Host, link);
                 break;
         }

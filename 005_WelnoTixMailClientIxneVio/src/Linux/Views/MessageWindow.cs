@@ -5,6 +5,8 @@ using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Session;
 
+using WelnoTix.Localization;
+
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;
 
 /// <summary>

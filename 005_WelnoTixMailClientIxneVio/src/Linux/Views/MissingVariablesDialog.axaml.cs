@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using WelnoTix.MailClient.IxneVio.Linux.Services;
 using WelnoTix.MailClient.IxneVio.Services;
 
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;

@@ -221,10 +221,10 @@ public partial class NotesView : UserControl, IModuleView
 	private async Task LoadFoldersAsync()
 	{
 		_accounts = PimFolders.SortAccounts(await Session.Accounts.GetAllAsync());
-		_noteFolders = await Session.Items.GetFoldersAsync(FolderKind.Note);
+		_noteFolders = await Session.Items.GetFoldersAsync(FolderKind.Notes);
 		_categories = await Session.Items.GetCategoriesAsync();
 		var counts = await Session.Store.CountByAsync(Collections.Notes, "FolderId", StoreQuery.All());
-		_selectedKey ??= (await Session.Items.GetDefaultFolderAsync(FolderKind.Note))?.Id;
+		_selectedKey ??= (await Session.Items.GetDefaultFolderAsync(FolderKind.Notes))?.Id;
 
 		// While the tree is rebuilt, _filling makes FolderSelectedAsync ignore the selection
 		// changes caused by Clear and by setting SelectedItem.
@@ -313,7 +313,7 @@ public partial class NotesView : UserControl, IModuleView
 		// With the all-folders scope, every note folder of every account is queried, one call per
 		// folder. Without a search, or with the other scope, only the selected folder is read. If
 		// no folder is selected, the list is empty.
-		if (search is not null && _options.NotesSearchScope == ItemSearchScope.AllFolders)
+		if (search is not null && _options.NotesSearchScope == ItemSearchScope.All)
 		{
 			// Auch eingeklappte Unterordner werden durchsucht
 			foreach (var folder in _noteFolders)
@@ -446,7 +446,7 @@ public partial class NotesView : UserControl, IModuleView
 			return;
 		try
 		{
-			var folder = SelectedFolder ?? await Session.Items.GetDefaultFolderAsync(FolderKind.Note, true);
+			var folder = SelectedFolder ?? await Session.Items.GetDefaultFolderAsync(FolderKind.Notes, true);
 			if (folder is null)
 			{
 				await Dialogs.InfoAsync(Owner, L.T("Neue Notiz"), L.T("Es gibt noch keinen Notizordner."));
@@ -529,13 +529,13 @@ public partial class NotesView : UserControl, IModuleView
 			.Where(c => selected.All(n => n.Categories.Contains(c, StringComparer.OrdinalIgnoreCase))).ToList();
 		var menu = await CategoryMenu.BuildAsync(Session, current, async name =>
 		{
+			// Choosing a category that all notes already have removes it from all of them;
+			// choosing any other adds it to all of them. A null name clears every category.
+			// With A{Work} and B{Work, Home}, picking Home gives both {Work, Home}, and
+			// picking Work leaves A{} and B{Home}.
+			bool add = name is not null && !current.Contains(name, StringComparer.OrdinalIgnoreCase);
 			try
 			{
-				// Choosing a category that all notes already have removes it from all of them;
-				// choosing any other adds it to all of them. A null name clears every category.
-				// With A{Work} and B{Work, Home}, picking Home gives both {Work, Home}, and
-				// picking Work leaves A{} and B{Home}.
-				bool add = name is not null && !current.Contains(name, StringComparer.OrdinalIgnoreCase);
 				foreach (var note in selected)
 				{
 					var open = NoteWindow.Find(note.Id);
@@ -574,7 +574,7 @@ public partial class NotesView : UserControl, IModuleView
 		{
 			// With an account header selected, the new folder goes to the top level of that
 			// account. Otherwise it goes under the selected or default folder.
-			FolderItem? parent = _selectedAccountId is null ? SelectedFolder ?? await Session.Items.GetDefaultFolderAsync(FolderKind.Note, true) : null;
+			FolderItem? parent = _selectedAccountId is null ? SelectedFolder ?? await Session.Items.GetDefaultFolderAsync(FolderKind.Notes, true) : null;
 			var account = _accounts.FirstOrDefault(a => a.Id == (_selectedAccountId ?? parent?.AccountId)) ?? await Session.Accounts.GetLocalAccountAsync();
 			// A parent from another account is dropped, so the folder is created at the top level
 			// of the chosen account.
@@ -584,7 +584,7 @@ public partial class NotesView : UserControl, IModuleView
 			var name = await Dialogs.InputAsync(Owner, L.T("Neuer Notizordner"), L.T("Name des neuen Ordners in {0}:", where), "");
 			if (string.IsNullOrWhiteSpace(name))
 				return;
-			var folder = await Session.Mail.CreateFolderAsync(account, parent, name.Trim(), FolderKind.Note);
+			var folder = await Session.Mail.CreateFolderAsync(account, parent, name.Trim(), FolderKind.Notes);
 			_selectedKey = folder.Id;
 			await ReloadAsync();
 		}
@@ -619,7 +619,7 @@ public partial class NotesView : UserControl, IModuleView
 			return;
 		try
 		{
-			var defaultFolder = await Session.Store.GetDefaultFolderAsync(folder.AccountId, FolderKind.Note);
+			var defaultFolder = await Session.Store.GetDefaultFolderAsync(folder.AccountId, FolderKind.Notes);
 			// The account's default note folder is never deleted.
 			if (defaultFolder?.Id == folder.Id)
 			{

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using WelnoTix.Localization;
-using WelnoTix.MailClient.IxneVio.Core.Localization;
-using WelnoTix.MailClient.IxneVio.Core.Settings;
 using WelnoTix.MailClient.IxneVio.Linux.Shell;
 using FluentIcons.Common;
 

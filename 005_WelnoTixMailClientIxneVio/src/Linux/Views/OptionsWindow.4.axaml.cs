@@ -5,7 +5,6 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
 using WelnoTix.Localization;
-using WelnoTix.MailClient.IxneVio.Graphics;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Session;
 using Avalonia.Markup.Xaml;
@@ -20,24 +19,24 @@ public partial class OptionsWindow : Window
         ColorPicker Picker, TextBox Hex, Button Reset);
 
     /// <summary>Speichern: die Eingaben prüfen, in die Optionen übernehmen und im Profil speichern.</summary>
-    private async System.Threading.Tasks.Task OkAsync(ProfileSession session)
+    private async System.Threading.Tasks.Task SaveCoreAsync(ProfileSession session)
     {
         // Rows are parsed in order. The first invalid row shows the calendar tab, focuses that box
         // and stops the save before any option is changed.
         List<WelnoTix.Booking.WeeklyHours> week = new();
         foreach (var row in _workHours)
-            if (!WorkHours.TryParse(row.Day, row.Box.Text, week, out string bad))
+            if (!WorkHours.TryParse(row.day, row.box.Text, week, out string bad))
             {
                 Tabs.SelectedItem = CalendarTab;
                 await WarnAsync(L.T("{0}: „{1}“ ist keine gültige Zeit (z. B. 08:00-12:00).",
-                    row.Name, bad), row.Box);
+                    row.label, bad), row.box);
                 return;
             }
         // Every row parsed but none gave hours, so no working day was chosen.
         if (week.Count == 0)
         {
             Tabs.SelectedItem = CalendarTab;
-            await WarnAsync(L.T("Bitte mindestens einen Arbeitstag auswählen."), _workHours[0].Box);
+            await WarnAsync(L.T("Bitte mindestens einen Arbeitstag auswählen."), _workHours[0].box);
             return;
         }
         var o = _options;
@@ -51,14 +50,14 @@ public partial class OptionsWindow : Window
         o.TrustedImageSenders = _imageSenders;
         o.ShowConversations = ConversationsBox.IsChecked == true;
         o.CategoryDisplay = CategoryDisplayBox.SelectedIndex == 1
-            ? CategoryDisplay.StatusWord : CategoryDisplay.SelectedColor;
+            ? CategoryDisplay.RowColor : CategoryDisplay.Dots;
         o.UnreadMarker = (UnreadMarker)Math.Max(0, UnreadMarkerBox.SelectedIndex);
         o.UnreadBarColor = _unreadBarColor;
         o.DesktopNotification = NotificationBox.IsChecked == true;
         o.PlaySound = SoundBox.IsChecked == true;
         o.IndexAttachments = IndexAttachmentsBox.IsChecked == true;
         o.AttachmentOpen = AttachmentOpenBox.SelectedIndex == 1
-            ? AttachmentOpenMode.Editor : AttachmentOpenMode.DefaultApp;
+            ? AttachmentOpenMode.SingleClick : AttachmentOpenMode.DoubleClick;
         o.EmptyTrashOnExit = EmptyTrashBox.IsChecked == true;
         o.ConfirmPermanentDelete = ConfirmDeleteBox.IsChecked == true;
         o.AutoSalutation = AutoSalutationBox.IsChecked == true;

@@ -2,15 +2,8 @@ using Avalonia.Controls.Shapes;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Controls.Primitives;
-using WelnoTix.MailClient.IxneVio.Ai;
-using WelnoTix.MailClient.IxneVio.Core.Appointments;
-using WelnoTix.MailClient.IxneVio.Core.Domain;
-using WelnoTix.MailClient.IxneVio.Graphics.Updates;
-using WelnoTix.MailClient.IxneVio.Graphics.Updates.Apply;
-using WelnoTix.MailClient.IxneVio.Graphics.Updates.Pack;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Session;
-using WelnoTix.MailClient.IxneVio.Stores;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
@@ -21,6 +14,8 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 
+using WelnoTix.Localization;
+
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;
 
 /// <summary>Window with the tabbed user options (mail, compose, calendar, server, colors).</summary>
@@ -30,6 +25,14 @@ public partial class OptionsWindow : Window {
     private List<string> _imageSenders = new();
     private string _unreadBarColor = string.Empty;
     private readonly List<(DayOfWeek day, string label, TextBox box)> _workHours = new();
+
+    /// <summary>
+    /// Each array lists its values in the same order as the items of its combo box, which are
+    /// indexed with SelectedIndex.
+    /// </summary>
+    private static readonly int[] ReminderValues = [0, 5, 10, 15, 30, 60, 120, 1440];
+    private static readonly int[] DurationValues = [15, 30, 45, 60, 90, 120];
+    private static readonly int[] SlotValues = [15, 30, 60];
     private Dictionary<string, int> _markReadByMailbox = new();
     private MeetingSuggestionOptions _meetingSuggestions;
     private List<int>? _snoozeMinutes;

@@ -39,7 +39,7 @@ public partial class OptionsWindow
         _imageSenders = [.. o.TrustedImageSenders];
 
         ConversationsBox.IsChecked = o.ShowConversations;
-        CategoryDisplayBox.SelectedIndex = o.CategoryDisplay == CategoryDisplay.Marker ? 1 : 0;
+        CategoryDisplayBox.SelectedIndex = o.CategoryDisplay == CategoryDisplay.RowColor ? 1 : 0;
         UnreadMarkerBox.SelectedIndex = Math.Clamp((int)o.UnreadMarker, 0, 2);
         _unreadBarColor = o.UnreadBarColor;
         UpdateUnreadBarColorButton();
@@ -47,7 +47,7 @@ public partial class OptionsWindow
         SoundBox.IsChecked = o.PlaySound;
 
         IndexAttachmentsBox.IsChecked = o.IndexAttachments;
-        AttachmentOpenBox.SelectedIndex = o.AttachmentOpen == AttachmentOpenMode.Standard ? 1 : 0;
+        AttachmentOpenBox.SelectedIndex = o.AttachmentOpen == AttachmentOpenMode.SingleClick ? 1 : 0;
         EmptyTrashBox.IsChecked = o.EmptyTrashOnExit;
         ConfirmDeleteBox.IsChecked = o.ConfirmPermanentDelete;
 
@@ -92,14 +92,14 @@ public partial class OptionsWindow
         BookingServerBox.Text = o.BookingServerUrl;
 
         var policy = UpdateService.Policy(_session.Settings);
-        AutoUpdateBox.IsEnabled = policy == UpdatePolicy.Allowed
+        AutoUpdateBox.IsEnabled = policy == UpdatePolicy.Auto
             && UpdateInstaller.PlatformKey != null;
-        AutoUpdateBox.IsChecked = policy == UpdatePolicy.Allowed
+        AutoUpdateBox.IsChecked = policy == UpdatePolicy.Auto
             && UpdateService.AutoCheckEnabled;
         UpdatePolicyText.Text = policy switch
         {
-            UpdatePolicy.ManualOnly => L.T("Vom Administrator vorgegeben: nur über Hilfe → Nach Updates suchen."),
-            UpdatePolicy.Disabled => L.T("Vom Administrator abgeschaltet – Updates verteilt Ihre IT."),
+            UpdatePolicy.Manual => L.T("Vom Administrator vorgegeben: nur über Hilfe → Nach Updates suchen."),
+            UpdatePolicy.Off => L.T("Vom Administrator abgeschaltet – Updates verteilt Ihre IT."),
             _ when UpdateInstaller.PlatformKey == null => L.T("Diese Installation aktualisiert sich nicht selbst (nur Pakete und die Einrichtung mit install.sh)."),
             _ => string.Empty,
         };
@@ -204,9 +204,6 @@ public partial class OptionsWindow
             SpellLanguagesPanel.Children.Add(box);
         }
     }
-
-    // One color line of the list: the key, its label and the controls it updates together.
-    sealed record ColorRow(string Key, TextBlock Label, ColorPicker Picker, TextBox Hex, Button Reset);
 
     /// <summary>Whether the colors of the dark variant are edited (otherwise the light one).</summary>
     bool EditDark => EditDarkBox.IsChecked == true;
@@ -341,8 +338,8 @@ public partial class OptionsWindow
     void UpdateEditVariant()
     {
         var mode = (ThemeMode)Math.Max(0, ThemeModeBox.SelectedIndex);
-        EditVariantLabel.IsVisible = EditVariantPanel.IsVisible = mode == ThemeMode.Custom;
-        if (mode != ThemeMode.Custom)
+        EditVariantLabel.IsVisible = EditVariantPanel.IsVisible = mode == ThemeMode.System;
+        if (mode != ThemeMode.System)
         {
             EditDarkBox.IsChecked = mode == ThemeMode.Dark;
             EditLightBox.IsChecked = mode != ThemeMode.Dark;

@@ -37,7 +37,7 @@ public partial class OutlookItemWindow : Window
         {
             OutlookItemKind.Mail => L.T("Anlage (.eml)"),
             OutlookItemKind.Contact => L.T("Anlage (.vcf)"),
-            OutlookItemKind.Appointment => L.T("Anlage (.ics)"),
+            OutlookItemKind.Event => L.T("Anlage (.ics)"),
             _ => L.T("Anlage (.txt)")
         };
 

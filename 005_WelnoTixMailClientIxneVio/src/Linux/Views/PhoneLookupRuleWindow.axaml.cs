@@ -197,7 +197,6 @@ public partial class PhoneLookupRuleWindow : Window
 			HighImportanceCheck.IsChecked = rule.OnlyHighImportance;
 
 			var accounts = (await _session.Accounts.GetAllAsync())
-				.Where(a => a.Kind != AccountKind.CloudStorage)
 				.OrderBy(a => a.SortOrder).ToList();
 			var choices = new List<Choice> { new(string.Empty, L.T("Alle Konten")) };
 			choices.AddRange(accounts.Select(a => new Choice(a.Id, a.DisplayName)));
@@ -336,7 +335,7 @@ public partial class PhoneLookupRuleWindow : Window
 		TestResultBox.Text = L.T("Quellen werden gelesen…");
 		try
 		{
-			var rule = new MailRule { Name = NameBox.Text ?? string.Empty, Kind = RuleKind.ReplaceTextExpression, PhoneLookup = settings };
+			var rule = new MailRule { Name = NameBox.Text ?? string.Empty, Kind = RuleKind.PhoneLookup, PhoneLookup = settings };
 			// Schwere Quellen dürfen im Test nicht die Oberfläche blockieren.
 			var session = _session;
 			// Runs on the thread pool so that reading sources does not block the UI.
@@ -440,7 +439,7 @@ public partial class PhoneLookupRuleWindow : Window
 
 		var rule = _rule;
 		// The rule is written only after every check has passed, so a warning leaves it unchanged.
-		rule.Kind = RuleKind.ReplaceTextExpression;
+		rule.Kind = RuleKind.PhoneLookup;
 		rule.PhoneLookup = settings;
 		rule.AccountId = (AccountBox.SelectedItem as Choice)?.Id ?? string.Empty;
 		rule.FromContains = FromCheck.IsChecked == true ? Trimmed(FromBox) : string.Empty;

@@ -1,3 +1,4 @@
+using Avalonia;
 using System.Collections.ObjectModel;
 using Avalonia.Controls;
 using Avalonia.Media;

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Text.Json;
 using Avalonia;
 using Avalonia.Controls;
@@ -80,7 +81,7 @@ public partial class ProfileSelectWindow : Window
     /// <summary>Zusammenfassung des Speicherorts für die Liste.</summary>
     private static string DescribeStorage(MailProfile profile)
     {
-        if (profile.Storage == StorageKind.DataFile)
+        if (profile.Storage == StorageKind.File)
         {
             return L.T("Datendatei: ") + profile.FilePath;
         }
@@ -258,7 +259,7 @@ public partial class ProfileSelectWindow : Window
         // A fresh Id keeps the copy from sharing identity or default status with the source.
         copy.Id = Guid.NewGuid().ToString("N");
         copy.Name = UniqueName(L.T("Kopie von ") + source.Name);
-        if (source.Storage == StorageKind.DataFile)
+        if (source.Storage == StorageKind.File)
         {
             copy.FilePath = ProfileManager.SuggestFilePath(copy.Name);
         }
@@ -268,7 +269,7 @@ public partial class ProfileSelectWindow : Window
         }
         // Data is offered only when both use data files, the source exists, the full paths differ
         // and the target does not exist yet.
-        if (source.Storage == StorageKind.DataFile && copy.Storage == StorageKind.DataFile
+        if (source.Storage == StorageKind.File && copy.Storage == StorageKind.File
             && File.Exists(source.FilePath)
             && !string.Equals(Path.GetFullPath(source.FilePath), Path.GetFullPath(copy.FilePath),
                 StringComparison.Ordinal)
@@ -315,6 +316,60 @@ public partial class ProfileSelectWindow : Window
             await Dialogs.ErrorAsync(this, L.T("Datendatei kopieren"), ex);
             return false;
         }
+    }
+
+    /// <summary>Entfernt das Profil aus der Liste; seine Datendatei auf Wunsch mit.</summary>
+    private async Task RemoveAsync()
+    {
+        var profile = SelectedProfile;
+        if (profile is null)
+            return;
+        const string caption = "Profil entfernen";
+        if (!await Dialogs.ConfirmAsync(this, L.T(caption), L.T("Profil „{0}“ entfernen?", profile.Name)))
+            return;
+        // Only offer to delete a data file that no other profile of this list uses.
+        bool fileUsedByOthers = _list.Profiles.Any(p => p != profile && p.Storage == StorageKind.File
+            && string.Equals(p.FilePath, profile.FilePath, StringComparison.OrdinalIgnoreCase));
+        bool deleteFile = false;
+        if (profile.Storage == StorageKind.File && File.Exists(profile.FilePath) && !fileUsedByOthers)
+        {
+            int answer = await new DialogWindow(L.T(caption),
+                L.T("Soll auch die Datendatei gelöscht werden?{0}{1}{2}", Environment.NewLine, Environment.NewLine, profile.FilePath),
+                [L.T("Datendatei löschen"), L.T("Datei behalten"), L.T("Abbrechen")]).ShowDialog<int>(this);
+            if (answer is < 0 or 2)
+                return;
+            deleteFile = answer == 0;
+        }
+        else if (profile.Storage == StorageKind.MongoDb)
+        {
+            await Dialogs.InfoAsync(this, L.T(caption),
+                L.T("Die MongoDB-Datenbank „{0}“ bleibt erhalten und kann von anderen Profilen weiter verwendet werden.", profile.MongoDatabase));
+        }
+        // The data file and its "-wal"/"-shm" companions go before the profile leaves the list; if
+        // that fails, the profile stays listed.
+        if (deleteFile)
+        {
+            try
+            {
+                File.Delete(profile.FilePath);
+                foreach (string extension in new[] { "-wal", "-shm" })
+                    if (File.Exists(profile.FilePath + extension))
+                        File.Delete(profile.FilePath + extension);
+            }
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+            {
+                await Dialogs.InfoAsync(this, L.T(caption),
+                    L.T("Die Datendatei konnte nicht gelöscht werden – wird das Profil noch in einem anderen Fenster verwendet?")
+                    + Environment.NewLine + Environment.NewLine + ex.Message);
+                return;
+            }
+        }
+        _list.Profiles.Remove(profile);
+        // A removed default passes to the first remaining profile.
+        if (_list.DefaultProfileId == profile.Id)
+            _list.DefaultProfileId = _list.Profiles.FirstOrDefault()?.Id ?? string.Empty;
+        await SaveAsync();
+        FillList(_list.DefaultProfileId);
     }
 
     private async Task SetDefaultAsync()

@@ -135,7 +135,6 @@ public partial class RuleEditWindow : Window {
         NameBox.Focus();
         try {
             var accounts = (await _session.Accounts.GetAllAsync())
-                .Where(a => a.Kind != AccountKind.CalendarGroup)
                 .OrderBy(a => a.SortOrder)
                 .ToList();
             var categories = (await _session.Items.GetCategoriesAsync()).Select(c => c.Name).ToList();
@@ -321,10 +320,10 @@ public partial class RuleEditWindow : Window {
             var allAccounts = await _session.Accounts.GetAllAsync();
             // Calendar-group accounts are included even when disabled, and only normal folders are
             // offered as targets.
-            var accounts = allAccounts.Where(a => a.Enabled || a.Kind == AccountKind.CalendarGroup).ToList();
+            var accounts = allAccounts.Where(a => a.Enabled).ToList();
             var folders = new List<FolderItem>();
             foreach (var account in accounts)
-                folders.AddRange((await _session.Store.GetFoldersAsync(account.Id)).Where(f => f.Kind == FolderKind.Normal));
+                folders.AddRange((await _session.Store.GetFoldersAsync(account.Id)).Where(f => f.Kind == FolderKind.Mail));
             var tree = new MailFolderTree(accounts, folders, (AllInboxesOptions?)null);
             folder = await FolderPickerWindow.PickAsync(this, tree, L.T("Zielordner für die Regel"));
         } catch (Exception ex) {

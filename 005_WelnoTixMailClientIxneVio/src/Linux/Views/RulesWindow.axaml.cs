@@ -318,12 +318,12 @@ public partial class RulesWindow : Window
     if (Server)
     {
       // On the server there is only the move kind, so no menu is shown.
-      _ = NewRuleAsync(RuleKind.Move);
+      _ = NewRuleAsync(RuleKind.Incoming);
       return;
     }
 
     var move = new MenuItem { Header = L.T("Regel für eingehende Nachrichten…") };
-    move.Click += async (_, _) => await NewRuleAsync(RuleKind.Move);
+    move.Click += async (_, _) => await NewRuleAsync(RuleKind.Incoming);
 
     var phone = new MenuItem { Header = L.T("Namen zu Telefonnummern finden…") };
     phone.Click += async (_, _) => await NewRuleAsync(RuleKind.PhoneLookup);
@@ -355,7 +355,7 @@ public partial class RulesWindow : Window
       // Eine neue Regel gilt vorzugsweise für das Konto, dessen Regeln gerade angezeigt werden.
       AccountId = _serverAccountId,
       PhoneLookup = kind == RuleKind.PhoneLookup ? new PhoneLookupSettings() : null,
-      StopProcessing = kind == RuleKind.Move,
+      StopProcessing = kind == RuleKind.Incoming,
     };
 
     if (!await EditRuleAsync(rule))
@@ -560,7 +560,7 @@ public partial class RulesWindow : Window
     else
     {
       // Feed subscriptions have no inboxes to run rules on.
-      var activeAccounts = (await session.Accounts.GetAllAsync()).Where(a => a.Kind != AccountKind.FeedSubscription).Select(a => a.Id).ToHashSet();
+      var activeAccounts = (await session.Accounts.GetAllAsync()).Select(a => a.Id).ToHashSet();
       var folders_ = await session.Items.GetFoldersAsync(FolderKind.Mail);
       // Only inboxes; shared mailboxes only if the rule includes them; only the rule's account
       // when it names one.

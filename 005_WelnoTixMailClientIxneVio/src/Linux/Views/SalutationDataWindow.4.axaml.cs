@@ -49,17 +49,11 @@ namespace WelnoTix.MailClient.IxneVio.Linux.Views
             return grid;
         });
 
-        public SalutationDataWindow()
-        {
-            InitializeComponent();
-            SetupBindings();
-        }
-
         /// <summary>
         /// Der Knopf zum Hochladen erscheint nur, wenn der Server es erlaubt;
         /// scheitert die Anfrage, entscheidet die eigene Administrator-Einstellung.
         /// </summary>
-        private async Task ConfigureByPermissionAsync()
+        private async Task CheckUploadAsync()
         {
             // Without a session or identity the button keeps its current visibility.
             if (_session is null)
@@ -86,7 +80,7 @@ namespace WelnoTix.MailClient.IxneVio.Linux.Views
             AllLanguagesBox.IsVisible = ExportButton.IsVisible;
         }
 
-        private async Task UploadAsync()
+        private async Task ExportAsync()
         {
             if (_session is null)
                 return;

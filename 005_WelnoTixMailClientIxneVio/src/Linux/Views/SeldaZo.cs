@@ -29,7 +29,7 @@ public static class SeldaZo
     /// </summary>
     private static bool _hooked;
 
-    public static ColorPalette Current { get; private set; } = ColorThemes.Resolve(null, isDark: false);
+    public static ColorPalette Current { get; private set; } = ColorThemes.Resolve(null, dark: false);
 
     /// <summary>Raised after every palette application, so self-painting controls repaint.</summary>
     public static event System.EventHandler? Changed;
@@ -62,7 +62,7 @@ public static class SeldaZo
         app.RequestedThemeVariant = _settings.Mode switch
         {
             ThemeMode.Dark => ThemeVariant.Dark,
-            ThemeMode.OsDefault => ThemeVariant.Default,
+            ThemeMode.System => ThemeVariant.Default,
             _ => ThemeVariant.Light
         };
         // The system darkness is passed in so that OsDefault can resolve to light or dark.
@@ -86,7 +86,7 @@ public static class SeldaZo
 
     private static void FollowSystem(Avalonia.Application app)
     {
-        if (_settings.Mode != ThemeMode.OsDefault) return;
+        if (_settings.Mode != ThemeMode.System) return;
         var dark = SystemIsDark(app);
         // Rewriting every brush only when darkness actually flips avoids repeated repaints on
         // unrelated color events.

@@ -97,7 +97,7 @@ public partial class SignaturesWindow : Window
         await Editor.InitializeAsync();
         _signatures = await Session.Items.GetSignaturesAsync();
         var all = await Session.Accounts.GetAllAsync();
-        _accounts = all.Where(a => a.Kind != AccountKind.Group).OrderBy(a => a.SortOrder).ToList();
+        _accounts = all.OrderBy(a => a.SortOrder).ToList();
         // Every listed account gets an entry here, so the lookup in SaveAsync always finds its
         // key.
         foreach (var account in _accounts)

@@ -55,7 +55,7 @@ public sealed class TaskEntry : Observable
     /// </summary>
     public DateTime? DueDate => Task is null ? Mail!.FlagDueUtc?.ToLocalTime().Date : Task.DueDate;
     public DateTime? StartDate => Task?.StartDate;
-    public bool Completed => Task?.IsCompleted ?? Mail!.Flag == FlagStatus.Complete;
+    public bool Completed => Task?.IsCompleted ?? Mail!.Flag == FlagStatus.Completed;
     public Importance Importance => Task?.Importance ?? Mail!.Importance;
     public List<string> Categories => Task?.Categories ?? Mail!.Categories;
     public bool Overdue => !Completed && DueDate is { } d && d.Date < DateTime.Today;

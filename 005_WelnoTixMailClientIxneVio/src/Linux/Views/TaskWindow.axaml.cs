@@ -226,7 +226,7 @@ public partial class TaskWindow : Window
         foreach (var account in accounts)
         {
             var accountName = string.IsNullOrWhiteSpace(account.Name)
-                ? (account.Kind == AccountKind.Personalordner ? "Persönliche Ordner" : account.EmailAddress)
+                ? (account.Kind == AccountKind.Local ? "Persönliche Ordner" : account.EmailAddress)
                 : account.Name;
             // Within each account, top-level lists come before sublists, then by name. Each is
             // shown as "Name (Account)".

@@ -10,14 +10,8 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 
 using WelnoTix.Localization;
-using WelnoTix.MailClient.IxneVio.Graphics;
-using WelnoTix.MailClient.IxneVio.Messaging;
 using WelnoTix.MailClient.IxneVio.Model;
-using WelnoTix.MailClient.IxneVio.Scanning;
-using WelnoTix.MailClient.IxneVio.Security;
-using WelnoTix.MailClient.IxneVio.Security.Crypto;
 using WelnoTix.MailClient.IxneVio.Services;
-using WelnoTix.MailClient.IxneVio.Services.Ics;
 using WelnoTix.MailClient.IxneVio.Session;
 using WelnoTix.MailClient.IxneVio.Storage;
 

@@ -219,7 +219,7 @@ public partial class TasksView : UserControl, IModuleView
 			if (mails.Count > 0)
 			{
 				if (completed)
-					await Session.Mail.SetFlagAsync(mails, FlagStatus.Complete);
+					await Session.Mail.SetFlagAsync(mails, FlagStatus.Completed);
 				else
 					FillList();
 			}
@@ -293,8 +293,8 @@ public partial class TasksView : UserControl, IModuleView
 		var flyout = new MenuFlyout();
 		Add(flyout, L.T("Heute"), today, Symbol.Calendar);
 		Add(flyout, L.T("Morgen"), today.AddDays(1), Symbol.WeatherSunny);
-		Add(flyout, L.T("Diese Woche"), EndOfThisWeek(today), Symbol.CalendarWeek);
-		Add(flyout, L.T("Nächste Woche"), EndOfNextWeek(today), Symbol.CalendarLtr);
+		Add(flyout, L.T("Diese Woche"), EndOfThisWeek(today), Symbol.CalendarWorkWeek);
+		Add(flyout, L.T("Nächste Woche"), EndOfNextWeek(today), Symbol.Calendar);
 		var pick = new MenuItem
 		{
 			Header = L.T("An einem Tag…"),
@@ -437,4 +437,8 @@ public partial class TasksView : UserControl, IModuleView
 			}
 		}, RoutingStrategies.Tunnel | RoutingStrategies.Bubble, handledEventsToo: true);
 	}
+
+	/// <summary>Fragt nach einem Tag; vorbelegt mit der Fälligkeit der ersten gewählten Aufgabe.</summary>
+	private Task<DateTime?> PickDateAsync(string title)
+		=> DatePickerWindow.PickAsync(Owner, title, SelectedRows.FirstOrDefault()?.DueDate);
 }

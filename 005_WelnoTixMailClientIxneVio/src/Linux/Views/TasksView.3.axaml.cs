@@ -11,12 +11,9 @@ using Avalonia.Media;
 using FluentIcons.Avalonia;
 using FluentIcons.Common;
 using WelnoTix.Localization;
-using WelnoTix.MailClient.IxneVio.Linux.Engine;
 using WelnoTix.MailClient.IxneVio.Session;
 using WelnoTix.MailClient.IxneVio.Services;
-using WelnoTix.MailClient.IxneVio.Storage.Json;
 using WelnoTix.MailClient.IxneVio.Storage;
-using WelnoTix.MailClient.IxneVio.Mail;
 using WelnoTix.MailClient.IxneVio;
 namespace WelnoTix.MailClient.IxneVio.Linux.Views {
     public partial class TasksView : UserControl, IModuleView {
@@ -29,10 +26,10 @@ namespace WelnoTix.MailClient.IxneVio.Linux.Views {
                 }
                 // Read once so all choices share one local base day, truncated to midnight.
                 DateTime now = DateTime.Now;
-                Add(L.T("Heute"), new DateTime(now.Year, now.Month, now.Day), Symbol.Today);
+                Add(L.T("Heute"), new DateTime(now.Year, now.Month, now.Day), Symbol.CalendarToday);
                 Add(L.T("Morgen"), new DateTime(now.Year, now.Month, now.Day).AddDays(1), Symbol.CalendarDay);
-                Add(L.T("Diese Woche (Freitag)"), DatePickerWindow.EndOfWeekFriday(now), Symbol.CalendarWeek);
-                Add(L.T("Nächste Woche (Freitag)"), DatePickerWindow.EndOfWeekFriday(now).AddDays(7), Symbol.CalendarWeek);
+                Add(L.T("Diese Woche (Freitag)"), DatePickerWindow.EndOfWeekFriday(now), Symbol.CalendarWorkWeek);
+                Add(L.T("Nächste Woche (Freitag)"), DatePickerWindow.EndOfWeekFriday(now).AddDays(7), Symbol.CalendarWorkWeek);
                 Add(L.T("In 2 Wochen"), new DateTime(now.Year, now.Month, now.Day).AddDays(14), Symbol.CalendarDay);
                 // AddMonths clamps to the month's last day, so Jan 31 gives Feb 28 or 29.
                 Add(L.T("In einem Monat"), new DateTime(now.Year, now.Month, now.Day).AddMonths(1), Symbol.CalendarMonth);

@@ -30,7 +30,7 @@ public partial class TasksView : UserControl, IModuleView
         // Counts only tasks that are not done, per folder. A folder missing from the result shows
         // 0.
         var counts = await Session.Store.CountByAsync<TaskItem>(Collections.Tasks, "FolderId",
-            StoreQuery.All().Where("Status", QueryOp.Ne, TaskState.Done));
+            StoreQuery.All().Where("Status", QueryOp.Ne, TaskState.Completed));
         var known = _lists.Select(f => f.Id).ToHashSet();
         var shown = _lists.Where(f => _options.TasksShowAllFolders || f.IsVisible).Select(f => f.Id).ToHashSet();
         // Tasks in folders that are not known task lists are left out of the counts.
@@ -42,14 +42,14 @@ public partial class TasksView : UserControl, IModuleView
         try
         {
             _folders.Clear();
-            _folders.Add(new PimFolderEntry(AllKey, L.T("Meine Aufgaben"), Symbol.ClipboardTask, null) { Count = open.Count });
+            _folders.Add(new PimFolderEntry(AllKey, L.T("Meine Aufgaben"), Symbol.ClipboardTask, null) { Count = CountText(open.Count) });
             _folders.Add(new PimFolderEntry(TodayKey, L.T("Heute fällig"), Symbol.CalendarToday, null)
             {
-                Count = open.Count(t => TaskRules.IsDueToday(t, DateTime.Today))
+                Count = CountText(open.Count(t => TaskRules.IsDueToday(t, DateTime.Today)))
             });
             _folders.Add(new PimFolderEntry(OverdueKey, L.T("Überfällig"), Symbol.ClockAlarm, null)
             {
-                Count = open.Count(t => TaskRules.IsOverdue(t, DateTime.Today))
+                Count = CountText(open.Count(t => TaskRules.IsOverdue(t, DateTime.Today)))
             });
             _folders.Add(new PimFolderEntry(DoneKey, L.T("Erledigt"), Symbol.Checkmark, null));
             _folders.Add(new PimFolderEntry(FlaggedKey, L.T("Gekennzeichnete E-Mails"), Symbol.Flag, null));
@@ -64,9 +64,9 @@ public partial class TasksView : UserControl, IModuleView
                 // directly under the account header.
                 foreach (var (folder, _) in PimFolders.Tree(lists))
                 {
-                    var entry = new PimFolderEntry(folder.Id, folder.Name, Symbol.ClipboardTextLtr, folder)
+                    var entry = new PimFolderEntry(folder.Id, folder.Name, Symbol.ClipboardText, folder)
                     {
-                        Count = counts.GetValueOrDefault(folder.Id)
+                        Count = CountText(counts.GetValueOrDefault(folder.Id))
                     };
                     built[folder.Id] = entry;
                     if (folder.ParentId != null && built.TryGetValue(folder.ParentId, out var parent)) parent.Children.Add(entry);
@@ -114,7 +114,7 @@ public partial class TasksView : UserControl, IModuleView
         var today = DateTime.Today;
         List<TaskEntry> rows;
         // A store-wide search loads every list. The text filter itself is applied in FillList.
-        if (_search.Length > 0 && _options.TasksSearchScope == ItemSearchScope.Store)
+        if (_search.Length > 0 && _options.TasksSearchScope == ItemSearchScope.All)
         {
             var all = new List<TaskItem>();
             foreach (var folder in _lists!) all.AddRange(await Session.Items.GetTasksAsync(folder.Id));
@@ -134,7 +134,7 @@ public partial class TasksView : UserControl, IModuleView
             // Done queries the whole store. Other keys without "v:" load that list. "v:" keys
             // start from all open tasks.
             var tasks = _selectedKey == DoneKey
-                ? await Session.Store.QueryAsync<TaskItem>(Collections.Tasks, StoreQuery.By("Status", TaskState.Done))
+                ? await Session.Store.QueryAsync<TaskItem>(Collections.Tasks, StoreQuery.By("Status", TaskState.Completed))
                 : !_selectedKey!.StartsWith("v:", StringComparison.Ordinal)
                     ? await Session.Items.GetTasksAsync(_selectedKey!)
                     : await Session.Items.GetOpenTasksAsync();
@@ -211,7 +211,7 @@ public partial class TasksView : UserControl, IModuleView
 
     /// <summary>True bei Aufgabenlisten-Ordner ohne Suche über mehrere Ordner — nur dort gibt es die Gruppe „Erledigte Aufgaben“.</summary>
     private bool IsTaskList => !_selectedKey!.StartsWith("v:", StringComparison.Ordinal)
-        && (_search.Length <= 0 || _options.TasksSearchScope != ItemSearchScope.Store);
+        && (_search.Length <= 0 || _options.TasksSearchScope != ItemSearchScope.All);
 
     /// <summary>Ordnet Gruppenüberschriften zu; bei <paramref name="grouped"/> werden außerdem offene und erledigte Aufgaben zusammengezogen.</summary>
     private static void SetGroups(List<TaskEntry> rows, bool grouped)
@@ -330,4 +330,7 @@ public partial class TasksView : UserControl, IModuleView
         UpdateDetail();
         UpdateCommands();
     }
+
+    /// <summary>The count shown beside a list; none for zero.</summary>
+    private static string CountText(long n) => n <= 0 ? string.Empty : n.ToString();
 }

@@ -4,7 +4,6 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Platform.Storage;
-using WelnoTix.MailClient.IxneVio.Linux.Dialog;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Session;
@@ -208,8 +207,6 @@ public partial class TasksView : UserControl, IModuleView
         _session = session;
         _owner = owner;
         _options = await AppOptions.LoadAsync(session.Store);
-        // The remembered list is kept pending here, to be applied after the folders have loaded.
-        _pendingSelectId = _options.PimTaskLastSelectedFolderId;
         await ReloadAsync();
     }
 

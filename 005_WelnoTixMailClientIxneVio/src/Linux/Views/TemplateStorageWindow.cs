@@ -5,7 +5,6 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.Platform.Storage;
-using WelnoTix.Linux.Controls;
 using WelnoTix.Localization;
 using WelnoTix.MailClient.IxneVio.Profiles;
 using MongoDB.Bson;
@@ -51,13 +50,13 @@ public partial class TemplateStorageWindow : Window
         // Falls back to the profile's own data connection when it stores data in MongoDB,
         // otherwise to the application default.
         if (string.IsNullOrWhiteSpace(mongo))
-            mongo = p.Storage == StorageKind.Mongo ? p.MongoConnectionString : Program.Settings.Defaults.MongoConnectionString;
+            mongo = p.Storage == StorageKind.MongoDb ? p.MongoConnectionString : Program.Settings.Defaults.MongoConnectionString;
         ConnectionBox.Text = mongo;
         DatabaseBox.Text = p.TemplateMongoDatabase;
 
         NoneRadio.IsChecked = p.TemplateStorage == TemplateStorageKind.None;
         FileRadio.IsChecked = p.TemplateStorage == TemplateStorageKind.File;
-        MongoRadio.IsChecked = p.TemplateStorage == TemplateStorageKind.Mongo;
+        MongoRadio.IsChecked = p.TemplateStorage == TemplateStorageKind.MongoDb;
         UpdateEnabled();
     }
 
@@ -229,7 +228,7 @@ public partial class TemplateStorageWindow : Window
 
         // Only the chosen store's fields are overwritten; the other store's saved values stay in
         // the profile. None leaves both untouched.
-        _profile.TemplateStorage = useFile ? TemplateStorageKind.File : useMongo ? TemplateStorageKind.Mongo : TemplateStorageKind.None;
+        _profile.TemplateStorage = useFile ? TemplateStorageKind.File : useMongo ? TemplateStorageKind.MongoDb : TemplateStorageKind.None;
         if (useFile)
             _profile.TemplateFilePath = file;
         else if (useMongo)

@@ -23,11 +23,11 @@ public partial class TemplatesWindow : Window
 		_session = session;
 		_kind = kind;
 		UiText.Apply(this);
-		Title = kind == TemplateKind.QuickSnippet ? L.T("Schnellbausteine") : L.T("Vorlagen");
+		Title = kind == TemplateKind.Snippet ? L.T("Schnellbausteine") : L.T("Vorlagen");
 		SubjectCaption.IsVisible = SubjectBox.IsVisible =
-			kind == TemplateKind.MessageTemplate;
+			kind == TemplateKind.Message;
 		QuestionsCaption.IsVisible = QuestionsBox.IsVisible =
-			kind == TemplateKind.QuickSnippet;
+			kind == TemplateKind.Snippet;
 
 		ItemList.SelectionChanged += async (_, _) => await ShowSelectedAsync();
 		NewButton.Click += async (_, _) => await NewAsync();
@@ -120,7 +120,7 @@ public partial class TemplatesWindow : Window
 	private async Task NewAsync()
 	{
 		var name = await Dialogs.InputAsync(this, Title ?? string.Empty,
-			_kind == TemplateKind.QuickSnippet ? L.T("Name des Schnellbausteins:") : L.T("Name der Vorlage:"));
+			_kind == TemplateKind.Snippet ? L.T("Name des Schnellbausteins:") : L.T("Name der Vorlage:"));
 		if (string.IsNullOrWhiteSpace(name)) return;
 		await CaptureAsync();
 		var item = new MailTemplateItem { Kind = _kind, Name = name.Trim() };

@@ -59,7 +59,7 @@ namespace WelnoTix.MailClient.IxneVio.Linux.Views
                 var outcome = await UpdateInstaller.InstallAsync(path);
                 // A failed install leaves the dialog open so the user can retry or choose another
                 // option.
-                if (outcome == InstallOutcome.Failed) { ProgressText.Text = string.Empty; return; }
+                if (outcome == InstallOutcome.Cancelled) { ProgressText.Text = string.Empty; return; }
                 Log.Info($"Update: Version {release.Version} eingespielt ({outcome})");
                 Outcome = outcome;
                 Close();
@@ -78,7 +78,7 @@ namespace WelnoTix.MailClient.IxneVio.Linux.Views
                 // Clearing the field makes the Later button close the dialog again instead of
                 // cancelling.
                 _download = null;
-                if (Outcome == InstallOutcome.Failed) SetBusy(false);
+                if (Outcome == InstallOutcome.Cancelled) SetBusy(false);
             }
         }
 

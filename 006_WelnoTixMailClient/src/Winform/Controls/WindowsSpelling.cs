@@ -156,6 +156,25 @@ public static class WindowsSpelling
         return best;
     }
 
+    /// <summary>The languages (tags such as "en-US") Windows can check in; empty where there is no spell checker.</summary>
+    public static List<string> SupportedLanguages()
+    {
+        var languages = new List<string>();
+        if (!OperatingSystem.IsWindows())
+            return languages;
+        try
+        {
+            var found = Factory()?.SupportedLanguages;
+            var one = new string[1];
+            while (found != null && found.Next(1, one, IntPtr.Zero) == S_OK)
+                languages.Add(one[0]);
+        }
+        catch (COMException)
+        {
+        }
+        return languages;
+    }
+
     private static ISpellChecker? Checker(string language)
     {
         if (!OperatingSystem.IsWindows())

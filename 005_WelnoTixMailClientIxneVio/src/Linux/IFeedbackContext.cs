@@ -1,8 +1,0 @@
-namespace WelnoTix.MailClient.IxneVio.Linux;
-
-/// <summary>A view that names the context a feedback report is sent from.</summary>
-public interface IFeedbackContext
-{
-	/// <summary>The context for a feedback report.</summary>
-	string FeedbackContext { get; }
-}
