@@ -144,7 +144,7 @@ public class AccountTransferDialog : Form
             // window does not freeze.
             (pngs, omitted) = await Task.Run(() =>
             {
-                var (parts, omittedNames) = BuildParts(selected, code, withSignatures, autoSignature);
+                var (parts, omittedNames) = AccountTransfer.BuildParts(selected, _signatures, Shrunk, code, withSignatures, autoSignature, _tree);
                 return (parts.Count > AccountTransfer.MaxParts ? new List<byte[]>() : parts.Select(QrPng).ToList(), omittedNames);
             });
         }
@@ -191,43 +191,6 @@ public class AccountTransferDialog : Form
         lblCode.Text = "––– –––";
         lblValid.ForeColor = Theme.TextMuted;
         lblValid.Text = text;
-    }
-
-    /// <summary>
-    /// Paket und Aufteilung in QR-Codes. Zuerst mit den Signaturen wie angelegt; ist das zu groß, mit
-    /// kleineren Bildern; immer noch zu groß, werden Signaturen weggelassen – größte zuerst – statt dass
-    /// die ganze Übertragung scheitert.
-    /// </summary>
-    private (List<string> Parts, List<string> Omitted) BuildParts(List<MailAccount> accounts, string code,
-        bool withSignatures, bool autoSignature)
-    {
-        List<string> Try(List<SignatureItem> signatures, ISet<string>? omitted) =>
-            AccountTransfer.SplitIntoParts(AccountTransfer.Encode(
-                AccountTransfer.CreatePackage(accounts, signatures, withSignatures, autoSignature, omitted, _tree), code));
-
-        if (!withSignatures || _signatures.Count == 0)
-            return (Try(_signatures, null), []);
-        var candidate = _signatures;
-        foreach (var scale in new[] { 1.5, 1.0 })
-        {
-            candidate = Shrunk(scale);
-            var parts = Try(candidate, null);
-            if (parts.Count <= AccountTransfer.MaxParts)
-                return (parts, []);
-        }
-        var omittedIds = new HashSet<string>();
-        var omittedNames = new List<string>();
-        // Weglassen, bis es passt – größte zuerst.
-        foreach (var item in candidate.OrderByDescending(s => s.Html.Length))
-        {
-            omittedIds.Add(item.Id);
-            omittedNames.Add(item.Name);
-            var parts = Try(candidate, omittedIds);
-            if (parts.Count <= AccountTransfer.MaxParts)
-                return (parts, omittedNames);
-        }
-        // Selbst ohne alle Signaturen zu groß – die Anzeige meldet es.
-        return (Try(candidate, omittedIds), omittedNames);
     }
 
     /// <summary>Die Signaturen mit verkleinerten Bildern, nach Stufe zwischengespeichert.</summary>

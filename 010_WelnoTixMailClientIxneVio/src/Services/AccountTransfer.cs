@@ -609,4 +609,50 @@ public static class AccountTransfer
         }
         return parts;
     }
+
+    /// <summary>
+    /// Paket und Aufteilung in QR-Codes. Zuerst mit den Signaturen wie
+    /// angelegt; ist das zu groß, mit kleineren Bildern (<paramref name="shrunk"/>
+    /// je Stufe); immer noch zu groß, werden Signaturen weggelassen – größte
+    /// zuerst – statt dass die ganze Übertragung scheitert.
+    /// </summary>
+    public static (List<string> Parts, List<string> Omitted) BuildParts(List<MailAccount> accounts,
+        List<SignatureItem> signatures, Func<double, List<SignatureItem>> shrunk, string code,
+        bool withSignatures, bool autoSignature, MailFolderTree? tree)
+    {
+        List<string> Try(List<SignatureItem> items, ISet<string>? omitted) =>
+            SplitIntoParts(Encode(CreatePackage(accounts, items, withSignatures, autoSignature, omitted, tree), code));
+
+        if (!withSignatures || signatures.Count == 0)
+        {
+            return (Try(signatures, null), new List<string>());
+        }
+        var candidate = signatures;
+        // After the loop, candidate holds the scale-1.0 set, so signatures are dropped only from
+        // the smallest images.
+        foreach (var scale in new[] { 1.5, 1.0 })
+        {
+            candidate = shrunk(scale);
+            var parts = Try(candidate, null);
+            if (parts.Count <= MaxParts)
+            {
+                return (parts, new List<string>());
+            }
+        }
+        var omittedIds = new HashSet<string>();
+        var omittedNames = new List<string>();
+        // Weglassen, bis es passt – größte zuerst.
+        foreach (var item in candidate.OrderByDescending(s => s.Html.Length))
+        {
+            omittedIds.Add(item.Id);
+            omittedNames.Add(item.Name);
+            var parts = Try(candidate, omittedIds);
+            if (parts.Count <= MaxParts)
+            {
+                return (parts, omittedNames);
+            }
+        }
+        // Selbst ohne alle Signaturen zu groß – die Anzeige meldet es.
+        return (Try(candidate, omittedIds), omittedNames);
+    }
 }

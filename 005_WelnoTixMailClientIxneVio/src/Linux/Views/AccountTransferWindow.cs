@@ -181,9 +181,9 @@ public partial class AccountTransferWindow : Window
         {
             (pngs, omitted) = await Task.Run(() =>
             {
-                var (parts, omittedNames) = BuildParts(selected, code, withSignatures, autoSignature);
+                var (parts, omittedNames) = AccountTransfer.BuildParts(selected, _signatures, Shrunk, code, withSignatures, autoSignature, _tree);
                 // More than 60 parts comes back as an empty list, which the display below reports
-                // as too many accounts. This limit must match the 60 in BuildParts.
+                // as too many accounts. This limit must match AccountTransfer.MaxParts (60), the limit BuildParts uses.
                 return (parts.Count > 60
                     ? new List<byte[]>()   // Meldung unten
                     : parts.Select(QrPng).ToList(), omittedNames);
@@ -243,53 +243,6 @@ public partial class AccountTransferWindow : Window
         // Fills in the text right away instead of waiting a second for the first tick.
         await ValidTickAsync();
         _validTimer.Start();
-    }
-
-    /// <summary>
-    /// Paket und Aufteilung in QR-Codes. Zuerst mit den Signaturen wie
-    /// angelegt; ist das zu groß, mit kleineren Bildern; immer noch zu groß,
-    /// werden Signaturen weggelassen – größte zuerst – statt dass die ganze
-    /// Übertragung scheitert.
-    /// </summary>
-    private (List<string> Parts, List<string> Omitted) BuildParts(List<MailAccount> accounts, string code,
-        bool withSignatures, bool autoSignature)
-    {
-        List<string> Try(List<SignatureItem> signatures, ISet<string>? omitted) =>
-            AccountTransfer.SplitIntoParts(AccountTransfer.Encode(
-                AccountTransfer.CreatePackage(accounts, signatures, withSignatures, autoSignature,
-                    omitted, _tree), code));
-
-        if (!withSignatures || _signatures.Count == 0)
-        {
-            return (Try(_signatures, null), new List<string>());
-        }
-        var candidate = _signatures;
-        // After the loop, candidate holds the scale-1.0 set, so signatures are dropped only from
-        // the smallest images.
-        foreach (var scale in new[] { 1.5, 1.0 })
-        {
-            candidate = Shrunk(scale);
-            var parts = Try(candidate, null);
-            if (parts.Count <= 60)
-            {
-                return (parts, new List<string>());
-            }
-        }
-        var omittedIds = new HashSet<string>();
-        var omittedNames = new List<string>();
-        // Weglassen, bis es passt – größte zuerst.
-        foreach (var item in candidate.OrderByDescending(s => s.Html.Length))
-        {
-            omittedIds.Add(item.Id);
-            omittedNames.Add(item.Name);
-            var parts = Try(candidate, omittedIds);
-            if (parts.Count <= 60)
-            {
-                return (parts, omittedNames);
-            }
-        }
-        // Selbst ohne alle Signaturen zu groß – die Anzeige meldet es.
-        return (Try(candidate, omittedIds), omittedNames);
     }
 
     /// <summary>
