@@ -6,6 +6,9 @@ using WelnoTix.MailClient.IxneVio.Linux;
 using WelnoTix.MailClient.IxneVio.Linux.Views;
 using WelnoTix.MailClient.IxneVio.Profiles;
 
+// The tests share one headless app and the program's static session (LinuxHost), so they run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace IxneVio.Linux.Tests;
 
 /// <summary>Starts the real <see cref="App"/> headless (Skia drawing) for the tests of this assembly.</summary>
@@ -14,11 +17,14 @@ public static class TestAppBuilder
     public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<App>()
         .UseSkia()
         .UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
+
+    /// <summary>The one headless session of this assembly; every test dispatches its UI work into it.</summary>
+    public static readonly HeadlessUnitTestSession Session = HeadlessUnitTestSession.StartNew(typeof(TestAppBuilder));
 }
 
 public sealed class MainWindowTests : IDisposable
 {
-    static readonly HeadlessUnitTestSession Session = HeadlessUnitTestSession.StartNew(typeof(TestAppBuilder));
+    static HeadlessUnitTestSession Session => TestAppBuilder.Session;
     readonly string _folder = Path.Combine(Path.GetTempPath(), "ixnevio-test-" + Guid.NewGuid().ToString("N"));
 
     public void Dispose()
