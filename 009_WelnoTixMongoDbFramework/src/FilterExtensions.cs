@@ -1,5 +1,6 @@
 using MongoDB.Bson;
 using MongoDB.Bson.IO;
+using MongoDB.Bson.Serialization;
 using MongoDB.Driver;
 
 namespace WelnoTix.MongoDbFramework
@@ -13,7 +14,8 @@ namespace WelnoTix.MongoDbFramework
         {
             BsonDocument testPlain = new BsonDocument();
             var pipeline = new EmptyPipelineDefinition<T>().Match(filter);
-            string testJson = filter.ToBsonDocument().ToJson(new JsonWriterSettings { Indent = true });
+            var registry = BsonSerializer.SerializerRegistry;
+            string testJson = filter.Render(new RenderArgs<T>(registry.GetSerializer<T>(), registry)).ToJson(new JsonWriterSettings { Indent = true });
             return testJson;
         }
     }

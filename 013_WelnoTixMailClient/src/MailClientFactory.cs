@@ -85,7 +85,11 @@ namespace WelnoTix.MailClient
             return provider switch
             {
                 EmailProvider.SMTP => (_serviceProvider.GetService(typeof(SmtpMailClient)) as IMailClient) ?? throw new InvalidOperationException("SmtpMailClient ist nicht registriert"),
-                EmailProvider.Graph => (_serviceProvider.GetService(typeof(GraphMailClient)) as IMailClient) ?? throw new InvalidOperationException("GraphMailClient ist nicht registriert"),
+                // Delegated and Auto get the client acting for the signed-in user where AddMailClient
+                // registered it; App-only mode, or no delegated registration, keeps GraphMailClient.
+                EmailProvider.Graph => (_mailConfig.Value.Graph?.AuthMode != GraphAuthMode.Application
+                        ? _serviceProvider.GetService(typeof(GraphMailClientDelegated)) as IMailClient : null)
+                    ?? (_serviceProvider.GetService(typeof(GraphMailClient)) as IMailClient) ?? throw new InvalidOperationException("GraphMailClient ist nicht registriert"),
                 EmailProvider.Outlook => (_serviceProvider.GetService(typeof(OutlookMailClient)) as IMailClient) ?? throw new InvalidOperationException("OutlookMailClient ist nicht registriert"),
                 _ => throw new NotSupportedException($"E-Mail-Provider {provider} wird nicht unterstützt"),
             };

@@ -155,6 +155,7 @@ public static class AppIcons
             // ---------------- mail ----------------
             case AppIcon.Mail:
             case AppIcon.Read:
+            case AppIcon.MailOpen:
                 Envelope(g, p, soft);
                 break;
             case AppIcon.Unread:
@@ -324,6 +325,7 @@ public static class AppIcons
                 g.DrawLine(p, 11, 13, 21, 3);
                 break;
             case AppIcon.Drafts:
+            case AppIcon.Draft:
             case AppIcon.Edit:
             case AppIcon.Signature:
                 g.DrawPolygon(p, new[] { new PointF(15, 4), new PointF(20, 9), new PointF(9, 20), new PointF(4, 20), new PointF(4, 15) });

@@ -184,7 +184,8 @@ public partial class MainWindow : Window
         MenuChangeDefault.Click += async (_, _) => await ChangeDefaultFolderAsync();
         MenuDelete.Click += async (_, _) => await DeleteAsync();
 
-        KeyDown += MainWindow_KeyDown;
+        // Handled events too: the message list marks Enter as handled before it reaches the window.
+        AddHandler(KeyDownEvent, MainWindow_KeyDown, handledEventsToo: true);
         SetUpNavigation();
         SetUpPaneLayout();
     }

@@ -81,6 +81,8 @@ public partial class MainWindow
     {
         // Without a session, no shortcuts are handled.
         if (_session == null) return;
+        // Of the keys another control has already handled, only Enter (taken by the list) is ours.
+        if (e.Handled && e.Key != Key.Enter) return;
         // Menu and list shortcuts take precedence over Enter and Esc below.
         if (HandleMenuKey(e) || HandleListKey(e)) return;
         // Enter opens a message only while the list holds keyboard focus, so Enter in other fields
