@@ -1,7 +1,9 @@
 // Stand-in for the vendor's feedback board client (WelnoTix.Feedback.Client.FeedbackClient), which no registry serves.
 // A small working replacement: the board of each product lives on this machine, in a folder beside the identity
-// (items and votes in <board>.json, attachments as files), instead of on the vendor's feedback server.
+// (items and votes in <board>.json, attachments as files), instead of on the vendor's feedback server; the e-mail
+// codes the server would mail go out through an SMTP server on this machine (see RequestEmailCodeAsync).
 using System.Net;
+using System.Net.Mail;
 using System.Security.Cryptography;
 using System.Text.Json;
 
@@ -177,20 +179,38 @@ public sealed class FeedbackClient
     });
 
     /// <summary>
-    /// Erzeugt einen Bestätigungscode (15 Minuten gültig). Ohne Server verschickt ihn keine Mail: er liegt in der Datei
-    /// <c>email-code.txt</c> im Ordner der Tafel.
+    /// Erzeugt einen Bestätigungscode (15 Minuten gültig) und schickt ihn an die Adresse, wie es der Server der Tafel
+    /// täte: über den Mailserver dieses Rechners, den <see cref="FeedbackClientOptions.ServerUrl"/> nennt
+    /// (appsettings <c>Feedback:ServerUrl</c>, z. B. <c>smtp://127.0.0.1:25</c>); ohne <c>smtp://</c>-Adresse über
+    /// Port 25 dieses Rechners.
     /// </summary>
-    public Task RequestEmailCodeAsync(string email) => WithBoardAsync(_ =>
+    public async Task RequestEmailCodeAsync(string email)
     {
-        if (Identity is not VerifiedEmailIdentity)
-            throw new FeedbackException("Diese Installation bestätigt keine E-Mail-Adressen.", HttpStatusCode.Forbidden);
-        var code = RandomNumberGenerator.GetInt32(0, 1_000_000).ToString("D6");
-        var codes = ReadJson<Dictionary<string, PendingCode>>(CodesFile);
-        codes[email.ToLowerInvariant()] = new PendingCode(code, DateTime.UtcNow.AddMinutes(15));
-        WriteJson(CodesFile, codes);
-        File.WriteAllText(Path.Combine(Folder, "email-code.txt"), $"{email}: {code}{Environment.NewLine}");
-        return (0, false);
-    });
+        var code = await WithBoardAsync(_ =>
+        {
+            if (Identity is not VerifiedEmailIdentity)
+                throw new FeedbackException("Diese Installation bestätigt keine E-Mail-Adressen.", HttpStatusCode.Forbidden);
+            var created = RandomNumberGenerator.GetInt32(0, 1_000_000).ToString("D6");
+            var codes = ReadJson<Dictionary<string, PendingCode>>(CodesFile);
+            codes[email.ToLowerInvariant()] = new PendingCode(created, DateTime.UtcNow.AddMinutes(15));
+            WriteJson(CodesFile, codes);
+            return (created, false);
+        }).ConfigureAwait(false);
+        var server = Uri.TryCreate(Options.ServerUrl, UriKind.Absolute, out var uri) && uri.Scheme == "smtp" ? uri : new Uri("smtp://127.0.0.1");
+        try
+        {
+            using var smtp = new SmtpClient(server.Host, server.Port > 0 ? server.Port : 25);
+            using var mail = new MailMessage("noreply@localhost", email,
+                $"Ihr Bestätigungscode: {code}",
+                $"Ihr Code zur Bestätigung dieser E-Mail-Adresse für die Rückmeldungen zu {Options.Product}: {code}{Environment.NewLine}" +
+                "Er gilt 15 Minuten.");
+            await smtp.SendMailAsync(mail).ConfigureAwait(false);
+        }
+        catch (Exception ex) when (ex is SmtpException or InvalidOperationException or FormatException)
+        {
+            throw new FeedbackException("Der Code ließ sich nicht verschicken: " + ex.Message, null, ex);
+        }
+    }
 
     public Task ConfirmEmailAsync(string email, string code) => WithBoardAsync(_ =>
     {

@@ -34,12 +34,15 @@ public sealed class App : Avalonia.Application
             // process ends only through CloseAll when the last window in _windows closes, or
             // through an explicit Shutdown call.
             desktop.ShutdownMode = ShutdownMode.OnExplicitShutdown;
-            desktop.ShutdownRequested += async (_, _) =>
+            // Exit comes with every shutdown, also with Shutdown() from CloseAll, which raises no ShutdownRequested;
+            // the main loop ends right after it, so the session (and the emptying of the trash on exit) is waited
+            // for here, at most 15 seconds as on Windows.
+            desktop.Exit += (_, _) =>
             {
                 // Reminders and the tray stop before the host session is closed.
                 ReminderService.Stop();
                 TrayService.Stop();
-                await LinuxHost.CloseAsync();
+                Task.Run(() => LinuxHost.CloseAsync()).Wait(TimeSpan.FromSeconds(15));
             };
 
             window.Opened += async (_, _) =>

@@ -6,10 +6,12 @@ using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Profiles;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Session;
+using WelnoTix.MailClient.IxneVio.Storage;
 using WelnoTix.MailClient.IxneVio.Sync;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -58,7 +60,7 @@ public sealed class LinuxHost : ISyncHost
         return session;
     }
 
-    /// <summary>Schließt das aktuelle Profil ab.</summary>
+    /// <summary>Schließt das aktuelle Profil ab; auf Wunsch (Optionen) werden vorher die gelöschten Elemente geleert.</summary>
     public static async Task CloseAsync()
     {
         ProfileSession? session = _session;
@@ -66,27 +68,55 @@ public sealed class LinuxHost : ISyncHost
         // Cleared before disposing, so callbacks that arrive during disposal see no session and
         // return.
         _session = null;
+        try
+        {
+            if ((await AppOptions.LoadAsync(session.Store)).EmptyTrashOnExit)
+                foreach (var account in await session.Accounts.GetAllAsync())
+                {
+                    var trash = await session.Store.GetSpecialFolderAsync(account.Id, SpecialFolder.Trash);
+                    if (trash is not null) await session.Mail.EmptyFolderAsync(trash);
+                }
+        }
+        catch (Exception exception)
+        {
+            Log.Error("Gelöschte Elemente leeren", exception);
+        }
         await session.DisposeAsync();
     }
     /// <summary>Unter Linux und macOS gibt es kein natives Fensterhandle.</summary>
     public nint OwnerWindowHandle => IntPtr.Zero;
 
     /// <summary>
-    /// Zeigt eine Desktop-Benachrichtigung: bei einer Nachricht Absender und Betreff, sonst die Anzahl und die
-    /// ersten drei Nachrichten.
+    /// Spielt den Ton einer Regel, sonst nach den Optionen den Standardton, und zeigt nach den Optionen eine
+    /// Desktop-Benachrichtigung: bei einer Nachricht Absender und Betreff, sonst die Anzahl und die ersten drei
+    /// Nachrichten.
     /// </summary>
-    public void OnNewMail(MailAccount account, IReadOnlyList<MailItem> messages, IReadOnlyList<string> sounds)
-    {
-        // An empty batch shows no alert.
-        if (messages.Count == 0) return;
-        // For example, five messages give the title "5 neue Nachrichten" and lines for the first
-        // three only.
-        string title = messages.Count == 1 ? messages[0].FromDisplay : L.T("{0} neue Nachrichten", messages.Count);
-        string text = messages.Count == 1
-            ? (string.IsNullOrWhiteSpace(messages[0].Subject) ? L.T("(kein Betreff)") : messages[0].Subject)
-            : string.Join("\n", messages.Take(3).Select(m => m.FromDisplay + ": " + m.Subject));
-        Notify(title, HtmlUtil.Truncate(text, 250));
-    }
+    public void OnNewMail(MailAccount account, IReadOnlyList<MailItem> messages, IReadOnlyList<string> sounds) =>
+        Dispatcher.UIThread.Post(async () =>
+        {
+            ProfileSession? session = _session;
+            if (session == null) return;
+            AppOptions options;
+            try { options = await AppOptions.LoadAsync(session.Store); }
+            catch (Exception exception) { Log.Error("Optionen laden", exception); options = new AppOptions(); }
+            // A rule's sound plays on its own, whatever the option says; the first file that plays wins, and
+            // if none does, the standard sound plays instead.
+            if (sounds.Count > 0)
+            {
+                if (!sounds.Select(Environment.ExpandEnvironmentVariables).Any(f => File.Exists(f) && RuleEditWindow.TryPlay(f)))
+                    ReminderService.PlaySound();
+            }
+            else if (options.PlaySound && messages.Count > 0) ReminderService.PlaySound();
+            // An empty batch (only rule sounds) shows no alert.
+            if (messages.Count == 0 || !options.DesktopNotification) return;
+            // For example, five messages give the title "5 neue Nachrichten" and lines for the first
+            // three only.
+            string title = messages.Count == 1 ? messages[0].FromDisplay : L.T("{0} neue Nachrichten", messages.Count);
+            string text = messages.Count == 1
+                ? (string.IsNullOrWhiteSpace(messages[0].Subject) ? L.T("(kein Betreff)") : messages[0].Subject)
+                : string.Join("\n", messages.Take(3).Select(m => m.FromDisplay + ": " + m.Subject));
+            Notify(title, HtmlUtil.Truncate(text, 250));
+        });
 
     /// <summary>
     /// Führt die externen Befehle aus Regeln im Anzeigethread aus - nur in der Instanz, die den Abruf besitzt.

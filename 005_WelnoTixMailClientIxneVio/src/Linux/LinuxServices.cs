@@ -126,9 +126,10 @@ public static class LinuxServices
     public static Task ShowMineAsync(Window owner, FeedbackBoard board = FeedbackBoard.Feedback)
         => CreateFeedbackUi(board).ShowMineAsync(owner);
 
-    public static Task ShowVotesAsync(Window owner) => CreateFeedbackUi(FeedbackBoard.Feedback).ShowVotesAsync(owner);
-    public static Task<bool> IsVotingOfferedAsync() => CreateFeedbackUi(FeedbackBoard.Feedback).IsVotingOfferedAsync();
-    public static Task PromptOpenVotesAsync(Window owner) => CreateFeedbackUi(FeedbackBoard.Feedback).PromptOpenVotesAsync(owner);
+    // Votes are taken on the suggestions, which Hilfe → Vorschlag writes to the board Suggestion.
+    public static Task ShowVotesAsync(Window owner) => CreateFeedbackUi(FeedbackBoard.Suggestion).ShowVotesAsync(owner);
+    public static Task<bool> IsVotingOfferedAsync() => CreateFeedbackUi(FeedbackBoard.Suggestion).IsVotingOfferedAsync();
+    public static Task PromptOpenVotesAsync(Window owner) => CreateFeedbackUi(FeedbackBoard.Suggestion).PromptOpenVotesAsync(owner);
     public static Task ShowUpdatesAsync(Window owner) => CreateFeedbackUi(FeedbackBoard.Feedback).ShowUpdatesAsync(owner);
 
     /// <summary>Die passende Oberfläche für die Meldung.</summary>

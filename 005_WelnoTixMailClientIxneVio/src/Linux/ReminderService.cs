@@ -310,7 +310,7 @@ public static class ReminderService
     }
 
     /// <summary>Ein kurzer Systemton.</summary>
-    private static void PlaySound()
+    internal static void PlaySound()
     {
         if (OperatingSystem.IsMacOS())
         {

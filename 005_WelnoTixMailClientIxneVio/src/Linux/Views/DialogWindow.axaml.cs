@@ -2,10 +2,11 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;
 
-/// <summary>Modal dialog with arbitrary buttons; returns the button index.</summary>
+/// <summary>Modal dialog with arbitrary buttons; returns the button index, or -1 when it is closed without a button.</summary>
 public partial class DialogWindow : Window
 {
     /// <summary>
@@ -55,4 +56,11 @@ public partial class DialogWindow : Window
     }
 
     public string InputText => InputBox.Text ?? string.Empty;
+
+    /// <summary>
+    /// The index of the pressed button. Closed by its window frame (or Alt+F4), the dialog has no result, which
+    /// Avalonia would hand over as 0, the first button; it gives -1 instead, which the callers take as cancel.
+    /// </summary>
+    public new async Task<TResult> ShowDialog<TResult>(Window owner) =>
+        (TResult)(await base.ShowDialog<object?>(owner) ?? -1);
 }

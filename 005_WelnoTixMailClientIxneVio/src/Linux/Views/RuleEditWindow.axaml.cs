@@ -290,7 +290,7 @@ public partial class RuleEditWindow : Window {
     }
 
     /// <summary>Die Datei mit dem ersten vorhandenen der gängigen Abspielprogramme abspielen.</summary>
-    private static bool TryPlay(string path) {
+    internal static bool TryPlay(string path) {
         // Players are tried in this order. A missing program throws, and the loop moves on to the
         // next.
         foreach (var player in new[] { "paplay", "pw-play", "aplay" }) {
