@@ -289,6 +289,7 @@ public partial class OptionsWindow : Window
         WorkTimeGroup = Group("WorkTimeGroup", "Arbeitszeit");
         var workTimeText = new TextBlock
         {
+            Name = "WorkTimeText",
             TextWrapping = TextWrapping.Wrap,
             Margin = new Thickness(0, 3, 0, 3),
             Text = "Zeiten je Wochentag, z. B. „08:00-12:00, 13:00-17:00“. Leer = kein Arbeitstag. Gilt auch für Terminvorschläge und die Buchungsseite.",

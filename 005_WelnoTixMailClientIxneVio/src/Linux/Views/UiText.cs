@@ -59,17 +59,28 @@ public static class UiText
                 case TextBox { PlaceholderText: string p } textBox:
                     textBox.PlaceholderText = L.T(p);
                     break;
+                case AutoCompleteBox { PlaceholderText: string p1 } autoComplete:
+                    autoComplete.PlaceholderText = L.T(p1);
+                    break;
             }
 
             // Tooltips are checked for every control, independent of the switch above.
             if (ToolTip.GetTip(control) is string tip)
                 ToolTip.SetTip(control, L.T(tip));
 
-            // Die Einträge des Kontextmenüs hinter einem Schalter.
+            // Die Einträge des Kontextmenüs hinter einem Schalter, samt ihrer Untermenüs.
             if (control.ContextMenu is { } menu)
-                foreach (var item in menu.Items.OfType<MenuItem>())
-                    if (item.Header is string h)
-                        item.Header = L.T(h);
+                ApplyMenu(menu.Items);
+        }
+    }
+
+    private static void ApplyMenu(ItemCollection items)
+    {
+        foreach (var item in items.OfType<MenuItem>())
+        {
+            if (item.Header is string h)
+                item.Header = L.T(h);
+            ApplyMenu(item.Items);
         }
     }
 
