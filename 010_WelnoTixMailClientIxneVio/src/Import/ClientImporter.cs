@@ -310,11 +310,13 @@ public class ClientImporter
 		var contactFolder = folders.FirstOrDefault(f => f.Kind == FolderKind.Contacts);
 		var calendarFolder = folders.FirstOrDefault(f => f.Kind == FolderKind.Calendar);
 
-		// Signaturen zunächst ohne Standard-Signatur anlegen; die Zuordnung folgt, wenn die Konten stehen.
+		// Signaturen zuerst anlegen: neue Konten bekommen ihre Standard-Signatur, bevor sie hinzukommen (der Abgleich,
+		// den AddAsync startet, schreibt seine Kopie des Kontos), vorhandene Konten danach.
 		var importedSignatures = new Dictionary<string, string>(StringComparer.CurrentCultureIgnoreCase);
+		List<(string Address, string AsClient, string AsReply)>? signatureDefaults = null;
 
 		// Entries that aren't importable are ignored even when selected.
-		foreach (var entry in entries.Where(e => e.Selected && e.IsImportable))
+		foreach (var entry in entries.Where(e => e.Selected && e.IsImportable).OrderBy(e => e.Kind != OutlookImportKind.Signature))
 		{
 			ct.ThrowIfCancellationRequested();
 			progress.Report(entry.KindText + ": " + entry.Name);
@@ -455,6 +457,8 @@ public class ClientImporter
 						// accounts lets a second entry with the same address in this run be
 						// skipped too.
 						if (accounts.Any(a => string.Equals(a.EmailAddress, account.EmailAddress, StringComparison.OrdinalIgnoreCase))) { result.Skipped++; continue; }
+						if (importedSignatures.Count > 0 && SetDefaultSignatures(account, importedSignatures, signatureDefaults ??= SignatureDefaults(entries)))
+							result.Notes.Add(L.T("Standardsignaturen für {0} übernommen.", account.DisplayName));
 						await Session.Accounts.AddAsync(account);
 						accounts.Add(account);
 						result.Count(entry.Kind);
@@ -508,9 +512,9 @@ public class ClientImporter
 		// Signaturen an den importierten Konten, soweit die Standardwahl übernommen wurde.
 		if (importedSignatures.Count > 0)
 		{
-			// Runs after the loop because defaults refer to accounts that may only have been added
-			// in this same import run.
-			await ApplyDefaultSignaturesAsync(importedSignatures, SignatureDefaults(entries), result);
+			// Runs after the loop for the accounts that were there before; accounts added in this run
+			// got their defaults before they were added.
+			await ApplyDefaultSignaturesAsync(importedSignatures, signatureDefaults ?? SignatureDefaults(entries), result);
 		}
 
 		return result;
@@ -535,8 +539,21 @@ public class ClientImporter
 			var account = accounts.FirstOrDefault(a => string.Equals(a.EmailAddress, address, StringComparison.OrdinalIgnoreCase));
 			if (account == null) continue;
 
-			var changed = false;
+			// Accounts are written and noted only when a default actually changed; accounts added in this run
+			// already have theirs.
+			if (!SetDefaultSignatures(account, signatureIds, [(address, asClient, asReply)])) continue;
 
+			await Session.Store.UpsertAsync(Collections.Accounts, account);
+			result.Notes.Add(L.T("Standardsignaturen für {0} übernommen.", account.DisplayName));
+		}
+	}
+
+	/// <summary>Setzt die Standard-Signaturen, die für die Adresse des Kontos gelten; <c>true</c>, wenn sich eine geändert hat.</summary>
+	private static bool SetDefaultSignatures(MailAccount account, Dictionary<string, string> signatureIds, IEnumerable<(string Address, string AsClient, string AsReply)> defaults)
+	{
+		var changed = false;
+		foreach (var (_, asClient, asReply) in defaults.Where(d => string.Equals(d.Address, account.EmailAddress, StringComparison.OrdinalIgnoreCase)))
+		{
 			// An empty name or a signature not created or found in this run leaves the current
 			// default alone.
 			if (asClient.Length > 0 && signatureIds.TryGetValue(asClient, out var clientId) && account.SignatureIdNew != clientId)
@@ -550,13 +567,8 @@ public class ClientImporter
 				account.SignatureIdReply = replyId;
 				changed = true;
 			}
-
-			// Accounts are written and noted only when a default actually changed.
-			if (!changed) continue;
-
-			await Session.Store.UpsertAsync(Collections.Accounts, account);
-			result.Notes.Add(L.T("Standardsignaturen für {0} übernommen.", account.DisplayName));
 		}
+		return changed;
 	}
 
 	/// <summary>

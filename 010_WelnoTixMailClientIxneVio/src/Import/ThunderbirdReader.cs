@@ -855,7 +855,7 @@ public static class ThunderbirdReader
         }
         foreach (var (uid, name) in lists)
         {
-            var group = new ContactItem { IsGroup = true, DisplayName = name };
+            var group = new ContactItem { IsGroup = true, DisplayName = name, FileAs = name };
             using var command = connection.CreateCommand();
             command.CommandText = "SELECT card FROM list_cards WHERE list = $l";
             command.Parameters.AddWithValue("$l", uid);
@@ -910,6 +910,9 @@ public static class ThunderbirdReader
         if (int.TryParse(V("BirthYear"), out var year) && int.TryParse(V("BirthMonth"), out var month) && int.TryParse(V("BirthDay"), out var day)
             && year > 0 && month is >= 1 and <= 12 && day >= 1 && day <= DateTime.DaysInMonth(year, month))
             result.Birthday = new DateTime(year, month, day, 0, 0, 0, DateTimeKind.Utc);
+        // Named as VCardConverter names an imported card.
+        if (result.DisplayName.Length == 0) result.DisplayName = VCardConverter.Display(result);
+        result.FileAs = result.Surname.Length > 0 ? (result.GivenName.Length > 0 ? result.Surname + ", " + result.GivenName : result.Surname) : result.DisplayName;
         return result;
     }
 

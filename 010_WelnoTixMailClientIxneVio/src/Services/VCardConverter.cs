@@ -71,7 +71,7 @@ public static class VCardConverter
         sb.Append("END:VCARD\r\n");
     }
 
-    private static string Display(ContactItem c)
+    internal static string Display(ContactItem c)
         => c.DisplayName.Length > 0 ? c.DisplayName
             : string.Join(" ", new[] { c.GivenName, c.MiddleName, c.Surname }.Where(s => s.Length > 0)) is { Length: > 0 } name ? name
             : c.FileAs.Length > 0 ? c.FileAs : c.Company;
