@@ -29,12 +29,7 @@ public sealed class TemplateService
 
     public string Description => _session.Profile.TemplateStorageDescription;
 
-    public static IMailTemplateStore? CreateStore(MailProfile profile) => profile.TemplateStorage switch
-    {
-        TemplateStorageKind.File when !string.IsNullOrWhiteSpace(profile.TemplateFilePath) => new FileMailTemplateStore(profile.TemplateFilePath),
-        TemplateStorageKind.MongoDb when !string.IsNullOrWhiteSpace(profile.TemplateMongoConnectionString) && !string.IsNullOrWhiteSpace(profile.TemplateMongoDatabase) => MongoMailTemplateStore.Create(profile.TemplateMongoConnectionString, profile.TemplateMongoDatabase),
-        _ => null,
-    };
+    public static IMailTemplateStore? CreateStore(MailProfile profile) => profile.CreateTemplateStore();
 
     public Task<IMailTemplateStore?> GetStoreAsync()
     {

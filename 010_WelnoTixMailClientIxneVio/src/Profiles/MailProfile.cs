@@ -95,4 +95,15 @@ public class MailProfile
 	public IMailStore CreateStore() => Storage == StorageKind.MongoDb
 		? new MongoMailStore(MongoConnectionString, MongoDatabase)
 		: new SqliteMailStore(FilePath);
+
+	/// <summary>
+	/// The store of the templates and layouts this profile names; null when none is set up or its
+	/// file or database is not given. Both front ends choose the store here.
+	/// </summary>
+	public IMailTemplateStore? CreateTemplateStore() => TemplateStorage switch
+	{
+		TemplateStorageKind.File when !string.IsNullOrWhiteSpace(TemplateFilePath) => new FileMailTemplateStore(TemplateFilePath),
+		TemplateStorageKind.MongoDb when !string.IsNullOrWhiteSpace(TemplateMongoConnectionString) && !string.IsNullOrWhiteSpace(TemplateMongoDatabase) => MongoMailTemplateStore.Create(TemplateMongoConnectionString, TemplateMongoDatabase),
+		_ => null,
+	};
 }

@@ -356,11 +356,11 @@ public static class ComposeLogic
         // Queued before the draft is deleted. If queueing throws, the draft and all later steps
         // are left untouched.
         await session.Mail.QueueSendAsync(account, message).ConfigureAwait(false);
-        if (context.Draft is not null)
+        if (await SavedDraftAsync(session, context).ConfigureAwait(false) is { } saved)
         {
             // The second argument is passed as true. The saved draft is removed only after the
             // message is queued.
-            await session.Mail.DeleteAsync([context.Draft], true).ConfigureAwait(false);
+            await session.Mail.DeleteAsync([saved], true).ConfigureAwait(false);
         }
         if (context.Original is not null)
         {
@@ -396,8 +396,19 @@ public static class ComposeLogic
         MimeMessage message = BuildMime(draft, account, context);
         // Storing the returned draft lets the next save, or the send, replace this copy instead of
         // adding a new one.
-        context.Draft = await session.Mail.SaveDraftAsync(account, message, context.Draft).ConfigureAwait(false);
+        context.Draft = await session.Mail.SaveDraftAsync(account, message,
+            await SavedDraftAsync(session, context).ConfigureAwait(false)).ConfigureAwait(false);
     }
+
+    /// <summary>
+    /// The saved draft as the store holds it now: the sync sets the server's id there once the
+    /// append is through, not on the object kept in the context, and a delete without that id
+    /// never reaches the server.
+    /// </summary>
+    private static async Task<MailItem?> SavedDraftAsync(ProfileSession session, ComposeContext context)
+        => context.Draft is null ? null
+            : await session.Store.GetAsync<MailItem>(Collections.Messages, context.Draft.Id).ConfigureAwait(false)
+              ?? context.Draft;
 
     /// <summary>
     /// Vermerkt die bearbeiteten Terminvorschläge beim Versenden als versendet.

@@ -608,19 +608,52 @@ public sealed class ItemService
         => Store.DeleteAsync<SignatureItem>(Collections.Signatures, signature.Id, null);
 
 
-    public async Task<List<MailTemplateItem>> GetTemplatesAsync(TemplateKind? kind = null)
-        => (await Store.QueryAsync<MailTemplateItem>(Collections.Templates,
-            kind == null ? StoreQuery.All() : StoreQuery.By("Kind", kind.Value)).ConfigureAwait(false))
-            .OrderBy(t => t.Name, StringComparer.CurrentCultureIgnoreCase).ToList();
+    /// <summary>
+    /// Message templates live in the template storage the profile names (file or MongoDB) when one
+    /// is set up, as on Windows; quick parts and imported templates stay in the profile's store.
+    /// </summary>
+    private IMailTemplateStore? SharedTemplates => _sharedTemplates ??= _session.Profile.CreateTemplateStore();
+    private IMailTemplateStore? _sharedTemplates;
 
-    public Task SaveTemplateAsync(MailTemplateItem template)
+    public async Task<List<MailTemplateItem>> GetTemplatesAsync(TemplateKind? kind = null)
     {
-        template.ModifiedUtc = DateTime.UtcNow;
-        return Store.UpsertAsync(Collections.Templates, template);
+        var templates = await Store.QueryAsync<MailTemplateItem>(Collections.Templates,
+            kind == null ? StoreQuery.All() : StoreQuery.By("Kind", kind.Value)).ConfigureAwait(false);
+        if (kind != TemplateKind.Snippet && SharedTemplates is { } shared)
+            templates.AddRange((await shared.GetTemplatesAsync().ConfigureAwait(false)).Select(t => new MailTemplateItem
+            {
+                Id = t.Id, Kind = TemplateKind.Message, Name = t.Description ?? t.Id,
+                Subject = t.Subject ?? string.Empty, Html = t.Html ?? string.Empty, LayoutId = t.LayoutId ?? string.Empty
+            }));
+        return templates.OrderBy(t => t.Name, StringComparer.CurrentCultureIgnoreCase).ToList();
     }
 
-    public Task DeleteTemplateAsync(MailTemplateItem template)
-        => Store.DeleteAsync<MailTemplateItem>(Collections.Templates, template.Id, null);
+    public async Task SaveTemplateAsync(MailTemplateItem template)
+    {
+        template.ModifiedUtc = DateTime.UtcNow;
+        if (template.Kind != TemplateKind.Message || SharedTemplates is not { } shared)
+        {
+            await Store.UpsertAsync(Collections.Templates, template).ConfigureAwait(false);
+            return;
+        }
+        // An entry already in the shared store keeps what only it knows (sender, copies, users).
+        var entry = (await shared.GetTemplatesAsync().ConfigureAwait(false)).FirstOrDefault(t => t.Id == template.Id)
+            ?? new MailTemplate { Id = template.Id, ManualSending = true };
+        entry.Description = template.Name;
+        entry.Subject = template.Subject;
+        entry.Html = template.Html;
+        entry.LayoutId = template.LayoutId.Length > 0 ? template.LayoutId : null;
+        await shared.SaveTemplateAsync(entry).ConfigureAwait(false);
+        // An imported template that is saved moves from the profile's store to the shared one.
+        await Store.DeleteAsync<MailTemplateItem>(Collections.Templates, template.Id, null).ConfigureAwait(false);
+    }
+
+    public async Task DeleteTemplateAsync(MailTemplateItem template)
+    {
+        if (template.Kind == TemplateKind.Message && SharedTemplates is { } shared)
+            await shared.DeleteTemplateAsync(template.Id).ConfigureAwait(false);
+        await Store.DeleteAsync<MailTemplateItem>(Collections.Templates, template.Id, null).ConfigureAwait(false);
+    }
 
 
     public Task<List<CitationAnswer>> GetCitationAnswersAsync()

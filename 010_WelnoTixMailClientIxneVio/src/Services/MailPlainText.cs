@@ -43,6 +43,9 @@ public static class MailPlainText
 
         // Zeilenumbrüche, die zum HTML-Quelltext gehören, haben keine Bedeutung.
         string text = InvisibleRegex.Replace(html, string.Empty);
+        // Inside pre the line breaks are the text's own (a plain-text mail shown as HTML), so they
+        // become br before the source whitespace is collapsed.
+        text = PreRegex.Replace(text, m => m.Value.Replace("\r\n", "\n").Replace('\r', '\n').Replace("\n", "<br>"));
         // Line breaks in the HTML source carry no meaning, so every run of whitespace collapses to
         // one space before br and block tags produce the real line breaks.
         text = SourceWhitespaceRegex.Replace(text, " ");
@@ -92,8 +95,10 @@ public static class MailPlainText
     /// HTML but text like "&lt;bold" or "x&lt;b" in code does not.
     /// </summary>
     private static readonly Regex HtmlTagRegex = new(
-        @"<\s*/?\s*(html|body|div|p|br|table|td|span|a|img|b|i|u|ul|ol|li|h[1-6]|font|blockquote|style)(?=[\s/>])",
+        @"<\s*/?\s*(html|body|div|p|pre|br|table|td|span|a|img|b|i|u|ul|ol|li|h[1-6]|font|blockquote|style)(?=[\s/>])",
         RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    private static readonly Regex PreRegex = new(@"<\s*pre\b[^>]*>.*?</\s*pre\s*>",
+        RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.Compiled);
     /// <summary>
     /// Lazy matching with Singleline removes the whole content of script, style, head and title
     /// blocks and of comments, even across lines; the backreference ties each closing tag to its
@@ -111,7 +116,7 @@ public static class MailPlainText
     private static readonly Regex CellEndRegex = new(@"</\s*(td|th)\s*>", RegexOptions.IgnoreCase | RegexOptions.Compiled);
     // Blockgrenzen werden markiert und später zu einem einzigen Zeilenumbruch zusammengefasst.
     private static readonly Regex BlockBreakRegex = new(
-        @"</\s*(p|div|tr|li|h[1-6]|blockquote|table|ul|ol)\s*>|<\s*(hr|table|ul|ol)\b[^>]*>",
+        @"</\s*(p|pre|div|tr|li|h[1-6]|blockquote|table|ul|ol)\s*>|<\s*(hr|table|ul|ol)\b[^>]*>",
         RegexOptions.IgnoreCase | RegexOptions.Compiled);
     /// <summary>
     /// Merges a run of block marks, even with spaces or tabs between them, into one line feed, e.g.

@@ -372,7 +372,7 @@ public partial class ComposeWindow : Window
 
         // An HTML body keeps its inline images as data URIs. A plain-text body is converted to
         // HTML.
-        var html = MailPlainText.IsHtml(draft.Body) ? InlineAsData(draft.Body, draft.Attachments) : HtmlUtil.FromText(draft.Body);
+        var html = IxneVio.Services.MailPlainText.IsHtml(draft.Body) ? InlineAsData(draft.Body, draft.Attachments) : HtmlUtil.FromText(draft.Body);
         // Inline attachments are left out of the list because they are already embedded in the
         // HTML.
         _attachments.AddRange(draft.Attachments.Where(a => !a.IsInline));
