@@ -579,7 +579,7 @@ public class ContactForm : Form
         string fileAs = cboFileAs.Text.Trim();
         // If the name box is left empty, the first suggestion is saved instead. If there are no
         // suggestions, an empty string is saved.
-        c.DisplayName = fileAs.Length > 0 ? fileAs : FileAsSuggestions().FirstOrDefault() ?? string.Empty;
+        c.FileAs = c.DisplayName = fileAs.Length > 0 ? fileAs : FileAsSuggestions().FirstOrDefault() ?? string.Empty;
     }
 
     /// <summary>Prüft die Pflichteingaben; bei einer ungültigen E-Mail-Adresse wird auf die Registerkarte „Allgemein" gewechselt.</summary>

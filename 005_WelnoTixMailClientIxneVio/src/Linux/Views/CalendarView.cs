@@ -91,6 +91,23 @@ public sealed class CalendarView : UserControl, IModuleView
         _model.NewRequested += (start, end, allDay) => _ = NewAsync(start, end, allDay);
         _model.DayRequested += day => { _model.Span = CalendarSpan.Day; _ = ShowDateAsync(day); };
         _model.MoveRequested += (occurrence, start, end, resized) => _ = MoveAsync(occurrence, start, end);
+        // The module's shortcuts reach it from whichever of its parts has the focus.
+        KeyDown += async (_, e) =>
+        {
+            Task? action = ShortcutMap.Current.Find(KeyChords.From(e), ShortcutScope.Calendar) switch
+            {
+                "Calendar.Today" => ShowDateAsync(DateTime.Today),
+                "Calendar.GoTo" => GoToDateAsync(),
+                "Calendar.Day" => SetSpanAsync(CalendarSpan.Day),
+                "Calendar.WorkWeek" => SetSpanAsync(CalendarSpan.WorkWeek),
+                "Calendar.Week" => SetSpanAsync(CalendarSpan.Week),
+                "Calendar.Month" => SetSpanAsync(CalendarSpan.Month),
+                _ => null
+            };
+            if (action is null) return;
+            e.Handled = true;
+            await action;
+        };
     }
 
     public string[] SearchFieldNames { get; } = ItemSearchFields.Names(ItemSearchArea.Calendar);
@@ -202,6 +219,18 @@ public sealed class CalendarView : UserControl, IModuleView
         await new MeetingProposalsWindow(Session).ShowDialog(Owner);
         // Bestätigte Vorschläge können Termine ändern – neu laden.
         await ReloadAsync();
+    }
+
+    /// <summary>Zu Datum / Suche beenden: leert die Suche und zeigt den gewählten Tag.</summary>
+    private async Task GoToDateAsync()
+    {
+        if (_session is null)
+            return;
+        if (_search.Length > 0 && _owner is MainWindow main)
+            main.SearchBox.Text = string.Empty;
+        Search(string.Empty);
+        if (await DatePickerWindow.PickAsync(Owner, L.T("Zu Datum"), _model.Date) is { } day)
+            await ShowDateAsync(day);
     }
 
     private Task NavigateAsync(int direction) => ShowDateAsync(CalendarLayout.Navigate(_model.Span, _model.Date, direction));

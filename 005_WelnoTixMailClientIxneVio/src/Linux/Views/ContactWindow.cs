@@ -501,8 +501,8 @@ public partial class ContactWindow : Avalonia.Controls.Window
         c.IsGroup = false;
         var saved = Text(FileAsBox);
         // An empty file-as falls back to the first suggestion, or to an empty string if there is
-        // none.
-        c.DisplayName = saved.Length > 0 ? saved : Suggestions().FirstOrDefault() ?? string.Empty;
+        // none. The list, sorting and initials read FileAs; the window reads DisplayName back.
+        c.FileAs = c.DisplayName = saved.Length > 0 ? saved : Suggestions().FirstOrDefault() ?? string.Empty;
     }
 
     /// <summary>Prüft und speichert; meldet, ob der Dialog ohne Fehler gespeichert wurde.</summary>

@@ -248,7 +248,7 @@ public partial class ContactsView : UserControl, IModuleView
             SelectionMode = SelectionMode.Multiple,
             Background = Brushes.Transparent,
             ItemsPanel = new FuncTemplate<Panel?>(BuildCardsPanel),
-            ItemTemplate = new FuncDataTemplate<ContactEntry>((contact, _) => BuildContactCard(contact))
+            ItemTemplate = new FuncDataTemplate<ContactEntry>((contact, _) => contact is null ? null : BuildContactCard(contact))
         }, "CardList");
         ScrollViewer.SetHorizontalScrollBarVisibility(CardList, ScrollBarVisibility.Disabled);
         CardList.Styles.Add(new Style(x => x.OfType<ListBoxItem>())
@@ -295,7 +295,7 @@ public partial class ContactsView : UserControl, IModuleView
         ContactList = Named(new ListBox
         {
             SelectionMode = SelectionMode.Multiple,
-            ItemTemplate = new FuncDataTemplate<ContactEntry>((contact, _) => BuildContactRow(contact))
+            ItemTemplate = new FuncDataTemplate<ContactEntry>((contact, _) => contact is null ? null : BuildContactRow(contact))
         }, "ContactList");
         ContactList.Styles.Add(new Style(x => x.OfType<ListBoxItem>())
         {

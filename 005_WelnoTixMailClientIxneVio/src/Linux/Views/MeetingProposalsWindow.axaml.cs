@@ -91,7 +91,9 @@ public partial class MeetingProposalsWindow : Window
         }
         catch (Exception exception)
         {
-            await Dialogs.ErrorAsync(this, L.T("Offene Terminvorschläge laden"), exception);
+            // Closed before the load ended, the window can no longer own a message box.
+            if (IsVisible) await Dialogs.ErrorAsync(this, L.T("Offene Terminvorschläge laden"), exception);
+            else Log.Error(L.T("Offene Terminvorschläge laden"), exception);
             return;
         }
 

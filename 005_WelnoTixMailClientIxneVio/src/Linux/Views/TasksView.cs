@@ -202,13 +202,8 @@ public partial class TasksView : UserControl, IModuleView
     /// </summary>
     private FolderItem? SelectedList => _lists.FirstOrDefault(f => f.Id == _selectedKey);
 
-    public async Task AttachAsync(ProfileSession session, Window owner)
-    {
-        _session = session;
-        _owner = owner;
-        _options = await AppOptions.LoadAsync(session.Store);
-        await ReloadAsync();
-    }
+    /// <summary>Options, refresher and first load are set up by InitializeAsync.</summary>
+    public Task AttachAsync(ProfileSession session, Window owner) => InitializeAsync(session, owner);
 
     /// <summary>Suche aus der Suchen-Leiste heraus.</summary>
     public async void Search(string text)
