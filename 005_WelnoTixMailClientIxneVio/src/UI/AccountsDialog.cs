@@ -194,13 +194,11 @@ public partial class AccountsDialog : Form
                 .ThenBy(a => a.SortOrder)
                 .ThenBy(a => a.DisplayName)
                 .ToList();
-            // Nur aktive Konten kommen als Standardkonto in Frage; ein deaktivierter
-            // Standard ist keine gültige Auswahl.
-            var activeForDefault = accounts
-                .Where(a => a.Kind != AccountKind.Local && a.Enabled)
-                .ToList();
-            // The default is looked up only among enabled non-local accounts, so a disabled
-            // account never shows as "(Standard)", and btnDefault stays enabled for it.
+            // Nur aktive Konten, die senden können, kommen als Standardkonto in Frage; ein
+            // deaktivierter Standard ist keine gültige Auswahl.
+            var activeForDefault = await _session.Accounts.GetSendingAccountsAsync();
+            // The default is looked up only among the enabled sending accounts (the core's rule), so a
+            // disabled or CalDAV account never shows as "(Standard)", and btnDefault stays enabled for it.
             _defaultAccountId = (await _session.Accounts.GetDefaultSendingAccountAsync(activeForDefault))?.Id;
         }
         catch (Exception ex)
@@ -365,7 +363,7 @@ public partial class AccountsDialog : Form
         // Disabled accounts can be signed in but neither synced nor made the default, matching how
         // the default is chosen during reload.
         btnSync.Enabled = hasAccount && selected!.Enabled;
-        btnDefault.Enabled = hasAccount && selected!.Enabled && selected.Id != _defaultAccountId;
+        btnDefault.Enabled = hasAccount && selected!.Enabled && selected.Kind != AccountKind.CalDav && selected.Id != _defaultAccountId;
         btnUp.Enabled = hasAccount && index > 0;
         btnDown.Enabled = hasAccount && index >= 0 && index < ordered.Count - 1;
         btnTransfer.Enabled = ordered.Count > 0 && !_busy;

@@ -175,6 +175,9 @@ public sealed class AccountService
                 AddCategoryIfMissing(FolderKind.Tasks);
                 AddCategoryIfMissing(FolderKind.Notes);
                 break;
+            // CalDAV accounts carry no mail, so they get no mail folder at all.
+            case AccountKind.CalDav:
+                break;
             // Any account kind not listed here gets only an outbox; its other folders are not
             // created here.
             default:

@@ -91,7 +91,7 @@ public static class ExchangeDiscovery
             var r = await DnsLookup.Create().QueryAsync(domain, QueryType.MX, QueryClass.IN, ct).ConfigureAwait(false);
             return r.Answers.MxRecords().Select(x => x.Exchange.Value.TrimEnd('.').ToLowerInvariant()).ToList();
         }
-        catch (Exception ex) when (ex is DnsResponseException or OperationCanceledException or InvalidOperationException or System.Net.Sockets.SocketException)
+        catch (Exception ex) when (ex is DnsResponseException or OperationCanceledException or InvalidOperationException or System.Net.Sockets.SocketException or ArgumentOutOfRangeException)
         {
             ct.ThrowIfCancellationRequested();
             return [];
@@ -110,7 +110,7 @@ public static class ExchangeDiscovery
                 .FirstOrDefault()?.Target.Value.TrimEnd('.');
             return string.IsNullOrEmpty(host) ? null : host;
         }
-        catch (Exception ex) when (ex is DnsResponseException or OperationCanceledException or InvalidOperationException or System.Net.Sockets.SocketException)
+        catch (Exception ex) when (ex is DnsResponseException or OperationCanceledException or InvalidOperationException or System.Net.Sockets.SocketException or ArgumentOutOfRangeException)
         {
             ct.ThrowIfCancellationRequested();
             return null;

@@ -295,8 +295,11 @@ public static partial class MessageMapper
 
     public static byte[] ToBytes(MimeMessage message)
     {
+        // Servers take messages with CRLF line endings only (RFC 5322), whatever the platform writes.
+        var options = FormatOptions.Default.Clone();
+        options.NewLineFormat = NewLineFormat.Dos;
         using var ms = new MemoryStream();
-        message.WriteTo(FormatOptions.Default, ms);
+        message.WriteTo(options, ms);
         return ms.ToArray();
     }
 

@@ -128,7 +128,7 @@ public static class ServerDiscovery
             return string.IsNullOrEmpty(target) ? null
                 : "https://" + target + (best!.Port is 0 or 443 ? string.Empty : ":" + best.Port) + "/.well-known/caldav";
         }
-        catch (Exception ex) when (ex is DnsResponseException or OperationCanceledException or InvalidOperationException or System.Net.Sockets.SocketException)
+        catch (Exception ex) when (ex is DnsResponseException or OperationCanceledException or InvalidOperationException or System.Net.Sockets.SocketException or ArgumentOutOfRangeException)
         {
             ct.ThrowIfCancellationRequested();
             return null;

@@ -163,8 +163,8 @@ public partial class AccountsWindow : Window
                 .ThenBy(a => a.SortOrder)
                 .ThenBy(a => a.DisplayName)
                 .ToList();
-            // Only enabled server accounts are candidates for the default sending account.
-            List<MailAccount> sending = accounts.Where(a => a.Kind != AccountKind.Local && a.Enabled).ToList();
+            // Only the accounts that can send (the core's rule) are candidates for the default sending account.
+            List<MailAccount> sending = await Session.Accounts.GetSendingAccountsAsync();
             MailAccount? standard = await Session.Accounts.GetDefaultSendingAccountAsync(sending);
             _defaultAccountId = standard?.Id;
         }
@@ -272,7 +272,7 @@ public partial class AccountsWindow : Window
         LoginButton.IsEnabled = server;
         // The null-forgiving operator holds because server is only true when account is non-null.
         SyncButton.IsEnabled = server && account!.Enabled;
-        DefaultButton.IsEnabled = server && account!.Enabled && account.Id != _defaultAccountId;
+        DefaultButton.IsEnabled = server && account!.Enabled && account.Kind != AccountKind.CalDav && account.Id != _defaultAccountId;
         UpButton.IsEnabled = server && index > 0;
         DownButton.IsEnabled = server && index >= 0 && index < serverAccounts.Count - 1;
         TransferButton.IsEnabled = serverAccounts.Count > 0 && !_busy;

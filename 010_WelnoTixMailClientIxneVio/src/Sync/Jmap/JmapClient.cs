@@ -536,7 +536,7 @@ public sealed class JmapClient : IDisposable
         }
         catch (Exception ex) when (ex is DnsResponseException
             or OperationCanceledException or InvalidOperationException
-            or System.Net.Sockets.SocketException)
+            or System.Net.Sockets.SocketException or ArgumentOutOfRangeException)
         {
             ct.ThrowIfCancellationRequested(); // ein Zeitablauf des Sondierens zählt nicht
             return null; // kein Eintrag, Name unerreichbar, Dienst nicht nutzbar

@@ -1,0 +1,247 @@
+using System.Net;
+using System.Text;
+using MailKit.Net.Imap;
+using MailKit.Search;
+using Microsoft.Data.Sqlite;
+using MimeKit;
+using WelnoTix.MailClient.IxneVio.Model;
+using WelnoTix.MailClient.IxneVio.Profiles;
+using WelnoTix.MailClient.IxneVio.Services;
+using WelnoTix.MailClient.IxneVio.Session;
+using WelnoTix.MailClient.IxneVio.Storage;
+using WelnoTix.MailClient.IxneVio.Sync;
+
+namespace IxneVio.Core.Tests.Sync;
+
+/// <summary>
+/// Accounts against the local servers of .ci/servers: Dovecot IMAP 22143 / POP3 22110 and aiosmtpd 22587 (mail.sh),
+/// Radicale 22232 (mail.sh), Cyrus JMAP 22008 with its IMAP 22144 (cyrus.sh), SOGo ActiveSync 22020 (sogo.sh). Each test opens a profile, adds the
+/// account through <see cref="AccountService"/> and lets the session's sync engine do the work.
+/// </summary>
+[Collection(nameof(ProfileFolders))]
+public sealed class ServerAccountTests : IDisposable
+{
+    private static readonly string Servers = Environment.GetEnvironmentVariable("IXNEVIO_SERVERS") ?? "/tmp/ixnevio-servers";
+    private readonly string _root = Path.Combine(Path.GetTempPath(), "ixnevio-servers-" + Guid.NewGuid().ToString("N"));
+    private readonly string _tag = Guid.NewGuid().ToString("N");
+
+    public ServerAccountTests()
+    {
+        ProfileManager.Configure(Path.Combine(_root, "app"), Path.Combine(_root, "data"));
+        SecretProtector.Provider = new AesGcmProtection(AesGcmProtection.NewKey());
+    }
+
+    public void Dispose()
+    {
+        SqliteConnection.ClearAllPools();
+        if (Directory.Exists(_root)) Directory.Delete(_root, true);
+    }
+
+    /// <summary>The UI side: a password prompt goes through the program's <see cref="LoginFlow"/> and answers with <see cref="Password"/>.</summary>
+    private sealed class Host(Func<ProfileSession> session) : ISyncHost, ILoginPrompts
+    {
+        public string? Password { get; init; }
+        public int Prompts;
+        public nint OwnerWindowHandle => 0;
+        public void OnNewMail(MailAccount account, IReadOnlyList<MailItem> messages, IReadOnlyList<string> sounds) { }
+        public Task<bool> RequestLoginAsync(MailAccount account, string reason) =>
+            new LoginFlow(session(), new AppSettings(), this).PromptAsync(account, reason);
+        public Task<bool> ConfirmAsync(string title, string message) => Task.FromResult(false);
+        public Task WarnAsync(string title, string message) => Task.CompletedTask;
+        public Task<string?> AskPasswordAsync(MailAccount account, string reason) { Interlocked.Increment(ref Prompts); return Task.FromResult(Password); }
+        public Task ShowAdminConsentAsync(MailAccount account) => Task.CompletedTask;
+        public object? LoginParent => null;
+        public void OpenBrowser(string url) { }
+    }
+
+    private Host _host = null!;
+
+    private async Task<ProfileSession> OpenAsync(MailAccount account, string? promptPassword = null)
+    {
+        var session = await ProfileSession.OpenAsync(new MailProfile { Name = "Test", FilePath = ProfileManager.SuggestFilePath("Test") }, new AppSettings());
+        await session.Accounts.AddAsync(account);
+        session.Coordinator.Start(_host = new Host(() => session) { Password = promptPassword });
+        return session;
+    }
+
+    private static async Task<T> UntilAsync<T>(Func<Task<T?>> probe) where T : class
+    {
+        for (var i = 0; i < 240; i++)
+        {
+            if (await probe() is { } found) return found;
+            await Task.Delay(250);
+        }
+        throw new TimeoutException();
+    }
+
+    private static Task<MailItem> ReceivedAsync(ProfileSession session, MailAccount account, string subject) =>
+        UntilAsync(async () => (await session.Store.QueryAsync<MailItem>(Collections.Messages, StoreQuery.By("AccountId", account.Id)))
+            .FirstOrDefault(m => m.Subject == subject));
+
+    private static Task<string> SentThroughSmtpAsync(string subject) =>
+        UntilAsync(async () => Directory.EnumerateFiles(Path.Combine(Servers, "smtp-sink", "new"))
+            .FirstOrDefault(f => File.ReadAllText(f).Contains("Subject: " + subject)));
+
+    /// <summary>Another client puts a mail from Bob into the IMAP server's INBOX.</summary>
+    private static async Task AppendAsync(int port, string user, string subject)
+    {
+        using var imap = new ImapClient();
+        await imap.ConnectAsync("127.0.0.1", port, MailKit.Security.SecureSocketOptions.None);
+        await imap.AuthenticateAsync(user, "pw1");
+        var message = new MimeMessage([MailboxAddress.Parse("bob@ixnevio.test")], [MailboxAddress.Parse("alice@ixnevio.test")], subject,
+            new TextPart("plain") { Text = "Hallo Alice" });
+        await imap.Inbox.AppendAsync(new MailKit.AppendRequest(message));
+        await imap.DisconnectAsync(true);
+    }
+
+    private static MimeMessage Outgoing(string subject) =>
+        new([], [MailboxAddress.Parse("bob@ixnevio.test")], subject, new TextPart("plain") { Text = "Gesendet aus IxneVio" });
+
+    private static MailAccount Dovecot(AccountKind kind, string password) => new()
+    {
+        Kind = kind, Name = kind.ToString(), EmailAddress = "alice@ixnevio.test", UserName = "alice@ixnevio.test",
+        IncomingHost = "127.0.0.1", IncomingPort = kind == AccountKind.Pop3 ? 22110 : 22143, IncomingSecurity = ConnectionSecurity.None,
+        ProtectedPassword = SecretProtector.Protect(password),
+        SmtpHost = "127.0.0.1", SmtpPort = 22587, SmtpSecurity = ConnectionSecurity.None,
+    };
+
+    [Fact]
+    public async Task Imap_ReceivesSends_AndKeepsTheCopyInSentOnTheServer()
+    {
+        var account = Dovecot(AccountKind.Imap, "pw1");
+        await AppendAsync(22143, "alice@ixnevio.test", "in " + _tag);
+        await using var session = await OpenAsync(account);
+
+        var received = await ReceivedAsync(session, account, "in " + _tag);
+        Assert.Equal(SpecialFolder.Inbox, (await session.Store.GetAsync<FolderItem>(Collections.Folders, received.FolderId))!.Special);
+
+        await session.Mail.QueueSendAsync(account, Outgoing("out " + _tag));
+        Assert.Contains("X-Envelope-To: bob@ixnevio.test", File.ReadAllText(await SentThroughSmtpAsync("out " + _tag)));
+        using var imap = new ImapClient();
+        await imap.ConnectAsync("127.0.0.1", 22143, MailKit.Security.SecureSocketOptions.None);
+        await imap.AuthenticateAsync("alice@ixnevio.test", "pw1");
+        var sent = await imap.GetFolderAsync("Sent");
+        await sent.OpenAsync(MailKit.FolderAccess.ReadOnly);
+        await UntilAsync(async () => (await sent.SearchAsync(SearchQuery.SubjectContains("out " + _tag))).Count > 0 ? sent : null);
+    }
+
+    [Fact]
+    public async Task Imap_WrongPassword_AsksForThePasswordAndThenSyncs()
+    {
+        var account = Dovecot(AccountKind.Imap, "falsch");
+        await AppendAsync(22143, "alice@ixnevio.test", "login " + _tag);
+        await using var session = await OpenAsync(account, promptPassword: "pw1");
+
+        await ReceivedAsync(session, account, "login " + _tag);
+        Assert.Equal(1, _host.Prompts);
+        Assert.False((await session.Store.GetAsync<MailAccount>(Collections.Accounts, account.Id))!.NeedsLogin);
+    }
+
+    [Fact]
+    public async Task Pop3_Receives()
+    {
+        var account = Dovecot(AccountKind.Pop3, "pw1");
+        await AppendAsync(22143, "alice@ixnevio.test", "pop " + _tag);
+        await using var session = await OpenAsync(account);
+
+        var received = await ReceivedAsync(session, account, "pop " + _tag);
+        Assert.Equal("bob@ixnevio.test", received.FromAddress);
+    }
+
+    [Fact]
+    public async Task Jmap_ReceivesAndSends()
+    {
+        var account = new MailAccount
+        {
+            Kind = AccountKind.Jmap, Name = "JMAP", EmailAddress = "alice@ixnevio.test", UserName = "alice",
+            IncomingHost = "http://127.0.0.1:22008/jmap/", ProtectedPassword = SecretProtector.Protect("pw1"),
+        };
+        await AppendAsync(22144, "alice", "jmap in " + _tag);
+        await using var session = await OpenAsync(account);
+
+        await ReceivedAsync(session, account, "jmap in " + _tag);
+        await session.Mail.QueueSendAsync(account, Outgoing("jmap out " + _tag));
+        await SentThroughSmtpAsync("jmap out " + _tag);
+    }
+
+    [Fact]
+    public async Task ActiveSync_SyncsTheFolders_AndSends()
+    {
+        var account = new MailAccount
+        {
+            Kind = AccountKind.ExchangeActiveSync, Name = "EAS", EmailAddress = "alice@ixnevio.test", UserName = "alice@ixnevio.test",
+            IncomingHost = "http://127.0.0.1:22020/SOGo/Microsoft-Server-ActiveSync", ProtectedPassword = SecretProtector.Protect("pw1"),
+        };
+        await using var session = await OpenAsync(account);
+
+        await UntilAsync(async () => (await session.Store.GetFoldersAsync(account.Id))
+            .FirstOrDefault(f => f.Special == SpecialFolder.Inbox && f.RemoteId is not null));
+        await session.Mail.QueueSendAsync(account, Outgoing("eas out " + _tag));
+        await SentThroughSmtpAsync("eas out " + _tag);
+    }
+
+    [Fact]
+    public async Task CalDav_PullsAndPushesAnEventAContactAndATask()
+    {
+        // The client never creates collections: a calendar, a task list and an address book of this test's own.
+        using var http = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:22232/alice/") };
+        http.DefaultRequestHeaders.Authorization = new("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("alice:pw1")));
+        http.DefaultRequestHeaders.ConnectionClose = true; // Radicale answers HTTP/1.0 and closes each connection
+        async Task SendAsync(string method, string path, string body, string type, HttpStatusCode expected)
+        {
+            using var response = await http.SendAsync(new HttpRequestMessage(new HttpMethod(method), path) { Content = new StringContent(body, Encoding.UTF8, type) });
+            Assert.Equal(expected, response.StatusCode);
+        }
+        string Calendar(string comp) => $"""<C:mkcalendar xmlns:D="DAV:" xmlns:C="urn:ietf:params:xml:ns:caldav"><D:set><D:prop><D:displayname>{comp} {_tag}</D:displayname><C:supported-calendar-component-set><C:comp name="{comp}"/></C:supported-calendar-component-set></D:prop></D:set></C:mkcalendar>""";
+        await SendAsync("MKCALENDAR", $"cal-{_tag}/", Calendar("VEVENT"), "application/xml", HttpStatusCode.Created);
+        await SendAsync("MKCALENDAR", $"tasks-{_tag}/", Calendar("VTODO"), "application/xml", HttpStatusCode.Created);
+        await SendAsync("MKCOL", $"book-{_tag}/", $"""<D:mkcol xmlns:D="DAV:" xmlns:CR="urn:ietf:params:xml:ns:carddav"><D:set><D:prop><D:resourcetype><D:collection/><CR:addressbook/></D:resourcetype><D:displayname>Kontakte {_tag}</D:displayname></D:prop></D:set></D:mkcol>""", "application/xml", HttpStatusCode.Created);
+        try
+        {
+            var day = DateTime.UtcNow.Date.AddDays(1).ToString("yyyyMMdd");
+            await SendAsync("PUT", $"cal-{_tag}/ev.ics", $"BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//test//DE\r\nBEGIN:VEVENT\r\nUID:ev-{_tag}\r\nDTSTAMP:{day}T080000Z\r\nDTSTART:{day}T090000Z\r\nDTEND:{day}T100000Z\r\nSUMMARY:Termin {_tag}\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n", "text/calendar", HttpStatusCode.Created);
+            await SendAsync("PUT", $"tasks-{_tag}/t.ics", $"BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//test//DE\r\nBEGIN:VTODO\r\nUID:t-{_tag}\r\nDTSTAMP:{day}T080000Z\r\nSUMMARY:Aufgabe {_tag}\r\nEND:VTODO\r\nEND:VCALENDAR\r\n", "text/calendar", HttpStatusCode.Created);
+            await SendAsync("PUT", $"book-{_tag}/c.vcf", $"BEGIN:VCARD\r\nVERSION:3.0\r\nUID:c-{_tag}\r\nFN:Karla {_tag}\r\nN:{_tag};Karla;;;\r\nEMAIL:karla@ixnevio.test\r\nEND:VCARD\r\n", "text/vcard", HttpStatusCode.Created);
+
+            var account = new MailAccount
+            {
+                Kind = AccountKind.CalDav, Name = "DAV", EmailAddress = "alice@ixnevio.test", UserName = "alice",
+                IncomingHost = "http://127.0.0.1:22232/", ProtectedPassword = SecretProtector.Protect("pw1"),
+            };
+            await using var session = await OpenAsync(account);
+
+            // pulled from the server
+            var ev = await UntilAsync(async () => (await session.Store.QueryAsync<CalendarEvent>(Collections.Events, StoreQuery.By("AccountId", account.Id))).FirstOrDefault(e => e.Subject == "Termin " + _tag));
+            var task = await UntilAsync(async () => (await session.Store.QueryAsync<TaskItem>(Collections.Tasks, StoreQuery.By("AccountId", account.Id))).FirstOrDefault(t => t.Subject == "Aufgabe " + _tag));
+            var contact = await UntilAsync(async () => (await session.Store.QueryAsync<ContactItem>(Collections.Contacts, StoreQuery.By("AccountId", account.Id))).FirstOrDefault(c => c.Surname == _tag));
+            Assert.Equal("karla@ixnevio.test", contact.PrimaryEmail);
+            // a data account carries no mail, so it has no mail folder (no outbox)
+            Assert.DoesNotContain(await session.Store.GetFoldersAsync(account.Id), f => f.Kind == FolderKind.Mail);
+
+            // pushed to the server: new items in the same folders
+            await session.Items.SaveEventAsync(new CalendarEvent { AccountId = account.Id, FolderId = ev.FolderId, Subject = "Neu " + _tag, StartUtc = ev.StartUtc.AddHours(2), EndUtc = ev.EndUtc.AddHours(2) });
+            await session.Items.SaveTaskAsync(new TaskItem { AccountId = account.Id, FolderId = task.FolderId, Subject = "Neue Aufgabe " + _tag });
+            await session.Items.SaveContactAsync(new ContactItem { AccountId = account.Id, FolderId = contact.FolderId, GivenName = "Kurt", Surname = "Neu" + _tag, DisplayName = "Kurt Neu" + _tag });
+            foreach (var (path, text) in new[] { ($"cal-{_tag}/", "SUMMARY:Neu " + _tag), ($"tasks-{_tag}/", "SUMMARY:Neue Aufgabe " + _tag), ($"book-{_tag}/", "Neu" + _tag) })
+                await UntilAsync(async () => await FindOnServerAsync(http, path, text));
+        }
+        finally
+        {
+            foreach (var path in new[] { $"cal-{_tag}/", $"tasks-{_tag}/", $"book-{_tag}/" })
+                (await http.DeleteAsync(path)).Dispose();
+        }
+    }
+
+    /// <summary>The body of the first resource in a collection that contains the text, or null.</summary>
+    private static async Task<string?> FindOnServerAsync(HttpClient http, string collection, string text)
+    {
+        using var list = await http.SendAsync(new HttpRequestMessage(new HttpMethod("PROPFIND"), collection) { Headers = { { "Depth", "1" } } });
+        var xml = await list.Content.ReadAsStringAsync();
+        foreach (var href in System.Text.RegularExpressions.Regex.Matches(xml, "<[A-Za-z]*:?href>([^<]+)</").Select(m => m.Groups[1].Value).Where(h => !h.EndsWith('/')))
+        {
+            var body = await http.GetStringAsync(new Uri(http.BaseAddress!, href));
+            if (body.Contains(text)) return body;
+        }
+        return null;
+    }
+}

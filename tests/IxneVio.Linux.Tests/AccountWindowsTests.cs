@@ -1,0 +1,112 @@
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Interactivity;
+using Avalonia.Threading;
+using WelnoTix.MailClient.IxneVio.Linux;
+using WelnoTix.MailClient.IxneVio.Linux.Views;
+using WelnoTix.MailClient.IxneVio.Model;
+using WelnoTix.MailClient.IxneVio.Profiles;
+using WelnoTix.MailClient.IxneVio.Services;
+
+namespace IxneVio.Linux.Tests;
+
+/// <summary>The account wizard and the accounts window.</summary>
+public sealed class AccountWindowsTests : IDisposable
+{
+    static HeadlessUnitTestSession Session => TestAppBuilder.Session;
+    readonly string _folder = Path.Combine(Path.GetTempPath(), "ixnevio-test-" + Guid.NewGuid().ToString("N"));
+
+    public void Dispose()
+    {
+        try { Directory.Delete(_folder, recursive: true); }
+        catch (IOException) { }
+    }
+
+    static void Click(Window window, string button) =>
+        window.FindControl<Button>(button)!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+    static async Task PumpUntil(Func<bool> done)
+    {
+        for (int i = 0; i < 1200 && !done(); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(50);
+        }
+    }
+
+    /// <summary>
+    /// A domain no name server knows (or, where /etc/resolv.conf names none, no name server at all): the search
+    /// finds nothing, the wizard shows the account types to choose from, and "Manuell einrichten…" hands over an
+    /// IMAP account for the address.
+    /// </summary>
+    [Fact]
+    public async Task Wizard_on_a_domain_without_name_server_reaches_its_manual_page()
+    {
+        var address = "alice@h10-" + Guid.NewGuid().ToString("N") + ".invalid";
+        var result = await Session.Dispatch(async () =>
+        {
+            var wizard = new AccountWizardWindow();
+            wizard.Show();
+            try
+            {
+                wizard.FindControl<TextBox>("EmailBox")!.Text = address;
+                Click(wizard, "NextButton");
+                var choicePage = wizard.FindControl<Control>("ChoicePage")!;
+                await PumpUntil(() => choicePage.IsVisible);
+                Assert.True(choicePage.IsVisible);
+                Assert.StartsWith("Keine Server gefunden", wizard.FindControl<TextBlock>("ChoiceIntro")!.Text);
+                Click(wizard, "ManualButton");
+                return wizard.Result;
+            }
+            finally
+            {
+                wizard.Close();
+            }
+        }, CancellationToken.None);
+
+        Assert.NotNull(result);
+        Assert.Equal((AccountKind.Imap, address), (result.Account.Kind, result.Account.EmailAddress));
+    }
+
+    /// <summary>
+    /// A CalDAV companion placed first is no sending account: the IMAP account below it is the default, and
+    /// "Als Standard" stays off for the CalDAV account.
+    /// </summary>
+    [Fact]
+    public async Task Accounts_window_never_makes_a_CalDAV_account_the_sending_default()
+    {
+        ProfileManager.Configure(Path.Combine(_folder, "config"), Path.Combine(_folder, "data"));
+        SecretProtector.Provider = new KeyringProtection();
+        await Session.Dispatch(async () =>
+        {
+            var list = ProfileManager.Load();
+            var profile = ProfileManager.EnsureDefaultProfile(list);
+            ProfileManager.Save(list);
+            var session = await LinuxHost.OpenAsync(null, profile);
+            var window = new AccountsWindow(session);
+            try
+            {
+                // nothing listens on port 1: both accounts stay enabled, their sync only records an error
+                var imap = new MailAccount { Kind = AccountKind.Imap, Name = "Post", EmailAddress = "alice@ixnevio.test", IncomingHost = "127.0.0.1", IncomingPort = 1 };
+                var dav = AccountService.CreateDavCompanion(imap, "http://127.0.0.1:1/");
+                await session.Accounts.AddAsync(dav);
+                await session.Accounts.AddAsync(imap);
+                window.Show();
+                var accounts = window.FindControl<ListBox>("AccountList")!;
+                await PumpUntil(() => accounts.ItemsSource is IEnumerable<AccountRow> rows && rows.Count() >= 2);
+                var rowList = ((IEnumerable<AccountRow>)accounts.ItemsSource!).ToList();
+                Assert.EndsWith("(Standard)", rowList.Single(r => r.Account.Id == imap.Id).Name);
+                Assert.DoesNotContain("(Standard)", rowList.Single(r => r.Account.Id == dav.Id).Name);
+                accounts.SelectedItem = rowList.Single(r => r.Account.Id == dav.Id);
+                Dispatcher.UIThread.RunJobs();
+                Assert.False(window.FindControl<Button>("DefaultButton")!.IsEnabled);
+            }
+            finally
+            {
+                window.Close();
+                await LinuxHost.CloseAsync();
+            }
+            return true;
+        }, CancellationToken.None);
+    }
+}
