@@ -5,8 +5,8 @@ using Avalonia.Threading;
 using WelnoTix.MailClient.IxneVio.Linux;
 using WelnoTix.MailClient.IxneVio.Linux.Views;
 using WelnoTix.MailClient.IxneVio.Model;
-using WelnoTix.MailClient.IxneVio.Profiles;
 using WelnoTix.MailClient.IxneVio.Services;
+using static IxneVio.Linux.Tests.PimProgram;
 
 namespace IxneVio.Linux.Tests;
 
@@ -14,25 +14,12 @@ namespace IxneVio.Linux.Tests;
 public sealed class AccountWindowsTests : IDisposable
 {
     static HeadlessUnitTestSession Session => TestAppBuilder.Session;
-    readonly string _folder = Path.Combine(Path.GetTempPath(), "ixnevio-test-" + Guid.NewGuid().ToString("N"));
+    readonly string _folder = NewFolder();
 
-    public void Dispose()
-    {
-        try { Directory.Delete(_folder, recursive: true); }
-        catch (IOException) { }
-    }
+    public void Dispose() => DeleteFolder(_folder);
 
     static void Click(Window window, string button) =>
         window.FindControl<Button>(button)!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-
-    static async Task PumpUntil(Func<bool> done)
-    {
-        for (int i = 0; i < 1200 && !done(); i++)
-        {
-            Dispatcher.UIThread.RunJobs();
-            await Task.Delay(50);
-        }
-    }
 
     /// <summary>
     /// A domain no name server knows (or, where /etc/resolv.conf names none, no name server at all): the search
@@ -52,7 +39,7 @@ public sealed class AccountWindowsTests : IDisposable
                 wizard.FindControl<TextBox>("EmailBox")!.Text = address;
                 Click(wizard, "NextButton");
                 var choicePage = wizard.FindControl<Control>("ChoicePage")!;
-                await PumpUntil(() => choicePage.IsVisible);
+                await Until(() => choicePage.IsVisible, 60);
                 Assert.True(choicePage.IsVisible);
                 Assert.StartsWith("Keine Server gefunden", wizard.FindControl<TextBlock>("ChoiceIntro")!.Text);
                 Click(wizard, "ManualButton");
@@ -75,14 +62,10 @@ public sealed class AccountWindowsTests : IDisposable
     [Fact]
     public async Task Accounts_window_never_makes_a_CalDAV_account_the_sending_default()
     {
-        ProfileManager.Configure(Path.Combine(_folder, "config"), Path.Combine(_folder, "data"));
-        SecretProtector.Provider = new KeyringProtection();
+        UseFolder(_folder);
         await Session.Dispatch(async () =>
         {
-            var list = ProfileManager.Load();
-            var profile = ProfileManager.EnsureDefaultProfile(list);
-            ProfileManager.Save(list);
-            var session = await LinuxHost.OpenAsync(null, profile);
+            var session = await LinuxHost.OpenAsync(null, DefaultProfile());
             var window = new AccountsWindow(session);
             try
             {
@@ -93,7 +76,7 @@ public sealed class AccountWindowsTests : IDisposable
                 await session.Accounts.AddAsync(imap);
                 window.Show();
                 var accounts = window.FindControl<ListBox>("AccountList")!;
-                await PumpUntil(() => accounts.ItemsSource is IEnumerable<AccountRow> rows && rows.Count() >= 2);
+                await Until(() => accounts.ItemsSource is IEnumerable<AccountRow> rows && rows.Count() >= 2, 60);
                 var rowList = ((IEnumerable<AccountRow>)accounts.ItemsSource!).ToList();
                 Assert.EndsWith("(Standard)", rowList.Single(r => r.Account.Id == imap.Id).Name);
                 Assert.DoesNotContain("(Standard)", rowList.Single(r => r.Account.Id == dav.Id).Name);

@@ -3,7 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Input;
 using Avalonia.Interactivity;
-using Avalonia.Threading;
 using FolderAccess = MailKit.FolderAccess;
 using MailKit.Net.Imap;
 using MailKit.Search;
@@ -13,6 +12,7 @@ using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Profiles;
 using WelnoTix.MailClient.IxneVio.Session;
 using WelnoTix.MailClient.IxneVio.Storage;
+using static IxneVio.Linux.Tests.PimProgram;
 
 namespace IxneVio.Linux.Tests;
 
@@ -24,51 +24,30 @@ public sealed class ComposeDraftTests : IDisposable
 {
     static HeadlessUnitTestSession Session => TestAppBuilder.Session;
     static readonly string Servers = Environment.GetEnvironmentVariable("IXNEVIO_SERVERS") is { Length: > 0 } s ? s : "/tmp/ixnevio-servers";
-    readonly string _folder = Path.Combine(Path.GetTempPath(), "ixnevio-test-" + Guid.NewGuid().ToString("N"));
+    readonly string _folder = NewFolder();
 
-    public void Dispose()
-    {
-        try { Directory.Delete(_folder, recursive: true); }
-        catch (IOException) { }
-    }
+    public void Dispose() => DeleteFolder(_folder);
 
     /// <summary>Opens the main window on a fresh profile with alice's IMAP account set up as the account window does.</summary>
     async Task WithAccountAsync(Func<MainWindow, ProfileSession, Task> test, Action<MailProfile>? setup = null)
     {
-        ProfileManager.Configure(Path.Combine(_folder, "config"), Path.Combine(_folder, "data"));
-        SecretProtector.Provider = new KeyringProtection();
-        await Session.Dispatch(async () =>
+        UseFolder(_folder);
+        await Session.Dispatch(() => OpenMainWindowAsync(DefaultProfile(setup), new MainWindow { Width = 1400, Height = 900 }, async (window, session) =>
         {
-            var list = ProfileManager.Load();
-            var profile = ProfileManager.EnsureDefaultProfile(list);
-            setup?.Invoke(profile);
-            ProfileManager.Save(list);
-            var window = new MainWindow { Width = 1400, Height = 900 };
-            window.Show();
-            var session = await LinuxHost.OpenAsync(window, profile);
-            try
+            await window.AttachAsync(session, offerAccounts: false);
+            var account = new MailAccount
             {
-                await window.AttachAsync(session, offerAccounts: false);
-                var account = new MailAccount
-                {
-                    Kind = AccountKind.Imap, Name = "Alice", SenderName = "Alice", EmailAddress = "alice@ixnevio.test",
-                    IncomingHost = "127.0.0.1", IncomingPort = 22143, IncomingSecurity = ConnectionSecurity.None,
-                    UserName = "alice@ixnevio.test", ProtectedPassword = SecretProtector.Protect("pw1"),
-                    SmtpHost = "127.0.0.1", SmtpPort = 22587, SmtpSecurity = ConnectionSecurity.None,
-                };
-                await session.Accounts.AddAsync(account);
-                await Until(async () => (await session.Store.GetFoldersAsync(account.Id))
-                    .Any(f => f.Special == SpecialFolder.Drafts && f.RemoteId != null));
-                await test(window, session);
-            }
-            finally
-            {
-                foreach (var owned in window.OwnedWindows.ToList()) owned.Close();
-                window.Close();
-                await LinuxHost.CloseAsync();
-            }
+                Kind = AccountKind.Imap, Name = "Alice", SenderName = "Alice", EmailAddress = "alice@ixnevio.test",
+                IncomingHost = "127.0.0.1", IncomingPort = 22143, IncomingSecurity = ConnectionSecurity.None,
+                UserName = "alice@ixnevio.test", ProtectedPassword = SecretProtector.Protect("pw1"),
+                SmtpHost = "127.0.0.1", SmtpPort = 22587, SmtpSecurity = ConnectionSecurity.None,
+            };
+            await session.Accounts.AddAsync(account);
+            await Until(async () => (await session.Store.GetFoldersAsync(account.Id))
+                .Any(f => f.Special == SpecialFolder.Drafts && f.RemoteId != null));
+            await test(window, session);
             return true;
-        }, CancellationToken.None);
+        }), CancellationToken.None);
     }
 
     /// <summary>Opens a new mail to bob with the subject, types the text into the editor's text box.</summary>
@@ -165,15 +144,14 @@ public sealed class ComposeDraftTests : IDisposable
     {
         string file = Path.Combine(_folder, "vorlagen.dctemplates.json");
         string name = "Vorlage " + Guid.NewGuid();
-        ProfileManager.Configure(Path.Combine(_folder, "config"), Path.Combine(_folder, "data"));
-        SecretProtector.Provider = new KeyringProtection();
+        UseFolder(_folder);
         await Session.Dispatch(async () =>
         {
-            var list = ProfileManager.Load();
-            var profile = ProfileManager.EnsureDefaultProfile(list);
-            profile.TemplateStorage = TemplateStorageKind.File;
-            profile.TemplateFilePath = file;
-            ProfileManager.Save(list);
+            var profile = DefaultProfile(p =>
+            {
+                p.TemplateStorage = TemplateStorageKind.File;
+                p.TemplateFilePath = file;
+            });
             var session = await LinuxHost.OpenAsync(null, profile);
             try
             {
@@ -251,22 +229,5 @@ public sealed class ComposeDraftTests : IDisposable
     }
 
     /// <summary>Polls until the condition holds, running the dispatcher in between; fails after 60 seconds.</summary>
-    static async Task Until(Func<Task<bool>> condition)
-    {
-        for (var end = DateTime.UtcNow.AddSeconds(60); DateTime.UtcNow < end;)
-        {
-            if (await condition()) return;
-            await Pump();
-        }
-        Assert.Fail("Bedingung nicht erreicht");
-    }
-
-    static async Task Pump()
-    {
-        for (int i = 0; i < 10; i++)
-        {
-            Dispatcher.UIThread.RunJobs();
-            await Task.Delay(25);
-        }
-    }
+    static Task Until(Func<Task<bool>> condition) => PimProgram.Until(condition, 60);
 }

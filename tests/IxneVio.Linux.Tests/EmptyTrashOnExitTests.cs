@@ -1,34 +1,27 @@
 using WelnoTix.MailClient.IxneVio.Linux;
 using WelnoTix.MailClient.IxneVio.Model;
-using WelnoTix.MailClient.IxneVio.Profiles;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Storage;
+using static IxneVio.Linux.Tests.PimProgram;
 
 namespace IxneVio.Linux.Tests;
 
 /// <summary>„Gelöschte Elemente beim Beenden leeren“: closing the profile at exit empties the trash only with the option on.</summary>
 public sealed class EmptyTrashOnExitTests : IDisposable
 {
-    readonly string _folder = Path.Combine(Path.GetTempPath(), "ixnevio-test-" + Guid.NewGuid().ToString("N"));
+    readonly string _folder = NewFolder();
 
-    public void Dispose()
-    {
-        try { Directory.Delete(_folder, recursive: true); }
-        catch (IOException) { }
-    }
+    public void Dispose() => DeleteFolder(_folder);
 
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
     public async Task Trash_is_emptied_at_exit_only_with_the_option_on(bool emptyTrashOnExit)
     {
-        ProfileManager.Configure(Path.Combine(_folder, "config"), Path.Combine(_folder, "data"));
-        SecretProtector.Provider = new KeyringProtection();
+        UseFolder(_folder);
         var left = await TestAppBuilder.Session.Dispatch(async () =>
         {
-            var list = ProfileManager.Load();
-            var profile = ProfileManager.EnsureDefaultProfile(list);
-            ProfileManager.Save(list);
+            var profile = DefaultProfile();
             var session = await LinuxHost.OpenAsync(null, profile);
             var local = await session.Accounts.GetLocalAccountAsync();
             var trash = await session.Store.GetSpecialFolderAsync(local.Id, SpecialFolder.Trash);

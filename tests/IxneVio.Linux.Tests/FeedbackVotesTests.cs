@@ -1,13 +1,13 @@
 using System.Text.RegularExpressions;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using Avalonia.Threading;
 using MimeKit;
 using WelnoTix.Feedback.Client;
 using WelnoTix.MailClient.IxneVio.Linux;
 using WelnoTix.MailClient.IxneVio.Linux.Views;
 using WelnoTix.MailClient.IxneVio.Profiles;
 using WelnoTix.MailClient.IxneVio.Services;
+using static IxneVio.Linux.Tests.PimProgram;
 
 namespace IxneVio.Linux.Tests;
 
@@ -17,14 +17,13 @@ namespace IxneVio.Linux.Tests;
 /// </summary>
 public sealed class FeedbackVotesTests : IDisposable
 {
-    readonly string _folder = Path.Combine(Path.GetTempPath(), "ixnevio-test-" + Guid.NewGuid().ToString("N"));
+    readonly string _folder = NewFolder();
     static readonly string Sink = Path.Combine(Environment.GetEnvironmentVariable("IXNEVIO_SERVERS") ?? "/tmp/ixnevio-servers", "smtp-sink");
 
     public void Dispose()
     {
         LinuxServices.Configure(new AppSettings());
-        try { Directory.Delete(_folder, recursive: true); }
-        catch (IOException) { }
+        DeleteFolder(_folder);
     }
 
     [Fact]
@@ -79,12 +78,8 @@ public sealed class FeedbackVotesTests : IDisposable
 
     static async Task<T> WaitFor<T>(Func<T?> probe) where T : class
     {
-        for (int i = 0; i < 400; i++)
-        {
-            if (probe() is { } found) return found;
-            Dispatcher.UIThread.RunJobs();
-            await Task.Delay(25);
-        }
-        throw new TimeoutException();
+        T? found = null;
+        await Until(() => (found = probe()) != null, 10);
+        return found!;
     }
 }

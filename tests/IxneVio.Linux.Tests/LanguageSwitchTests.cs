@@ -3,19 +3,15 @@ using Avalonia.LogicalTree;
 using WelnoTix.Localization;
 using WelnoTix.MailClient.IxneVio.Linux;
 using WelnoTix.MailClient.IxneVio.Linux.Views;
-using WelnoTix.MailClient.IxneVio.Profiles;
+using static IxneVio.Linux.Tests.PimProgram;
 
 namespace IxneVio.Linux.Tests;
 
 public sealed class LanguageSwitchTests : IDisposable
 {
-    readonly string _folder = Path.Combine(Path.GetTempPath(), "ixnevio-test-" + Guid.NewGuid().ToString("N"));
+    readonly string _folder = NewFolder();
 
-    public void Dispose()
-    {
-        try { Directory.Delete(_folder, recursive: true); }
-        catch (IOException) { }
-    }
+    public void Dispose() => DeleteFolder(_folder);
 
     /// <summary>
     /// After switching to English every entry of the main window's menu bar reads differently from the German one,
@@ -24,30 +20,18 @@ public sealed class LanguageSwitchTests : IDisposable
     [Fact]
     public async Task Main_menu_is_English_after_switching_language()
     {
-        ProfileManager.Configure(Path.Combine(_folder, "config"), Path.Combine(_folder, "data"));
-        SecretProtector.Provider = new KeyringProtection();
+        UseFolder(_folder);
         try
         {
-            var (german, english) = await TestAppBuilder.Session.Dispatch(async () =>
+            var (german, english) = await TestAppBuilder.Session.Dispatch(() =>
             {
                 var german = MenuHeaders(new MainWindow());
                 L.SetLanguage("en");
-                var list = ProfileManager.Load();
-                var profile = ProfileManager.EnsureDefaultProfile(list);
-                ProfileManager.Save(list);
-                var window = new MainWindow();
-                window.Show();
-                var session = await LinuxHost.OpenAsync(window, profile);
-                try
+                return OpenMainWindowAsync(DefaultProfile(), new MainWindow(), async (window, session) =>
                 {
                     await window.AttachAsync(session, offerAccounts: false);
                     return (german, MenuHeaders(window));
-                }
-                finally
-                {
-                    window.Close();
-                    await LinuxHost.CloseAsync();
-                }
+                });
             }, CancellationToken.None);
 
             Assert.Equal(["_File", "_View", "_Tools", "_Help"], english.Take(4));

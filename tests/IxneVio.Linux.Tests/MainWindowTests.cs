@@ -1,10 +1,10 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
-using Avalonia.Threading;
 using WelnoTix.MailClient.IxneVio.Linux;
 using WelnoTix.MailClient.IxneVio.Linux.Views;
 using WelnoTix.MailClient.IxneVio.Profiles;
+using static IxneVio.Linux.Tests.PimProgram;
 
 // The tests share one headless app and the program's static session (LinuxHost), so they run one after another.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -25,13 +25,9 @@ public static class TestAppBuilder
 public sealed class MainWindowTests : IDisposable
 {
     static HeadlessUnitTestSession Session => TestAppBuilder.Session;
-    readonly string _folder = Path.Combine(Path.GetTempPath(), "ixnevio-test-" + Guid.NewGuid().ToString("N"));
+    readonly string _folder = NewFolder();
 
-    public void Dispose()
-    {
-        try { Directory.Delete(_folder, recursive: true); }
-        catch (IOException) { }
-    }
+    public void Dispose() => DeleteFolder(_folder);
 
     /// <summary>
     /// First start with an empty data folder creates the default profile and its SQLite file there, the main
@@ -40,42 +36,31 @@ public sealed class MainWindowTests : IDisposable
     [Fact]
     public async Task Start_creates_profile_shows_modules_and_reopens_it()
     {
-        ProfileManager.Configure(Path.Combine(_folder, "config"), Path.Combine(_folder, "data"));
-        SecretProtector.Provider = new KeyringProtection();
+        UseFolder(_folder);
 
-        var first = await Session.Dispatch(async () =>
+        var first = await Session.Dispatch(() =>
         {
-            var list = ProfileManager.Load();
-            var profile = ProfileManager.EnsureDefaultProfile(list);
-            ProfileManager.Save(list);
-            var window = new MainWindow();
-            window.Show();
-            var session = await LinuxHost.OpenAsync(window, profile);
-            try
+            var profile = DefaultProfile();
+            return OpenMainWindowAsync(profile, new MainWindow(), async (window, session) =>
             {
                 await window.AttachAsync(session, offerAccounts: false);
                 string[] modules = ["CalendarModule", "ContactsModule", "TasksModule", "NotesModule"];
                 foreach (var (name, module) in new[] { ("Calendar", 0), ("Contacts", 1), ("Tasks", 2), ("Notes", 3) })
                 {
                     window.ShowModule(name);
-                    await Pump();
+                    await Pump(20); // the module attaches asynchronously on its first show
                     for (int i = 0; i < modules.Length; i++)
                         Assert.Equal(i == module, window.FindControl<Control>(modules[i])!.IsVisible);
                     Assert.False(window.FindControl<Control>("MailModule")!.IsVisible);
                     Assert.True(window.FindControl<NavButton>("Nav" + name)!.IsChecked);
                 }
                 window.ShowModule("Mail");
-                await Pump();
+                await Pump(20);
                 Assert.True(window.FindControl<Control>("MailModule")!.IsVisible);
                 Assert.All(modules, m => Assert.False(window.FindControl<Control>(m)!.IsVisible));
                 await session.Items.SaveNoteAsync(new WelnoTix.MailClient.IxneVio.Model.NoteItem { FolderId = "test", Text = "Merkzettel" });
                 return profile;
-            }
-            finally
-            {
-                window.Close();
-                await LinuxHost.CloseAsync();
-            }
+            });
         }, CancellationToken.None);
 
         Assert.StartsWith(Path.Combine(_folder, "data"), first.FilePath);
@@ -98,15 +83,5 @@ public sealed class MainWindowTests : IDisposable
             }
             return true;
         }, CancellationToken.None);
-    }
-
-    static async Task Pump()
-    {
-        // The module attaches asynchronously on its first show; the dispatcher runs its continuations.
-        for (int i = 0; i < 20; i++)
-        {
-            Dispatcher.UIThread.RunJobs();
-            await Task.Delay(25);
-        }
     }
 }

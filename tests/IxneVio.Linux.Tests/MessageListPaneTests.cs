@@ -5,13 +5,12 @@ using Avalonia.Headless;
 using Avalonia.Input;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
-using WelnoTix.MailClient.IxneVio.Linux;
 using WelnoTix.MailClient.IxneVio.Linux.Views;
 using WelnoTix.MailClient.IxneVio.Model;
-using WelnoTix.MailClient.IxneVio.Profiles;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Session;
 using WelnoTix.MailClient.IxneVio.Storage;
+using static IxneVio.Linux.Tests.PimProgram;
 
 namespace IxneVio.Linux.Tests;
 
@@ -19,46 +18,26 @@ namespace IxneVio.Linux.Tests;
 public sealed class MessageListPaneTests : IDisposable
 {
     static HeadlessUnitTestSession Session => TestAppBuilder.Session;
-    readonly string _folder = Path.Combine(Path.GetTempPath(), "ixnevio-test-" + Guid.NewGuid().ToString("N"));
+    readonly string _folder = NewFolder();
 
-    public void Dispose()
-    {
-        try { Directory.Delete(_folder, recursive: true); }
-        catch (IOException) { }
-    }
+    public void Dispose() => DeleteFolder(_folder);
 
     /// <summary>Opens the main window on a fresh profile whose local inbox holds one message.</summary>
     async Task WithMainWindowAsync(Func<MainWindow, ProfileSession, Task> test)
     {
-        ProfileManager.Configure(Path.Combine(_folder, "config"), Path.Combine(_folder, "data"));
-        SecretProtector.Provider = new KeyringProtection();
-        await Session.Dispatch(async () =>
+        UseFolder(_folder);
+        await Session.Dispatch(() => OpenMainWindowAsync(DefaultProfile(), new MainWindow { Width = 1400, Height = 900 }, async (window, session) =>
         {
-            var list = ProfileManager.Load();
-            var profile = ProfileManager.EnsureDefaultProfile(list);
-            ProfileManager.Save(list);
-            var window = new MainWindow { Width = 1400, Height = 900 };
-            window.Show();
-            var session = await LinuxHost.OpenAsync(window, profile);
-            try
-            {
-                var local = await session.Accounts.EnsureLocalAccountAsync();
-                var inbox = (await session.Store.GetFoldersAsync(local.Id)).Single(f => f.Special == SpecialFolder.Inbox);
-                await session.Mail.ImportAsync(inbox, Encoding.UTF8.GetBytes(
-                    "From: Anna <anna@ixnevio.test>\r\nTo: bob@ixnevio.test\r\nSubject: Liste " + Guid.NewGuid() +
-                    "\r\nDate: Mon, 2 Mar 2026 10:00:00 +0100\r\nMessage-ID: <" + Guid.NewGuid() + "@ixnevio.test>\r\n\r\nHallo\r\n"));
-                await window.AttachAsync(session, offerAccounts: false);
-                await Pump();
-                await test(window, session);
-            }
-            finally
-            {
-                foreach (var owned in window.OwnedWindows.ToList()) owned.Close();
-                window.Close();
-                await LinuxHost.CloseAsync();
-            }
+            var local = await session.Accounts.EnsureLocalAccountAsync();
+            var inbox = (await session.Store.GetFoldersAsync(local.Id)).Single(f => f.Special == SpecialFolder.Inbox);
+            await session.Mail.ImportAsync(inbox, Encoding.UTF8.GetBytes(
+                "From: Anna <anna@ixnevio.test>\r\nTo: bob@ixnevio.test\r\nSubject: Liste " + Guid.NewGuid() +
+                "\r\nDate: Mon, 2 Mar 2026 10:00:00 +0100\r\nMessage-ID: <" + Guid.NewGuid() + "@ixnevio.test>\r\n\r\nHallo\r\n"));
+            await window.AttachAsync(session, offerAccounts: false);
+            await Pump(20);
+            await test(window, session);
             return true;
-        }, CancellationToken.None);
+        }), CancellationToken.None);
     }
 
     [Fact]
@@ -74,7 +53,7 @@ public sealed class MessageListPaneTests : IDisposable
                 options.ReadingPane = position;
                 await options.SaveAsync(session.Store);
                 await window.ReloadOptionsAsync();
-                await Pump();
+                await Pump(20);
 
                 Assert.True(header.IsVisible);
                 var column = new Rect(listPane.Bounds.Size).TransformToAABB(listPane.TransformToVisual(window)!.Value);
@@ -116,14 +95,5 @@ public sealed class MessageListPaneTests : IDisposable
             if (parent.ClipToBounds)
                 shown = shown.Intersect(new Rect(parent.Bounds.Size).TransformToAABB(parent.TransformToVisual(root)!.Value));
         return shown;
-    }
-
-    static async Task Pump()
-    {
-        for (int i = 0; i < 20; i++)
-        {
-            Dispatcher.UIThread.RunJobs();
-            await Task.Delay(25);
-        }
     }
 }

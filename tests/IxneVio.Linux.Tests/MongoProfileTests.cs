@@ -1,31 +1,26 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using Avalonia.Threading;
 using WelnoTix.MailClient.IxneVio.Linux;
 using WelnoTix.MailClient.IxneVio.Linux.Views;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Profiles;
 using WelnoTix.MailClient.IxneVio.Storage;
+using static IxneVio.Linux.Tests.PimProgram;
 
 namespace IxneVio.Linux.Tests;
 
 /// <summary>A MongoDB profile against the MongoDB stand-in (stubs/MongoServer, started by .ci/servers/mongo.sh on 127.0.0.1:27017).</summary>
 public sealed class MongoProfileTests : IDisposable
 {
-    readonly string _folder = Path.Combine(Path.GetTempPath(), "ixnevio-test-" + Guid.NewGuid().ToString("N"));
+    readonly string _folder = NewFolder();
 
-    public void Dispose()
-    {
-        try { Directory.Delete(_folder, recursive: true); }
-        catch (IOException) { }
-    }
+    public void Dispose() => DeleteFolder(_folder);
 
     /// <summary>A MongoDB profile opens through LinuxHost like a file profile and keeps a note across a reopen.</summary>
     [Fact]
     public async Task Mongo_profile_opens_and_keeps_a_note_across_a_reopen()
     {
-        ProfileManager.Configure(Path.Combine(_folder, "config"), Path.Combine(_folder, "data"));
-        SecretProtector.Provider = new KeyringProtection();
+        UseFolder(_folder);
         var profile = new MailProfile
         {
             Name = "Mongo",
@@ -64,8 +59,7 @@ public sealed class MongoProfileTests : IDisposable
     [Fact]
     public async Task Transfer_copies_a_file_profile_into_a_Mongo_profile()
     {
-        ProfileManager.Configure(Path.Combine(_folder, "config"), Path.Combine(_folder, "data"));
-        SecretProtector.Provider = new KeyringProtection();
+        UseFolder(_folder);
         var source = new MailProfile { Name = "Datei", FilePath = ProfileManager.SuggestFilePath("Datei") };
         var target = new MailProfile
         {
@@ -90,7 +84,7 @@ public sealed class MongoProfileTests : IDisposable
             window.FindControl<Button>("StartButton")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
             await AnswerAsync(window, 0); // "Alle Daten … übernehmen?" – Ja
             await AnswerAsync(window, 1); // "… künftig beim Start verwenden?" – Nein
-            for (int i = 0; i < 200 && window.IsVisible; i++) await Pump();
+            for (int i = 0; i < 200 && window.IsVisible; i++) await Pump(1);
             Assert.False(window.IsVisible);
             return true;
         }, CancellationToken.None);
@@ -110,17 +104,11 @@ public sealed class MongoProfileTests : IDisposable
             {
                 var panel = dialog.FindControl<StackPanel>("ButtonPanel")!;
                 ((Button)panel.Children[button]).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-                await Pump();
+                await Pump(1);
                 return;
             }
-            await Pump();
+            await Pump(1);
         }
         Assert.Fail("Keine Rückfrage erschienen: " + owner.FindControl<TextBlock>("ProgressText")!.Text);
-    }
-
-    static async Task Pump()
-    {
-        Dispatcher.UIThread.RunJobs();
-        await Task.Delay(25);
     }
 }

@@ -1,29 +1,23 @@
 using System.Reflection;
-using Avalonia.Threading;
 using WelnoTix.MailClient.IxneVio.Linux;
 using WelnoTix.MailClient.IxneVio.Model;
-using WelnoTix.MailClient.IxneVio.Profiles;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Sync;
+using static IxneVio.Linux.Tests.PimProgram;
 
 namespace IxneVio.Linux.Tests;
 
 /// <summary>The new-mail notification of the Linux host follows AppOptions.DesktopNotification.</summary>
 public sealed class NewMailNotificationTests : IDisposable
 {
-    readonly string _folder = Path.Combine(Path.GetTempPath(), "ixnevio-test-" + Guid.NewGuid().ToString("N"));
+    readonly string _folder = NewFolder();
 
-    public void Dispose()
-    {
-        try { Directory.Delete(_folder, recursive: true); }
-        catch (IOException) { }
-    }
+    public void Dispose() => DeleteFolder(_folder);
 
     [Fact]
     public async Task No_notification_while_the_option_is_off()
     {
-        ProfileManager.Configure(Path.Combine(_folder, "config"), Path.Combine(_folder, "data"));
-        SecretProtector.Provider = new KeyringProtection();
+        UseFolder(_folder);
         // notify-send is looked up on PATH: a stand-in there notes every notification.
         var bin = Directory.CreateDirectory(Path.Combine(_folder, "bin")).FullName;
         var log = Path.Combine(_folder, "notify.log");
@@ -36,8 +30,7 @@ public sealed class NewMailNotificationTests : IDisposable
         {
             await TestAppBuilder.Session.Dispatch(async () =>
             {
-                var list = ProfileManager.Load();
-                var session = await LinuxHost.OpenAsync(null, ProfileManager.EnsureDefaultProfile(list));
+                var session = await LinuxHost.OpenAsync(null, DefaultProfile());
                 try
                 {
                     // The host the program hands to the sync engine, which calls it for new mail.
@@ -48,16 +41,12 @@ public sealed class NewMailNotificationTests : IDisposable
                     options.DesktopNotification = false;
                     await options.SaveAsync(session.Store);
                     host.OnNewMail(new MailAccount(), [new MailItem { Subject = "aus-" + id }], []);
-                    for (int i = 0; i < 60; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(25); }
+                    await Pump(60);
 
                     options.DesktopNotification = true;
                     await options.SaveAsync(session.Store);
                     host.OnNewMail(new MailAccount(), [new MailItem { Subject = "an-" + id }], []);
-                    for (int i = 0; i < 400 && !(File.Exists(log) && File.ReadAllText(log).Contains("an-" + id)); i++)
-                    {
-                        Dispatcher.UIThread.RunJobs();
-                        await Task.Delay(25);
-                    }
+                    await Until(() => File.Exists(log) && File.ReadAllText(log).Contains("an-" + id), 10);
                 }
                 finally
                 {
