@@ -155,10 +155,10 @@ public sealed class ComposeDraftTests : IDisposable
             var session = await LinuxHost.OpenAsync(null, profile);
             try
             {
-                await session.Items.SaveTemplateAsync(new MailTemplateItem { Kind = TemplateKind.Message, Name = name, Subject = "Betreff", Html = "<p>Text</p>" });
+                await session.Items.SaveTemplateToStorageAsync(new MailTemplateItem { Kind = TemplateKind.Message, Name = name, Subject = "Betreff", Html = "<p>Text</p>" });
                 using var json = JsonDocument.Parse(File.ReadAllText(file));
                 Assert.Contains(json.RootElement.GetProperty("Templates").EnumerateArray(), t => t.GetProperty("Description").GetString() == name);
-                Assert.Contains(await session.Items.GetTemplatesAsync(TemplateKind.Message), t => t.Name == name && t.Html == "<p>Text</p>");
+                Assert.Contains(await session.Items.GetTemplatesWithStorageAsync(TemplateKind.Message), t => t.Name == name && t.Html == "<p>Text</p>");
                 Assert.Empty(await session.Store.QueryAsync(Collections.Templates, StoreQuery.All()));
             }
             finally

@@ -608,32 +608,50 @@ public sealed class ItemService
         => Store.DeleteAsync<SignatureItem>(Collections.Signatures, signature.Id, null);
 
 
+    public async Task<List<MailTemplateItem>> GetTemplatesAsync(TemplateKind? kind = null)
+        => (await Store.QueryAsync<MailTemplateItem>(Collections.Templates,
+            kind == null ? StoreQuery.All() : StoreQuery.By("Kind", kind.Value)).ConfigureAwait(false))
+            .OrderBy(t => t.Name, StringComparer.CurrentCultureIgnoreCase).ToList();
+
+    public Task SaveTemplateAsync(MailTemplateItem template)
+    {
+        template.ModifiedUtc = DateTime.UtcNow;
+        return Store.UpsertAsync(Collections.Templates, template);
+    }
+
+    public Task DeleteTemplateAsync(MailTemplateItem template)
+        => Store.DeleteAsync<MailTemplateItem>(Collections.Templates, template.Id, null);
+
     /// <summary>
-    /// Message templates live in the template storage the profile names (file or MongoDB) when one
-    /// is set up, as on Windows; quick parts and imported templates stay in the profile's store.
+    /// The template storage the profile names (file or MongoDB), chosen as on Windows by
+    /// <see cref="MailProfile.CreateTemplateStore"/>; null when none is set up.
     /// </summary>
     private IMailTemplateStore? SharedTemplates => _sharedTemplates ??= _session.Profile.CreateTemplateStore();
     private IMailTemplateStore? _sharedTemplates;
 
-    public async Task<List<MailTemplateItem>> GetTemplatesAsync(TemplateKind? kind = null)
+    /// <summary>
+    /// The templates of a kind as the Linux front end lists them: the message templates of the template storage
+    /// the profile names beside the profile's own (imported) ones, as the Windows compose window shows both.
+    /// </summary>
+    public async Task<List<MailTemplateItem>> GetTemplatesWithStorageAsync(TemplateKind kind)
     {
-        var templates = await Store.QueryAsync<MailTemplateItem>(Collections.Templates,
-            kind == null ? StoreQuery.All() : StoreQuery.By("Kind", kind.Value)).ConfigureAwait(false);
-        if (kind != TemplateKind.Snippet && SharedTemplates is { } shared)
-            templates.AddRange((await shared.GetTemplatesAsync().ConfigureAwait(false)).Select(t => new MailTemplateItem
-            {
-                Id = t.Id, Kind = TemplateKind.Message, Name = t.Description ?? t.Id,
-                Subject = t.Subject ?? string.Empty, Html = t.Html ?? string.Empty, LayoutId = t.LayoutId ?? string.Empty
-            }));
+        var templates = await GetTemplatesAsync(kind).ConfigureAwait(false);
+        if (kind != TemplateKind.Message || SharedTemplates is not { } shared)
+            return templates;
+        templates.AddRange((await shared.GetTemplatesAsync().ConfigureAwait(false)).Select(t => new MailTemplateItem
+        {
+            Id = t.Id, Kind = TemplateKind.Message, Name = t.Description ?? t.Id,
+            Subject = t.Subject ?? string.Empty, Html = t.Html ?? string.Empty, LayoutId = t.LayoutId ?? string.Empty
+        }));
         return templates.OrderBy(t => t.Name, StringComparer.CurrentCultureIgnoreCase).ToList();
     }
 
-    public async Task SaveTemplateAsync(MailTemplateItem template)
+    /// <summary>Saves a message template into the template storage the profile names, else into the profile.</summary>
+    public async Task SaveTemplateToStorageAsync(MailTemplateItem template)
     {
-        template.ModifiedUtc = DateTime.UtcNow;
         if (template.Kind != TemplateKind.Message || SharedTemplates is not { } shared)
         {
-            await Store.UpsertAsync(Collections.Templates, template).ConfigureAwait(false);
+            await SaveTemplateAsync(template).ConfigureAwait(false);
             return;
         }
         // An entry already in the shared store keeps what only it knows (sender, copies, users).
@@ -645,14 +663,14 @@ public sealed class ItemService
         entry.LayoutId = template.LayoutId.Length > 0 ? template.LayoutId : null;
         await shared.SaveTemplateAsync(entry).ConfigureAwait(false);
         // An imported template that is saved moves from the profile's store to the shared one.
-        await Store.DeleteAsync<MailTemplateItem>(Collections.Templates, template.Id, null).ConfigureAwait(false);
+        await DeleteTemplateAsync(template).ConfigureAwait(false);
     }
 
-    public async Task DeleteTemplateAsync(MailTemplateItem template)
+    public async Task DeleteTemplateFromStorageAsync(MailTemplateItem template)
     {
         if (template.Kind == TemplateKind.Message && SharedTemplates is { } shared)
             await shared.DeleteTemplateAsync(template.Id).ConfigureAwait(false);
-        await Store.DeleteAsync<MailTemplateItem>(Collections.Templates, template.Id, null).ConfigureAwait(false);
+        await DeleteTemplateAsync(template).ConfigureAwait(false);
     }
 
 

@@ -33,7 +33,7 @@ public partial class AppointmentWindow : Window
     /// </summary>
     private async Task ShowTemplateMenuAsync(Control anchor)
     {
-        var templates = (await Session.Items.GetTemplatesAsync(TemplateKind.Message)).OrderBy(t => t.Name, StringComparer.CurrentCultureIgnoreCase).ToList();
+        var templates = (await Session.Items.GetTemplatesWithStorageAsync(TemplateKind.Message)).OrderBy(t => t.Name, StringComparer.CurrentCultureIgnoreCase).ToList();
         var flyout = new MenuFlyout();
         // A disabled placeholder stands in for an empty list, and the manage entry below is added
         // either way.

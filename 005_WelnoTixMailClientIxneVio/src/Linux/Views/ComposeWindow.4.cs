@@ -97,7 +97,7 @@ public partial class ComposeWindow : Window
     private async Task ShowTemplateMenuAsync(Control anchor)
     {
         // Vorlagen bei jedem Öffnen frisch laden, damit spätere Änderungen erscheinen
-        var templates = (await Session.Items.GetTemplatesAsync(TemplateKind.Message)).OrderBy(t => t.Name, StringComparer.CurrentCultureIgnoreCase).ToList();
+        var templates = (await Session.Items.GetTemplatesWithStorageAsync(TemplateKind.Message)).OrderBy(t => t.Name, StringComparer.CurrentCultureIgnoreCase).ToList();
 
         var menu = new MenuFlyout();
         // The disabled placeholder only fills an empty list. The separator and the manage entry

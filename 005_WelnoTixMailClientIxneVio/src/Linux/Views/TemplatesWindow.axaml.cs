@@ -55,7 +55,7 @@ public partial class TemplatesWindow : Window
 	private async Task LoadAsync()
 	{
 		await Editor.InitializeAsync();
-		_items = await Session.Items.GetTemplatesAsync(_kind);
+		_items = await Session.Items.GetTemplatesWithStorageAsync(_kind);
 		FillList(_items.OrderBy(i => i.Name, StringComparer.CurrentCultureIgnoreCase).FirstOrDefault()?.Id);
 		// Cleared only after FillList, so the SelectionChanged that FillList raises returns early;
 		// the first entry is then shown explicitly.
@@ -157,14 +157,14 @@ public partial class TemplatesWindow : Window
 		{
 			await CaptureAsync();
 			foreach (var d in _deleted)
-				await Session.Items.DeleteTemplateAsync(d);
+				await Session.Items.DeleteTemplateFromStorageAsync(d);
 			foreach (var item in _items.Where(i => _dirty.Contains(i.Id)))
 			{
 				// Bilder stehen als data:-URIs im HTML, die eingebetteten Anhänge entfallen
 				if (item.Html.Contains("data:", StringComparison.OrdinalIgnoreCase))
 					item.Attachments.RemoveAll(a => !string.IsNullOrEmpty(a.ContentId));
 				if (item.Name.Length == 0) item.Name = L.T("(ohne Namen)");
-				await Session.Items.SaveTemplateAsync(item);
+				await Session.Items.SaveTemplateToStorageAsync(item);
 			}
 			Close();
 		}
