@@ -1,52 +1,30 @@
 using Microsoft.Data.Sqlite;
 using WelnoTix.MailClient.IxneVio.Import;
 using WelnoTix.MailClient.IxneVio.Model;
-using WelnoTix.MailClient.IxneVio.Profiles;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Session;
 using WelnoTix.MailClient.IxneVio.Storage;
-using WelnoTix.MailClient.IxneVio.Sync;
 
 namespace IxneVio.Core.Tests.Services;
 
 [Collection(nameof(ProfileFolders))]
-public sealed class ThunderbirdImportTests : IDisposable
+public sealed class ThunderbirdImportTests : ProfileSessionTests
 {
-    private readonly string _root = Path.Combine(Path.GetTempPath(), "ixnevio-tb-" + Guid.NewGuid().ToString("N"));
-
-    public ThunderbirdImportTests()
-    {
-        ProfileManager.Configure(Path.Combine(_root, "app"), Path.Combine(_root, "data"));
-        SecretProtector.Provider = new AesGcmProtection(AesGcmProtection.NewKey());
-    }
-
-    public void Dispose()
-    {
-        SqliteConnection.ClearAllPools();
-        Directory.Delete(_root, true);
-    }
+    protected override int Tries => 120;
 
     /// <summary>
     /// The UI side of the imported account's first sync (it has no password): the password prompt goes through the
     /// program's <see cref="LoginFlow"/>, opens while the import still runs and is answered once the import is done.
     /// </summary>
-    private sealed class Host(Func<ProfileSession> session) : ISyncHost, ILoginPrompts, IProgress<string>
+    private sealed class Host(ProfileSession session) : PromptHost(session), IProgress<string>
     {
         public readonly TaskCompletionSource Asked = new(), Imported = new();
-        public nint OwnerWindowHandle => 0;
-        public void OnNewMail(MailAccount account, IReadOnlyList<MailItem> messages, IReadOnlyList<string> sounds) { }
-        public Task<bool> RequestLoginAsync(MailAccount account, string reason) => new LoginFlow(session(), new AppSettings(), this).PromptAsync(account, reason);
-        public Task<bool> ConfirmAsync(string title, string message) => Task.FromResult(false);
-        public Task WarnAsync(string title, string message) => Task.CompletedTask;
-        public async Task<string?> AskPasswordAsync(MailAccount account, string reason)
+        public override async Task<string?> AskPasswordAsync(MailAccount account, string reason)
         {
             Asked.TrySetResult();
             await Imported.Task;
             return "pw1";
         }
-        public Task ShowAdminConsentAsync(MailAccount account) => Task.CompletedTask;
-        public object? LoginParent => null;
-        public void OpenBrowser(string url) { }
 
         /// <summary>The import's progress: the contacts come after the account, by then the prompt is open.</summary>
         public void Report(string value)
@@ -63,7 +41,7 @@ public sealed class ThunderbirdImportTests : IDisposable
     [Fact]
     public async Task Import_keeps_the_default_signature_and_names_property_contacts()
     {
-        var profile = Directory.CreateDirectory(Path.Combine(_root, "thunderbird")).FullName;
+        var profile = Directory.CreateDirectory(Path.Combine(Root, "thunderbird")).FullName;
         File.WriteAllLines(Path.Combine(profile, "prefs.js"),
         [
             "user_pref(\"mail.accountmanager.accounts\", \"account1\");",
@@ -87,10 +65,8 @@ public sealed class ThunderbirdImportTests : IDisposable
             command.ExecuteNonQuery();
         }
 
-        ProfileSession? opened = null;
-        await using var session = opened = await ProfileSession.OpenAsync(new MailProfile { Name = "Test", FilePath = ProfileManager.SuggestFilePath("Test") }, new AppSettings());
-        var host = new Host(() => opened);
-        session.Coordinator.Start(host);
+        Host host = null!;
+        await using var session = await OpenSessionAsync(null, opened => host = new Host(opened));
         var importer = new ClientImporter(session, ImportSource.Thunderbird);
         var entries = await importer.ScanAsync(new OutlookImportOptions { Contacts = true, ThunderbirdProfile = profile }, host, CancellationToken.None);
         var result = await importer.ImportAsync(entries, false, host, CancellationToken.None);
@@ -98,12 +74,8 @@ public sealed class ThunderbirdImportTests : IDisposable
         Assert.Empty(result.Errors);
 
         var signature = Assert.Single(await session.Items.GetSignaturesAsync(), s => s.Html.Contains("Gruß, Alice"));
-        var account = Assert.Single(await session.Accounts.GetAllAsync(), a => a.EmailAddress == "alice@ixnevio.test");
-        for (var i = 0; i < 120 && account.ProtectedPassword.Length == 0; i++)
-        {
-            await Task.Delay(250);
-            account = (await session.Store.GetAsync<MailAccount>(Collections.Accounts, account.Id))!;
-        }
+        var id = Assert.Single(await session.Accounts.GetAllAsync(), a => a.EmailAddress == "alice@ixnevio.test").Id;
+        var account = await UntilAsync(async () => await session.Store.GetAsync<MailAccount>(Collections.Accounts, id) is { ProtectedPassword.Length: > 0 } saved ? saved : null);
         Assert.NotEmpty(account.ProtectedPassword);
         Assert.Equal((signature.Id, signature.Id), (account.SignatureIdNew, account.SignatureIdReply));
 

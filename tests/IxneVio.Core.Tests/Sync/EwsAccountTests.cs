@@ -1,11 +1,8 @@
 using System.Text;
 using System.Xml.Linq;
-using Microsoft.Data.Sqlite;
 using MimeKit;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Profiles;
-using WelnoTix.MailClient.IxneVio.Services;
-using WelnoTix.MailClient.IxneVio.Session;
 using WelnoTix.MailClient.IxneVio.Storage;
 using WelnoTix.MailClient.IxneVio.Sync;
 using WelnoTix.MailClient.IxneVio.Sync.Ews;
@@ -14,37 +11,15 @@ namespace IxneVio.Core.Tests.Sync;
 
 /// <summary>An EWS account against the EWS stand-in (.ci/servers/ews.sh, 127.0.0.1:22081), which relays to aiosmtpd.</summary>
 [Collection(nameof(ProfileFolders))]
-public sealed class EwsAccountTests : IDisposable
+public sealed class EwsAccountTests : ProfileSessionTests
 {
-    private readonly string _root = Path.Combine(Path.GetTempPath(), "ixnevio-ews-" + Guid.NewGuid().ToString("N"));
-
-    public EwsAccountTests()
-    {
-        ProfileManager.Configure(Path.Combine(_root, "app"), Path.Combine(_root, "data"));
-        SecretProtector.Provider = new AesGcmProtection(AesGcmProtection.NewKey());
-    }
-
-    public void Dispose()
-    {
-        SqliteConnection.ClearAllPools();
-        Directory.Delete(_root, true);
-    }
+    protected override int Tries => 120;
 
     private sealed class Host : ISyncHost
     {
         public nint OwnerWindowHandle => 0;
         public void OnNewMail(MailAccount account, IReadOnlyList<MailItem> messages, IReadOnlyList<string> sounds) { }
         public Task<bool> RequestLoginAsync(MailAccount account, string reason) => Task.FromResult(false);
-    }
-
-    private static async Task<T> UntilAsync<T>(Func<Task<T?>> probe) where T : class
-    {
-        for (var i = 0; i < 120; i++)
-        {
-            if (await probe() is { } found) return found;
-            await Task.Delay(250);
-        }
-        throw new TimeoutException();
     }
 
     [Fact]
@@ -62,20 +37,15 @@ public sealed class EwsAccountTests : IDisposable
         await other.CreateAsync(new XElement(EwsClient.TypesNamespace + "Message", new XElement(EwsClient.TypesNamespace + "MimeContent",
             Convert.ToBase64String(Encoding.UTF8.GetBytes(mime)))), EwsClient.Distinguished("inbox"), CancellationToken.None);
 
-        await using var session = await ProfileSession.OpenAsync(
-            new MailProfile { Name = "Test", FilePath = ProfileManager.SuggestFilePath("Test") }, new AppSettings());
-        await session.Accounts.AddAsync(account);
-        session.Coordinator.Start(new Host());
+        await using var session = await OpenSessionAsync(account, _ => new Host());
 
-        var received = await UntilAsync(async () => (await session.Store.QueryAsync<MailItem>(Collections.Messages,
-            StoreQuery.By("AccountId", account.Id))).FirstOrDefault(m => m.Subject == "in " + tag));
+        var received = await ReceivedAsync(session, account, "in " + tag);
         Assert.Equal(SpecialFolder.Inbox, (await session.Store.GetAsync<FolderItem>(Collections.Folders, received.FolderId))!.Special);
         Assert.Equal("bob@ixnevio.test", received.FromAddress);
 
         await session.Mail.QueueSendAsync(account, new MimeMessage([], [MailboxAddress.Parse("bob@ixnevio.test")], "out " + tag,
             new TextPart("plain") { Text = "Gesendet über EWS" }));
-        var sink = Path.Combine(Environment.GetEnvironmentVariable("IXNEVIO_SERVERS") ?? "/tmp/ixnevio-servers", "smtp-sink", "new");
-        await UntilAsync(async () => Directory.EnumerateFiles(sink).FirstOrDefault(f => File.ReadAllText(f).Contains("out " + tag)));
+        await SentThroughSmtpAsync("out " + tag);
 
         var calendar = await UntilAsync(async () => (await session.Store.GetFoldersAsync(account.Id))
             .FirstOrDefault(f => f.Kind == FolderKind.Calendar && f.RemoteId is not null));

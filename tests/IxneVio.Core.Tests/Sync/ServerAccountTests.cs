@@ -2,14 +2,12 @@ using System.Net;
 using System.Text;
 using MailKit.Net.Imap;
 using MailKit.Search;
-using Microsoft.Data.Sqlite;
 using MimeKit;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Profiles;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Session;
 using WelnoTix.MailClient.IxneVio.Storage;
-using WelnoTix.MailClient.IxneVio.Sync;
 
 namespace IxneVio.Core.Tests.Sync;
 
@@ -19,68 +17,22 @@ namespace IxneVio.Core.Tests.Sync;
 /// account through <see cref="AccountService"/> and lets the session's sync engine do the work.
 /// </summary>
 [Collection(nameof(ProfileFolders))]
-public sealed class ServerAccountTests : IDisposable
+public sealed class ServerAccountTests : ProfileSessionTests
 {
-    private static readonly string Servers = Environment.GetEnvironmentVariable("IXNEVIO_SERVERS") ?? "/tmp/ixnevio-servers";
-    private readonly string _root = Path.Combine(Path.GetTempPath(), "ixnevio-servers-" + Guid.NewGuid().ToString("N"));
     private readonly string _tag = Guid.NewGuid().ToString("N");
 
-    public ServerAccountTests()
-    {
-        ProfileManager.Configure(Path.Combine(_root, "app"), Path.Combine(_root, "data"));
-        SecretProtector.Provider = new AesGcmProtection(AesGcmProtection.NewKey());
-    }
-
-    public void Dispose()
-    {
-        SqliteConnection.ClearAllPools();
-        if (Directory.Exists(_root)) Directory.Delete(_root, true);
-    }
-
-    /// <summary>The UI side: a password prompt goes through the program's <see cref="LoginFlow"/> and answers with <see cref="Password"/>.</summary>
-    private sealed class Host(Func<ProfileSession> session) : ISyncHost, ILoginPrompts
+    /// <summary>A password prompt answers with <see cref="Password"/>.</summary>
+    private sealed class Host(ProfileSession session) : PromptHost(session)
     {
         public string? Password { get; init; }
         public int Prompts;
-        public nint OwnerWindowHandle => 0;
-        public void OnNewMail(MailAccount account, IReadOnlyList<MailItem> messages, IReadOnlyList<string> sounds) { }
-        public Task<bool> RequestLoginAsync(MailAccount account, string reason) =>
-            new LoginFlow(session(), new AppSettings(), this).PromptAsync(account, reason);
-        public Task<bool> ConfirmAsync(string title, string message) => Task.FromResult(false);
-        public Task WarnAsync(string title, string message) => Task.CompletedTask;
-        public Task<string?> AskPasswordAsync(MailAccount account, string reason) { Interlocked.Increment(ref Prompts); return Task.FromResult(Password); }
-        public Task ShowAdminConsentAsync(MailAccount account) => Task.CompletedTask;
-        public object? LoginParent => null;
-        public void OpenBrowser(string url) { }
+        public override Task<string?> AskPasswordAsync(MailAccount account, string reason) { Interlocked.Increment(ref Prompts); return Task.FromResult(Password); }
     }
 
     private Host _host = null!;
 
-    private async Task<ProfileSession> OpenAsync(MailAccount account, string? promptPassword = null)
-    {
-        var session = await ProfileSession.OpenAsync(new MailProfile { Name = "Test", FilePath = ProfileManager.SuggestFilePath("Test") }, new AppSettings());
-        await session.Accounts.AddAsync(account);
-        session.Coordinator.Start(_host = new Host(() => session) { Password = promptPassword });
-        return session;
-    }
-
-    private static async Task<T> UntilAsync<T>(Func<Task<T?>> probe) where T : class
-    {
-        for (var i = 0; i < 240; i++)
-        {
-            if (await probe() is { } found) return found;
-            await Task.Delay(250);
-        }
-        throw new TimeoutException();
-    }
-
-    private static Task<MailItem> ReceivedAsync(ProfileSession session, MailAccount account, string subject) =>
-        UntilAsync(async () => (await session.Store.QueryAsync<MailItem>(Collections.Messages, StoreQuery.By("AccountId", account.Id)))
-            .FirstOrDefault(m => m.Subject == subject));
-
-    private static Task<string> SentThroughSmtpAsync(string subject) =>
-        UntilAsync(async () => Directory.EnumerateFiles(Path.Combine(Servers, "smtp-sink", "new"))
-            .FirstOrDefault(f => File.ReadAllText(f).Contains("Subject: " + subject)));
+    private Task<ProfileSession> OpenAsync(MailAccount account, string? promptPassword = null) =>
+        OpenSessionAsync(account, session => _host = new Host(session) { Password = promptPassword });
 
     /// <summary>Another client puts a mail from Bob into the IMAP server's INBOX.</summary>
     private static async Task AppendAsync(int port, string user, string subject)
