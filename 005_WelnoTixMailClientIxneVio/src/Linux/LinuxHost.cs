@@ -6,7 +6,6 @@ using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Profiles;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Session;
-using WelnoTix.MailClient.IxneVio.Storage;
 using WelnoTix.MailClient.IxneVio.Sync;
 using System;
 using System.Collections.Concurrent;
@@ -71,11 +70,7 @@ public sealed class LinuxHost : ISyncHost
         try
         {
             if ((await AppOptions.LoadAsync(session.Store)).EmptyTrashOnExit)
-                foreach (var account in await session.Accounts.GetAllAsync())
-                {
-                    var trash = await session.Store.GetSpecialFolderAsync(account.Id, SpecialFolder.Trash);
-                    if (trash is not null) await session.Mail.EmptyFolderAsync(trash);
-                }
+                await session.Mail.EmptyTrashAsync();
         }
         catch (Exception exception)
         {

@@ -1420,14 +1420,7 @@ public partial class MainForm : Form, IFeedbackContext
         if (App.Windows.Count == 1 && Options.EmptyTrashOnExit)
             try
             {
-                Task.Run(async () =>
-                {
-                    foreach (var account in await Session.Accounts.GetAllAsync())
-                    {
-                        var trash = await Session.Store.GetSpecialFolderAsync(account.Id, SpecialFolder.Trash);
-                        if (trash is not null) await Session.Mail.EmptyFolderAsync(trash);
-                    }
-                }).Wait(TimeSpan.FromSeconds(10));
+                Task.Run(Session.Mail.EmptyTrashAsync).Wait(TimeSpan.FromSeconds(10));
             }
             catch (Exception ex)
             {

@@ -1003,6 +1003,16 @@ public sealed class MailService
         }
     }
 
+    /// <summary>Empties the trash of every account (the option to empty it at exit, both front ends).</summary>
+    public async Task EmptyTrashAsync()
+    {
+        foreach (var account in await _session.Accounts.GetAllAsync().ConfigureAwait(false))
+        {
+            var trash = await Store.GetSpecialFolderAsync(account.Id, SpecialFolder.Trash).ConfigureAwait(false);
+            if (trash is not null) await EmptyFolderAsync(trash).ConfigureAwait(false);
+        }
+    }
+
     /// <summary>Removes every item in a folder, leaving the folder itself.</summary>
     public async Task EmptyFolderAsync(FolderItem folder)
     {
