@@ -1003,14 +1003,24 @@ public sealed class MailService
         }
     }
 
-    /// <summary>Empties the trash of every account (the option to empty it at exit, both front ends).</summary>
+    /// <summary>Empties the trash of every account (the option to empty it at exit, both front ends) and waits,
+    /// at most 8 seconds (the Windows quit waits 10 for this call), until the sync has emptied it on the server too,
+    /// since the session closes right after.</summary>
     public async Task EmptyTrashAsync()
     {
+        var synced = new List<string>();
         foreach (var account in await _session.Accounts.GetAllAsync().ConfigureAwait(false))
         {
             var trash = await Store.GetSpecialFolderAsync(account.Id, SpecialFolder.Trash).ConfigureAwait(false);
             if (trash is not null) await EmptyFolderAsync(trash).ConfigureAwait(false);
+            // Disabled accounts and accounts waiting for a login have no worker running their jobs.
+            if (account.Enabled && !account.NeedsLogin) synced.Add(account.Id);
         }
+        // EnqueueAsync has woken the sync; a job leaves the queue once the server has done it.
+        var until = DateTime.UtcNow.AddSeconds(8);
+        while (DateTime.UtcNow < until && await Store.CountAsync<PendingOperation>(Collections.Pending,
+                   StoreQuery.By("Kind", PendingOperationKind.EmptyFolder).WhereIn("AccountId", synced)).ConfigureAwait(false) > 0)
+            await Task.Delay(300).ConfigureAwait(false);
     }
 
     /// <summary>Removes every item in a folder, leaving the folder itself.</summary>
