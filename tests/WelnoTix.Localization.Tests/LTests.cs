@@ -6,7 +6,7 @@ namespace WelnoTix.Localization.Tests;
 /// Alle Tests stehen in einer Klasse, weil sie die globale Sprache umstellen; xunit führt die Tests einer
 /// Klasse nacheinander aus. Nach jedem Test gilt wieder Deutsch.
 /// </summary>
-public sealed class LTests : IDisposable
+public sealed partial class LTests : IDisposable
 {
     public void Dispose() => L.SetLanguage("de");
 

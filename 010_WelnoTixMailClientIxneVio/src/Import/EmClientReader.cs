@@ -686,6 +686,8 @@ public static class EmClientReader
             // Contacts without a display name, address, surname or company are dropped as empty.
             if (contact.DisplayName.Length > 0 || contact.Emails.Count > 0 || contact.Surname.Length > 0 || contact.Company.Length > 0)
             {
+                // Named as VCardConverter names an imported card.
+                VCardConverter.Name(contact);
                 data.Contacts.Add((contact, folder));
             }
         }

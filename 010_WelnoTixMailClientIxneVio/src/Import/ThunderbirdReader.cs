@@ -911,8 +911,7 @@ public static class ThunderbirdReader
             && year > 0 && month is >= 1 and <= 12 && day >= 1 && day <= DateTime.DaysInMonth(year, month))
             result.Birthday = new DateTime(year, month, day, 0, 0, 0, DateTimeKind.Utc);
         // Named as VCardConverter names an imported card.
-        if (result.DisplayName.Length == 0) result.DisplayName = VCardConverter.Display(result);
-        result.FileAs = result.Surname.Length > 0 ? (result.GivenName.Length > 0 ? result.Surname + ", " + result.GivenName : result.Surname) : result.DisplayName;
+        VCardConverter.Name(result);
         return result;
     }
 

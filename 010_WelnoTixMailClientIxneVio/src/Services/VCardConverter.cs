@@ -76,6 +76,13 @@ public static class VCardConverter
             : string.Join(" ", new[] { c.GivenName, c.MiddleName, c.Surname }.Where(s => s.Length > 0)) is { Length: > 0 } name ? name
             : c.FileAs.Length > 0 ? c.FileAs : c.Company;
 
+    /// <summary>Benennt einen übernommenen Kontakt: ohne Anzeigenamen nach <see cref="Display"/>, „Speichern unter“ als „Nachname, Vorname“.</summary>
+    internal static void Name(ContactItem c)
+    {
+        if (c.DisplayName.Length == 0) c.DisplayName = Display(c);
+        c.FileAs = c.Surname.Length > 0 ? (c.GivenName.Length > 0 ? c.Surname + ", " + c.GivenName : c.Surname) : c.DisplayName;
+    }
+
     private static string Escape(string value)
         => value.Replace("\\", "\\\\").Replace(";", "\\;").Replace(",", "\\,").Replace("\r\n", "\\n").Replace("\n", "\\n");
 
@@ -131,8 +138,7 @@ public static class VCardConverter
             {
                 case "BEGIN" when value.Trim().Equals("VCARD", StringComparison.OrdinalIgnoreCase): c = new ContactItem(); break;
                 case "END" when c != null:
-                    if (c.DisplayName.Length == 0) c.DisplayName = Display(c);
-                    c.FileAs = c.Surname.Length > 0 ? (c.GivenName.Length > 0 ? c.Surname + ", " + c.GivenName : c.Surname) : c.DisplayName;
+                    Name(c);
                     result.Add(c);
                     c = null;
                     break;
@@ -237,8 +243,7 @@ public static class VCardConverter
                     set(c, row[i].Trim());
             if (c.GivenName.Length + c.Surname.Length + c.Company.Length + c.Emails.Count == 0)
                 continue;
-            c.DisplayName = Display(c);
-            c.FileAs = c.Surname.Length > 0 ? (c.GivenName.Length > 0 ? c.Surname + ", " + c.GivenName : c.Surname) : c.DisplayName;
+            Name(c);
             result.Add(c);
         }
         return result;
