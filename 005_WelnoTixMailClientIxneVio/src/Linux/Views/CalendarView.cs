@@ -91,23 +91,24 @@ public sealed class CalendarView : UserControl, IModuleView
         _model.NewRequested += (start, end, allDay) => _ = NewAsync(start, end, allDay);
         _model.DayRequested += day => { _model.Span = CalendarSpan.Day; _ = ShowDateAsync(day); };
         _model.MoveRequested += (occurrence, start, end, resized) => _ = MoveAsync(occurrence, start, end);
-        // The module's shortcuts reach it from whichever of its parts has the focus.
-        KeyDown += async (_, e) =>
+    }
+
+    /// <summary>The module's shortcuts: the main window hands it every key while it is shown, wherever the focus is.</summary>
+    public async void HandleKey(Avalonia.Input.KeyEventArgs e)
+    {
+        Task? action = ShortcutMap.Current.Find(KeyChords.From(e), ShortcutScope.Calendar) switch
         {
-            Task? action = ShortcutMap.Current.Find(KeyChords.From(e), ShortcutScope.Calendar) switch
-            {
-                "Calendar.Today" => ShowDateAsync(DateTime.Today),
-                "Calendar.GoTo" => GoToDateAsync(),
-                "Calendar.Day" => SetSpanAsync(CalendarSpan.Day),
-                "Calendar.WorkWeek" => SetSpanAsync(CalendarSpan.WorkWeek),
-                "Calendar.Week" => SetSpanAsync(CalendarSpan.Week),
-                "Calendar.Month" => SetSpanAsync(CalendarSpan.Month),
-                _ => null
-            };
-            if (action is null) return;
-            e.Handled = true;
-            await action;
+            "Calendar.Today" => ShowDateAsync(DateTime.Today),
+            "Calendar.GoTo" => GoToDateAsync(),
+            "Calendar.Day" => SetSpanAsync(CalendarSpan.Day),
+            "Calendar.WorkWeek" => SetSpanAsync(CalendarSpan.WorkWeek),
+            "Calendar.Week" => SetSpanAsync(CalendarSpan.Week),
+            "Calendar.Month" => SetSpanAsync(CalendarSpan.Month),
+            _ => null
         };
+        if (action is null) return;
+        e.Handled = true;
+        await action;
     }
 
     public string[] SearchFieldNames { get; } = ItemSearchFields.Names(ItemSearchArea.Calendar);

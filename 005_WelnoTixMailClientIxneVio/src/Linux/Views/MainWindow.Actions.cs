@@ -85,6 +85,8 @@ public partial class MainWindow
         if (e.Handled && e.Key != Key.Enter) return;
         // Menu and list shortcuts take precedence over Enter and Esc below.
         if (HandleMenuKey(e) || HandleListKey(e)) return;
+        // While the calendar is shown, its shortcuts act wherever the focus is in the window.
+        if (ReferenceEquals(_activeModule, CalendarModule)) CalendarModule.HandleKey(e);
         // Enter opens a message only while the list holds keyboard focus, so Enter in other fields
         // is left alone.
         if (e.Key == Key.Enter && e.KeyModifiers == KeyModifiers.None && MessageList.IsKeyboardFocusWithin)
