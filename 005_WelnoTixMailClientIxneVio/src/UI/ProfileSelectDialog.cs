@@ -277,6 +277,12 @@ namespace WelnoTix.MailClient.IxneVio.UI
                     L.T("Der geänderte Speicherort wird erst beim nächsten Öffnen des Profils verwendet."),
                     Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
+            // A changed template storage is used by the open session at once, as the template manager does.
+            if (IsOpenHere(original))
+            {
+                VelveVo.Current.Session.Items.UseTemplateStorageOf(changed);
+                VelveVo.Current.Templates.Reconfigure();
+            }
 
             // The edited clone replaces the original at the same index, so the order in the list
             // is kept; the original is found by reference, as SelectedProfile returns the stored

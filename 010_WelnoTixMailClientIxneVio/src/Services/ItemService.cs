@@ -1,4 +1,5 @@
 using WelnoTix.MailClient.IxneVio.Model;
+using WelnoTix.MailClient.IxneVio.Profiles;
 using WelnoTix.MailClient.IxneVio.Session;
 using WelnoTix.MailClient.IxneVio.Storage;
 using WelnoTix.MailClient.IxneVio.Sync;
@@ -628,6 +629,13 @@ public sealed class ItemService
     /// </summary>
     private IMailTemplateStore? SharedTemplates => _sharedTemplates ??= _session.Profile.CreateTemplateStore();
     private IMailTemplateStore? _sharedTemplates;
+
+    /// <summary>Takes the template storage of the edited open profile; its store is built anew on next use.</summary>
+    public void UseTemplateStorageOf(MailProfile profile)
+    {
+        _session.Profile.CopyTemplateSettingsFrom(profile);
+        _sharedTemplates = null;
+    }
 
     /// <summary>
     /// The templates of a kind as the Linux front end lists them: the message templates of the template storage

@@ -64,8 +64,8 @@ public partial class ComposeWindow
         // layouts behave alike.
         SendButton.Click += async (_, _) => await SendAsync();
         BarSendButton.Click += async (_, _) => await SendAsync();
-        SaveButton.Click += async (_, _) => await SaveAsEmlAsync();
-        BarSaveButton.Click += async (_, _) => await SaveAsEmlAsync();
+        SaveButton.Click += async (_, _) => await SaveDraftAsync(false);
+        BarSaveButton.Click += async (_, _) => await SaveDraftAsync(false);
         DiscardButton.Click += (_, _) => Close();
         BarDiscardButton.Click += (_, _) => Close();
         PasteButton.Click += async (_, _) => await PasteAsync();

@@ -164,7 +164,7 @@ public sealed class HtmlEditor : Panel, ITextFindTarget
             Log.Error("HTML-Editor starten", ex);
             Children.Remove(_web);
             _ready = false;
-            _plain.Text = HtmlUtil.ToText(_pendingHtml);
+            _plain.Text = ToText(_pendingHtml);
             _plain.IsVisible = true;
             return false;
         }
@@ -235,10 +235,10 @@ public sealed class HtmlEditor : Panel, ITextFindTarget
         if (!_ready)
         {
             _pendingHtml = html;
-            _plain.Text = HtmlUtil.ToText(html);
+            _plain.Text = ToText(html);
             return;
         }
-        if (_plainMode) _plain.Text = HtmlUtil.ToText(html);
+        if (_plainMode) _plain.Text = ToText(html);
         await ScriptAsync("setHtml(" + Json(html) + ")");
     }
 
@@ -944,4 +944,11 @@ public sealed class HtmlEditor : Panel, ITextFindTarget
     /// </summary>
     public static string Encode(string text)
         => System.Net.WebUtility.HtmlEncode(text).Replace("\r\n", "<br>").Replace("\n", "<br>");
+
+    /// <summary>
+    /// The editor's HTML as its text box shows it. HTML without a tag is HTML still, so its entities are decoded as the
+    /// web document shows them: "betr&amp;#228;gt" becomes "beträgt", and GetHtmlAsync gives back "betr&amp;#228;gt".
+    /// </summary>
+    private static string ToText(string html) => IxneVio.Services.MailPlainText.IsHtml(html) ? HtmlUtil.ToText(html)
+        : System.Net.WebUtility.HtmlDecode(HtmlUtil.ToText(html));
 }

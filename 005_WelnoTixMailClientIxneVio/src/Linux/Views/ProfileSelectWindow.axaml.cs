@@ -236,6 +236,11 @@ public partial class ProfileSelectWindow : Window
             await Dialogs.InfoAsync(this, Title ?? string.Empty,
                 L.T("Der geänderte Speicherort wird erst beim nächsten Öffnen des Profils verwendet."));
         }
+        // A changed template storage is used by the open session at once.
+        if (IsOpenHere(profile))
+        {
+            LinuxHost.Session.Items.UseTemplateStorageOf(copy);
+        }
         // _shown holds the same instances as _list.Profiles, so the selected profile is found by
         // reference.
         var index = _list.Profiles.IndexOf(profile);

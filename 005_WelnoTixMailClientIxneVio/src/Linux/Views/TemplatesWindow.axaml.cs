@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Threading;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Session;
 using WelnoTix.Localization;
@@ -112,6 +113,11 @@ public partial class TemplatesWindow : Window
 				$"data:{att.ContentType};base64,{Convert.ToBase64String(att.Content)}",
 				StringComparison.OrdinalIgnoreCase);
 		await Editor.SetHtmlAsync(html);
+		// The text boxes (the editor's too) raise TextChanged through the dispatcher, and the web document's change
+		// message comes after setHtml, so _loading is cleared only once the editor has answered again and the
+		// dispatcher's pending work has run.
+		await Editor.GetHtmlAsync();
+		await Dispatcher.UIThread.InvokeAsync(() => { }, DispatcherPriority.Background);
 		_loading = false;
 		NameBox.IsEnabled = SubjectBox.IsEnabled = QuestionsBox.IsEnabled =
 			Editor.IsEnabled = DeleteButton.IsEnabled = _shown is not null;
