@@ -278,7 +278,7 @@ public sealed class HtmlEditor : Panel, ITextFindTarget
     {
         if (PlainTextMode)
         {
-            InsertPlain(HtmlUtil.ToText(html));
+            InsertPlain(ToText(html));
             return;
         }
         await ScriptAsync("insertHtml(" + Json(html) + ")");
@@ -288,7 +288,7 @@ public sealed class HtmlEditor : Panel, ITextFindTarget
     {
         if (PlainTextMode)
         {
-            InsertPlain(HtmlUtil.ToText(html) + Environment.NewLine);
+            InsertPlain(ToText(html) + Environment.NewLine);
             return null;
         }
         string raw = await CallAsync($"JSON.stringify(insertQuote({Json(html)},{(atEnd ? "true" : "false")}))");
@@ -348,12 +348,12 @@ public sealed class HtmlEditor : Panel, ITextFindTarget
             // Im Textfeld gibt es keine Markierung: den zuletzt eingefügten Text
             // suchen und ersetzen, sonst neu anfügen.
             string old = string.IsNullOrWhiteSpace(previousHtml) ? string.Empty
-                : HtmlUtil.ToText(previousHtml).Trim();
+                : ToText(previousHtml).Trim();
             string value = _plain.Text ?? string.Empty;
             // The last ordinal occurrence of the previous signature text is replaced. When it is
             // empty or not found, the new text goes in at the selection instead.
             int at = old.Length > 0 ? value.LastIndexOf(old, StringComparison.Ordinal) : -1;
-            string text = HtmlUtil.ToText(html).Trim();
+            string text = ToText(html).Trim();
             if (at >= 0)
                 _plain.Text = value[..at] + text + value[(at + old.Length)..];
             else
@@ -390,7 +390,7 @@ public sealed class HtmlEditor : Panel, ITextFindTarget
                 _plain.SelectionStart = _quickPartEnd - length;
                 _plain.SelectionEnd = _quickPartEnd;
             }
-            InsertPlain(HtmlUtil.ToText(html));
+            InsertPlain(ToText(html));
             _quickPartEnd = -1;
             return;
         }
