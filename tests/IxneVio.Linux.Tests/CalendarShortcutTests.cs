@@ -8,7 +8,10 @@ using static IxneVio.Linux.Tests.PimProgram;
 
 namespace IxneVio.Linux.Tests;
 
-/// <summary>The calendar module answers its shortcuts: Alt+Home goes to today, Ctrl+Alt+4 shows the month.</summary>
+/// <summary>
+/// The calendar module answers its shortcuts wherever the focus is in the main window: Alt+Home goes to today, Ctrl+Alt+4
+/// shows the month, Ctrl+Alt+1 the day again.
+/// </summary>
 public sealed class CalendarShortcutTests
 {
     [Fact]
@@ -26,8 +29,13 @@ public sealed class CalendarShortcutTests
         await Until(() => model.Date == DateTime.Today);
         Assert.Equal(CalendarSpan.WorkWeek, model.Span);
 
+        window.FindControl<NavButton>("NavCalendar")!.Focus();
+        Assert.False(view.IsKeyboardFocusWithin);
         window.KeyPress(Key.D4, RawInputModifiers.Control | RawInputModifiers.Alt, PhysicalKey.Digit4, null);
         await Until(() => model.Span == CalendarSpan.Month && month.IsVisible);
         Assert.Equal(DateTime.Today, model.Date);
+
+        window.KeyPress(Key.D1, RawInputModifiers.Control | RawInputModifiers.Alt, PhysicalKey.Digit1, null);
+        await Until(() => model.Span == CalendarSpan.Day && !month.IsVisible);
     });
 }
