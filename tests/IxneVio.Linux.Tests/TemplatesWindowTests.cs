@@ -8,7 +8,7 @@ using static IxneVio.Linux.Tests.PimProgram;
 
 namespace IxneVio.Linux.Tests;
 
-/// <summary>"Vorlagen" (the templates window) over a profile template while the profile names a shared template storage.</summary>
+/// <summary>"Vorlagen" (the templates window): a shown profile template while the profile names a shared template storage, and "Neu".</summary>
 public sealed class TemplatesWindowTests : IDisposable
 {
     const string Html = "Die Lieferzeit betr&#228;gt 3 Tage.";
@@ -78,5 +78,42 @@ public sealed class TemplatesWindowTests : IDisposable
                 var saved = Assert.Single(await session.Profile.CreateTemplateStore()!.GetTemplatesAsync());
                 Assert.Equal(("Lieferzeit neu", Html), (saved.Description, saved.Html));
             });
+    }
+
+    /// <summary>The new template is shown for editing: what is typed into it is stored with it on OK.</summary>
+    [Fact]
+    public async Task New_template_is_stored_as_typed()
+    {
+        UseFolder(_folder);
+        await TestAppBuilder.Session.Dispatch(async () =>
+        {
+            var session = await LinuxHost.OpenAsync(null, DefaultProfile());
+            try
+            {
+                await session.Items.SaveTemplateAsync(new MailTemplateItem { Kind = TemplateKind.Message, Name = "Lieferzeit", Html = "3 Tage" });
+                var window = new TemplatesWindow(session, TemplateKind.Message);
+                window.Show();
+                await Until(() => window.FindControl<TextBox>("NameBox")!.Text == "Lieferzeit");
+                await Pump();
+                Click(window.FindControl<Button>("NewButton")!);
+                await Until(() => window.OwnedWindows.OfType<DialogWindow>().Any());
+                var prompt = window.OwnedWindows.OfType<DialogWindow>().Single();
+                prompt.FindControl<TextBox>("InputBox")!.Text = "Sofort";
+                Click((Button)prompt.FindControl<StackPanel>("ButtonPanel")!.Children[0]);
+                await Pump();
+                window.FindControl<TextBox>("SubjectBox")!.Text = "Ihre Anfrage";
+                window.FindControl<HtmlEditor>("Editor")!.Children.OfType<TextBox>().Single().Text = "Kommt heute.";
+                await Pump();
+                Click(window.FindControl<Button>("OkButton")!);
+                await Until(() => !window.IsVisible);
+                var saved = Assert.Single(await session.Items.GetTemplatesAsync(TemplateKind.Message), t => t.Name == "Sofort");
+                Assert.Equal(("Ihre Anfrage", "Kommt heute."), (saved.Subject, saved.Html));
+            }
+            finally
+            {
+                await LinuxHost.CloseAsync();
+            }
+            return true;
+        }, CancellationToken.None);
     }
 }

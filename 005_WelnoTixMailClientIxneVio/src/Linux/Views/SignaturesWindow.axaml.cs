@@ -2,6 +2,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Interactivity;
 using Avalonia.Media.Imaging;
+using Avalonia.Threading;
 using WelnoTix.Localization;
 using WelnoTix.MailClient.Compose;
 using WelnoTix.MailClient.IxneVio.Model;
@@ -118,12 +119,17 @@ public partial class SignaturesWindow : Window
 
     private void FillList(string? selectId)
     {
+        // Set while the list is filled, as LoadAsync does, so the SelectionChanged it raises returns early; the callers
+        // show the selected signature themselves.
+        var wasLoading = _loading;
+        _loading = true;
         var sorted = _signatures.OrderBy(s => s.Name, StringComparer.CurrentCultureIgnoreCase).ToList();
         SignatureList.ItemsSource = sorted.Select(s => s.Name).ToList();
         SignatureList.Tag = sorted;
         SignatureList.SelectedIndex = selectId == null ? -1 : sorted.FindIndex(s => s.Id == selectId);
         RenameButton.IsEnabled = DeleteButton.IsEnabled = SignatureList.SelectedIndex >= 0;
         RefreshDefaults();
+        _loading = wasLoading;
     }
 
     private SignatureItem? Selected
@@ -154,6 +160,10 @@ public partial class SignaturesWindow : Window
         _shown = Selected;
         _loading = true;
         await Editor.SetHtmlAsync(_shown?.Html ?? string.Empty);
+        // As in TemplatesWindow: the editor's change event comes through the dispatcher, so _loading is cleared only
+        // once the editor has answered again and the dispatcher's pending work has run.
+        await Editor.GetHtmlAsync();
+        await Dispatcher.UIThread.InvokeAsync(() => { }, DispatcherPriority.Background);
         _loading = false;
         Editor.IsEnabled = _shown is not null;
         RenameButton.IsEnabled = DeleteButton.IsEnabled = _shown is not null;

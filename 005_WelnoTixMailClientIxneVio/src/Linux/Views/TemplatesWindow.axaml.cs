@@ -66,11 +66,16 @@ public partial class TemplatesWindow : Window
 
 	private void FillList(string? selectId)
 	{
+		// Set while the list is filled, as LoadAsync does, so the SelectionChanged it raises returns early; the callers
+		// show the selected entry themselves.
+		var wasLoading = _loading;
+		_loading = true;
 		var sorted = _items.OrderBy(i => i.Name, StringComparer.CurrentCultureIgnoreCase).ToList();
 		ItemList.ItemsSource = sorted.Select(i => i.Name).ToList();
 		// Tag keeps the sorted list so that list indices map back to entries.
 		ItemList.Tag = sorted;
 		ItemList.SelectedIndex = selectId is null ? -1 : sorted.FindIndex(i => i.Id == selectId);
+		_loading = wasLoading;
 	}
 
 	private MailTemplateItem? Selected =>
