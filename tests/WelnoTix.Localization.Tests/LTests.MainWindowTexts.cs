@@ -11,7 +11,8 @@ public sealed partial class LTests
         foreach (var language in L.Languages.Where(l => l.Code != "de"))
         {
             L.SetLanguage(language.Code);
-            foreach (var text in new[] { "Favoriten", "Im Terminal installieren", "Jetzt installieren", "Befehl kopieren", "Später", "Rechtschreibprüfung" })
+            foreach (var text in new[] { "Favoriten", "Im Terminal installieren", "Jetzt installieren", "Befehl kopieren", "Später", "Rechtschreibprüfung",
+                "Das Wörterbuch konnte nicht installiert werden. Bitte den Befehl im Terminal ausführen:" })
                 Assert.NotEqual(text, L.T(text));
             Assert.DoesNotContain("Wörterbuch", L.T(offer, "Deutsch"));
             Assert.Contains("Deutsch", L.T(offer, "Deutsch"));

@@ -74,7 +74,7 @@ public static class VCardConverter
     internal static string Display(ContactItem c)
         => c.DisplayName.Length > 0 ? c.DisplayName
             : string.Join(" ", new[] { c.GivenName, c.MiddleName, c.Surname }.Where(s => s.Length > 0)) is { Length: > 0 } name ? name
-            : c.FileAs.Length > 0 ? c.FileAs : c.Company;
+            : c.FileAs.Length > 0 ? c.FileAs : c.Company.Length > 0 ? c.Company : c.PrimaryEmail;
 
     /// <summary>Benennt einen übernommenen Kontakt: ohne Anzeigenamen nach <see cref="Display"/>, „Speichern unter“ als „Nachname, Vorname“.</summary>
     internal static void Name(ContactItem c)
