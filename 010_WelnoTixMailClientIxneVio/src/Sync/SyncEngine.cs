@@ -184,11 +184,12 @@ public sealed class SyncEngine : IAsyncDisposable {
 
   public async ValueTask DisposeAsync() {
     _cts.Cancel();
-    // Workers are disposed before the loops are awaited; after the cancel above, the loops cannot
-    // start new workers.
+    // The worker loop is awaited first: a pass still running could otherwise remove or replace (and
+    // dispose) a worker while the workers are disposed here.
+    try { if (_loop != null) { await _loop.ConfigureAwait(false); } } catch (OperationCanceledException) { }
     foreach (var worker in _workers.Values) { await worker.DisposeAsync().ConfigureAwait(false); }
     _workers.Clear();
-    try { if (_loop != null) { await _loop.ConfigureAwait(false); } if (_statusLoop != null) { await _statusLoop.ConfigureAwait(false); } if (_bookingLoop != null) { await _bookingLoop.ConfigureAwait(false); } if (_attachmentLoop != null) { await _attachmentLoop.ConfigureAwait(false); } }
+    try { if (_statusLoop != null) { await _statusLoop.ConfigureAwait(false); } if (_bookingLoop != null) { await _bookingLoop.ConfigureAwait(false); } if (_attachmentLoop != null) { await _attachmentLoop.ConfigureAwait(false); } }
     catch (OperationCanceledException) { }
     _cts.Dispose();
   }
