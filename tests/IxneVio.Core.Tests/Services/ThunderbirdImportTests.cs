@@ -35,8 +35,8 @@ public sealed class ThunderbirdImportTests : ProfileSessionTests
 
     /// <summary>
     /// A Thunderbird profile with an IMAP account (Dovecot, 127.0.0.1:22143), its identity's signature and an address
-    /// book whose cards have no vCard: the account keeps the signature as default after the password typed at its
-    /// first sync is saved, the property contact and the list get names.
+    /// book whose cards have no vCard or one with only an address: the account keeps the signature as default after the
+    /// password typed at its first sync is saved, the property contact, the list and the address-only card get names.
     /// </summary>
     [Fact]
     public async Task Import_keeps_the_default_signature_and_names_property_contacts()
@@ -60,7 +60,8 @@ public sealed class ThunderbirdImportTests : ProfileSessionTests
             using var command = book.CreateCommand();
             command.CommandText = "CREATE TABLE properties (card TEXT, name TEXT, value TEXT); CREATE TABLE lists (uid TEXT, name TEXT);"
                 + " CREATE TABLE list_cards (list TEXT, card TEXT);"
-                + " INSERT INTO properties VALUES ('c1', 'FirstName', 'Erika'), ('c1', 'LastName', 'Muster'), ('c1', 'PrimaryEmail', 'erika@ixnevio.test');"
+                + " INSERT INTO properties VALUES ('c1', 'FirstName', 'Erika'), ('c1', 'LastName', 'Muster'), ('c1', 'PrimaryEmail', 'erika@ixnevio.test'),"
+                + " ('c2', '_vCard', 'BEGIN:VCARD\r\nVERSION:3.0\r\nEMAIL:nur@ixnevio.test\r\nEND:VCARD\r\n');"
                 + " INSERT INTO lists VALUES ('l1', 'Team'); INSERT INTO list_cards VALUES ('l1', 'c1');";
             command.ExecuteNonQuery();
         }
@@ -82,5 +83,6 @@ public sealed class ThunderbirdImportTests : ProfileSessionTests
         var contacts = await session.Store.QueryAsync(Collections.Contacts, StoreQuery.All());
         Assert.Contains(contacts, c => c.FileAs == "Muster, Erika" && c.DisplayName == "Erika Muster");
         Assert.Contains(contacts, c => c.IsGroup && c.FileAs == "Team");
+        Assert.Contains(contacts, c => c.FileAs == "nur@ixnevio.test" && c.DisplayName == "nur@ixnevio.test");
     }
 }
