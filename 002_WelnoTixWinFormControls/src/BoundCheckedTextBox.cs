@@ -30,7 +30,7 @@ namespace WelnoTix.WinForm.Controls
             Control control = this;
             if (control.Parent != null)
             {
-                while (control.Parent != null && (control.Parent.GetType().BaseType.Name != "Form")) control = control.Parent;
+                while (control.Parent != null && !(control.Parent is Form)) control = control.Parent;
                 FormFunctions.SetBoundValues((Form)control.Parent, control.Parent, this);
             }
         }
