@@ -353,9 +353,9 @@ namespace WelnoTix.WinForm.Controls {
             }
             if ( DictionarySource != "" ) {
                 Control parent = Parent;
-                // Walks up to the first ancestor whose direct base type is named Form; forms
-                // derived through an intermediate class are not found, and then nothing is filled.
-                while ( parent is not null && !parent.GetType().BaseType.Name.Equals( "Form" ) ) {
+                // Walks up to the first ancestor that is a Form, also one derived through an
+                // intermediate class.
+                while ( parent is not null && parent is not Form ) {
                     parent = parent.Parent;
                 }
                 if ( parent is not null ) {
@@ -385,7 +385,7 @@ namespace WelnoTix.WinForm.Controls {
                 }
             } else if ( ListSource != "" ) {
                 Control parent = Parent;
-                while ( parent is not null && !parent.GetType().BaseType.Name.Equals( "Form" ) ) {
+                while ( parent is not null && parent is not Form ) {
                     parent = parent.Parent;
                 }
                 if ( parent is not null ) {
@@ -568,7 +568,12 @@ namespace WelnoTix.WinForm.Controls {
             if ( snapIdx >= 0 && snapIdx < _snapshotItems.Count ) {
                 // The id is looked up in the snapshot, then the matching text in the restored
                 // list, so the result holds even if Items was filtered.
-                SelectedIndex = Items.IndexOf( _snapshotItems[snapIdx] );
+                _isFiltering = true;
+                try {
+                    SelectedIndex = Items.IndexOf( _snapshotItems[snapIdx] );
+                } finally {
+                    _isFiltering = false;
+                }
             }
         }
         public (string Id, string Value) GetSelectedIdValue() {
