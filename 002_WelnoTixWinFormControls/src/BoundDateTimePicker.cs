@@ -30,9 +30,9 @@ namespace WelnoTix.WinForm.Controls {
         }
         private void BoundDateTimePicker_ValueChanged( object sender, EventArgs e ) {
             Control parent = this;
-            // Stops at the child whose parent's base type is named Form; a picker outside such a
+            // Stops at the child whose parent is a Form; a picker outside a
             // form writes nothing.
-            while ( parent.Parent is not null && !parent.Parent.GetType().BaseType.Name.Equals( "Form" ) ) {
+            while ( parent.Parent is not null && parent.Parent is not Form ) {
                 parent = parent.Parent;
             }
             if ( parent.Parent is null ) {
