@@ -680,6 +680,10 @@ public class BoundPanel : UserControl, IInitializable
                 {
                     method.Invoke(MyRepository, new[] { MyObject });
                 }
+                else
+                {
+                    return;
+                }
                 if (DeleteClick != null)
                 {
                     DeleteClick();
@@ -1007,6 +1011,8 @@ public class BoundPanel : UserControl, IInitializable
         if (MyParentForm is Form form)
         {
             InFill = true;
+            try
+            {
             var field = form.GetType().GetField(MyObjectName);
 
             if (field != null)
@@ -1045,7 +1051,11 @@ public class BoundPanel : UserControl, IInitializable
             {
                 throw new InvalidOperationException($"Das Objekt '{MyObjectName}' existiert nicht im Parent-Form.");
             }
-            InFill = false;
+            }
+            finally
+            {
+                InFill = false;
+            }
         }
 
     }
