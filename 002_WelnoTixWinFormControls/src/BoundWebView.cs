@@ -613,6 +613,7 @@ namespace WelnoTix.WinForm.Controls
                 // Kept in beautiful, which is compared against the file later to detect whether
                 // the user changed it.
                 File.WriteAllText(_currentTempFilePath, beautiful, Encoding.UTF8);
+                var tempFilePath = _currentTempFilePath;
 
                 // 3. Periodische Aktualisierung starten (falls konfiguriert)
                 StartRefreshTimer();
@@ -637,10 +638,9 @@ namespace WelnoTix.WinForm.Controls
                     // 5. Datei einlesen
                     try
                     {
-                        // This reads the shared _currentTempFilePath field. A second external edit
-                        // started before this one exits overwrites that field, so this handler
-                        // would read and delete the newer file.
-                        string updatedHtml = File.ReadAllText(_currentTempFilePath, Encoding.UTF8);
+                        // This reads the file of this edit, kept in a local, so a second external
+                        // edit started before this one exits keeps its own file.
+                        string updatedHtml = File.ReadAllText(tempFilePath, Encoding.UTF8);
 
                         // 6. Auf UI-Thread aktualisieren
                         if (IsHandleCreated)
@@ -685,9 +685,9 @@ namespace WelnoTix.WinForm.Controls
                         // 7. Temporäre Datei löschen
                         try
                         {
-                            if (File.Exists(_currentTempFilePath))
+                            if (File.Exists(tempFilePath))
                             {
-                                File.Delete(_currentTempFilePath);
+                                File.Delete(tempFilePath);
                             }
                         }
                         catch
@@ -696,7 +696,8 @@ namespace WelnoTix.WinForm.Controls
                         }
                         finally
                         {
-                            _currentTempFilePath = null;
+                            if (_currentTempFilePath == tempFilePath)
+                                _currentTempFilePath = null;
                         }
                     }
                 };
@@ -798,10 +799,9 @@ namespace WelnoTix.WinForm.Controls
         private Form GetParentForm()
         {
             Control parent = this;
-            // This stops at the first ancestor whose direct base type is named "Form". A form
-            // derived through another custom form class is not matched, and the result is then
-            // null.
-            while (parent.Parent != null && parent.Parent.GetType().BaseType.Name != "Form")
+            // This stops at the first ancestor that is a Form, including forms derived through
+            // another custom form class.
+            while (parent.Parent != null && !(parent.Parent is Form))
             {
                 parent = parent.Parent;
             };
