@@ -96,7 +96,7 @@ namespace WelnoTix.WinForm.Controls
 
             if (addEmptyItem)
             {
-                if (!items.Exists(x => x.Trim() is "")) // Don't add if exists an empty in the list
+                if (!items.Exists(x => x is not null && x.Trim() is "")) // Don't add if exists an empty in the list
                 {
                     cb.Items.Add("");
                     cb.ListItems.Add("");
@@ -106,6 +106,7 @@ namespace WelnoTix.WinForm.Controls
 
             foreach (var item in items)
             {
+                if (item is null) continue;
                 cb.Items.Add(item);
                 cb.ListItems.Add(item);
                 cb.AllListItems.Add(item);
