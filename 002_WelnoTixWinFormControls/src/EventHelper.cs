@@ -54,11 +54,12 @@ namespace WelnoTix.WinForm.Controls
 			//static field -> second parameter is null!
 
 			FieldInfo mi;
-			// ComboBox keys are looked up on ComboBox itself, other controls on Control, so keys
-			// of other subclasses are not found.
+			// ComboBox keys are looked up on ComboBox and then on Control, other controls on Control,
+			// so keys of other subclasses are not found.
 			if ((control as System.Windows.Forms.ComboBox) != null)
             {
-				mi = typeof(System.Windows.Forms.ComboBox).GetField(eventName, BindingFlags.Static | BindingFlags.NonPublic);
+				mi = typeof(System.Windows.Forms.ComboBox).GetField(eventName, BindingFlags.Static | BindingFlags.NonPublic)
+					?? typeof(System.Windows.Forms.Control).GetField(eventName, BindingFlags.Static | BindingFlags.NonPublic);
 			}
 			else
 			{
