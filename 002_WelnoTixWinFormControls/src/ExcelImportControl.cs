@@ -122,12 +122,12 @@ public class ExcelImportControl : UserControl
     {
         CheckBox clickedCheckBox = (CheckBox)sender;
         // The key checkboxes act as radio buttons, so at most one key is ever checked; cbOverwrite
-        // counts as a checkbox here and is cleared too.
+        // is left as it is.
         if (clickedCheckBox.Checked)
         {
             foreach (Control control in Controls)
             {
-                if (control is CheckBox cb && cb != clickedCheckBox)
+                if (control is CheckBox cb && cb != clickedCheckBox && cb != cbOverwrite)
                 {
                     cb.Checked = false;
                 }
@@ -148,18 +148,25 @@ public class ExcelImportControl : UserControl
         // Parse ignore list
         if (!string.IsNullOrEmpty(txtIgnore.Text))
             ignoreList = txtIgnore.Text.Split(';').Select(x => x.Trim()).Where(x => x != "").ToList();
+        else
+            ignoreList = new List<string>();
 
         using (var package = new ExcelPackage(new FileInfo(openFileDialog.FileName)))
         {
             // Only the first worksheet is read.
             var worksheet = package.Workbook.Worksheets[0];
             PropertyInfo keyProperty = GetSelectedKeyProperty();
-            // Objects without an Id property leave this null, which makes the Found/Changed
-            // filtering below throw.
+            // Objects without an Id property leave this null, so the Found/Changed filtering
+            // below selects nothing by Id.
             PropertyInfo idProperty = GetIdProperty();
             if (keyProperty == null)
             {
                 MessageBox.Show("Bitte einen Key auswählen");
+                return;
+            }
+            if (Controls.Find("txt" + keyProperty.Name, true).FirstOrDefault() is TextBox keyTxt && !int.TryParse(keyTxt.Text, out _))
+            {
+                MessageBox.Show("Bitte eine Spalte für den Key angeben");
                 return;
             }
             foreach (var prop in objectType.GetProperties())
@@ -179,8 +186,8 @@ public class ExcelImportControl : UserControl
             changedIds = changedIds.Distinct().ToList();
             changedObjectIds = changedObjectIds.Distinct().ToList();
             foundObjectIds = foundObjectIds.Distinct().ToList();
-            FoundObjects = Objects.Where(obj => foundObjectIds.Contains(Convert.ToString(idProperty.GetValue(obj)))).ToList();
-            ChangedObjects = Objects.Where(obj => changedObjectIds.Contains(Convert.ToString(idProperty.GetValue(obj)))).ToList();
+            FoundObjects = Objects.Where(obj => idProperty != null && foundObjectIds.Contains(Convert.ToString(idProperty.GetValue(obj)))).ToList();
+            ChangedObjects = Objects.Where(obj => idProperty != null && changedObjectIds.Contains(Convert.ToString(idProperty.GetValue(obj)))).ToList();
             if (keyProperty != null)
             {
                 // This replaces the Id-based result, so changed objects are finally selected by
@@ -213,19 +220,23 @@ public class ExcelImportControl : UserControl
             // Keys compare as strings, so the cell value 5.0 and the property value 5 may not
             // match; only the first matching record is used.
             var obj = objects.FirstOrDefault(obj => Convert.ToString(keyProperty.GetValue(obj)) == Convert.ToString(keyValue));
-            var id = obj?.GetType().GetProperty("Id").GetValue(obj);
+            var id = obj?.GetType().GetProperty("Id")?.GetValue(obj);
             // Unmatched rows still add an entry here, converted from a null id.
             foundObjectIds.Add(Convert.ToString(id));
             var newValue = worksheet.Cells[row, column].Value;
 
-            // Empty cells and values listed in the ignore box never change a record, but a changed
-            // entry is recorded even when SetPropertyValue then declines or fails.
+            // Empty cells and values listed in the ignore box never change a record, and a changed
+            // entry is recorded only when SetPropertyValue actually changed the value.
             if (newValue != null && !ignoreList.Contains(Convert.ToString(newValue)) && obj != null)
             {
+                var oldValue = targetProperty.GetValue(obj);
                 SetPropertyValue(targetProperty, obj, newValue);
 
-                changedIds.Add(Convert.ToString(keyValue));
-                changedObjectIds.Add(Convert.ToString(id));
+                if (!Equals(oldValue, targetProperty.GetValue(obj)))
+                {
+                    changedIds.Add(Convert.ToString(keyValue));
+                    changedObjectIds.Add(Convert.ToString(id));
+                }
             }
         }
     }
