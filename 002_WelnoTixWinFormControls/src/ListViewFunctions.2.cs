@@ -556,6 +556,7 @@ namespace WelnoTix.WinForm.Controls
       // Calling Dispose a second time does nothing.
       if (disposed) return;
       disposed = true;
+      Detach();
       if (attached)
       {
         lv.DrawColumnHeader -= OnDrawColumnHeader;
