@@ -806,7 +806,7 @@ namespace WelnoTix.WinForm.Controls
             else
             {
                 dir = Path.GetDirectoryName(fileName);
-                if (!Directory.Exists(dir))
+                if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
                     Directory.CreateDirectory(dir);
                 // An explicit file name overwrites an existing file.
                 File.Delete(fileName);
@@ -872,7 +872,7 @@ namespace WelnoTix.WinForm.Controls
             if (lv.SelectedItems.Count == 0)
                 return "";
             else
-                return lv.SelectedItems[0].Tag.ToString();
+                return lv.SelectedItems[0].Tag?.ToString() ?? "";
         }
 
 
