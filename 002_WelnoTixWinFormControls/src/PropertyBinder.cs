@@ -145,7 +145,7 @@ public static class PropertyBinder
             string labelText = prop.GetCustomAttributes(typeof(PanelLabelText), true).Any() ? (prop.GetCustomAttributes(typeof(PanelLabelText), true).FirstOrDefault() as PanelLabelText).Captíon : prop.Name;
 
             // Verschachtelte Listen werden übersprungen
-            if (prop.PropertyType == typeof(IList))
+            if (typeof(IList).IsAssignableFrom(prop.PropertyType))
             {
                 continue;
             }
@@ -516,14 +516,14 @@ public static class PropertyBinder
             }
             return timeTextBox;
         }
-        else if (propType.IsEnum)
+        else if (actualType.IsEnum)
         {
             // ComboBox für Enums
             var comboBox = new BoundComboBox
             {
                 ObjectName = objectName,
                 PropertyName = property.Name,
-                EnumSource = propType
+                EnumSource = actualType
             };
             return comboBox;
         }
