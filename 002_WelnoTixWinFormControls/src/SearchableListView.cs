@@ -197,7 +197,7 @@ namespace WelnoTix.WinForm.Controls
         private void btnClear_Click(object sender, EventArgs e)
         {
             tbPattern.Text = "";
-            ShowList(maximumColWidth);
+            ShowList(maximumColWidth, idIsTag, fieldsToShow);
         }
         /// <summary>
         /// ShowItemCount
@@ -233,10 +233,11 @@ namespace WelnoTix.WinForm.Controls
         }
         private void lvData_ColumnHeaderClick(object sender, ColumnClickEventArgs e)
         {
-            // Sorting assumes FromObjectList already filled sortColumns, that the clicked column's
-            // Tag holds a property name and that data is non-empty. The column is looked up by
-            // that Tag, never by its header text.
-            SortColumn sc = sortColumns.First(x => x.Field == ((ListView)sender).Columns[Convert.ToInt32(e.Column.ToString())].Tag.ToString());
+            // Sorting uses the sortColumns filled by FromObjectList, where the clicked column's
+            // Tag holds a property name and data is non-empty. The column is looked up by
+            // that Tag, never by its header text; a column without a matching entry is ignored.
+            SortColumn sc = sortColumns.FirstOrDefault(x => x.Field == ((ListView)sender).Columns[Convert.ToInt32(e.Column.ToString())].Tag?.ToString());
+            if (sc == null) return;
             PropertyInfo descriptionProperty = data[0].GetType().GetProperties().First(y => y.Name == sc.Field);
             PropertyInfo propertyInfo = data.First().GetType().GetProperty(descriptionProperty.Name, BindingFlags.Instance | BindingFlags.IgnoreCase | BindingFlags.Public);
             // The direction flips on every header click, whichever column is clicked. Clicking
@@ -247,7 +248,7 @@ namespace WelnoTix.WinForm.Controls
             data = sortAscending
                     ? data.OrderBy(x => propertyInfo.GetValue(x, null)).ToList()
                     : data.OrderByDescending(x => propertyInfo.GetValue(x, null)).ToList();
-            ShowList(maximumColWidth);
+            ShowList(maximumColWidth, idIsTag, fieldsToShow);
         }
 
         public void FromObjectList<T>(List<T> dataItems, int maxColWidth = 0, bool IdIsTag = true, List<string> shownFields = null, Action<string> progress = null)
@@ -315,6 +316,7 @@ namespace WelnoTix.WinForm.Controls
             // yield its keys.
             data = records;
             this.maximumColWidth = maxColWidth;
+            this.idIsTag = IdIsTag;
             ShowList(maxColWidth, IdIsTag);
         }
         public void RemoveItem<T>(T item)
@@ -613,7 +615,7 @@ namespace WelnoTix.WinForm.Controls
             // Filtering happens only when the search box loses focus, not on every keystroke, and
             // only if the text differs from the last applied pattern.
             if (tbPattern.Text == shownPattern) return;
-            ShowList(maximumColWidth);
+            ShowList(maximumColWidth, idIsTag, fieldsToShow);
         }
 
         private void lvData_SelectedIndexChanged(object sender, EventArgs e)
@@ -639,7 +641,9 @@ namespace WelnoTix.WinForm.Controls
                             // through the repository's FindById. The reloaded entity is then
                             // written back into the parent form's field and its bound controls are
                             // refreshed.
-                            MyObject = byId.Invoke(MyRepository, new object?[] { id, Type.Missing })!;
+                            Type idType = byId.GetParameters()[0].ParameterType;
+                            object? idValue = idType.IsInstanceOfType(id) ? id : idType == typeof(Guid) ? Guid.Parse(id!) : Convert.ChangeType(id, idType);
+                            MyObject = byId.Invoke(MyRepository, new object?[] { idValue, Type.Missing })!;
                             SetParentObject();
                             Form? formParent = this.ParentForm;
                             if (formParent is null) { }
