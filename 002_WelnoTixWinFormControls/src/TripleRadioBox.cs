@@ -171,10 +171,10 @@ namespace WelnoTix.WinForm.Controls
 
             // RadioButton.Radiobutton -> ItemCheck mehrfach ausgelöst (mittels inChange verhindert ItemCheck mehrmals bei Radiobutton (einmal aus und einmal ein))
 
-            if (handler != null & !inChange &&
-                    (Decision == TripleRadioDecision.All && rbAll.Checked) ||
+            if (!inChange &&
+                    ((Decision == TripleRadioDecision.All && rbAll.Checked) ||
                     (Decision == TripleRadioDecision.Yes && rbYes.Checked) ||
-                    (Decision == TripleRadioDecision.No && rbNo.Checked))
+                    (Decision == TripleRadioDecision.No && rbNo.Checked)))
             {
                 inChange = true;
                 handler?.Invoke(this, e);
