@@ -206,6 +206,11 @@ namespace WelnoTix.WinForm.Controls
 			}
 			catch (ArgumentException ex)
 			{
+				// While the search text is being typed, an incomplete pattern is silently ignored.
+				if (this.suppressRegexWarning)
+				{
+					return null;
+				}
 				MessageBox.Show(this,
 					"Ungueltiger regulaerer Ausdruck:" + Environment.NewLine + ex.Message,
 					"Suchen", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -548,7 +553,15 @@ namespace WelnoTix.WinForm.Controls
 			{
 				return;
 			}
-			this.HighlightAll();
+			this.suppressRegexWarning = true;
+			try
+			{
+				this.HighlightAll();
+			}
+			finally
+			{
+				this.suppressRegexWarning = false;
+			}
 		}
 
 		private void chkHighlight_CheckedChanged(Object sender, EventArgs e)
@@ -855,6 +868,9 @@ namespace WelnoTix.WinForm.Controls
 		#region private Felder
 
 		private TextBoxBase target;
+
+		/// <summary>Unterdrueckt die Meldung bei ungueltigem Ausdruck waehrend der Eingabe.</summary>
+		private Boolean suppressRegexWarning;
 
 		/// <summary>Geometrie der Optionen, die eine Zeile nach oben ruecken, wenn die Ersetzen-Felder fehlen.</summary>
 		private Int32 topHighlight, topCase, topWholeWord, topWrap, topRegex, topDirection, topCloseWithReplace, topCloseWithoutReplace;
