@@ -621,8 +621,11 @@ namespace WelnoTix.WinForm.Controls
             }
 
             // Restored through SelectedText instead of Text so that the step can be undone.
+            var oldMaxLength = rtbText.MaxLength;
+            rtbText.MaxLength = int.MaxValue;
             rtbText.SelectAll();
             rtbText.SelectedText = originalText;
+            rtbText.MaxLength = oldMaxLength;
             rtbText.Select(0, 0);
         }
 
