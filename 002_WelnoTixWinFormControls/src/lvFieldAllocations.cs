@@ -166,8 +166,15 @@ namespace WelnoTix.WinForm.Controls
             try
             {
                 // Erst UTF-8, dann Latin1 als Fallback
-                string? headerLine = File.ReadLines(filePath, Encoding.UTF8).FirstOrDefault()
-                                  ?? File.ReadLines(filePath, Encoding.Latin1).FirstOrDefault();
+                string? headerLine;
+                try
+                {
+                    headerLine = File.ReadLines(filePath, new UTF8Encoding(false, true)).FirstOrDefault();
+                }
+                catch (DecoderFallbackException)
+                {
+                    headerLine = File.ReadLines(filePath, Encoding.Latin1).FirstOrDefault();
+                }
 
                 if (string.IsNullOrWhiteSpace(headerLine))
                 {
