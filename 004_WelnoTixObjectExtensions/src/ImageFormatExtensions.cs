@@ -942,7 +942,7 @@ namespace WelnoTix.ObjectExtensions
                         int offsetY = (200 - height) / 2 ;
 
                         // Kopiere skaliertes Bild in die Mitte des weißen Bildes
-                        target.Composite(original, offsetX, offsetY, CompositeOperator.Copy);
+                        target.Composite(original, offsetX, offsetY, CompositeOperator.Over);
 
                         // Speichere als WebP
                         target.Write(targetPath, MagickFormat.WebP);
@@ -1029,7 +1029,7 @@ namespace WelnoTix.ObjectExtensions
                         // composited at 0,0 so that both align pixel for pixel.
                         using (var background = new MagickImage(ToMagickColor((System.Drawing.Color)backgroundForTransparency), image.Width, image.Height))
                         {
-                            background.Composite(image, 0, 0, CompositeOperator.Copy);
+                            background.Composite(image, 0, 0, CompositeOperator.Over);
                             return ToBytesAs(background, targetFormat, jpegQuality, webpQuality, $"Format {targetFormat} wird in der Byte[]-Konvertierung nicht unterstützt.");
                         }
                     }
@@ -1108,7 +1108,7 @@ namespace WelnoTix.ObjectExtensions
                             // bottom.
                             int offsetX = (canvasSize - width) / 2;
                             int offsetY = (canvasSize - height) / 2;
-                            canvas.Composite(image, offsetX, offsetY, CompositeOperator.Copy);
+                            canvas.Composite(image, offsetX, offsetY, CompositeOperator.Over);
 
                             return ToBytesAs(
                                 canvas,

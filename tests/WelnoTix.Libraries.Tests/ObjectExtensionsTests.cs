@@ -93,6 +93,28 @@ public class ObjectExtensionsTests
     }
 
     [Fact]
+    public async Task ThumbnailShowsTheBackgroundWhereTheImageIsTransparent()
+    {
+        using var source = new MagickImage(MagickColors.Transparent, 300, 600);
+        var bytes = await ImageFormatExtensions.CreateThumbnailAsync(source.ToByteArray(MagickFormat.Png), TargetImageFormats.Png,
+            backgroundColor: System.Drawing.Color.Yellow);
+        using var thumbnail = SKBitmap.Decode(bytes);
+        Assert.Equal(SKColors.Yellow, thumbnail.GetPixel(100, 100));
+    }
+
+    [Fact]
+    public void ListOfNumbersIsFilledFromRepeatedElements()
+    {
+        var order = (Order)XmlFunctions.CreateInstanceFromXml("<order><menge>2</menge><menge>5</menge></order>", typeof(Order).AssemblyQualifiedName!);
+        Assert.Equal([2, 5], order.Menge);
+    }
+
+    public class Order
+    {
+        public List<int> Menge { get; set; } = [];
+    }
+
+    [Fact]
     public void ListGoesToExcelWithCaptionsAndShading()
     {
         System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-AT");
