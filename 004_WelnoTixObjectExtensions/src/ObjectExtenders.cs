@@ -109,7 +109,7 @@ namespace WelnoTix.ObjectExtensions
         /// <summary>
         /// Finds public auto-properties by regex and, when a class of the property's type is
         /// defined in the same text, adds "Prop.Nested" names recursively. The class body match
-        /// stops at the first '}'.
+        /// stops at the first '}' followed by only whitespace and another '}'.
         /// </summary>
         public static List<string> ExtractPropertyNames(string classCode)
         {
@@ -132,7 +132,7 @@ namespace WelnoTix.ObjectExtensions
                 if (nestedMatch.Success)
                 {
                     string nestedTypeName = nestedMatch.Groups[1].Value;
-                    string nestedClassPattern = @"public\s+class\s+" + nestedTypeName + @"\s*{(.*?)}";
+                    string nestedClassPattern = @"public\s+class\s+" + nestedTypeName + @"\s*{(.*?})\s*}";
                     Match nestedClassMatch = Regex.Match(classCode, nestedClassPattern, RegexOptions.Singleline);
 
                     if (nestedClassMatch.Success)
