@@ -355,7 +355,7 @@ public static class StringExtensions
         // Multilingual Plane are lost.
         retval = Regex.Replace(retval, @"[\uD800-\uDBFF][\uDC00-\uDFFF]|[\uD800-\uDBFF]|[\uDC00-\uDFFF]", "");
 
-        retval = retval.Replace("\\\"", "\"");
+        retval = retval.Replace("\\\"", "\"").Replace("\\\\", "\\");
         retval = retval.Replace("\n", "");
         var lastClosingBrace = text.LastIndexOf('}');     // im Original
         if (lastClosingBrace != -1)
@@ -389,7 +389,7 @@ public static class StringExtensions
                 url = "https://" + url; // Füge https hinzu, falls es fehlt
             }
 
-            return $"<a href='{url}' target='_NEW'>{match.Value}</a>";
+            return $"<a href='{WebUtility.HtmlEncode(url)}' target='_NEW'>{WebUtility.HtmlEncode(match.Value)}</a>";
         }
             
         );
