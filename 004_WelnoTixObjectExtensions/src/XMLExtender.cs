@@ -100,7 +100,7 @@ public static class XMLExtender
 	public static double DoubleElementValueNull(this XElement element)
 	{
 		if (element == null) Debug.WriteLine("");
-		if (element != null) return double.Parse(element.Value);
+		if (element != null) return double.Parse(element.Value, System.Globalization.CultureInfo.InvariantCulture);
 		return 0.0;
 	}
 
@@ -140,8 +140,8 @@ public static class XMLExtender
 			return 0;
 
 		var attributeValue = element.Attribute(attributeName);
-		// decimal.Parse uses the current culture, unlike ParseDecimalWithUnit.
-		return attributeValue == null ? 0 : decimal.Parse(attributeValue.Value);
+		// decimal.Parse uses the invariant culture, like ParseDecimalWithUnit.
+		return attributeValue == null ? 0 : decimal.Parse(attributeValue.Value, System.Globalization.CultureInfo.InvariantCulture);
 	}
 
 
