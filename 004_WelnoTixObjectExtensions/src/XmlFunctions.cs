@@ -171,9 +171,9 @@ namespace WelnoTix.ObjectExtensions
 				var propertyInfo = type.GetProperty(ToPascalCase(subElement.Name.LocalName));
 				if (propertyInfo != null)
 				{
-					// Only List<T> is treated as a collection, and its items are always built with
-					// CreateObject, so List<int> or List<string> items fail in
-					// Activator.CreateInstance.
+					// Only List<T> is treated as a collection; class items are built with
+					// CreateObject and simple items such as int or string with
+					// ConvertValue.
 					if (propertyInfo.PropertyType.IsGenericType && propertyInfo.PropertyType.GetGenericTypeDefinition() == typeof(List<>))
 					{
 						// Behandlungv von Listen
@@ -186,7 +186,9 @@ namespace WelnoTix.ObjectExtensions
 						// is rebuilt once per element and the last build wins.
 						foreach (var listItemElement in element.Elements(subElement.Name))
 						{
-							var listItemInstance = CreateObject(listItemElement, listElementType);
+							var listItemInstance = listElementType.IsClass && listElementType != typeof(string)
+								? CreateObject(listItemElement, listElementType)
+								: ConvertValue(listItemElement.Value, listElementType);
 							addMethod.Invoke(listInstance, new[] { listItemInstance });
 						}
 
@@ -230,7 +232,7 @@ namespace WelnoTix.ObjectExtensions
 				}
 				else if (targetType == typeof(double))
 				{
-					return double.Parse(value);
+					return double.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 				}
 				else if (targetType == typeof(bool))
 				{
