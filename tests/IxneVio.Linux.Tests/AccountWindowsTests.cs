@@ -56,6 +56,48 @@ public sealed class AccountWindowsTests : IDisposable
     }
 
     /// <summary>
+    /// The IMAP sign-in for one address fails; back on the address page the address is changed and "Manuell
+    /// einrichten…" chosen: the account handed over is for the new address, not the failed attempt's.
+    /// </summary>
+    [Fact]
+    public async Task Wizard_manual_setup_after_a_failed_sign_in_takes_the_changed_address()
+    {
+        var first = "alice@h10-" + Guid.NewGuid().ToString("N") + ".invalid";
+        var second = "bob@h10-" + Guid.NewGuid().ToString("N") + ".invalid";
+        UseFolder(_folder);
+        var result = await Session.Dispatch(async () =>
+        {
+            var wizard = new AccountWizardWindow();
+            wizard.Show();
+            try
+            {
+                wizard.FindControl<TextBox>("EmailBox")!.Text = first;
+                Click(wizard, "NextButton");
+                await Until(() => wizard.FindControl<Control>("ChoicePage")!.IsVisible, 60);
+                var choices = wizard.FindControl<ListBox>("ChoiceList")!;
+                choices.SelectedItem = choices.ItemsSource!.Cast<SetupChoiceRow>().First(r => r.Choice.Kind == SetupChoiceKind.Imap);
+                Click(wizard, "NextButton");
+                wizard.FindControl<TextBox>("PasswordBox")!.Text = "pw1";
+                Click(wizard, "NextButton");
+                var status = wizard.FindControl<TextBlock>("StatusText")!;
+                await Until(() => wizard.FindControl<Button>("NextButton")!.IsEnabled && (status.Text ?? "").Contains("Manuell einrichten"), 120);
+                Click(wizard, "BackButton");
+                Click(wizard, "BackButton");
+                wizard.FindControl<TextBox>("EmailBox")!.Text = second;
+                Click(wizard, "ManualButton");
+                return wizard.Result;
+            }
+            finally
+            {
+                wizard.Close();
+            }
+        }, CancellationToken.None);
+
+        Assert.NotNull(result);
+        Assert.Equal((AccountKind.Imap, second), (result.Account.Kind, result.Account.EmailAddress));
+    }
+
+    /// <summary>
     /// A CalDAV companion placed first is no sending account: the IMAP account below it is the default, and
     /// "Als Standard" stays off for the CalDAV account.
     /// </summary>

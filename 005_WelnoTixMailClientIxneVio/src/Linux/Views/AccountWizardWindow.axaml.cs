@@ -25,6 +25,7 @@ public partial class AccountWizardWindow : Window
     private string _userFor = string.Empty;
     private CancellationTokenSource? _cts;
     private AutoSetupResult? _partial;
+    private string _partialFor = string.Empty;
     private AutoSetupResult? _done;
     private bool _busy;
     private Control? _page;
@@ -308,6 +309,7 @@ public partial class AccountWizardWindow : Window
         {
             // This is kept so that "Manuell einrichten…" can carry on from what was already found.
             _partial = result;
+            _partialFor = Text(EmailBox);
             SetStatus(result.Problem, true);
             return;
         }
@@ -348,6 +350,7 @@ public partial class AccountWizardWindow : Window
         if (!result.Complete)
         {
             _partial = result;
+            _partialFor = Text(EmailBox);
             SetStatus(result.Problem + " " + L.T("Angaben prüfen oder „Manuell einrichten…“ wählen."), true);
             return;
         }
@@ -378,10 +381,11 @@ public partial class AccountWizardWindow : Window
         // Von der Adressseite aus ist noch nichts ausgewählt: die Vorlage ergibt sich aus der Adresse.
         var choice = _page != EmailPage ? SelectedChoice : null;
         choice ??= new SetupChoice { Kind = SetupChoiceKind.Imap, Mail = MailProviderDetector.Detect(email) };
-        // A partial result from a failed sign-in is reused only if its account kind matches the
-        // chosen type. Otherwise a fresh account is built from the template, and no DavUrl is
-        // passed on.
-        var used = _partial is not null && _partial.Account.Kind == choice.AccountKind ? _partial : null;
+        // A partial result from a failed sign-in is reused only if it was made for the same address
+        // and its account kind matches the chosen type. Otherwise a fresh account is built from the
+        // template, and no DavUrl is passed on.
+        var used = _partial is not null && _partialFor.Equals(email, StringComparison.OrdinalIgnoreCase)
+            && _partial.Account.Kind == choice.AccountKind ? _partial : null;
         var account = used?.Account ?? AccountAutoSetup.CreateAccount(choice, NameBox.Text ?? string.Empty, email);
         // The user name box counts only on the login page. On other pages it may still hold a
         // value from an earlier visit.
