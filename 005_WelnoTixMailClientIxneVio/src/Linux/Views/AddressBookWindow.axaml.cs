@@ -51,7 +51,9 @@ public partial class AddressBookWindow : Window
         CancelButton.Click += (_, _) => Close(null);
         Opened += async (_, _) =>
         {
-            List<FolderItem> folders = await session.Items.GetFoldersAsync(Model.FolderKind.Contacts);
+            List<FolderItem> folders = session is null
+                ? new List<FolderItem>()
+                : await session.Items.GetFoldersAsync(Model.FolderKind.Contacts);
             _folders = folders;
             FolderBox.ItemsSource = _folders.Select(f => f.Name).Prepend(L.T("Alle Kontakte")).ToList();
             // Setting the index raises SelectionChanged, which performs the first load.
