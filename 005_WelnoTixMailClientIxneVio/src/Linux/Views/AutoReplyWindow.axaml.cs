@@ -148,7 +148,7 @@ public partial class AutoReplyWindow : Window
         }
         finally
         {
-            SettingsPanel.IsEnabled = true;
+            SettingsPanel.IsEnabled = _current is not null && _settings.ContainsKey(_current.Id);
         }
     }
 
