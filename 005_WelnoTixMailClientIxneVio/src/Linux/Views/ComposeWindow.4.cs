@@ -490,7 +490,14 @@ public partial class ComposeWindow : Window
         // Folders among the dropped items are skipped; only files are attached.
         foreach (var file in items.OfType<IStorageFile>())
         {
-            _attachments.Add(new ComposeAttachment { FileName = file.Name, Content = await ReadAsync(file), ContentType = MimeTypes.GetMimeType(file.Name) });
+            try
+            {
+                _attachments.Add(new ComposeAttachment { FileName = file.Name, Content = await ReadAsync(file), ContentType = MimeTypes.GetMimeType(file.Name) });
+            }
+            catch (Exception exception)
+            {
+                await Dialogs.InfoAsync(this, L.T("Anhang"), L.T("Die Datei '{0}' konnte nicht angehängt werden:{1}{2}", file.Name, Environment.NewLine, exception.Message));
+            }
         }
         ShowAttachments();
         MarkDirty();
