@@ -167,8 +167,15 @@ public partial class ComposeWindow
         });
         if (file is null) return;
 
-        await using var stream = await AttachmentSave.OpenAsync(this, file, attachment.FileName, L.T("Anlage speichern"));
-        if (stream is not null) await stream.WriteAsync(attachment.Content);
+        try
+        {
+            await using var stream = await AttachmentSave.OpenAsync(this, file, attachment.FileName, L.T("Anlage speichern"));
+            if (stream is not null) await stream.WriteAsync(attachment.Content);
+        }
+        catch (Exception e)
+        {
+            await Dialogs.ErrorAsync(this, L.T("Anlage speichern"), e);
+        }
     }
 
     async Task<ComposeDraft> BuildDraftAsync()
