@@ -66,6 +66,7 @@ public partial class ExternalCommandsWindow : Window
 			catch (Exception ex)
 			{
 				await Dialogs.ErrorAsync(this, L.T("Externe Befehle laden"), ex);
+				OkButton.IsEnabled = false;
 			}
 
 			// This runs even after a failed load and then shows an empty list.
