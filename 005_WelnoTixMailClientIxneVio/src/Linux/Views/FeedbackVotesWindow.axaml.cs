@@ -57,7 +57,7 @@ public partial class FeedbackVotesWindow : Window, IFeedbackWindow
     {
         // OpenRadio's checked state flips whichever scope button is clicked, so this one handler
         // covers both. Before the window has loaded, the Opened handler does the first load. While
-        // a load is running, a second one is not started.
+        // a load is running, a second one is not started; that load reloads if the scope changed.
         if (!_loading && IsLoaded)
             await LoadListAsync();
     }
@@ -74,9 +74,10 @@ public partial class FeedbackVotesWindow : Window, IFeedbackWindow
         RefreshButton.IsEnabled = false;
         _loading = true;
         var retry = false;
+        var openScope = OpenRadio.IsChecked == true;
         try
         {
-            var votes = await _ui.Client.GetVotesAsync(OpenRadio.IsChecked == true);
+            var votes = await _ui.Client.GetVotesAsync(openScope);
             // The window may have closed during the request, so the result is dropped instead of
             // touching its controls.
             if (_closed) return;
@@ -109,6 +110,8 @@ public partial class FeedbackVotesWindow : Window, IFeedbackWindow
         }
         // The stored verified address was rejected: ask the user to sign in again, then reload once.
         if (retry && await _ui.EnsureSignedInAsync(this))
+            await LoadListAsync(select);
+        else if (!_closed && openScope != (OpenRadio.IsChecked == true))
             await LoadListAsync(select);
     }
 
