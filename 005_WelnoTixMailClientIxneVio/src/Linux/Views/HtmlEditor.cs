@@ -184,7 +184,18 @@ public sealed class HtmlEditor : Panel, ITextFindTarget
         // Navigating replaces the document, so the current HTML is read out first and put back
         // after the reload.
         string html = await CallAsync("getHtml()");
-        await LoadDocumentAsync(html);
+        try
+        {
+            await LoadDocumentAsync(html);
+        }
+        catch (Exception ex)
+        {
+            Log.Error("HTML-Editor neu laden", ex);
+            Children.Remove(_web);
+            _ready = false;
+            _plain.Text = ToText(html);
+            _plain.IsVisible = true;
+        }
     }
 
     private async Task LoadDocumentAsync(string html)
