@@ -58,7 +58,11 @@ public partial class MeetingPreviewWindow : Window
         NextButton.Click += async (_, _) => await NavigateAsync(1);
         CloseButton.Click += (_, _) => Close();
         // Einmaliges Laden nach dem Anzeigen.
-        Opened += async (_, _) => await LoadAsync();
+        Opened += async (_, _) =>
+        {
+            try { await LoadAsync(); }
+            catch (System.Exception ex) { await Dialogs.ErrorAsync(this, L.T("Vorschau im Kalender"), ex); }
+        };
     }
 
     private async Task LoadAsync()
