@@ -645,6 +645,7 @@ public partial class MessageReader : UserControl, ITextFindTarget
         if (_browser is not null)
         {
             RememberFocusBeforeBrowser();
+            _documentPending = true;
             _browser.NavigateToString(MessageView.WithContentPolicy(SeldaZo.MessageDocument(html), _allowExternal));
             return;
         }
@@ -682,6 +683,7 @@ public partial class MessageReader : UserControl, ITextFindTarget
     }
 
     private NativeWebView? _browser;
+    private bool _documentPending;
     private IInputElement? _focusBeforeBrowser;
     private DateTime _focusRememberedAt;
 
@@ -755,8 +757,13 @@ public partial class MessageReader : UserControl, ITextFindTarget
     {
         // Requests with no address are left alone.
         if (e.Request is not { } address) return;
-        // about: and data: are how the own document is loaded, so they pass.
-        if (address.Scheme is "about" or "data") return;
+        // about: and data: are how the own document is loaded, so they pass; data: only while the own
+        // document is pending.
+        if (address.Scheme == "about" || (address.Scheme == "data" && _documentPending))
+        {
+            _documentPending = false;
+            return;
+        }
         if (address.OriginalString.Length == 0) return;
         // A fragment on about:blank, or on an empty address, is an anchor inside the shown
         // document and may navigate.
