@@ -323,7 +323,9 @@ public partial class NoteWindow : Window
         else if (_dirty)
         {
             e.Cancel = true;
+            while (_saving) await Task.Delay(50);
             await SaveAsync();
+            if (_dirty) return; // Sichern fehlgeschlagen: Fenster bleibt offen, Text bleibt erhalten
             _closeDone = true;
             Close();
         }
