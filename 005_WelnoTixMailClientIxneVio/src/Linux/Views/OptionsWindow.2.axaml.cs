@@ -273,7 +273,7 @@ public partial class OptionsWindow : Window
         var settings = Users.DefaultUser.Settings;
 
         settings.UseSplitView = ReadingPaneBox.SelectedIndex == 1;
-        settings.MarkReadOnClick = MarkReadBox.SelectedIndex == 1;
+        settings.MarkReadEnabled = MarkReadBox.SelectedIndex == 1;
         // An emptied box gives null, which saves 10 seconds. The cast truncates, so 2.7 becomes 2.
         settings.MarkReadSeconds = (int)(MarkReadSecondsBox.Value ?? 10);
         settings.BlockRemoteContent = BlockImagesBox.IsChecked == true;
