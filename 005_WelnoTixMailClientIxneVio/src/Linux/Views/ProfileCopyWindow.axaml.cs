@@ -218,9 +218,12 @@ public partial class ProfileCopyWindow : Window
         });
 
         var sourceStore = _source.CreateStore();
-        var targetStore = target.CreateStore();
+        // Both come from MailProfile.CreateStore, so they share one type; until the target is
+        // created, targetStore only points at the source store.
+        var targetStore = sourceStore;
         try
         {
+            targetStore = target.CreateStore();
             var token = _cts.Token;
             // The token is also passed to Task.Run, so a cancellation before the task starts also
             // ends in OperationCanceledException.
@@ -257,7 +260,10 @@ public partial class ProfileCopyWindow : Window
         {
             _running = false;
             sourceStore.Dispose();
-            targetStore.Dispose();
+            if (!ReferenceEquals(targetStore, sourceStore))
+            {
+                targetStore.Dispose();
+            }
             CloseButton.Content = L.T("Schließen");
             NewTargetButton.IsEnabled = true;
             TargetBox.IsEnabled = true;
