@@ -369,8 +369,7 @@ public partial class ReminderWindow : Window
             Pending.TryAdd(entry.Key, 0);
             _entries.Remove(entry);
         }
-        if (_entries.Count > 0)
-            Fill(SelectedEntries.Where(_entries.Contains).Select(e => e.Key).ToHashSet());
+        Fill(SelectedEntries.Where(_entries.Contains).Select(e => e.Key).ToHashSet());
         try
         {
             // Actions run one after another off the UI thread. The first exception ends the loop,
