@@ -110,6 +110,9 @@ public partial class RulesWindow : Window
       if (ScopeBox.SelectedItem is not ScopeChoice choice || choice.AccountId == _serverAccountId)
         return;
       _serverAccountId = choice.AccountId;
+      // The previous scope's rules must not stay listed if loading the new scope fails.
+      _rules = [];
+      FillList(null);
       HintText.Text = Server
         ? L.T("Serverregeln laufen auf dem Server von Microsoft 365, auch wenn IxneVio nicht geöffnet ist, und gelten ebenso in Outlook und im Web. Das Kontrollkästchen schaltet eine Regel ein oder aus.")
         : _hintLocal;
