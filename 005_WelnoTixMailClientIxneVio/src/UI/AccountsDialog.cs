@@ -468,10 +468,15 @@ public partial class AccountsDialog : Form
     private async void btnEdit_Click(object? sender, EventArgs e)
     {
         var selected = SelectedAccount;
-        // Local folders are ignored here, so double-click and Enter do nothing on them;
-        // RenameLocalAsync is the path for renaming them.
-        if (_session is null || selected is null || selected.Kind == AccountKind.Local)
+        // Local folders have no account settings; Edit, double-click and Enter rename them
+        // through RenameLocalAsync.
+        if (_session is null || selected is null)
             return;
+        if (selected.Kind == AccountKind.Local)
+        {
+            await RenameLocalAsync(selected);
+            return;
+        }
 
         try
         {
