@@ -351,6 +351,7 @@ public partial class AppointmentForm {
                 // block, so the description never carries both.
                 if (!oldSupport && oldUrl.Length > 0) save = RemoveJoinBlock(save, oldUrl);
                 if (support) save += OnlineMeetings.SupportHtml(provider, url);
+                else if (url.Length > 0) save += JoinBlock(provider, url);
             }
         } else {
             // The old join block goes only when the URL changed; an unchanged URL keeps the
