@@ -563,7 +563,7 @@ public class ContactForm : Form
             c.Birthday = null;
         }
         else if (original.HasValue && original.Value.Year <= 1604
-            && original.Value.Month == chosen.Month && original.Value.Day == chosen.Day)
+            && original.Value.Month == chosen.Month && Math.Min(original.Value.Day, DateTime.DaysInMonth(chosen.Year, chosen.Month)) == chosen.Day)
         {
             c.Birthday = original;                        // unverändert: Geburtstag ohne Jahr erhalten
         }
