@@ -768,6 +768,7 @@ public partial class ContactsModuleView : UserControl, IModuleView
             folder.IsVisible = !folder.IsVisible;
             await S.Items.SaveFolderAsync(folder);
             await ReloadFoldersAsync();
+            await ReloadContactsAsync(true);
         }
         catch (Exception ex) { Program.ShowError(L.T("Ordner ein-/ausblenden"), ex); }
     }
@@ -780,7 +781,11 @@ public partial class ContactsModuleView : UserControl, IModuleView
         // rebuild.
         if (_host.Options.ContactsShowAllFolders == all) return;
         SearchScopeOptions.Save(_host, o => o.ContactsShowAllFolders = all);
-        await ReloadFoldersAsync();
+        await SafeAsync(L.T("Kontakte laden"), async () =>
+        {
+            await ReloadFoldersAsync();
+            await ReloadContactsAsync(true);
+        });
     }
 
     /// <summary>Das Konto, in dem ein neuer Kontaktordner angelegt wird: das des gerade gewählten Ordners bzw. Kontos, sonst das persönliche Konto.</summary>
