@@ -36,6 +36,7 @@ namespace WelnoTix.MailClient.IxneVio.UI
         private readonly SpeechSynthesizer _synth = new SpeechSynthesizer();
         private readonly string _recordFolder;
         private TaskCompletionSource _current;
+        private Prompt _currentPrompt;
         private CancellationTokenSource _recordCts;
         private int _recordIndex;
 
@@ -63,7 +64,7 @@ namespace WelnoTix.MailClient.IxneVio.UI
                 _synth.SetOutputToDefaultAudioDevice();
                 // Only live output completes tasks through this event; recording completes them by
                 // its own delay.
-                _synth.SpeakCompleted += (_, _) => _current?.TrySetResult();
+                _synth.SpeakCompleted += (_, e) => { if (e.Prompt == _currentPrompt) _current?.TrySetResult(); };
             }
         }
 
@@ -100,7 +101,9 @@ namespace WelnoTix.MailClient.IxneVio.UI
             _current = tcs;
             try
             {
-                _synth.SpeakAsync(Spoken(text)); // Asynchron, damit der Demo-Rhythmus (Pausen zwischen Zeilen) einhaltbar bleibt
+                var prompt = new Prompt(Spoken(text));
+                _currentPrompt = prompt;
+                _synth.SpeakAsync(prompt); // Asynchron, damit der Demo-Rhythmus (Pausen zwischen Zeilen) einhaltbar bleibt
             }
             catch (Exception exception)
             {
