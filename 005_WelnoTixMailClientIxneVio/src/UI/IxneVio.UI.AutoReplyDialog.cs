@@ -202,7 +202,7 @@ public partial class AutoReplyDialog : Form
     private void setting_Changed(object? sender, EventArgs e)
     {
         if (_loading) return;
-        if (_current is not null) _modified.Add(_current.Id);
+        if (_current is not null && _settings.ContainsKey(_current.Id)) _modified.Add(_current.Id);
         UpdateEnabled();
     }
 
@@ -249,6 +249,16 @@ public partial class AutoReplyDialog : Form
             }
             // Must run before the loop, since the open page's edits are not yet in _settings.
             ReadInto(_current.Id); // the account whose page is open
+        }
+        // Pages read earlier on an account switch are checked from their stored settings.
+        foreach (var accountId in _modified)
+        {
+            var stored = _settings[accountId];
+            if (string.Equals(stored.Status, "scheduled", StringComparison.OrdinalIgnoreCase) && stored.EndUtc <= stored.StartUtc)
+            {
+                DialogHelper.Warn(this, L.T("Das Ende des Zeitraums muss nach dem Beginn liegen."), cboAccount);
+                return;
+            }
         }
         btnOk.Enabled = false;
         try
