@@ -282,10 +282,17 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
         var clear = new ToolStripMenuItem(L.T("Alle Kategorien entfernen"));
         clear.Click += async (_, _) =>
         {
-            foreach (var message in Selection)
+            try
             {
-                await Session.Mail.SetCategoriesAsync(message, []);
-                messageList.UpdateItem(message);
+                foreach (var message in Selection)
+                {
+                    await Session.Mail.SetCategoriesAsync(message, []);
+                    messageList.UpdateItem(message);
+                }
+            }
+            catch (Exception ex)
+            {
+                Program.ShowError(L.T("Kategorisieren"), ex);
             }
         };
         menu.Add(clear);
