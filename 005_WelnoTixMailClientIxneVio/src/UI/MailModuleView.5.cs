@@ -440,11 +440,16 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
     {
         var folder = SelectedFolder;
         if (folder == null) return;
-        // The flag is toggled in memory before saving; if saving throws, the item keeps the new
-        // value, and since this handler has no try/catch the exception escapes the async void
-        // method.
+        // The flag is toggled in memory before saving; if saving throws, the previous value is
+        // restored and the error is shown.
         folder.IsFavorite = !folder.IsFavorite;
-        await Session.Items.SaveFolderAsync(folder);
+        try { await Session.Items.SaveFolderAsync(folder); }
+        catch (Exception exception)
+        {
+            folder.IsFavorite = !folder.IsFavorite;
+            Program.ShowError(L.T("Favoriten"), exception);
+            return;
+        }
         await ReloadFoldersAsync();
     }
 
