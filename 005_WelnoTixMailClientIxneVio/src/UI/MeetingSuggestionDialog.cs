@@ -720,7 +720,7 @@ public class MeetingSuggestionDialog : Form
             return;
         }
 
-        btnGenerate.Enabled = btnApply.Enabled = false;
+        btnGenerate.Enabled = btnApply.Enabled = btnAddOne.Enabled = false;
         try
         {
             var type = cboType.SelectedItem as MeetingType;
@@ -735,6 +735,7 @@ public class MeetingSuggestionDialog : Form
             Program.ShowError(L.T("Terminvorschläge eintragen"), ex);
             // Buttons are enabled again only on failure; on success the dialog closes.
             btnGenerate.Enabled = btnApply.Enabled = true;
+            UpdateSuggestionButtons();
         }
     }
 
