@@ -361,10 +361,17 @@ public class MessageWindow : Form
     private async void btnUnread_Click(object? sender, EventArgs e)
     {
         if (_item is null || _host is null) return;
-        await _host.Session.Mail.SetReadAsync([_item], false);
-        // The window is closed right after the message is marked unread, so it is not marked read
-        // again while still on screen.
-        Close();
+        try
+        {
+            await _host.Session.Mail.SetReadAsync([_item], false);
+            // The window is closed right after the message is marked unread, so it is not marked read
+            // again while still on screen.
+            Close();
+        }
+        catch (Exception ex)
+        {
+            Program.ShowError(L.T("Ungelesen"), ex);
+        }
     }
 
     private void btnPrint_Click(object? sender, EventArgs e) => readingPane.Print();
