@@ -178,9 +178,10 @@ public partial class ProfileCopyDialog : Form
         // Both stores stay open for the whole copy. They are disposed only in the finally block,
         // after the task has ended or failed.
         var sourceStore = _source.CreateStore();
-        var targetStore = target.CreateStore();
+        var targetStore = sourceStore;
         try
         {
+            targetStore = target.CreateStore();
             var token = _cts.Token;
             // The copy runs on a pool thread. The Progress instance was created on the UI thread,
             // so its callbacks come back there and may touch the controls.
@@ -216,7 +217,10 @@ public partial class ProfileCopyDialog : Form
         {
             _running = false;
             sourceStore.Dispose();
-            targetStore.Dispose();
+            if (!ReferenceEquals(targetStore, sourceStore))
+            {
+                targetStore.Dispose();
+            }
             UseWaitCursor = false;
             btnClose.Text = L.T("Schließen");
             btnNewTarget.Enabled = cboTarget.Enabled = true;
