@@ -286,7 +286,7 @@ public class SalutationDataDialog : Form
         var index = Array.IndexOf(GenderCodes, SalutationData.NormalizeCode(code));
         // The index follows GenderCodes (F, M, D, U); a code that NormalizeCode does not turn into
         // one of these falls back to index 3, "unbekannt".
-        return new[] { "weiblich", L.T("männlich"), "divers", "unbekannt" }[index < 0 ? 3 : index];
+        return new[] { "weiblich", "männlich", "divers", "unbekannt" }[index < 0 ? 3 : index];
     }
 
     private string GenderCode(object? text)
