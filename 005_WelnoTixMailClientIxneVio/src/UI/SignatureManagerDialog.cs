@@ -688,7 +688,7 @@ public partial class SignatureManagerDialog : Form
                     .ToList();
                 // Absender ohne Postfach-Zeile im Dialog (nicht einzeln einrichtbare Aliase
                 // freigegebener Postfächer) bleiben erhalten
-                var shown = _senders.Where(x => x.Account == account).Select(x => x.Address).ToHashSet();
+                var shown = _senders.Where(x => x.Account == account).Select(x => x.Address.ToLowerInvariant()).ToHashSet();
                 // Entries whose address has no row in the dialog are carried over unchanged, so
                 // saving never drops them. Addresses shown in the dialog are compared in lower
                 // case.
