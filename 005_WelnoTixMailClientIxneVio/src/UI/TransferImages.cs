@@ -17,7 +17,7 @@ namespace WelnoTix.MailClient.IxneVio.UI
         [System.Text.RegularExpressions.GeneratedRegex("src\\s*=\\s*\"data:image/(png|jpe?g|gif|bmp);base64,([^\"]+)\"", System.Text.RegularExpressions.RegexOptions.IgnoreCase)]
         private static partial System.Text.RegularExpressions.Regex DataSrc();
 
-        [System.Text.RegularExpressions.GeneratedRegex("\\bwidth\\s*=\\s*\"?(\\d+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase)]
+        [System.Text.RegularExpressions.GeneratedRegex("\\bwidth\\s*=\\s*\"?(\\d+)(?![\\d.%])", System.Text.RegularExpressions.RegexOptions.IgnoreCase)]
         private static partial System.Text.RegularExpressions.Regex WidthAttribute();
 
         [System.Text.RegularExpressions.GeneratedRegex("\\bheight\\s*=\\s*\"?(\\d+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase)]
@@ -109,7 +109,8 @@ namespace WelnoTix.MailClient.IxneVio.UI
                         return tag;
                     var replaced = tag.Replace(match.Value,
                         $"src=\"data:image/{type};base64," + System.Convert.ToBase64String(encoded) + "\"");
-                    if (width == null && height == null)
+                    if (width == null && height == null
+                        && System.Text.RegularExpressions.Regex.IsMatch(tag, "\\bwidth\\s*=", System.Text.RegularExpressions.RegexOptions.IgnoreCase) == false)
                         replaced = replaced.Insert(4, $" width=\"{System.Math.Min(source.Width, DefaultWidth)}\"");
                     return replaced;
                 }
