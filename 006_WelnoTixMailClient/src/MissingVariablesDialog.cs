@@ -136,6 +136,10 @@ namespace WelnoTix.MailClient
             // switched to another block; otherwise the typed value could be lost.
             dgvLines.EndEdit();
 
+            if (dgvLines.DataSource is not null)
+
+                BindingContext[dgvLines.DataSource].EndCurrentEdit();
+
             // _lineTables and cmbRepeated.Items are filled in the same loop, so a combo index is
             // also an index into _lineTables. SelectedIndex is -1 when nothing is selected, which
             // unbinds the grid.
