@@ -634,7 +634,9 @@ namespace WelnoTix.MailClient
                 CommitRecipients();
                 var html = await InsertObjectProvider(this, kind);
                 // An empty result or a form closed during the await inserts nothing.
-                if (!string.IsNullOrEmpty(html) && !IsDisposed) await InsertSnippetAsync(html);
+                if (string.IsNullOrEmpty(html) || IsDisposed) return;
+                if (kind != "PollResults") await InsertSnippetAsync(html);
+                else { await InsertHtmlAsync(html); MarkDirty(); }
             }
             catch (Exception ex)
             {
