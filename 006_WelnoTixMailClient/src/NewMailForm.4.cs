@@ -401,7 +401,7 @@ public partial class NewMailForm : Form
         // Only existing files are kept. Dropped folders are skipped without a message, unlike when
         // pasting.
         foreach (var file in files.Where(File.Exists))
-            attachments.AddFile(file);
+            AttachFile(file);
     }
 
     private void editor_SelectionStateChanged(object? sender, EditorSelectionState state)
