@@ -86,19 +86,24 @@ public partial class NewMailForm : Form
     private async Task SendAsync()
     {
         // Guards against a second send starting while an earlier one is still awaiting, for
-        // example from a repeated click or shortcut. `_sending` is set only in `SetSendingState`
-        // and cleared in the `finally` block below.
+        // example from a repeated click or shortcut. `_sending` is set right after this check,
+        // reset on every early return and cleared in the `finally` block below.
         if (_sending)
             return;
+        _sending = true;
 
         // Pending text in the recipient boxes is committed first, so that validation counts it as
         // recipients. Whatever still cannot be resolved is reported by `UnresolvedRecipientBox`.
         CommitRecipients();
         if (!await ValidateAsync())
+        {
+            _sending = false;
             return;
+        }
 
         if (!ConfirmMissingTemplateAttachments())
         {
+            _sending = false;
             return;
         }
 
@@ -112,6 +117,7 @@ public partial class NewMailForm : Form
             _logger?.LogError(ex, L.T("Nachricht konnte nicht aufgebaut werden"));
             MessageBox.Show(this, L.T("Die Nachricht konnte nicht aufgebaut werden:{0}{1}", Environment.NewLine, ex.Message),
                 L.T("Senden"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+            _sending = false;
             return;
         }
 
@@ -119,7 +125,10 @@ public partial class NewMailForm : Form
         var e = new MailSendingEventArgs(message);
         Sending?.Invoke(this, e);
         if (e.Cancel)
+        {
+            _sending = false;
             return;
+        }
 
         // The sending state starts only after the `Sending` event. Cancelling there, or failing to
         // build the message, therefore never leaves the controls disabled.
