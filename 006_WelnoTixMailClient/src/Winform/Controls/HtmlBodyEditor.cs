@@ -1365,7 +1365,7 @@ public class HtmlBodyEditor : UserControl, ITextFindTarget
             {
                 await ScriptAsync("setPlaceholder(" + JsonSerializer.Serialize(_placeholder) + ")");
             }
-            if (_pendingHtml.Length > 0)
+            if (_pendingHtml.Length > 0 || (_startSlow && _plain.Text != _plainAtStart))
             {
                 // If the user typed in the plain text editor while the editor was starting, that text wins:
                 // the buffered HTML must not overwrite it.
@@ -1505,7 +1505,9 @@ public class HtmlBodyEditor : UserControl, ITextFindTarget
     public async Task<string> GetHtmlAsync()
     {
         if (!_richReady)
-            return _pendingHtml.Length > 0 ? _pendingHtml : HtmlText.FromPlainText(_plain.Text);
+            return _pendingHtml.Length > 0 && !(_startSlow && _plain.Text != _plainAtStart)
+                ? _pendingHtml
+                : HtmlText.FromPlainText(_plain.Text);
         return DecodeScriptString(await ScriptAsync("getHtml()"));
     }
 
