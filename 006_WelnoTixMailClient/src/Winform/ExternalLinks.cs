@@ -2,6 +2,7 @@ namespace WelnoTix.MailClient.Winform;
 
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -106,7 +107,15 @@ public static class ExternalLinks
         }
 
         // UseShellExecute passes the URI to the program registered for the scheme.
-        Process.Start(new ProcessStartInfo(uri) { UseShellExecute = true });
+        try
+        {
+            Process.Start(new ProcessStartInfo(uri) { UseShellExecute = true });
+        }
+        catch (Win32Exception)
+        {
+            return false;
+        }
+
         return true;
     }
 
@@ -184,7 +193,7 @@ public static class ExternalLinks
         {
             using var key = Registry.ClassesRoot.OpenSubKey(scheme);
             // A key under HKCR counts as a protocol only if it has a "URL Protocol" value.
-            return key?.GetValue(L.T("URL Protocol")) is not null;
+            return key?.GetValue("URL Protocol") is not null;
         }
         catch
         {
