@@ -32,9 +32,9 @@ public class UserRepository : XmlRepository<User, string>
 
     public async Task<User?> FindByEmailAsync(string email)
     {
-        // Email has no default value in this class, so a user stored without an email reaches
-        // Equals with a null Email.
-        return await FindOneAsync(u => u.Email.Equals(email, StringComparison.OrdinalIgnoreCase));
+        // Email has no default value in this class, so a user stored without an email has a
+        // null Email; the static comparison treats that as no match.
+        return await FindOneAsync(u => string.Equals(u.Email, email, StringComparison.OrdinalIgnoreCase));
     }
 }
 

@@ -83,7 +83,7 @@ public class UserRepository : XmlRepository<User, string>
 
     public async Task<User?> FindByEmailAsync(string email)
     {
-        return await FindOneAsync(u => u.Email.Equals(email, StringComparison.OrdinalIgnoreCase));
+        return await FindOneAsync(u => string.Equals(u.Email, email, StringComparison.OrdinalIgnoreCase));
     }
 
     public async Task<List<User>> FindActiveUsersAsync()
