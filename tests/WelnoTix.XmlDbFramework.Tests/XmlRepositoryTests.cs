@@ -15,6 +15,7 @@ public class Article : XmlEntity<int>
 public class Person : XmlEntity<string>
 {
     [FullTextIndex] public string Email { get; set; } = string.Empty;
+    public DayOfWeek ContactDay { get; set; }
 }
 
 public class ArticleRepository(XmlDbContext context) : XmlRepository<Article, int>(context);
@@ -77,6 +78,13 @@ public sealed class XmlRepositoryTests : IDisposable
         Assert.Contains("Articles", xml);
         Assert.Contains("kabellos", xml);
         Assert.DoesNotContain("Gaming Laptop", xml);
+    }
+
+    [Fact]
+    public async Task EnumProperty_IsStoredAndReadBack()
+    {
+        var person = await NewContext().People.InsertAsync(new Person { Email = "eva@example.com", ContactDay = DayOfWeek.Friday });
+        Assert.Equal(DayOfWeek.Friday, (await NewContext().People.FindByIdAsync(person.Id))!.ContactDay);
     }
 
     [Fact]

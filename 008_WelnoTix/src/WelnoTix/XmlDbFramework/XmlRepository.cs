@@ -462,7 +462,7 @@ namespace WelnoTix.XmlDbFramework
 
         private bool IsPrimitiveType(Type type)
         {
-            return type.IsPrimitive || type == typeof(string) || type == typeof(decimal) ||
+            return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) ||
                    type == typeof(DateTime) || type == typeof(Guid);
         }
 
@@ -487,6 +487,7 @@ namespace WelnoTix.XmlDbFramework
                 if (targetType == typeof(float)) return float.Parse(value);
                 if (targetType == typeof(DateTime)) return DateTime.Parse(value);
                 if (targetType == typeof(Guid)) return Guid.Parse(value);
+                if (targetType.IsEnum) return Enum.Parse(targetType, value);
 
                 return Convert.ChangeType(value, targetType);
             }
