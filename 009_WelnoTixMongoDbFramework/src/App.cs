@@ -220,8 +220,8 @@ public class MongoBucket
 
         // Metadaten hinzufügen
         uploadOptions.Metadata = uploadOptions.Metadata ?? new BsonDocument();
-        // The content type comes only from the extension argument, matched case-sensitively, so
-        // ".SVG" is stored as application/octet-stream. targetfilename is not looked at.
+        // The content type comes only from the extension argument, matched case-insensitively, so
+        // ".SVG" is stored as image/svg+xml. targetfilename is not looked at.
         uploadOptions.Metadata["ContentType"] = GetContentType(targetfilename, extension);
         // Caller-supplied options are changed in place, so passing the same options object to
         // several uploads reuses and overwrites its Metadata.
@@ -264,7 +264,7 @@ public class MongoBucket
     {
         // The extension must include the leading dot, as Path.GetExtension returns it. "svg"
         // without the dot falls to octet-stream.
-        return extension switch
+        return extension?.ToLowerInvariant() switch
         {
             ".svg" => "image/svg+xml",
             ".png" => "image/png",
@@ -450,7 +450,7 @@ public class MongoBucket
 
         var results = new Dictionary<string, UploadResult>();
         // Lower-cased only for building the pattern. Each file's own extension is used for the
-        // content type, so "LOGO.PNG" still gets octet-stream.
+        // content type, and "LOGO.PNG" gets image/png.
         extension = extension.ToLower();
 
         // Dateimuster bestimmen
