@@ -77,10 +77,32 @@ public static class MongoIndexHelper
                 // Rekursiv weitergehen, falls das Wert ein verschachteltes Dokument ist (z.B. eingebettete Dokumente)
                 if (element.Value is BsonDocument nestedDocument)
                 {
-                    // Operator documents such as { $gt: 5 } are also descended into, so operator
-                    // names like "$gt" end up as keys next to real fields.
-                    AnalysiereBsonDokument(nestedDocument, indexVorschlag);
+                    // Operator documents such as { $gt: 5 } add no keys; embedded fields are added
+                    // with their parent path.
+                    AnalysiereEingebettetesDokument(element.Name, nestedDocument, indexVorschlag);
                 }
+            }
+        }
+    }
+
+    private static void AnalysiereEingebettetesDokument(string pfad, BsonDocument dokument, Dictionary<string, int> indexVorschlag)
+    {
+        foreach (var element in dokument.Elements)
+        {
+            if (element.Name.StartsWith("$", StringComparison.Ordinal))
+            {
+                continue;
+            }
+
+            var feldPfad = pfad + "." + element.Name;
+            if (!indexVorschlag.ContainsKey(feldPfad))
+            {
+                indexVorschlag[feldPfad] = 1;
+            }
+
+            if (element.Value is BsonDocument nestedDocument)
+            {
+                AnalysiereEingebettetesDokument(feldPfad, nestedDocument, indexVorschlag);
             }
         }
     }

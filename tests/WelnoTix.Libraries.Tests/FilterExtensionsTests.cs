@@ -23,4 +23,11 @@ public class FilterExtensionsTests
 
         Assert.Equal(BsonDocument.Parse("{ titel: 'Drucker', Priority: { $gt: 2 } }"), BsonDocument.Parse(json));
     }
+
+    [Fact]
+    public void IndexProposal_names_the_filtered_fields_and_no_operators()
+    {
+        var f = Builders<Ticket>.Filter;
+        Assert.Equal(["titel", "Priority"], (f.Eq(t => t.Title, "Drucker") & f.Gt(t => t.Priority, 2)).IndexProposal().Keys);
+    }
 }
