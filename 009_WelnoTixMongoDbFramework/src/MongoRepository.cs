@@ -1899,7 +1899,7 @@ namespace WelnoTix.MongoDbFramework
         {
             var properties = dbContext.GetType()
                                   .GetProperties()
-                                  .Where(p => p.PropertyType.IsGenericType && p.PropertyType.GetGenericTypeDefinition() == typeof(MongoRepository<T0,string>));
+                                  .Where(p => p.PropertyType.IsGenericType && p.PropertyType.GetGenericTypeDefinition() == typeof(MongoRepository<,>));
             foreach (var prop in properties)
             {
                 if (prop.PropertyType.GetGenericArguments()[0] == typeof(T0))
