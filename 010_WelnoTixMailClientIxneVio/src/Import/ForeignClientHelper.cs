@@ -135,7 +135,7 @@ public static class ForeignClientHelper {
         // An all-day value writes only the date, so its time part is ignored; the Z form assumes
         // the caller already passed UTC.
         return allDay
-            ? $"{name};VALUE=DATE:{value:yyyyMMdd}"
+            ? name + ";VALUE=DATE:" + value.ToString("yyyyMMdd", CultureInfo.InvariantCulture)
             : floating
                 ? name + ":" + value.ToString("yyyyMMdd'T'HHmmss", CultureInfo.InvariantCulture)
                 : name + ":" + value.ToString("yyyyMMdd'T'HHmmss'Z'", CultureInfo.InvariantCulture);
