@@ -172,7 +172,9 @@ public static class ExchangeDiscovery
         };
         // Weitere Kandidaten: HTTP-Weiterleitung und SRV-Eintrag.
         var redirected = await RedirectedAsync(http, "http://autodiscover." + domain + "/autodiscover/autodiscover.xml", ct).ConfigureAwait(false);
-        if (redirected is not null) candidates.Add(redirected);
+        if (redirected is not null && Uri.TryCreate(redirected, UriKind.Absolute, out var target)
+            && target.Scheme == Uri.UriSchemeHttps)
+            candidates.Add(redirected);
         var srv = await SrvHostAsync(domain, ct).ConfigureAwait(false);
         if (srv is not null) candidates.Add("https://" + srv + "/autodiscover/autodiscover.xml");
         var loginFailed = false;
