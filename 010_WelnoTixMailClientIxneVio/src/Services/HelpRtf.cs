@@ -126,11 +126,11 @@ public static class HelpRtf
             }
             if (next == '\'' && i + 3 < rtf.Length)
             {
-                // "\'hh" is a single byte read as Latin-1; "\'e9" gives 'é'. Invalid hex is
+                // "\'hh" is a single byte read as Windows-1252; "\'e9" gives 'é'. Invalid hex is
                 // dropped but its two characters are still consumed.
                 if (int.TryParse(rtf.AsSpan(i + 2, 2), System.Globalization.NumberStyles.HexNumber, null, out int code))
                 {
-                    text.Append(Encoding.Latin1.GetString(new[] { (byte)code }));
+                    text.Append(CodePagesEncodingProvider.Instance.GetEncoding(1252)!.GetString(new[] { (byte)code }));
                 }
                 i += 3;
                 continue;
@@ -178,7 +178,11 @@ public static class HelpRtf
                 case "line": text.Append('\n'); break;
                 case "u":
                     text.Append((char)(short)value);
-                    if (end + 1 < rtf.Length && rtf[end + 1] != '\\' && rtf[end + 1] != '{' && rtf[end + 1] != '}')
+                    if (end + 4 < rtf.Length && rtf[end + 1] == '\\' && rtf[end + 2] == '\'')
+                    {
+                        end += 4;
+                    }
+                    else if (end + 1 < rtf.Length && rtf[end + 1] != '\\' && rtf[end + 1] != '{' && rtf[end + 1] != '}')
                     {
                         end++;
                     }

@@ -138,4 +138,11 @@ public sealed class ServiceRuleTests
         Assert.Equal("<p>x</p>", ComposeInsertions.TextFromFile("a.html", "<html><body><p>x</p><script>y</script></body></html>"));
         Assert.Null(ComposeInsertions.DropCap("   "));
     }
+
+    [Fact]
+    public void HelpRtf_WindowsCharactersAndUnicodeFallbacksAreReadOnce()
+    {
+        var run = HelpRtf.Parse("{\\rtf1\\ansi \\'84Gr\\'fc\\'dfe\\'93 \\u8364\\'80 5\\par}").Single().Runs.Single();
+        Assert.Equal("\u201EGrüße\u201C € 5", run.Text);
+    }
 }
