@@ -806,6 +806,14 @@ public static class IcsConverter
 
     private static string DateOnlyText(DateTime d) => d.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
 
+    private static string LocalText(DateTime utc) => DateTime.SpecifyKind(utc, DateTimeKind.Utc).ToLocalTime().ToString("yyyyMMdd'T'HHmmss", CultureInfo.InvariantCulture);
+
+    private static string LocalZoneId()
+    {
+        var id = TimeZoneInfo.Local.Id;
+        return TimeZoneInfo.TryConvertWindowsIdToIanaId(id, out var iana) ? iana : id;
+    }
+
     private static string DayCode(DayOfWeek d) => d switch
     {
         DayOfWeek.Monday => "MO", DayOfWeek.Tuesday => "TU", DayOfWeek.Wednesday => "WE", DayOfWeek.Thursday => "TH",
@@ -887,17 +895,21 @@ public static class IcsConverter
         }
         else
         {
-            AppendFolded(sb, "DTSTART:" + Utc(ev.StartUtc));
+            // Series are written in local time with their zone, so rule weekdays and clock changes match.
+            var series = ev.Recurrence is { Frequency: not RecurrenceFrequency.None };
+            var tz = ";TZID=" + QuoteParam(LocalZoneId()) + ":";
+            var end = ev.EndUtc >= ev.StartUtc ? ev.EndUtc : ev.StartUtc;
+            AppendFolded(sb, series ? "DTSTART" + tz + LocalText(ev.StartUtc) : "DTSTART:" + Utc(ev.StartUtc));
             // A timed end before the start is written as the start.
-            AppendFolded(sb, "DTEND:" + Utc(ev.EndUtc >= ev.StartUtc ? ev.EndUtc : ev.StartUtc));
+            AppendFolded(sb, series ? "DTEND" + tz + LocalText(end) : "DTEND:" + Utc(end));
         }
         if (ev.Recurrence is { Frequency: not RecurrenceFrequency.None })
         {
             AppendFolded(sb, "RRULE:" + RRule(ev));
-            // EXDATEs are only written with an RRULE, sorted ascending, in the same date or UTC
-            // form as DTSTART.
+            // EXDATEs are only written with an RRULE, sorted ascending, in the same date or local
+            // zone form as DTSTART.
             foreach (var ex in ev.ExceptionDatesUtc.OrderBy(d => d))
-                AppendFolded(sb, ev.AllDay ? "EXDATE;VALUE=DATE:" + DateOnlyText(ex) : "EXDATE:" + Utc(ex));
+                AppendFolded(sb, ev.AllDay ? "EXDATE;VALUE=DATE:" + DateOnlyText(ex) : "EXDATE;TZID=" + QuoteParam(LocalZoneId()) + ":" + LocalText(ex));
         }
 
         AppendFolded(sb, "SUMMARY:" + Escape(ev.Subject));
