@@ -66,7 +66,8 @@ public static class MeetingApi
     {
         var o = await AppOptions.LoadAsync(session.Store).ConfigureAwait(false);
         // The profile is written only when an entry was actually removed. The cached access token
-        // is kept.
+        // is dropped in any case.
+        AccessTokens.TryRemove(CacheKey(session, provider), out _);
         if (o.MeetingLogins.Remove(Key(provider))) await o.SaveAsync(session.Store).ConfigureAwait(false);
     }
 
