@@ -26,7 +26,7 @@ public sealed class MeetingProposalList
 
 		try
 		{
-			// Assumes the setting already exists; a missing setting makes change run on null.
+			// A missing setting loads as an empty list.
 			MeetingProposalList list = (await LoadAsync(store).ConfigureAwait(false))!;
 			change(list);
 			await list.SaveAsync(store).ConfigureAwait(false);
