@@ -33,6 +33,8 @@ public static partial class MessageRenderer
         }
 
         html = ScriptRegex().Replace(html, string.Empty);
+        html = EventHandlerRegex().Replace(html, string.Empty);
+        html = ScriptSchemeRegex().Replace(html, string.Empty);
         return ReplaceCid(message, html);
     }
 
@@ -305,9 +307,19 @@ public static partial class MessageRenderer
         RegexOptions.IgnoreCase | RegexOptions.Singleline)]
     private static partial Regex BodyRegex();
 
-    [GeneratedRegex("<script\\b[^>]*>.*?</script>",
+    [GeneratedRegex("<script\\b[^>]*>.*?(?:</script\\b[^>]*>|$)",
         RegexOptions.IgnoreCase | RegexOptions.Singleline)]
     private static partial Regex ScriptRegex();
+
+    // Inline event handler attributes (onload=, onerror=, ...) inside a tag.
+    [GeneratedRegex("[\\s/]+on[a-z]+\\s*=(?<=<[^<>]*)\\s*(?:\"[^\"]*\"|'[^']*'|[^\\s>]+)",
+        RegexOptions.IgnoreCase | RegexOptions.Singleline)]
+    private static partial Regex EventHandlerRegex();
+
+    // Script-scheme URLs at the start of an attribute value inside a tag.
+    [GeneratedRegex("(?<=<[^<>]*=\\s*[\"']?\\s*)(?:java|vb)\\s*script\\s*:",
+        RegexOptions.IgnoreCase | RegexOptions.Singleline)]
+    private static partial Regex ScriptSchemeRegex();
 
     [GeneratedRegex("src\\s*=\\s*[\"']?https?://", RegexOptions.IgnoreCase)]
     private static partial Regex ExternalImageRegex();
