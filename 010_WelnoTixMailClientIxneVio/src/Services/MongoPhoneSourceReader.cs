@@ -52,12 +52,22 @@ public sealed class MongoPhoneSourceReader : IPhoneSourceReader
         // Nur die gebrauchten Felder holen — bei großen Datensammlungen spart das
         // die Übertragung. Der oberste Feldname genügt dem Server; eingebettete
         // Werte behält der Leser komplett bei.
-        var projection = new BsonDocument(numberFields.Concat(templateFields).Concat(areaFields).Select(f => f.Split('.')[0]).Distinct().Select(f => new BsonElement(f, 1)));
+        // Field names are compared without regard to case on both sides, as the reader does.
+        var names = new BsonArray(numberFields.Concat(templateFields).Concat(areaFields).Select(f => f.Split('.')[0]).Distinct());
+        var projection = new BsonDocument("$replaceRoot", new BsonDocument("newRoot", new BsonDocument("$arrayToObject", new BsonDocument("$filter", new BsonDocument
+        {
+            { "input", new BsonDocument("$objectToArray", "$$ROOT") },
+            { "cond", new BsonDocument("$in", new BsonArray
+                {
+                    new BsonDocument("$toLower", "$$this.k"),
+                    new BsonDocument("$map", new BsonDocument { { "input", new BsonDocument("$literal", names) }, { "as", "n" }, { "in", new BsonDocument("$toLower", "$$n") } })
+                }) }
+        }))));
 
         var template = PhoneSourceFields.Template(source);
         var records = new List<PhoneRecord>();
         var columns = new List<string>();
-        using var cursor = await collection.Find(filter).Project(projection).ToCursorAsync(ct).ConfigureAwait(false);
+        using var cursor = await collection.Aggregate().Match(filter).AppendStage<BsonDocument>(projection).ToCursorAsync(ct).ConfigureAwait(false);
         while (await cursor.MoveNextAsync(ct).ConfigureAwait(false))
         {
             foreach (var document in cursor.Current)

@@ -38,4 +38,26 @@ public sealed class MongoPhoneSourceTests
         Assert.Equal("Muster (Berlin)", record.Name);
         Assert.Equal(["030 1234", "0171 555"], record.Numbers);
     }
+
+    /// <summary>Field names in other letter case than stored still find the values.</summary>
+    [Fact]
+    public async Task Mongo_source_matches_field_names_in_any_case()
+    {
+        SecretProtector.Provider = new AesGcmProtection(AesGcmProtection.NewKey());
+        var database = "ixnevio_" + Guid.NewGuid().ToString("N");
+        await new MongoClient("mongodb://127.0.0.1:27017").GetDatabase(database).GetCollection<BsonDocument>("kunden")
+            .InsertOneAsync(BsonDocument.Parse("{ Name: 'Muster', Telefon: '030 1234' }"));
+        var source = new PhoneSource
+        {
+            Kind = PhoneSourceKind.MongoDb,
+            ProtectedConnectionString = SecretProtector.Protect("mongodb://127.0.0.1:27017"),
+            Database = database,
+            Table = "kunden",
+            NumberFields = "telefon",
+            DisplayFormat = "{name}",
+        };
+
+        var record = Assert.Single((await PhoneSourceReaders.ReadAsync(null!, source, CancellationToken.None)).Records);
+        Assert.Equal(("Muster", "030 1234"), (record.Name, Assert.Single(record.Numbers)));
+    }
 }
