@@ -150,7 +150,8 @@ public sealed class StoreQuery
                 continue;
             // Prefix match against whole tokens: "fran" finds "François", but "cois" does not,
             // because it is not at a word start.
-            if (!tokens.Any(t => t.StartsWith(w, StringComparison.Ordinal))) return false;
+            foreach (var part in Tokens(w))
+                if (!tokens.Any(t => t.StartsWith(part, StringComparison.Ordinal))) return false;
         }
         return true;
     }
