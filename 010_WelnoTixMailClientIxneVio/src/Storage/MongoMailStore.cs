@@ -279,7 +279,7 @@ public sealed class MongoMailStore : IMailStore, IDisposable
                 case QueryOp.In:
                     // A non-enumerable or null In value becomes an empty set, which matches no
                     // document.
-                    IEnumerable<BsonValue> set = (c.Value as IEnumerable<object?> ?? Array.Empty<object?>())
+                    IEnumerable<BsonValue> set = (c.Value is System.Collections.IEnumerable seq and not string ? seq.Cast<object?>() : Array.Empty<object?>())
                         .Select(ToBson);
                     parts.Add(b.In(name, set));
                     break;
