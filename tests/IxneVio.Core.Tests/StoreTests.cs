@@ -138,4 +138,19 @@ public sealed class StoreTests : IAsyncLifetime
         var change = Assert.Single(await _store.GetChangesSinceAsync(seq));
         Assert.Equal((ChangeKind.Delete, contact.Id, "f1"), (change.Kind, change.ItemId, change.FolderId));
     }
+
+    [Fact]
+    public async Task Search_InEmailPart_FindsTheWholeAddress()
+    {
+        await _store.UpsertAsync(Collections.Contacts, new ContactItem { GivenName = "François", Surname = "Huber", Emails = { "f.huber@example.org" } });
+        Assert.Single(await _store.QueryAsync(Collections.Contacts, StoreQuery.All().Search("f.huber@example.org").SearchIn(["email"])));
+    }
+
+    [Fact]
+    public async Task DeleteMany_WithSearchText_RemovesTheMatchingItems()
+    {
+        await _store.UpsertAsync(Collections.Contacts, new ContactItem { GivenName = "François", Surname = "Weiß", FolderId = "f1" });
+        await _store.DeleteManyAsync(Collections.Contacts, StoreQuery.All().Search("franc"), "f1");
+        Assert.Empty(await _store.QueryAsync(Collections.Contacts, StoreQuery.All()));
+    }
 }

@@ -573,15 +573,25 @@ public sealed class SqliteMailStore : IMailStore
 			{
 				command.Transaction = tx;
 				string where = BuildWhere(collection, query, command);
+				// The matching rowids are read first, because the WHERE may use the search table
+				// that the first statement below clears.
+				List<long> rowids = [];
+				command.CommandText = $"SELECT rowid FROM [{collection.Name}]{where}";
+				using (SqliteDataReader reader = command.ExecuteReader())
+				{
+					while (reader.Read())
+						rowids.Add(reader.GetInt64(0));
+				}
+				command.Parameters.AddWithValue("@rowids", JsonSerializer.Serialize(rowids));
+				string inRows = " WHERE rowid IN (SELECT value FROM json_each(@rowids))";
 				StringBuilder sql = new();
-				// Same order as single delete: the search tables are cleared through the WHERE on
-				// the item table before the item rows vanish. The WHERE parameters are shared by
-				// all three statements in one command.
+				// Same order as single delete: the search tables are cleared before the item rows
+				// vanish. The rowid list is shared by all three statements in one command.
 				if (collection.HasSearch)
-					sql.Append($"DELETE FROM [{collection.Name}_fts] WHERE rowid IN (SELECT rowid FROM [{collection.Name}]{where}); ");
+					sql.Append($"DELETE FROM [{collection.Name}_fts]{inRows}; ");
 				if (collection.Name == Collections.Messages.Name)
-					sql.Append($"DELETE FROM [{AttachmentFts}] WHERE rowid IN (SELECT rowid FROM [{collection.Name}]{where}); ");
-				sql.Append($"DELETE FROM [{collection.Name}]{where};");
+					sql.Append($"DELETE FROM [{AttachmentFts}]{inRows}; ");
+				sql.Append($"DELETE FROM [{collection.Name}]{inRows};");
 				command.CommandText = sql.ToString();
 				// ExecuteNonQuery sums the changed rows of all statements in the batch, so the
 				// count may include deleted search rows as well as items.
