@@ -477,6 +477,7 @@ internal sealed class AccountWorker : IAsyncDisposable
         foreach (var op in ops.OrderByDescending(o => o.Priority).ThenBy(o => o.CreatedUtc)) // highest priority first
         {
             ct.ThrowIfCancellationRequested();
+            connector = interactive ? this._interactiveConnector! : this._connector;
             // With two lanes, each lane takes only its own kinds. Kinds without a lane run
             // everything on the main loop.
             if (HasInteractiveLane && IsInteractive(op.Kind) != interactive) continue;

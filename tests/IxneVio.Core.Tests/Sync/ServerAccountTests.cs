@@ -78,6 +78,20 @@ public sealed class ServerAccountTests : ProfileSessionTests
     }
 
     [Fact]
+    public async Task Imap_WithoutACopyOnTheServer_KeepsTheSentMailInSent()
+    {
+        var account = Dovecot(AccountKind.Imap, "pw1");
+        account.SaveSentOnServer = false;
+        await using var session = await OpenAsync(account);
+
+        await session.Mail.QueueSendAsync(account, Outgoing("local sent " + _tag));
+        await SentThroughSmtpAsync("local sent " + _tag);
+        var sent = await session.Store.GetSpecialFolderAsync(account.Id, SpecialFolder.Sent);
+        await UntilAsync(async () => (await session.Store.QueryAsync<MailItem>(Collections.Messages, StoreQuery.By("FolderId", sent.Id)))
+            .FirstOrDefault(m => m.Subject == "local sent " + _tag));
+    }
+
+    [Fact]
     public async Task Imap_WrongPassword_AsksForThePasswordAndThenSyncs()
     {
         var account = Dovecot(AccountKind.Imap, "falsch");
@@ -182,6 +196,29 @@ public sealed class ServerAccountTests : ProfileSessionTests
             foreach (var path in new[] { $"cal-{_tag}/", $"tasks-{_tag}/", $"book-{_tag}/" })
                 (await http.DeleteAsync(path)).Dispose();
         }
+    }
+
+    [Fact]
+    public async Task CalDav_AFailedOperation_LeavesTheNextOneOfTheBatchWorking()
+    {
+        var account = new MailAccount
+        {
+            Kind = AccountKind.CalDav, Name = "DAV", EmailAddress = "alice@ixnevio.test", UserName = "alice",
+            IncomingHost = "http://127.0.0.1:22232/", ProtectedPassword = SecretProtector.Protect("pw1"),
+        };
+        await using var session = await OpenSessionAsync(null, s => _host = new Host(s));
+        // Bob's collection is closed to Alice, so the first delete fails; the second one finds nothing to delete and is done.
+        var failing = new PendingOperation { AccountId = account.Id, Kind = PendingOperationKind.DeleteEvent, RemoteId = $"/bob/{_tag}.ics", CreatedUtc = DateTime.UtcNow.AddMinutes(-1) };
+        var next = new PendingOperation { AccountId = account.Id, Kind = PendingOperationKind.DeleteEvent, RemoteId = $"/alice/{_tag}.ics" };
+        // The account is stored first: operations of an unknown account are removed by the engine.
+        await session.Accounts.AddAsync(account);
+        await session.Store.UpsertManyAsync(Collections.Pending, [failing, next]);
+        await session.RequestSyncAsync(account.Id);
+
+        var outcome = await UntilAsync(async () => await session.Store.GetAsync<PendingOperation>(Collections.Pending, next.Id) is { } left
+            ? left.Attempts > 0 ? left.LastError : null : "done");
+        Assert.Equal("done", outcome);
+        Assert.True((await session.Store.GetAsync<PendingOperation>(Collections.Pending, failing.Id))!.Attempts > 0);
     }
 
     /// <summary>The body of the first resource in a collection that contains the text, or null.</summary>
