@@ -362,9 +362,10 @@ public static class ActiveSyncMapping
         }
         app.Add(new XElement(ActiveSyncClient.CalendarNamespace + "EndTime", CompactDate(end)));
         app.Add(new XElement(ActiveSyncClient.CalendarNamespace + "Location", ev.Location));
-        // A missing reminder is sent as 0.
-        app.Add(new XElement(ActiveSyncClient.CalendarNamespace + "Reminder",
-            ev.ReminderMinutes.GetValueOrDefault().ToString(CultureInfo.InvariantCulture)));
+        // A missing reminder is left out.
+        if (ev.ReminderMinutes.HasValue)
+            app.Add(new XElement(ActiveSyncClient.CalendarNamespace + "Reminder",
+                ev.ReminderMinutes.GetValueOrDefault().ToString(CultureInfo.InvariantCulture)));
         app.Add(new XElement(ActiveSyncClient.CalendarNamespace + "Sensitivity", ev.IsPrivate ? "2" : "0"));
         app.Add(new XElement(ActiveSyncClient.CalendarNamespace + "Subject", ev.Subject));
         app.Add(new XElement(ActiveSyncClient.CalendarNamespace + "StartTime", CompactDate(start)));
