@@ -134,9 +134,9 @@ public sealed class DavConnector : IAccountConnector, IAsyncDisposable
     private static void ParseMultistatus(string text, List<DavResponse> into)
     {
         XDocument doc;
-        // A body that is not valid XML yields no responses instead of an exception, so the caller
-        // sees an empty multistatus.
-        try { doc = XDocument.Parse(text); } catch (System.Xml.XmlException) { return; }
+        // A body that is not valid XML raises a request error, so the caller never mistakes it for
+        // an empty multistatus.
+        try { doc = XDocument.Parse(text); } catch (System.Xml.XmlException ex) { throw new HttpRequestException(L.T("Der Server lieferte eine unlesbare Antwort."), ex); }
         foreach (var response in doc.Descendants(D + "response"))
         {
             var href = response.Element(D + "href")?.Value ?? string.Empty;
