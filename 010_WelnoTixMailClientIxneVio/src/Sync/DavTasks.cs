@@ -12,11 +12,23 @@ namespace WelnoTix.MailClient.IxneVio.Sync;
 public static class DavTasks
 {
     /// <summary>
-    /// Backslash pairs are replaced last so that an escaped backslash is not read again as the
+    /// Escapes are read left to right in one pass so that an escaped backslash is not read again as the
     /// start of another escape.
     /// </summary>
-    private static string Unescape(string value) => value
-        .Replace("\\n", "\n").Replace("\\N", "\n").Replace("\\,", ",").Replace("\\;", ";").Replace("\\\\", "\\");
+    private static string Unescape(string value)
+    {
+        var sb = new StringBuilder(value.Length);
+        for (var i = 0; i < value.Length; i++)
+        {
+            if (value[i] == '\\' && i + 1 < value.Length && (value[i + 1] is 'n' or 'N' or ',' or ';' or '\\'))
+            {
+                var next = value[++i];
+                sb.Append(next is 'n' or 'N' ? '\n' : next);
+            }
+            else sb.Append(value[i]);
+        }
+        return sb.ToString();
+    }
 
     /// <summary>
     /// Backslashes are doubled first. Otherwise the backslashes added for ';', ',' and newlines

@@ -80,6 +80,21 @@ public class SyncCodecTests
     }
 
     [Fact]
+    public void ActiveSync_EventWithoutReminderIsSentWithoutOne()
+    {
+        var data = ActiveSyncMapping.EventData(new CalendarEvent { Subject = "Ohne Erinnerung", ReminderMinutes = null }, new MailAccount());
+        Assert.Null(data.Element(ActiveSyncClient.CalendarNamespace + "Reminder"));
+    }
+
+    [Fact]
+    public void DavTasks_TextWithBackslashesSurvivesTheRoundTrip()
+    {
+        var task = new TaskItem { Subject = @"Ordner C:\neu; Teil, zwei", Body = "Pfad C:\\new\\notes\nzweite Zeile" };
+        var parsed = DavTasks.Parse(DavTasks.Build(task))!;
+        Assert.Equal((task.Subject, task.Body), (parsed.Subject, parsed.Body));
+    }
+
+    [Fact]
     public void Jmap_KeywordsAndFlagPatches()
     {
         var item = new MailItem { Flag = FlagStatus.Flagged };
