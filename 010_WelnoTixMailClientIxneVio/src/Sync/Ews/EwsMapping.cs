@@ -424,7 +424,7 @@ namespace WelnoTix.MailClient.IxneVio.Sync.Ews
             fields.Add(new(EwsClient.Field("calendar:Start"), V("Start", Utc(start))));
             fields.Add(new(EwsClient.Field("calendar:End"), V("End", Utc(end))));
             fields.Add(new(EwsClient.Field("calendar:IsAllDayEvent"), V("IsAllDayEvent", Bit(ev.AllDay))));
-            fields.Add(new(EwsClient.Field("calendar:LegacyFreeBusyStatus"), V("LegacyFreeBusyStatus", ev.ShowAs switch { ShowAs.Free => "Free", ShowAs.Tentative => "Tentative", ShowAs.OutOfOffice => "OOF", _ => "Busy" })));
+            fields.Add(new(EwsClient.Field("calendar:LegacyFreeBusyStatus"), V("LegacyFreeBusyStatus", ev.ShowAs switch { ShowAs.Free => "Free", ShowAs.Tentative => "Tentative", ShowAs.OutOfOffice => "OOF", ShowAs.WorkingElsewhere => "WorkingElsewhere", _ => "Busy" })));
             fields.Add(Text("calendar:Location", "Location", ev.Location));
             fields.Add(new(EwsClient.Field("calendar:RequiredAttendees"), BuildAttendeeValue(requiredList, "RequiredAttendees")));
             fields.Add(new(EwsClient.Field("calendar:OptionalAttendees"), BuildAttendeeValue(optionalList, "OptionalAttendees")));
@@ -486,7 +486,7 @@ namespace WelnoTix.MailClient.IxneVio.Sync.Ews
                 new(EwsClient.Field("item:Body"), BodyValue(c.Notes, false)),
                 new(EwsClient.Field("item:Categories"), CategoriesValue(c.Categories)),
                 new(EwsClient.Extended(DisplayNamePrefixTag, "String"), string.IsNullOrWhiteSpace(c.Title) ? null : ExtendedValue(DisplayNamePrefixTag, "String", c.Title.Trim())),
-                Text("contacts:FileAs", "FileAs", c.FileAs), Text("contacts:DisplayName", "DisplayName", c.FileAs), Text("contacts:GivenName", "GivenName", c.GivenName),
+                Text("contacts:FileAs", "FileAs", c.FileAs), Text("contacts:DisplayName", "DisplayName", c.DisplayName), Text("contacts:GivenName", "GivenName", c.GivenName),
                 Text("contacts:MiddleName", "MiddleName", c.MiddleName), Text("contacts:Nickname", "Nickname", c.Nickname), Text("contacts:CompanyName", "CompanyName", c.Company),
             };
             // All three email slots are always emitted, so a removed address turns into a delete
