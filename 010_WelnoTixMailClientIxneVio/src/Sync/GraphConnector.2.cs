@@ -158,7 +158,7 @@ public sealed partial class GraphConnector : IAccountConnector, IAsyncDisposable
                 item.Size = 0; // re-measured with the new bytes
                 await MessageMapper.SaveBodyAsync(store, item, MessageMapper.ToBytes(mime)).ConfigureAwait(false);
             }
-            catch (GraphException ex) // the old body stays
+            catch (Exception ex) when (ex is GraphException or FormatException) // the old body stays
             { Log.Error($"Gruppe {groupName} ({ctx.Account.DisplayName}): Bilder nachladen", ex); }
         }
     }
@@ -230,7 +230,7 @@ public sealed partial class GraphConnector : IAccountConnector, IAsyncDisposable
                         builder.Attachments.Add(name, bytes, ct2);
                 }
             }
-            catch (Exception ex) when (ex is GraphException or FormatException) { /* body without images */ }
+            catch (Exception ex) when ((ex is GraphException or FormatException) && !Bool(post, "hasAttachments")) { /* body without images */ }
         message.Body = builder.ToMessageBody();
         return message;
     }
