@@ -82,7 +82,7 @@ public sealed partial class GraphConnector : IAccountConnector, IAsyncDisposable
 
 		string? url = initial
 			? $"{Root(folder.Mailbox)}/mailFolders/{Escape(folder.RemoteId)}/messages/delta?$select={MessageSelect}"
-				+ (ctx.OfflineLimited ? $"&$filter=receivedDateTime+ge+{since:yyyy-MM-ddTHH:mm:ssZ}" : string.Empty)
+				+ (ctx.OfflineLimited ? FormattableString.Invariant($"&$filter=receivedDateTime+ge+{since:yyyy-MM-ddTHH:mm:ssZ}") : string.Empty)
 			: folder.SyncState;
 		// Only an initial run collects the IDs it sees, because only a full listing can show which
 		// local copies the server no longer has; incremental runs report removals explicitly
@@ -312,7 +312,7 @@ public sealed partial class GraphConnector : IAccountConnector, IAsyncDisposable
 		}
 
 		DateTime since = ctx.OfflineSinceUtc;
-		string filter = ctx.OfflineLimited ? $"&$filter=receivedDateTime+ge+{since:yyyy-MM-ddTHH:mm:ssZ}" : string.Empty;
+		string filter = ctx.OfflineLimited ? FormattableString.Invariant($"&$filter=receivedDateTime+ge+{since:yyyy-MM-ddTHH:mm:ssZ}") : string.Empty;
 		string baseUrl = Root(folder.Mailbox) + "/mailFolders/" + Escape(folder.RemoteId) + "/messages";
 		try
 		{
