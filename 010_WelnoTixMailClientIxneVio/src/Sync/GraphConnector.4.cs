@@ -77,7 +77,7 @@ public sealed partial class GraphConnector : IAccountConnector, IAsyncDisposable
             (DateTime from, DateTime to) = OfflineWindow.CalendarRange(ctx.Account, DateTime.UtcNow);
             List<JsonElement> instances = await http.GetAllAsync(
                     $"{Root(folder.Mailbox)}/events/{Escape(masterId)}/instances" +
-                    $"?startDateTime={from:yyyy-MM-ddTHH:mm:ssZ}&endDateTime={to:yyyy-MM-ddTHH:mm:ssZ}" +
+                    FormattableString.Invariant($"?startDateTime={from:yyyy-MM-ddTHH:mm:ssZ}&endDateTime={to:yyyy-MM-ddTHH:mm:ssZ}") +
                     $"&$top=250&$select={EventSelect}",
                     ct, 100000)
                 .ConfigureAwait(false);
@@ -106,7 +106,7 @@ public sealed partial class GraphConnector : IAccountConnector, IAsyncDisposable
         async Task<List<JsonElement>> LoadAsync(DateTime from, DateTime to) =>
             await http.GetAllAsync(
                     $"{root}/events/{Escape(Str(master, "id"))}/instances" +
-                    $"?startDateTime={from:yyyy-MM-ddTHH:mm:ssZ}&endDateTime={to:yyyy-MM-ddTHH:mm:ssZ}" +
+                    FormattableString.Invariant($"?startDateTime={from:yyyy-MM-ddTHH:mm:ssZ}&endDateTime={to:yyyy-MM-ddTHH:mm:ssZ}") +
                     $"&$top=1&$select={EventSelect}",
                     ct, 1).ConfigureAwait(false);
 
@@ -358,10 +358,13 @@ public sealed partial class GraphConnector : IAccountConnector, IAsyncDisposable
         // Wiederholung nur mitsenden, wenn explizit verlangt und der Termin ein Serientermin ist.
         if (includeRecurrence && ev.Recurrence is { Frequency: not RecurrenceFrequency.None } r)
         {
+            // An all-day StartUtc already holds the calendar date; a timed start is read in local
+            // time, like the pattern's days.
+            DateTime origin = ev.AllDay ? ev.StartUtc : ev.StartUtc.ToLocalTime();
             json["recurrence"] = RecurrenceJson(
                 r,
-                ev.StartUtc.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
-                ev.StartUtc.ToLocalTime());
+                origin.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
+                origin);
         }
 
         return json;
