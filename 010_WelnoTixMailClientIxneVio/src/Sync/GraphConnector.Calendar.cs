@@ -13,17 +13,19 @@ public sealed partial class GraphConnector
 {
     private static async Task DownloadBodiesAsync(GraphHttp http, SyncContext ctx, CancellationToken ct)
     {
+        List<FolderItem> local = await ctx.Store.GetFoldersAsync(ctx.Account.Id).ConfigureAwait(false);
+        // Maps folder Id to mailbox so that each message is fetched from the mailbox that owns it.
+        Dictionary<string, string> mailboxOf = local.ToDictionary(f => f.Id, f => f.Mailbox);
         List<MailItem> pending = await ctx.Store.QueryAsync<MailItem>(
             Collections.Messages,
             StoreQuery.By("AccountId", ctx.Account.Id)
                 .Where("BodyAvailable", false)
+                // Group mailboxes are left out here, so their messages never fill the round.
+                .WhereIn("FolderId", local.Where(f => !IsGroupMailbox(f.Mailbox)).Select(f => f.Id))
                 // Nur Nachrichten ab der Offline-Grenze des Kontos.
                 .Where("ReceivedUtc", QueryOp.Ge, ctx.OfflineSinceUtc)
                 .OrderByDesc("ReceivedUtc").Limit(BodiesPerRound)).ConfigureAwait(false);
         int done = 0;
-        List<FolderItem> local = await ctx.Store.GetFoldersAsync(ctx.Account.Id).ConfigureAwait(false);
-        // Maps folder Id to mailbox so that each message is fetched from the mailbox that owns it.
-        Dictionary<string, string> mailboxOf = local.ToDictionary(f => f.Id, f => f.Mailbox);
         // `$value` liefert die rohe MIME-Nachricht. Nachrichten aus Gruppenpostfaechern werden
         //  uebersprungen.
         foreach (MailItem item in pending.Where(p => p.RemoteId != null && !IsGroupMailbox(mailboxOf.GetValueOrDefault(p.FolderId))))
@@ -32,8 +34,8 @@ public sealed partial class GraphConnector
             // A checkpoint before every download lets a pause take effect between messages rather
             // than after the whole batch.
             await ctx.CheckpointAsync(ct).ConfigureAwait(false);   // Pausieren mitten im Body-Download
-            // The counter counts only non-group messages, but the total is pending.Count, so the
-            // final number can stay below the total.
+            // The counter counts only non-group messages, and the total is pending.Count, which
+            // already excludes group messages.
             ctx.Report(L.T("{0}: Nachrichten laden ({1} von {2})", ctx.Account.DisplayName, ++done, pending.Count));
             try
             {
@@ -230,7 +232,7 @@ public sealed partial class GraphConnector
     {
         IMailStore store = ctx.Store;
         List<JsonElement> events = await http.GetAllAsync(
-            $"{CalendarPath(folder)}/calendarView?startDateTime={from:yyyy-MM-ddTHH:mm:ssZ}&endDateTime={to:yyyy-MM-ddTHH:mm:ssZ}" +
+            FormattableString.Invariant($"{CalendarPath(folder)}/calendarView?startDateTime={from:yyyy-MM-ddTHH:mm:ssZ}&endDateTime={to:yyyy-MM-ddTHH:mm:ssZ}") +
             $"&$top=250&$select={EventSelect}", ct).ConfigureAwait(false);
 
         Dictionary<string, CalendarEvent> existing = await ExistingEventsAsync(store, folder).ConfigureAwait(false);
