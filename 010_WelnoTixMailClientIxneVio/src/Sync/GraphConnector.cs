@@ -91,7 +91,8 @@ public sealed partial class GraphConnector : IAccountConnector, IAsyncDisposable
     /// </summary>
     private static bool IsSharedContactPath(string path) =>
         path.StartsWith("/users/", StringComparison.OrdinalIgnoreCase)
-        && path.Contains("/contact", StringComparison.OrdinalIgnoreCase);
+        && path.IndexOf('/', "/users/".Length) is var seg and >= 0
+        && path.IndexOf("/contact", seg, StringComparison.OrdinalIgnoreCase) >= 0;
 
     /// <summary>
     /// A null shared-contact token becomes a Forbidden GraphException, which the shared contact
