@@ -121,9 +121,12 @@ internal static class GraphServerRules
                     case "subjectcontains": rule.SubjectContains = Join(c.Value); break;
                     case "bodycontains": rule.BodyContains = Join(c.Value); break;
                     case "hasattachments": rule.OnlyWithAttachments = c.Value.ValueKind == JsonValueKind.True; break;
-                    // Only "high" maps to the flag; "low" is dropped and the rule then shows no
-                    // importance condition.
-                    case "importance": rule.OnlyHighImportance = string.Equals(c.Value.GetString(), "high", StringComparison.OrdinalIgnoreCase); break;
+                    // Only "high" maps to the flag; any other set value is noted, so the rule is
+                    // only shown and updates keep its importance condition.
+                    case "importance":
+                        rule.OnlyHighImportance = string.Equals(c.Value.GetString(), "high", StringComparison.OrdinalIgnoreCase);
+                        if (!rule.OnlyHighImportance && !IsEmpty(c.Value)) issues.Add(L.T("Bedingung „{0}“", c.Name));
+                        break;
                 }
             }
         // Unknown conditions also clear AllMessages, so a rule with only unshown conditions is not
@@ -153,6 +156,7 @@ internal static class GraphServerRules
                     case "markasread": rule.MarkAsRead = a.Value.ValueKind == JsonValueKind.True; break;
                     case "delete": rule.Delete = a.Value.ValueKind == JsonValueKind.True; break;
                     case "assigncategories":
+                        if (a.Value.ValueKind != JsonValueKind.Array) break;
                         var cats = a.Value.EnumerateArray().Select(c => c.GetString() ?? string.Empty).Where(c => c.Length > 0).ToList();
                         // The model holds one category; only the first non-empty one is kept and
                         // more are noted.
@@ -160,6 +164,7 @@ internal static class GraphServerRules
                         if (cats.Count > 1) issues.Add(L.T("mehrere Kategorien"));
                         break;
                     case "forwardto":
+                        if (a.Value.ValueKind != JsonValueKind.Array) break;
                         // Recipients become "a@x; b@y", the same separator Split reads back in
                         // ToJson.
                         rule.ForwardTo = string.Join("; ", a.Value.EnumerateArray().Select(r => r.TryGetProperty("emailAddress", out var em) ? Str(em, "address") : string.Empty)
