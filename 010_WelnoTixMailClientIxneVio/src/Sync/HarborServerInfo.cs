@@ -95,7 +95,7 @@ public sealed class HarborServerInfo
     {
         if (!root.TryGetProperty(name, out var e) || e.ValueKind != JsonValueKind.Object) return null;
         var host = Str(e, "host");
-        var port = e.TryGetProperty("port", out var p) && p.TryGetInt32(out var value) ? value : 0;
+        var port = e.TryGetProperty("port", out var p) && p.ValueKind == JsonValueKind.Number && p.TryGetInt32(out var value) ? value : 0;
         // An endpoint without host or with a port outside 1 to 65535 is reported as missing.
         return host.Length == 0 || port is <= 0 or > 65535 ? null
             : new HarborEndpoint { Host = host, Port = port, Security = SecurityOf(Str(e, "security")) };
