@@ -777,7 +777,9 @@ public sealed class ImapConnector : IAccountConnector, IAsyncDisposable
                     : await store.GetAsync<FolderItem>(Collections.Folders, rfolder.ParentId).ConfigureAwait(false);
                 IMailFolder to = rparent?.RemoteId is not null
                     ? await client.GetFolderAsync(rparent.RemoteId, ct).ConfigureAwait(false)
-                    : orig.ParentFolder ?? client.GetFolder(client.PersonalNamespaces.First());
+                    : rfolder.ParentId is null
+                        ? client.GetFolder(client.PersonalNamespaces.FirstOrDefault() ?? new FolderNamespace('/', string.Empty))
+                        : orig.ParentFolder ?? client.GetFolder(client.PersonalNamespaces.First());
                 await orig.RenameAsync(to, rfolder.Name, ct).ConfigureAwait(false);
                 // Renaming on the server renames all subfolders too, so local RemoteIds with the
                 // old prefix are rewritten as well.
@@ -821,15 +823,26 @@ public sealed class ImapConnector : IAccountConnector, IAsyncDisposable
     {
         List<FolderItem> all = await store.GetFoldersAsync(accountId).ConfigureAwait(false);
         var changed = new List<FolderItem>();
+        Dictionary<string, FolderItem> byId = all.ToDictionary(f => f.Id);
+        string? rootId = all.FirstOrDefault(f => f.RemoteId == oldName)?.Id;
         foreach (FolderItem f in all.Where(f => f.RemoteId != null))
         {
             if (f.RemoteId == oldName) f.RemoteId = newName;
-            else if (f.RemoteId!.StartsWith(oldName, StringComparison.Ordinal) && f.RemoteId.Length > oldName.Length)
+            else if (f.RemoteId!.StartsWith(oldName, StringComparison.Ordinal) && f.RemoteId.Length > oldName.Length
+                     && IsBelow(byId, f, rootId))
                 f.RemoteId = newName + f.RemoteId[oldName.Length..];
             else continue;
             changed.Add(f);
         }
         await store.UpsertManyAsync(Collections.Folders, changed).ConfigureAwait(false);
+    }
+
+    static bool IsBelow(Dictionary<string, FolderItem> byId, FolderItem f, string? rootId)
+    {
+        if (rootId is null) return false;
+        for (string? p = f.ParentId; p != null; p = byId.TryGetValue(p, out FolderItem? up) ? up.ParentId : null)
+            if (p == rootId) return true;
+        return false;
     }
 
     internal static (MessageFlags Flag, bool On) ParseFlag(string data)
@@ -869,9 +882,9 @@ public sealed class ImapConnector : IAccountConnector, IAsyncDisposable
     internal static async Task MoveOutboxItemToSentAsync(Storage.IMailStore store, MailItem item, FolderItem? sent = null, string? remoteId = null)
     {
         string outboxFolderId = item.FolderId;
-        // When a Sent folder exists on the server but the append failed or was skipped, the local
-        // item is dropped rather than kept without a UID; the next sync brings the server copy.
-        if (sent is null || sent.RemoteId is not null && remoteId is null)
+        // Without a Sent folder the local item is dropped; without a server UID it stays in Sent
+        // and the next sync matches a server copy, if any, by its Message-ID.
+        if (sent is null)
         {
             await store.DeleteBlobAsync(item.Id).ConfigureAwait(false);
             await store.DeleteAsync<MailItem>(Collections.Messages, item.Id, outboxFolderId).ConfigureAwait(false);
