@@ -116,7 +116,7 @@ public sealed partial class MapiClient : IDisposable
                     // attempts the loop moves on to the next candidate and records no error.
                     if (redirect != null) { url = redirect; continue; }
                     var protocol = doc.Descendants().Where(e => e.Name.LocalName == "Protocol")
-                        .FirstOrDefault(p => string.Equals(p.Elements().FirstOrDefault(x => x.Name.LocalName == "Type")?.Value, "mapiHttp", StringComparison.OrdinalIgnoreCase));
+                        .FirstOrDefault(p => string.Equals((string)p.Attribute("Type") ?? p.Elements().FirstOrDefault(x => x.Name.LocalName == "Type")?.Value, "mapiHttp", StringComparison.OrdinalIgnoreCase));
                     var mailStore = protocol?.Elements().FirstOrDefault(x => x.Name.LocalName == "MailStore");
                     // ExternalUrl is preferred, and InternalUrl is used only when no external one
                     // is given.
@@ -490,7 +490,7 @@ public sealed partial class MapiClient : IDisposable
     public async Task SetReadFlagAsync(uint message, bool read, CancellationToken ct)
     {
         var rops = new MapiWriter()
-            .U8(0x11).U8(0).U8(0).U8(read ? (byte)0x00 : (byte)0x04)
+            .U8(0x11).U8(0).U8(0).U8(0).U8(read ? (byte)0x00 : (byte)0x04)
             .ToArray();
         var (data, _) = await ExecuteAsync(rops, new[] { message }, ct).ConfigureAwait(false);
         Check(data, 2, "SetMessageReadFlag");
@@ -507,8 +507,9 @@ public sealed partial class MapiClient : IDisposable
 
     public async Task MoveMessagesAsync(uint source, uint target, IReadOnlyList<ulong> ids, CancellationToken ct)
     {
-        var writer = new MapiWriter().U8(0x33).U8(0).U8(0).U8(0x01).U8(0x00).U8(0x00).U16(ids.Count);
+        var writer = new MapiWriter().U8(0x33).U8(0).U8(0).U8(0x01).U16(ids.Count);
         foreach (var id in ids) writer.U64(id);
+        writer.U8(0x00).U8(0x00);
         // The source folder is handle index 0 and the target is index 1, in the order the handle
         // array is built.
         var (data, _) = await ExecuteAsync(writer.ToArray(), new[] { source, target }, ct).ConfigureAwait(false);
