@@ -47,7 +47,8 @@ public sealed class Pop3Connector : IAccountConnector
         var known = new HashSet<string>(state.Downloaded);
 
         IList<string> uids;
-        if (client.Capabilities.HasFlag(Pop3Capabilities.UIDL))
+        var uidl = client.Capabilities.HasFlag(Pop3Capabilities.UIDL);
+        if (uidl)
             uids = await client.GetMessageUidsAsync(ct).ConfigureAwait(false);
         else
         {
@@ -98,6 +99,15 @@ public sealed class Pop3Connector : IAccountConnector
         var current = new HashSet<string>(uids);
         state.Downloaded = state.Downloaded.Where(current.Contains).ToList();
         state.DownloadedAt = state.DownloadedAt.Where(p => current.Contains(p.Key)).ToDictionary(p => p.Key, p => p.Value);
+        if (!uidl && toDelete.Count > 0)
+        {
+            // no UIDL: the ids are positions, and the next session numbers the kept messages
+            // without the deleted ones, so new mail takes the positions after them
+            var next = Enumerable.Range(0, uids.Count).Except(toDelete)
+                .Select((i, p) => (Old: uids[i], New: p.ToString())).ToDictionary(x => x.Old, x => x.New);
+            state.Downloaded = state.Downloaded.Where(next.ContainsKey).Select(u => next[u]).ToList();
+            state.DownloadedAt = state.DownloadedAt.Where(p => next.ContainsKey(p.Key)).ToDictionary(p => next[p.Key], p => p.Value);
+        }
         await store.SetSettingAsync(StateKey(ctx), state).ConfigureAwait(false);
 
         if (toDelete.Count > 0)
