@@ -1221,6 +1221,8 @@ namespace WelnoTix.Windows.Forms.Extensions
         private static void ParentClosing(object? sender, FormClosingEventArgs e)
         {
             var mdiParent = (Form)sender!;
+            // A close cancelled by an earlier handler keeps the application running.
+            if (e.Cancel) return;
             if (mdiParent.IsMdiContainer && mdiParent.MdiChildren != null)
             {
                 foreach (var child in mdiParent.MdiChildren)
