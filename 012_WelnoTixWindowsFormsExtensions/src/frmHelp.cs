@@ -502,6 +502,10 @@ public partial class frmHelp : Form
     private void tvContents_BeforeSelect(object? sender, TreeViewCancelEventArgs e)
     {
         SaveCurrent();
+        if (current != null && modified)
+        {
+            e.Cancel = true;
+        }
     }
 
     private void tvContents_AfterSelect(object? sender, TreeViewEventArgs e)
@@ -758,6 +762,10 @@ public partial class frmHelp : Form
     private void frmHelp_FormClosing(object? sender, FormClosingEventArgs e)
     {
         SaveCurrent();
+        if (current != null && modified && e.CloseReason == CloseReason.UserClosing)
+        {
+            e.Cancel = true;
+        }
     }
 
     private void frmHelp_FormClosed(object? sender, FormClosedEventArgs e)
