@@ -355,8 +355,13 @@ public partial class AccountsWindow : Window
     private async Task EditAsync()
     {
         MailAccount? selected = SelectedAccount;
-        if (_session == null || selected == null || selected.Kind == AccountKind.Local)
+        if (_session == null || selected == null)
         {
+            return;
+        }
+        if (selected.Kind == AccountKind.Local)
+        {
+            await RenameLocalAsync(selected);
             return;
         }
         try
@@ -382,6 +387,28 @@ public partial class AccountsWindow : Window
         finally
         {
             SetBusy(false);
+        }
+    }
+
+    private async Task RenameLocalAsync(MailAccount selected)
+    {
+        string? name = await Dialogs.InputAsync(this, L.T("Persönliche Ordner umbenennen"),
+            L.T("Name der lokalen Ordner (Kalender, Kontakte, Aufgaben, Notizen und lokale Mailordner):"), selected.DisplayName);
+        // A blank input, or one that is unchanged after trimming, writes nothing.
+        if (string.IsNullOrWhiteSpace(name) || name.Trim() == selected.DisplayName)
+        {
+            return;
+        }
+        try
+        {
+            MailAccount account = await Session.Store.GetAsync<MailAccount>(Collections.Accounts, selected.Id) ?? selected;
+            account.Name = name.Trim();
+            await Session.Store.UpsertAsync(Collections.Accounts, account);
+            await ReloadAsync(account.Id);
+        }
+        catch (Exception ex)
+        {
+            await Dialogs.ErrorAsync(this, L.T("Umbenennen"), ex);
         }
     }
 
