@@ -361,6 +361,7 @@ public partial class AppointmentWindow : Window
                 updated = OnlineMeetings.RemoveSupportHtml(updated);
                 if (!oldSupport && oldUrl.Length > 0) updated = RemoveJoinBlock(updated, oldUrl);
                 if (support) updated += OnlineMeetings.SupportHtml(provider, url);
+                else if (url.Length > 0) updated += JoinBlock(provider, url);
             }
         }
         else
