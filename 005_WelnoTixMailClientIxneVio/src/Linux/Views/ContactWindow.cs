@@ -484,7 +484,7 @@ public partial class ContactWindow : Avalonia.Controls.Window
 
         // Ein Geburtstag ohne Jahr bleibt unverändert, solange Monat und Tag gleich bleiben.
         if (c.Birthday is { } old && BirthdayPicker.SelectedDate is { } picked
-            && old.Year <= 1604 && old.Month == picked.Month && old.Day == picked.Day)
+            && old.Year <= 1604 && old.Month == picked.Month && Math.Min(old.Day, DateTime.DaysInMonth(picked.Year, picked.Month)) == picked.Day)
         {
             c.Birthday = c.Birthday;
         }
