@@ -47,7 +47,8 @@ public partial class MainWindow
         await RunAsync(L.T("In Favoriten anzeigen"), async () =>
         {
             folder.IsFavorite = !folder.IsFavorite;
-            await Session.Items.SaveFolderAsync(folder);
+            try { await Session.Items.SaveFolderAsync(folder); }
+            catch { folder.IsFavorite = !folder.IsFavorite; throw; }
             await ReloadFoldersAsync();
         });
     }
