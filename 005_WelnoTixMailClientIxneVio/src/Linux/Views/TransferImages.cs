@@ -18,7 +18,7 @@ internal static partial class TransferImages
     private static partial System.Text.RegularExpressions.Regex ImgTag();
     [System.Text.RegularExpressions.GeneratedRegex("src\\s*=\\s*\"data:image/(png|jpe?g|gif|bmp);base64,([^\"]+)\"", System.Text.RegularExpressions.RegexOptions.IgnoreCase)]
     private static partial System.Text.RegularExpressions.Regex DataSrc();
-    [System.Text.RegularExpressions.GeneratedRegex("\\bwidth\\s*=\\s*\"?(\\d+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase)]
+    [System.Text.RegularExpressions.GeneratedRegex("\\bwidth\\s*=\\s*\"?(\\d+)(?![\\d.%])", System.Text.RegularExpressions.RegexOptions.IgnoreCase)]
     private static partial System.Text.RegularExpressions.Regex WidthAttribute();
     [System.Text.RegularExpressions.GeneratedRegex("\\bheight\\s*=\\s*\"?(\\d+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase)]
     private static partial System.Text.RegularExpressions.Regex HeightAttribute();
@@ -106,7 +106,7 @@ internal static partial class TransferImages
             + ";base64," + Convert.ToBase64String(encoded) + "\"";
         var result = tag.Replace(m.Value, replacement);
         // Ohne deklarierte Maße die Anzeigebreite ins HTML schreiben.
-        if (width == null && height == null)
+        if (width == null && height == null && !Regex.IsMatch(tag, "\\bwidth\\s*=", RegexOptions.IgnoreCase))
             result = result.Insert(4, $" width=\"{Math.Min(bitmap.Width, DefaultWidth)}\"");
         return result;
     }
