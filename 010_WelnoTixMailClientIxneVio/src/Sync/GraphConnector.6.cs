@@ -237,7 +237,7 @@ public sealed partial class GraphConnector : IAccountConnector, IAsyncDisposable
         // start, then the account-wide offline window.
         var before = folder.LoadedSinceUtc ?? folder.CachedSinceUtc ?? ctx.OfflineSinceUtc;
         var path = $"{Root(folder.Mailbox)}/mailFolders/{Escape(folder.RemoteId)}/messages?$select={MessageSelect}" +
-            MessageExpand + $"&$filter=receivedDateTime+le+{before:yyyy-MM-ddTHH:mm:ssZ}" +
+            MessageExpand + FormattableString.Invariant($"&$filter=receivedDateTime+le+{before:yyyy-MM-ddTHH:mm:ssZ}") +
             $"&$orderby=receivedDateTime+desc&$top={max}";
         using var doc = await http.GetAsync(path, ct).ConfigureAwait(false);
         var root = doc.RootElement;
