@@ -428,7 +428,8 @@ public partial class AccountWizardDialog : Form
         // A kept partial result is reused only when its account kind matches the current choice;
         // otherwise a fresh account is built, so a failed attempt for one kind never leaks host or
         // DAV settings into another kind.
-        AutoSetupResult? kept = _partial?.Account.Kind == choice.AccountKind ? _partial : null;
+        AutoSetupResult? kept = _partial?.Account.Kind == choice.AccountKind
+            && _partial.Account.EmailAddress.Equals(email, StringComparison.OrdinalIgnoreCase) ? _partial : null;
         MailAccount account = kept?.Account ?? AccountAutoSetup.CreateAccount(choice, txtName.Text, email, accountName: txtAccountName.Text);
         // The user name is taken only from the login page, where the user has seen and possibly
         // edited it.
