@@ -190,7 +190,10 @@ public class NoteForm : Form
         else if (_dirty)
         {
             e.Cancel = true;
+            while (_saving) await Task.Delay(50);
             await SaveAsync();
+            // A failed save keeps the form open, so the text is not lost.
+            if (_dirty) return;
             _closeDone = true;
             Close();
         }
