@@ -160,6 +160,9 @@ public class RulesDialog : Form
 		if (!_loading && _session != null)
 		{
 			_serverAccountId = DialogHelper.SelectedValue<string>(cboScope) ?? string.Empty;
+			// The previous scope's rules must not stay listed if loading the new scope fails.
+			_rules = new List<MailRule>();
+			FillList(null);
 			lblHint.Text = (Server ? L.T("Serverregeln laufen auf dem Server von Microsoft 365, auch wenn IxneVio nicht geöffnet ist, und gelten ebenso in Outlook und im Web. Das Kontrollkästchen schaltet eine Regel ein oder aus.") : _lblHintLocal);
 			await ReloadAsync();
 		}
