@@ -225,7 +225,16 @@ public partial class FeedbackImagesPanel : UserControl
             else if (new FileInfo(path).Length > MaxBytes)
                 (attachment, error) = (null, L.T("„{0}“ ist zu groß (höchstens {1}).", Path.GetFileName(path), FeedbackAttachments.SizeText(MaxBytes)));
             else
-                (attachment, error) = (new FeedbackAttachment(Path.GetFileName(path), await File.ReadAllBytesAsync(path)), null);
+            {
+                try
+                {
+                    (attachment, error) = (new FeedbackAttachment(Path.GetFileName(path), await File.ReadAllBytesAsync(path)), null);
+                }
+                catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+                {
+                    (attachment, error) = (null, L.T("„{0}“ kann nicht gelesen werden: {1}", Path.GetFileName(path), ex.Message));
+                }
+            }
             if (error is not null)
                 await Dialogs.InfoAsync(Owner, L.T("Anhänge"), error);
             // A refused attachment (too many) stops the remaining ones.
