@@ -281,8 +281,11 @@ public partial class ComposeWindow
     async Task SendAsync()
     {
         // _sending blocks a second send started while the first is still running, for example by a
-        // shortcut, which does not pass through the disabled buttons.
-        if (_sending || !await ValidateAsync()) return;
+        // shortcut, which does not pass through the disabled buttons. It is set before the first
+        // await and reset on every early return.
+        if (_sending) return;
+        _sending = true;
+        if (!await ValidateAsync()) { _sending = false; return; }
 
         // The draft is built on the UI thread because it reads the controls. Only the send itself
         // moves to the thread pool.
@@ -293,6 +296,7 @@ public partial class ComposeWindow
         {
             await Dialogs.InfoAsync(this, L.T("Senden"),
                 L.T("Es ist kein E-Mail-Konto zum Senden eingerichtet. Bitte unter „Konten …“ ein Konto hinzufügen."));
+            _sending = false;
             return;
         }
 
