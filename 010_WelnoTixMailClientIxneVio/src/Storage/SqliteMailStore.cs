@@ -249,9 +249,9 @@ public sealed class SqliteMailStore : IMailStore
 			string column = Col(condition.Field);
 			if (condition.Op == QueryOp.In)
 			{
-				// A value that is not an enumerable of objects is treated as an empty list, which
-				// matches nothing.
-				List<object> values = (condition.Value as IEnumerable<object>)?.ToList() ?? [];
+				// A value that is not an enumerable is treated as an empty list, which matches
+				// nothing.
+				List<object> values = condition.Value is System.Collections.IEnumerable seq and not string ? seq.Cast<object>().ToList() : [];
 				if (values.Count == 0)
 					clauses.Add("0"); // IN leer ergibt ohnehin nichts
 				else
