@@ -397,7 +397,7 @@ public static partial class AttachmentText
                     if (depth < skip && byte.TryParse(rtf.AsSpan(i + 2, 2),
                             System.Globalization.NumberStyles.HexNumber, null, out var b))
                     {
-                        sb.Append(Encoding.Latin1.GetString([b]));
+                        sb.Append(CodePagesEncodingProvider.Instance.GetEncoding(1252)!.GetString([b]));
                     }
                     // Skips the quote and both hex digits even when they do not parse, e.g. \'fc
                     // gives ü.
@@ -429,7 +429,9 @@ public static partial class AttachmentText
                             sb.Append((char)(code < 0 ? code + 65536 : code));
                             if (wordEnd < rtf.Length && rtf[wordEnd] == ' ')
                                 wordEnd++;
-                            if (wordEnd < rtf.Length && rtf[wordEnd] is not ('\\' or '{' or '}'))
+                            if (wordEnd + 3 < rtf.Length && rtf[wordEnd] == '\\' && rtf[wordEnd + 1] == '\'')
+                                wordEnd += 4; // das Ersatzzeichen als \'hh
+                            else if (wordEnd < rtf.Length && rtf[wordEnd] is not ('\\' or '{' or '}'))
                                 wordEnd++; // das Ersatzzeichen danach
                             i = wordEnd - 1;
                             continue;
