@@ -48,6 +48,8 @@ public partial class ExternalCommandsDialog : Form
         catch (Exception ex)
         {
             Program.ShowError(L.T("Externe Befehle laden"), ex);
+            // OK would store the empty list over the stored commands.
+            btnOk.Enabled = false;
         }
         // Loading is awaited, so the dialog may have been closed meanwhile; filling a disposed
         // list view would throw.
