@@ -170,7 +170,7 @@ internal static class Program
 
             Log.Info($"Profil {profile.Name} geöffnet ({session.Store.Description}), Instanz {session.InstanceId}");
 
-            using (var context = new VelveVo(session, settings, options))
+            using (var context = new IxneVioAppContext(session, settings, options))
             {
                 Application.Run(context);
             }

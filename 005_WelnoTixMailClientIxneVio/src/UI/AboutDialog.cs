@@ -20,7 +20,7 @@ namespace WelnoTix.MailClient.IxneVio.UI
         {
             InitializeComponent();
             Localizer.Apply(this);
-            Icon = VelveVo.WindowIcon;
+            Icon = IxneVioAppContext.WindowIcon;
         }
 
         protected override void OnLoad(EventArgs e)
@@ -32,7 +32,7 @@ namespace WelnoTix.MailClient.IxneVio.UI
             lblVersion.Text = L.T("Version ") + DialogHelper.AppVersion;
 
             // Sitzungsinformation: Profil, Speicherort, Instanz-/Koordinationsstatus
-            VelveVo app = VelveVo.Current;
+            IxneVioAppContext app = IxneVioAppContext.Current;
             if (app == null)                                                    // Entwurfsansicht/Sonderfall — ohne Sitzung anzeigen, was angezeigt werden kann
             {
                 // Without a session there is no profile, store or coordinator to read, so all

@@ -133,7 +133,7 @@ public partial class AccountEditDialog : Form
         // The hint about Google sign-in is added only when the draft is a Google account and an
         // OAuth client is actually available, whether in the account or in app settings. Otherwise
         // the suggested switch would lead nowhere.
-        if (GoogleAuth.IsGoogleAccount(google) && VelveVo.Current is { } googleApp && GoogleAuth.IsConfigured(google, googleApp.Settings))
+        if (GoogleAuth.IsGoogleAccount(google) && IxneVioAppContext.Current is { } googleApp && GoogleAuth.IsConfigured(google, googleApp.Settings))
         {
             message += SysEnv.NewLine + SysEnv.NewLine + L.T("Einfacher geht es ohne App-Passwort: Registerkarte „Google“ → „E-Mail (IMAP/SMTP) mit der Google-Anmeldung abrufen und senden“ einschalten und „Bei Google anmelden…“ wählen.");
         }
@@ -358,7 +358,7 @@ public partial class AccountEditDialog : Form
     /// </summary>
     private async void btnLogin_Click(object? sender, EventArgs e)
     {
-        VelveVo? app = VelveVo.Current;
+        IxneVioAppContext? app = IxneVioAppContext.Current;
         if (_account == null || app == null) { return; }
         if (!ValidateEntra()) { return; }
 
@@ -440,7 +440,7 @@ public partial class AccountEditDialog : Form
 
     private void UpdateGoogleStatus(string? error)
     {
-        VelveVo? app = VelveVo.Current;
+        IxneVioAppContext? app = IxneVioAppContext.Current;
         if (_account == null || app == null) { return; }
         MailAccount temp = GoogleDraft();
         bool signedIn = GoogleAuth.IsSignedIn(_account);
@@ -504,7 +504,7 @@ public partial class AccountEditDialog : Form
 
     private void UpdateGoogleClientHint()
     {
-        string id = VelveVo.Current?.Settings.Google.ClientId.Trim() ?? string.Empty;
+        string id = IxneVioAppContext.Current?.Settings.Google.ClientId.Trim() ?? string.Empty;
         const string embeddedClientId = "";
         lblGoogleClientHint.Text = id.Length > 0
             ? L.T("Leer = Vorgabe aus appsettings.json ({0}).", id)
@@ -548,7 +548,7 @@ public partial class AccountEditDialog : Form
 
     private async void btnGoogleLogin_Click(object? sender, EventArgs e)
     {
-        VelveVo? app = VelveVo.Current;
+        IxneVioAppContext? app = IxneVioAppContext.Current;
         if (_account == null || app == null) { return; }
         if (_googleCts != null) // laufende Anmeldung abbrechen
         {

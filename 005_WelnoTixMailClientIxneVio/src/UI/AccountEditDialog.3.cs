@@ -16,7 +16,7 @@ public partial class AccountEditDialog : Form
 
     private async void btnHarborLogin_Click(object? sender, EventArgs e)
     {
-        VelveVo? app = VelveVo.Current;
+        IxneVioAppContext? app = IxneVioAppContext.Current;
         if (_account is null || app is null) return;
         // A second click while a sign-in is pending cancels it; the running call then ends with
         // OperationCanceledException and clears the field itself.
@@ -91,7 +91,7 @@ public partial class AccountEditDialog : Form
                 "MySecureHarbor", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
             return;
         btnHarborLogout.Enabled = false;
-        await HarborAuth.LogoutAsync(_account, VelveVo.Current?.Settings);
+        await HarborAuth.LogoutAsync(_account, IxneVioAppContext.Current?.Settings);
         if (!IsDisposed) UpdateHarborStatus(null);
     }
 
@@ -297,7 +297,7 @@ public partial class AccountEditDialog : Form
             return false;
         }
         if (clientId.Length == 0
-            && string.IsNullOrWhiteSpace(VelveVo.Current?.Settings.Graph.ClientId)
+            && string.IsNullOrWhiteSpace(IxneVioAppContext.Current?.Settings.Graph.ClientId)
             && StandardGraphClientId.Length == 0)
         {
             DialogHelper.Warn(this, L.T("Bitte die Client-Id der App-Registrierung eintragen – es ist weder eine Standard-App noch eine Vorgabe in appsettings.json hinterlegt."), txtClientId);
@@ -319,7 +319,7 @@ public partial class AccountEditDialog : Form
 
     private void UpdateClientIdHint()
     {
-        string configured = VelveVo.Current?.Settings.Graph.ClientId ?? string.Empty;
+        string configured = IxneVioAppContext.Current?.Settings.Graph.ClientId ?? string.Empty;
         lblClientIdHint.Text = configured.Length > 0
             ? L.T("Leer = Vorgabe aus appsettings.json ({0}).", configured)
             : StandardGraphClientId.Length > 0
@@ -355,7 +355,7 @@ public partial class AccountEditDialog : Form
     // und aktualisiert danach die Anzeige.
     private async void btnAdminConsent_Click(object? sender, EventArgs e)
     {
-        VelveVo? app = VelveVo.Current;
+        IxneVioAppContext? app = IxneVioAppContext.Current;
         if (_account is null || app is null || !ValidateEntra()) return;
         // Consent uses a copy filled with the current, not yet saved field values, so tenant and
         // client id typed in the dialog take effect without changing the account.
@@ -368,7 +368,7 @@ public partial class AccountEditDialog : Form
     // Sucht sofort nach Postfächern mit Zugriffsrechten und meldet, was neu hinzugekommen ist.
     private async void btnDiscoverNow_Click(object? sender, EventArgs e)
     {
-        WelnoTix.MailClient.IxneVio.Session.ProfileSession? session = VelveVo.Current?.Session;
+        WelnoTix.MailClient.IxneVio.Session.ProfileSession? session = IxneVioAppContext.Current?.Session;
         if (_account is null || session is null) return;
         // Snapshot taken before the search so newly found mailboxes can be told apart afterwards.
         var known = _account.DiscoveredMailboxes.Select(m => m.ToLowerInvariant()).ToHashSet();
@@ -415,7 +415,7 @@ public partial class AccountEditDialog : Form
         // the id currently in effect.
         string clientId = txtClientId.Text.Trim().Length > 0
             ? txtClientId.Text.Trim()
-            : VelveVo.Current?.Settings.Graph.ClientId ?? string.Empty;
+            : IxneVioAppContext.Current?.Settings.Graph.ClientId ?? string.Empty;
         string text = string.Join(Environment.NewLine,
             L.T("Normalerweise genügt die Standard-App von WelnoTix.at (Felder leer lassen). Eine eigene"),
             L.T("App-Registrierung in Microsoft Entra ID (Entra Admin Center → App-Registrierungen) braucht es nur,"),

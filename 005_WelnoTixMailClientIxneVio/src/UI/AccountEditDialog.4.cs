@@ -148,7 +148,7 @@ public partial class AccountEditDialog : Form
 
 	private async void btnTest_Click(object? sender, EventArgs e)
 	{
-		var app = VelveVo.Current;
+		var app = IxneVioAppContext.Current;
 		if (_account == null || !ValidateInput())
 		{
 			return;

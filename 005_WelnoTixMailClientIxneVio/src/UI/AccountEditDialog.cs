@@ -162,7 +162,7 @@ public partial class AccountEditDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     public AccountEditDialog(MailAccount account, bool isNew) : this()
@@ -191,7 +191,7 @@ public partial class AccountEditDialog : Form
     /// </summary>
     private async Task UpdateConsentAsync()
     {
-        var app = VelveVo.Current;
+        var app = IxneVioAppContext.Current;
         if (_account == null || app == null) return;
         bool granted = false;
         // Without a signed-in, non-expired account no token is requested at all, and the prompt is
@@ -217,7 +217,7 @@ public partial class AccountEditDialog : Form
     /// <summary>Lädt die Kalender des Kontos (im Hintergrund) und setzt das Auswahlfeld.</summary>
     private async Task LoadCalendarsAsync()
     {
-        var session = VelveVo.Current?.Session;
+        var session = IxneVioAppContext.Current?.Session;
         List<FolderItem> calendars = [];
         try
         {
@@ -258,7 +258,7 @@ public partial class AccountEditDialog : Form
     /// </summary>
     private async Task LoadContactFoldersAsync()
     {
-        var session = VelveVo.Current?.Session;
+        var session = IxneVioAppContext.Current?.Session;
         List<FolderItem> folders = [];
         try
         {
@@ -294,7 +294,7 @@ public partial class AccountEditDialog : Form
     /// <summary>Lädt die Signaturen (im Hintergrund) und setzt die Auswahlfelder.</summary>
     private async Task LoadSignaturesAsync()
     {
-        var session = VelveVo.Current?.Session;
+        var session = IxneVioAppContext.Current?.Session;
         // The "(keine)" entry with an empty id is always first, so an account without a signature
         // selects it, and the boxes still have an entry if loading fails.
         var entries = new List<ComboEntry<string>> { new("(keine)", string.Empty) };

@@ -46,7 +46,7 @@ public class AccountTransferDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
         lblValid.ForeColor = lblHint.ForeColor = Theme.TextMuted;
     }
 

@@ -27,7 +27,7 @@ public partial class AccountWizardDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     /// <summary>Das fertige oder von Hand einzurichtende Konto.</summary>
@@ -158,7 +158,7 @@ public partial class AccountWizardDialog : Form
                 // inside Task.Run.
                 var progress = new Progress<string>(text => lblStatus.Text = text);
                 _choices = await Task.Run(() => AccountAutoSetup.FindChoicesAsync(
-                    email, VelveVo.Current?.Settings, progress, token));
+                    email, IxneVioAppContext.Current?.Settings, progress, token));
                 // _choicesFor is set only after the lookup returned, so it always names the
                 // address that _choices belongs to.
                 _choicesFor = email;
@@ -262,7 +262,7 @@ public partial class AccountWizardDialog : Form
     /// im Erfolgsfall.</summary>
     private async Task BrowserLoginAsync(SetupChoice choice)
     {
-        VelveVo? app = VelveVo.Current;
+        IxneVioAppContext? app = IxneVioAppContext.Current;
         if (app == null) return;
         MailAccount account = AccountAutoSetup.CreateAccount(
             choice, txtName.Text, txtEmail.Text, accountName: txtAccountName.Text);
@@ -323,7 +323,7 @@ public partial class AccountWizardDialog : Form
 
     /// <summary>Harbor-Anmeldung im Browser: testen, ob der Zugriff auf das
     /// Postfach gelingt; ein Fehlschlag wird angezeigt.</summary>
-    private async Task TestHarborAsync(MailAccount account, VelveVo app, CancellationToken token)
+    private async Task TestHarborAsync(MailAccount account, IxneVioAppContext app, CancellationToken token)
     {
         SetBusy(true, L.T("Zugriff auf das Postfach wird geprüft …"));
         AutoSetupResult result;
@@ -372,7 +372,7 @@ public partial class AccountWizardDialog : Form
             // a pool thread where controls must not be touched.
             string name = txtName.Text, email = txtEmail.Text, user = txtUser.Text, password = txtPassword.Text, account = txtAccountName.Text;
             result = await Task.Run(() => AccountAutoSetup.CompleteAsync(
-                choice, name, email, user, password, VelveVo.Current?.Settings, progress, token, account));
+                choice, name, email, user, password, IxneVioAppContext.Current?.Settings, progress, token, account));
         }
         catch (OperationCanceledException)
         {

@@ -27,7 +27,7 @@ public partial class AccountsDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     public AccountsDialog(ProfileSession session) : this()
@@ -602,13 +602,13 @@ public partial class AccountsDialog : Form
     private async void btnLogin_Click(object? sender, EventArgs e)
     {
         var account = SelectedAccount;
-        if (account is null || VelveVo.Current is null)
+        if (account is null || IxneVioAppContext.Current is null)
             return;
 
         SetBusy(true);
         try
         {
-            if (await VelveVo.Current.PromptLoginAsync(account, L.T("Anmeldung für das Konto „{0}“.", account.DisplayName)))
+            if (await IxneVioAppContext.Current.PromptLoginAsync(account, L.T("Anmeldung für das Konto „{0}“.", account.DisplayName)))
                 await ReloadAsync(account.Id);
         }
         catch (Exception ex)

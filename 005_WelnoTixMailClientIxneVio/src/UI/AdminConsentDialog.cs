@@ -63,7 +63,7 @@ public partial class AdminConsentDialog : Form
 
     private void AdminConsentDialog_Load(object? sender, EventArgs e)
     {
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
         if (_afterFailedLogin)
         {
             // The designer title is replaced only after a refused login; otherwise it keeps asking

@@ -353,7 +353,7 @@ public partial class AppointmentForm : Form
         // The designer and the parameterless constructor leave _host null. Loading then stops
         // here, since every step below needs the main window's session.
         if (DesignMode || _host == null) return; // Designer
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
         btnInvite.Image = AppIcons.Large(AppIcon.People);
         btnAccept.Image = AppIcons.Large(AppIcon.Accept);
         btnTentative.Image = AppIcons.Large(AppIcon.Tentative);

@@ -17,7 +17,7 @@ public partial class AreaCodesDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     /// <param name="areaCodes">Aktuell eingestellte Liste.</param>

@@ -45,7 +45,7 @@ public partial class BookingDialog : Form
         colTypeOnline.DataSource = _onlineChoices;
         colTypeOnline.DisplayMember = nameof(OnlineChoice.Text);
         colTypeOnline.ValueMember = nameof(OnlineChoice.Provider);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     public BookingDialog(ProfileSession? session) : this()

@@ -31,7 +31,7 @@ public partial class BookingRequestsDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     public BookingRequestsDialog(ProfileSession session) : this()

@@ -23,7 +23,7 @@ public partial class CategoriesDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
     
     public CategoriesDialog(ProfileSession session) : this()

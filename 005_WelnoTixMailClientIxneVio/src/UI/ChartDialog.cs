@@ -33,7 +33,7 @@ namespace WelnoTix.MailClient.IxneVio.UI
 
         private void ChartDialog_Load(object sender, EventArgs e)
         {
-            Icon = VelveVo.WindowIcon;
+            Icon = IxneVioAppContext.WindowIcon;
             // Skipped in the designer so the item list and sample data are only filled at run
             // time.
             if (DesignMode) return;

@@ -125,7 +125,7 @@ public sealed class ComposeService
             ShowSuccessMessage = false,
             AskForMissingVariables = false,
             RememberRecipients = false,
-            Icon = VelveVo.WindowIcon,
+            Icon = IxneVioAppContext.WindowIcon,
             FromAccounts = ComposeLogic.FromAddresses(accounts).Select(Contact).ToList(),
             ContactSuggestions = text => _addressBook.Suggest(text).Select(Contact),
             SignatureProvider = () => signatures.Select(s => new MailSignature(s.Name, s.Html)).ToList(),

@@ -152,7 +152,7 @@ public class ContactForm : Form
 
     private async void ContactForm_Load(object? sender, EventArgs e)
     {
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
         // In the designer, or when the parameterless constructor is used without a host, no
         // session exists. Fields and categories are then not loaded.
         if (DesignMode || _host == null)

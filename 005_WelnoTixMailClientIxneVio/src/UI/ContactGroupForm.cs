@@ -84,7 +84,7 @@ public partial class ContactGroupForm : Form
 
     private void ContactGroupForm_Load(object? sender, EventArgs e)
     {
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
         // The parameterless constructor leaves _host null (designer use); all store actions below
         // return early in that case.
         if (DesignMode || _host is null)

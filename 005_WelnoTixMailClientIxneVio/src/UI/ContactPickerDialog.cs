@@ -41,7 +41,7 @@ public partial class ContactPickerDialog : Form
 
     private async void ContactPickerDialog_Load(object? sender, EventArgs e)
     {
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
         // Without a session (parameterless constructor or designer) the list stays empty.
         if (DesignMode || _session == null) { return; }
         // OK stays disabled until loading finishes and UpdateSelection sees a selection.

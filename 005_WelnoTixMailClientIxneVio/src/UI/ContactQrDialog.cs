@@ -22,7 +22,7 @@ namespace WelnoTix.MailClient.IxneVio.UI
         {
             InitializeComponent();
             Localizer.Apply(this);
-            Icon = VelveVo.WindowIcon;
+            Icon = IxneVioAppContext.WindowIcon;
         }
 
         public static void ShowFor(IWin32Window? owner, ContactItem contact)

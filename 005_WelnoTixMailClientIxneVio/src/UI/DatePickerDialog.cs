@@ -12,7 +12,7 @@ namespace WelnoTix.MailClient.IxneVio.UI
         {
             InitializeComponent();
             Localizer.Apply(this);
-            Icon = VelveVo.WindowIcon;
+            Icon = IxneVioAppContext.WindowIcon;
         }
 
         /// <summary>Kalender zum Datum <paramref name="initial"/> (Vorgabe: heute); null bei Abbruch.</summary>

@@ -41,7 +41,7 @@ public static class DcServices
 
     /// <summary>Die Herstellerdienste des <b>laufenden</b> Programms (siehe die Klasse).</summary>
     public static WelnoTixServices Current =>
-        VelveVo.Current?.IsDemo == true ? _demo ??= Create(true) : _normal ??= Create(false);
+        IxneVioAppContext.Current?.IsDemo == true ? _demo ??= Create(true) : _normal ??= Create(false);
 
     /// <summary>
     /// Called only from Current, once per mode, until Configure clears the cache again.
@@ -64,14 +64,14 @@ public static class DcServices
             MachineEmail = _settings.LicenseEmail,
             LegacyKeyReader = DcLicense.ReadLegacyKey                      // Lizenzschlüssel früherer Versionen lesen
         },
-        Icon = VelveVo.WindowIcon,
+        Icon = IxneVioAppContext.WindowIcon,
         Logo = DialogHelper.Logo(96),
         AccentColor = Theme.Accent,
         IsDemo = demo,
         // das Konto dieses Programms als Absender für Rückmeldungen (Account-Anbindung)
         SuggestContactAsync = async () =>
         {
-            var app = VelveVo.Current;
+            var app = IxneVioAppContext.Current;
             // The demo profile never offers a real account as the feedback sender, and neither
             // does a missing app.
             if (app is null || app.IsDemo) return null;
@@ -82,7 +82,7 @@ public static class DcServices
         // …und der Versand der Rückmeldung selbst als E-Mail über dasselbe Konto
         SendMailAsync = async mail =>
         {
-            var app = VelveVo.Current;
+            var app = IxneVioAppContext.Current;
             // A null result tells the caller nothing was sent; the demo profile never sends
             // feedback mail.
             if (app is null || app.IsDemo) return null;

@@ -17,7 +17,7 @@ internal sealed class DemoContext(MainForm main)
     public double Factor { get; set; } = 1;
 
     public MainForm Main { get; } = main;
-    public VelveVo App => Main.App;
+    public IxneVioAppContext App => Main.App;
     public ProfileSession Session => Main.Session;
     public DemoHighlight? Highlighter { get; set; }
     public NewMailForm? Compose { get; set; }

@@ -68,7 +68,7 @@ internal static class DemoMode
             // the thread that owns the forms.
             session.Changes.Rebind(SynchronizationContext.Current);
             Log.Info($"Demo gestartet ({folder})");
-            using (VelveVo app = new VelveVo(session, settings, options))
+            using (IxneVioAppContext app = new IxneVioAppContext(session, settings, options))
             {
                 Application.Run(app);
             }

@@ -9,7 +9,7 @@ namespace WelnoTix.MailClient.IxneVio.UI
         {
             InitializeComponent();
             Localizer.Apply(this);
-            Icon = VelveVo.WindowIcon;
+            Icon = IxneVioAppContext.WindowIcon;
             cboSpeed.SelectedIndex = 1;
         }
 

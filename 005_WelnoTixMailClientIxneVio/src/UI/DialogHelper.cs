@@ -40,7 +40,7 @@ internal static class DialogHelper
         if (Logos.TryGetValue(size, out var logo)) return logo;
         try
         {
-            using var icon = new Icon(VelveVo.WindowIcon, size, size);
+            using var icon = new Icon(IxneVioAppContext.WindowIcon, size, size);
             logo = icon.ToBitmap();
         }
         catch (Exception)

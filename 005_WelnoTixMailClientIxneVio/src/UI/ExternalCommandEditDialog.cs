@@ -43,7 +43,7 @@ public class ExternalCommandEditDialog : Form
 	{
 		InitializeComponent();
 		Localizer.Apply(this);
-		Icon = VelveVo.WindowIcon;
+		Icon = IxneVioAppContext.WindowIcon;
 	}
 
 	/// <summary>Zum Bearbeiten des übergebenen Befehls im selben Objekt.</summary>

@@ -21,7 +21,7 @@ public class ExternalCommandExportDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     public ExternalCommandExportDialog(IEnumerable<ExternalCommand> commands, ExternalCommand? preselect) : this()

@@ -22,7 +22,7 @@ public partial class ExternalCommandsDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     public ExternalCommandsDialog(ProfileSession session)

@@ -19,7 +19,7 @@ public partial class FirstRunDialog : Form
         // Runs after InitializeComponent, because the controls must exist before their texts can
         // be translated.
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     /// <summary>Im Vordergrund zeigen.</summary>

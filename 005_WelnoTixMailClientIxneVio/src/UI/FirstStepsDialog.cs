@@ -45,7 +45,7 @@ public partial class FirstStepsDialog : Form
         InitializeComponent();
         // Runs after InitializeComponent so the designer texts can be replaced.
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     /// <summary>Öffnet die PDF-Anleitung mit dem vom Windows bestimmten Programm.</summary>

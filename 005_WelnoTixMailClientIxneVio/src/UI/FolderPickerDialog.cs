@@ -28,7 +28,7 @@ public partial class FolderPickerDialog : Form
    {
       InitializeComponent();
       Localizer.Apply(this);
-      Icon = VelveVo.WindowIcon;
+      Icon = IxneVioAppContext.WindowIcon;
    }
 
    public FolderPickerDialog(ProfileSession session, FolderKind kind, string title) : this()

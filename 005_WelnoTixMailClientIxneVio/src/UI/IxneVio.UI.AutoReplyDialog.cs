@@ -33,7 +33,7 @@ public partial class AutoReplyDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     public AutoReplyDialog(ProfileSession session) : this()

@@ -61,7 +61,7 @@ public class MailListViewDialog : Form
     {
         this.InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     /// <summary>

@@ -76,7 +76,7 @@ public static class CalendarInvitations
                             mainForm.Activate();
                             mainForm.ShowItem(AppModule.Calendar, info.Existing.Id);
                         }
-                        else VelveVo.Current.ShowItem(AppModule.Calendar, info.Existing.Id);
+                        else IxneVioAppContext.Current.ShowItem(AppModule.Calendar, info.Existing.Id);
                         break;
                     }
                     var question = info.Existing is null

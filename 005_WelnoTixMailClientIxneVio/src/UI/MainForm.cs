@@ -60,7 +60,7 @@ public partial class MainForm : Form, IFeedbackContext
         mnuLanguage.Text = L.LanguageMenuText(true);
     }
 
-    public VelveVo App { get; private set; } = null!;
+    public IxneVioAppContext App { get; private set; } = null!;
     public ProfileSession Session => App.Session;
     public ComposeService Compose => App.Compose;
 
@@ -73,10 +73,10 @@ public partial class MainForm : Form, IFeedbackContext
 
     string IFeedbackContext.FeedbackContext => _active is not null ? "Bereich " + _active.Module : string.Empty;
 
-    public void Initialize(VelveVo app, AppModule module)
+    public void Initialize(IxneVioAppContext app, AppModule module)
     {
         App = app;
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
         Text = L.T("{0} – IxneVio", Session.Profile.Name);
 
         lblProfile.Text = Session.Profile.Name + "  ·  " +

@@ -35,7 +35,7 @@ public class MarkReadMailboxesDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
         // Die erste Auswahl ist immer die allgemeine Vorgabe.
         _choices.Add(L.T("Wie allgemein eingestellt"));
         _choices.AddRange(AppOptions.MarkReadChoiceTexts());

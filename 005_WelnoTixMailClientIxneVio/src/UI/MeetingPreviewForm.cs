@@ -33,7 +33,7 @@ public class MeetingPreviewForm : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
         calendarView.ColorResolver = o => o.Event.Id.StartsWith(SuggestionPrefix, StringComparison.Ordinal) ? SuggestionColor : Theme.Accent;
     }
 

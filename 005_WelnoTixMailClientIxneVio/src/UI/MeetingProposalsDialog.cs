@@ -22,7 +22,7 @@ namespace WelnoTix.MailClient.IxneVio.UI {
     public MeetingProposalsDialog() {
       InitializeComponent();
       Localizer.Apply(this);
-      Icon = VelveVo.WindowIcon;
+      Icon = IxneVioAppContext.WindowIcon;
 
       foreach (ProposalFilter Option in new[] { ProposalFilter.Open, ProposalFilter.Handled, ProposalFilter.All }) {
         cmbFilter.Items.Add(new FilterItem(Option));

@@ -27,7 +27,7 @@ public class MeetingTypesDialog : Form
         InitializeComponent();
 
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     public MeetingTypesDialog(IEnumerable<MeetingType> types, IEnumerable<string> locations) : this()

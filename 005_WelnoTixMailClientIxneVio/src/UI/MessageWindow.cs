@@ -69,7 +69,7 @@ public class MessageWindow : Form
     {
         _host = host;
         _item = item;
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
         // An empty or whitespace subject falls back to a localized placeholder so the title never
         // starts with the separator alone.
         Text = (string.IsNullOrWhiteSpace(item.Subject) ? L.T("(kein Betreff)") : item.Subject) + L.T(" – Nachricht");
@@ -161,7 +161,7 @@ public class MessageWindow : Form
         // switches the move button into file-import mode.
         _fileMime = File.ReadAllBytes(path);
         var message = MessageMapper.Parse(_fileMime);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
         // A file without a subject is titled after its file name, so several open files can still
         // be told apart.
         Text = (string.IsNullOrWhiteSpace(message.Subject) ? Path.GetFileName(path) : message.Subject)

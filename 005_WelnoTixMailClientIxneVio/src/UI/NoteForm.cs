@@ -37,7 +37,7 @@ public class NoteForm : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     private NoteForm(ProfileSession session, NoteItem note, bool create) : this()

@@ -36,7 +36,7 @@ public class OptionsDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     public OptionsDialog(ProfileSession session) : this() => _session = session;
@@ -113,7 +113,7 @@ public class OptionsDialog : Form
         var policy = UpdateCheck.Policy(_session.Settings);
         // The box can be changed only under the Auto policy and outside demo mode; in every other
         // case btnOk_Click leaves the per-user setting untouched.
-        chkAutoUpdate.Enabled = policy == UpdatePolicy.Auto && !(VelveVo.Current?.IsDemo ?? false);
+        chkAutoUpdate.Enabled = policy == UpdatePolicy.Auto && !(IxneVioAppContext.Current?.IsDemo ?? false);
         chkAutoUpdate.Checked = policy == UpdatePolicy.Auto && UpdateCheck.AutoCheckEnabled;
         if (policy == UpdatePolicy.Manual)
             lblUpdatePolicy.Text = L.T("Vom Administrator vorgegeben: nur über Hilfe → Nach Updates suchen.");
@@ -150,7 +150,7 @@ public class OptionsDialog : Form
         chkMapi.Checked = _mapiWasDefault;
 
         // Demo mode never registers the system-wide MAPI hook.
-        if (VelveVo.Current?.IsDemo == true) { chkMapi.Enabled = false; return; }
+        if (IxneVioAppContext.Current?.IsDemo == true) { chkMapi.Enabled = false; return; }
 
         if (!MapiRegistration.IsInstalled)
         {

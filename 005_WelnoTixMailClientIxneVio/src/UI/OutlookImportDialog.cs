@@ -50,7 +50,7 @@ public partial class OutlookImportDialog : Form
 
     private void OutlookImportDialog_Load(object? sender, EventArgs e)
     {
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
         foreach (var source in Sources)
             cboSource.Items.Add(ClientImporter.SourceName(source));
 

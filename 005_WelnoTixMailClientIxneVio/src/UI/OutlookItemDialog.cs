@@ -52,7 +52,7 @@ public partial class OutlookItemDialog : Form
 
     private async void OutlookItemDialog_Load(object? sender, EventArgs e)
     {
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
 
         btnOK.Enabled = false;   // kein Element gewählt
         // Without a session the designer constructor was used, so there is nothing to load.

@@ -16,7 +16,7 @@ public partial class PasswordDialog : Form
     {
         InitializeComponent();
         Localization.WinForms.Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     /// <summary>Fragt nach dem Kennwort; liefert null, wenn abgebrochen wurde.</summary>

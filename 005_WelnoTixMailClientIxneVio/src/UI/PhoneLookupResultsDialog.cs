@@ -33,7 +33,7 @@ public class PhoneLookupResultsDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     public PhoneLookupResultsDialog(MailRule rule, PhoneDirectory directory, List<(MailItem Item, List<PhoneHit> Hits)> results,

@@ -37,7 +37,7 @@ public class PhoneLookupRuleDialog : Form
     InitializeComponent();
 
     Localization.WinForms.Localizer.Apply(this);
-    Icon = VelveVo.WindowIcon;
+    Icon = IxneVioAppContext.WindowIcon;
   }
 
   public PhoneLookupRuleDialog(MailRule rule, ProfileSession session) : this()

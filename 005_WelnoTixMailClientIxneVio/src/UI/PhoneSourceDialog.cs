@@ -30,7 +30,7 @@ public class PhoneSourceDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     /// <summary>Erstellt den Dialog für eine Quelle mit dem Client-Profil.</summary>

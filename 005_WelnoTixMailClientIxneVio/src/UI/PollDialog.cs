@@ -27,7 +27,7 @@ public class PollDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     /// <param name="replyAddress">Adresse, an der die Antworten eingehen.</param>

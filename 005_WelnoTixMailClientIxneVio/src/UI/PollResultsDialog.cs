@@ -19,7 +19,7 @@ public class PollResultsDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     public PollResultsDialog(ProfileSession session) : this()

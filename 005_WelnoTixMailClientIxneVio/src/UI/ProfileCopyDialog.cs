@@ -34,11 +34,11 @@ public partial class ProfileCopyDialog : Form
     /// This is true only when the profile is the one open in this application instance. Other
     /// instances are not detected.
     /// </summary>
-    private static bool IsOpenHere(MailProfile profile) => VelveVo.Current?.Session.Profile.Id == profile.Id;
+    private static bool IsOpenHere(MailProfile profile) => IxneVioAppContext.Current?.Session.Profile.Id == profile.Id;
 
     private void ProfileCopyDialog_Load(object? sender, EventArgs e)
     {
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
         lblSource.Text = _source == null ? string.Empty : $"{_source.Name}  ({_source.StorageDescription})";
         FillTargets();
     }

@@ -44,7 +44,7 @@ public class ProfileEditDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     public ProfileEditDialog(MailProfile profile) : this()

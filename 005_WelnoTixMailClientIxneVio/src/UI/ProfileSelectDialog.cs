@@ -40,7 +40,7 @@ namespace WelnoTix.MailClient.IxneVio.UI
         {
             InitializeComponent();
             Localizer.Apply(this);
-            Icon = VelveVo.WindowIcon;
+            Icon = IxneVioAppContext.WindowIcon;
         }
 
         #endregion
@@ -217,7 +217,7 @@ namespace WelnoTix.MailClient.IxneVio.UI
 
         /// <summary>True when the given profile is the one currently open in this program instance.</summary>
         private static bool IsOpenHere(MailProfile profile)
-            => VelveVo.Current is { } app && app.Session.Profile.Id == profile.Id;
+            => IxneVioAppContext.Current is { } app && app.Session.Profile.Id == profile.Id;
 
         #endregion
 
@@ -280,8 +280,8 @@ namespace WelnoTix.MailClient.IxneVio.UI
             // A changed template storage is used by the open session at once, as the template manager does.
             if (IsOpenHere(original))
             {
-                VelveVo.Current.Session.Items.UseTemplateStorageOf(changed);
-                VelveVo.Current.Templates.Reconfigure();
+                IxneVioAppContext.Current.Session.Items.UseTemplateStorageOf(changed);
+                IxneVioAppContext.Current.Templates.Reconfigure();
             }
 
             // The edited clone replaces the original at the same index, so the order in the list

@@ -61,7 +61,7 @@ namespace WelnoTix.MailClient.IxneVio.UI
 
         private async void PstImportDialog_Load(object? sender, EventArgs e)
         {
-            Icon = VelveVo.WindowIcon;
+            Icon = IxneVioAppContext.WindowIcon;
             // This is only a hint. The import runs either way, with or without Outlook.
             if (!PstMailImporter.UsesOutlook)
                 lblStatus.Text = L.T("Outlook (klassisch) ist nicht installiert – die Datei wird direkt gelesen.");

@@ -223,7 +223,7 @@ public class ReadingPane : UserControl, ITextFindTarget
         _card = new PersonCard { Dock = DockStyle.Right, Width = 440, Visible = false };
         _card.SendMailClicked += async (_, person) =>
         {
-            if (VelveVo.Current is { } app) await app.Compose.NewMessageAsync(FindForm() ?? (IWin32Window)this, [person]);
+            if (IxneVioAppContext.Current is { } app) await app.Compose.NewMessageAsync(FindForm() ?? (IWin32Window)this, [person]);
         };
         _card.ContactClicked += (_, person) => ContactRequested?.Invoke(this, person);
         _card.SalutationClicked += async (_, person) =>
@@ -633,7 +633,7 @@ public class ReadingPane : UserControl, ITextFindTarget
         switch (MessageView.LinkActionOf(link))
         {
             case LinkAction.Compose:
-                if (VelveVo.Current is { } app) await app.Compose.NewFromMailtoAsync(Owner, link);
+                if (IxneVioAppContext.Current is { } app) await app.Compose.NewFromMailtoAsync(Owner, link);
                 break;
             case LinkAction.OpenExternal:
                 ExternalLinks.Open(Owner, link);

@@ -49,7 +49,7 @@ public partial class RecurrenceDialog : Form
     {
         if (DesignMode) return;
 
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
 
         // While _loading is set, the ValueChanged handlers below do not switch the end option.
         // Otherwise filling nudCount and dtpEndBy here would overwrite the stored end choice.

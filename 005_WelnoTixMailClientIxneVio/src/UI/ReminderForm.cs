@@ -62,7 +62,7 @@ public class ReminderForm : Form
 		InitializeComponent();
 		LControl.Apply(this);
 
-		Icon = VelveVo.WindowIcon;
+		Icon = IxneVioAppContext.WindowIcon;
 		// Index 0 is minutes, the unit CustomDuration falls back to.
 		cboCustomUnit.SelectedIndex = 0;
 		cboSnooze.SelectedIndex = 0;
@@ -74,10 +74,10 @@ public class ReminderForm : Form
 		UpdateDetails();
 
 		// Die Liste nutzt die in den Optionen eingestellten Zeiten.
-		if (VelveVo.Current == null) return;
+		if (IxneVioAppContext.Current == null) return;
 		try
 		{
-			var options = await AppOptions.LoadAsync(VelveVo.Current.Session.Store);
+			var options = await AppOptions.LoadAsync(IxneVioAppContext.Current.Session.Store);
 			// The form may have been closed while the options were loading.
 			if (!IsDisposed)
 				FillSnooze(SnoozeTimes.Of(options));
@@ -307,12 +307,12 @@ public class ReminderForm : Form
 	private void btnOpen_Click(object? sender, EventArgs e)
 	{
 		var entry = SelectedEntries.FirstOrDefault();
-		if (entry == null || VelveVo.Current == null) return;
+		if (entry == null || IxneVioAppContext.Current == null) return;
 
 		if (entry.Task != null)
-			VelveVo.Current.ShowItem(AppModule.Tasks, entry.Task.Id);
+			IxneVioAppContext.Current.ShowItem(AppModule.Tasks, entry.Task.Id);
 		else if (entry.Occurrence != null)
-			VelveVo.Current.ShowItem(AppModule.Calendar, entry.Occurrence.Event.Id);
+			IxneVioAppContext.Current.ShowItem(AppModule.Calendar, entry.Occurrence.Event.Id);
 	}
 
 	// ------------------------------------------------------------------------
@@ -327,7 +327,7 @@ public class ReminderForm : Form
 	{
 		// Entries are marked pending before they leave the list. A concurrent SetReminders
 		// therefore never re-adds an entry that has just been removed.
-		if (entries.Count == 0 || VelveVo.Current == null) return;
+		if (entries.Count == 0 || IxneVioAppContext.Current == null) return;
 
 		// Die Einträge als laufend vormerken und aus der Liste nehmen, damit sie weder
 		// doppelt ausgeführt noch in der Zwischenzeit erneut aufgenommen werden.
@@ -409,7 +409,7 @@ public class ReminderForm : Form
 	private async void btnDismiss_Click(object? sender, EventArgs e)
 	{
 		await HandleAsync(SelectedEntries,
-			r => VelveVo.Current!.Session.Items.DismissReminderAsync(r),
+			r => IxneVioAppContext.Current!.Session.Items.DismissReminderAsync(r),
 			L.T("Erinnerung schließen"));
 	}
 
@@ -417,7 +417,7 @@ public class ReminderForm : Form
 	{
 		// A copy is passed because Remove changes _entries during the loop.
 		await HandleAsync(_entries.ToList(),
-			r => VelveVo.Current!.Session.Items.DismissReminderAsync(r),
+			r => IxneVioAppContext.Current!.Session.Items.DismissReminderAsync(r),
 			L.T("Erinnerungen schließen"));
 	}
 
@@ -425,8 +425,8 @@ public class ReminderForm : Form
 	{
 		await HandleAsync(SelectedEntries,
 			r => r.Task != null
-				? VelveVo.Current!.Session.Items.CompleteReminderTaskAsync(r)
-				: VelveVo.Current!.Session.Items.DismissReminderAsync(r),
+				? IxneVioAppContext.Current!.Session.Items.CompleteReminderTaskAsync(r)
+				: IxneVioAppContext.Current!.Session.Items.DismissReminderAsync(r),
 			L.T("Als erledigt markieren"));
 	}
 
@@ -461,7 +461,7 @@ public class ReminderForm : Form
 		{
 			var custom = CustomDuration();
 			await HandleAsync(SelectedEntries,
-				r => VelveVo.Current!.Session.Items.SnoozeReminderAsync(r, custom),
+				r => IxneVioAppContext.Current!.Session.Items.SnoozeReminderAsync(r, custom),
 				L.T("Erneut erinnern"));
 			return;
 		}
@@ -480,7 +480,7 @@ public class ReminderForm : Form
 				return;
 			}
 			await HandleAsync(eligible,
-				r => VelveVo.Current!.Session.Items.SnoozeBeforeStartAsync(r, BeforeStart),
+				r => IxneVioAppContext.Current!.Session.Items.SnoozeBeforeStartAsync(r, BeforeStart),
 				L.T("Erneut erinnern"));
 			return;
 		}
@@ -489,7 +489,7 @@ public class ReminderForm : Form
 		// for example -1.
 		TimeSpan duration = TimeSpan.FromMinutes(_snoozeMinutes[Math.Clamp(cboSnooze.SelectedIndex, 0, _snoozeMinutes.Count - 1)]);
 		await HandleAsync(SelectedEntries,
-			r => VelveVo.Current!.Session.Items.SnoozeReminderAsync(r, duration),
+			r => IxneVioAppContext.Current!.Session.Items.SnoozeReminderAsync(r, duration),
 			L.T("Erneut erinnern"));
 	}
 

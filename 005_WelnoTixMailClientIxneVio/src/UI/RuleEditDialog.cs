@@ -34,7 +34,7 @@ public class RuleEditDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     /// <summary>Erstellt den Dialog für eine Regel.</summary>

@@ -113,7 +113,7 @@ public class RulesDialog : Form
 	{
 		InitializeComponent();
 		WelnoTix.Localization.WinForms.Localizer.Apply(this);
-		base.Icon = VelveVo.WindowIcon;
+		base.Icon = IxneVioAppContext.WindowIcon;
 	}
 
 	public RulesDialog(ProfileSession session)

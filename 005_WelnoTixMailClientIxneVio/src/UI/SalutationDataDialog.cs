@@ -24,7 +24,7 @@ public class SalutationDataDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     public SalutationDataDialog(ProfileSession session)
@@ -60,7 +60,7 @@ public class SalutationDataDialog : Form
     private async Task CheckUploadAsync()
     {
         var identity = DcServices.Current.CreateFeedbackIdentity();
-        if (_session is null || identity is null || VelveVo.Current?.IsDemo == true)
+        if (_session is null || identity is null || IxneVioAppContext.Current?.IsDemo == true)
         {
             return;
         }

@@ -68,7 +68,7 @@ public class SalutationDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     /// <summary>
@@ -244,7 +244,7 @@ public class SalutationDialog : Form
         var identity = DcServices.Current.CreateFeedbackIdentity();
         // There is no upload button without a session or a feedback identity, or in demo mode. The
         // button keeps its designer default of hidden.
-        if (_session == null || identity == null || (VelveVo.Current?.IsDemo ?? false))
+        if (_session == null || identity == null || (IxneVioAppContext.Current?.IsDemo ?? false))
             return;
         try
         {

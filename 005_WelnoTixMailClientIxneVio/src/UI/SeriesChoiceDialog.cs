@@ -45,7 +45,7 @@ namespace WelnoTix.MailClient.IxneVio.UI
             if (DesignMode) return;
             // The designer never sets an icon, so it is assigned at runtime and skipped in the
             // designer.
-            Icon = VelveVo.WindowIcon;
+            Icon = IxneVioAppContext.WindowIcon;
         }
     }
 }

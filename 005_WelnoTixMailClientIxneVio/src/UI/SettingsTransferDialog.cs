@@ -58,7 +58,7 @@ public partial class SettingsTransferDialog : Form
 
     private void SettingsTransferDialog_Load(object? sender, EventArgs e)
     {
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
 
         if (_export)
         {

@@ -19,7 +19,7 @@ public partial class ShortcutsDialog : Form
         InitializeComponent();
         _map = ShortcutMap.Current.Clone();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     /// <summary>Opens the dialog with a copy of the map to edit; the result arrives through <see cref="Result"/>.</summary>

@@ -71,7 +71,7 @@ public partial class SignatureManagerDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
         SetToolIcons();
         FillSymbolMenu();
         edtSignature.TidyPastedSpacing = true;

@@ -19,7 +19,7 @@ public partial class SmartArtDialog : Form
 
     private void SmartArtDialog_Load(object sender, EventArgs e)
     {
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
         if (DesignMode) return;
 
         foreach (var layout in Enum.GetValues<SmartArtLayout>())

@@ -61,7 +61,7 @@ public partial class SnippetManagerDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
         SetToolIcons();
         FillSymbolMenu();
     }

@@ -30,7 +30,7 @@ public class SnoozeTimesDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
         cboUnit.Items.AddRange([.. UnitTexts.Select(t => L.T(t))]);
         cboUnit.SelectedIndex = 0;
     }

@@ -23,7 +23,7 @@ public class SpellLanguagesDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     public SpellLanguagesDialog(IEnumerable<string> selected) : this()

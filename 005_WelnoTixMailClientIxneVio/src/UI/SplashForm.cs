@@ -17,7 +17,7 @@ public class SplashForm : Form
     public SplashForm()
     {
         InitializeComponent();
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
         BackColor = Theme.Surface;
         lblName.ForeColor = Theme.AccentDark;
         lblProfile.ForeColor = Theme.Text;

@@ -20,7 +20,7 @@ public class StatusDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     private StatusDialog(string title, string text, Func<IProgress<(string Step, int Done, int Total)>, Task> work) : this()

@@ -100,7 +100,7 @@ public class TaskForm : Form
     // ---------------------------------------------------------------------
     private async void TaskForm_Load(object? sender, EventArgs e)
     {
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
         // The designer constructor leaves _session null; without a session nothing is loaded and
         // the form stays empty.
         if (_session is null) return;
@@ -147,7 +147,7 @@ public class TaskForm : Form
     /// <summary>Opens the e‑mail this task was made from in the mail module.</summary>
     private void lnkMailOpen_LinkClicked(object? sender, LinkLabelLinkClickedEventArgs e)
     {
-        if (_linkedMail is not null) VelveVo.Current.ShowItem(AppModule.Mail, _linkedMail.Id);
+        if (_linkedMail is not null) IxneVioAppContext.Current.ShowItem(AppModule.Mail, _linkedMail.Id);
     }
 
     private void Populate()

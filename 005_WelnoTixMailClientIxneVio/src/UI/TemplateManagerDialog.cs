@@ -44,7 +44,7 @@ namespace WelnoTix.MailClient.IxneVio.UI
         {
             this.InitializeComponent();
             Localizer.Apply(this);
-            this.Icon = VelveVo.WindowIcon;
+            this.Icon = IxneVioAppContext.WindowIcon;
         }
 
         public TemplateManagerDialog(ProfileSession session, TemplateService service)

@@ -23,7 +23,7 @@ public class TemplateStorageDialog : Form
     {
         InitializeComponent();
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
     }
 
     public TemplateStorageDialog(MailProfile profile) : this()

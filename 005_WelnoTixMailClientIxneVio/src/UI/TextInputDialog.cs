@@ -21,7 +21,7 @@ namespace WelnoTix.MailClient.IxneVio.UI
             // Runs after InitializeComponent so the controls exist; Ask sets title and prompt
             // afterwards, so those override any localized defaults.
             WelnoTix.Localization.WinForms.Localizer.Apply(this);
-            Icon = VelveVo.WindowIcon;
+            Icon = IxneVioAppContext.WindowIcon;
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ public class TextListDialog : Form
         Text = title;
         lblInfo.Text = info;
         Localizer.Apply(this);
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
         lstEntries.Items.AddRange([.. entries]);
         UpdateEnabled();
     }

@@ -60,7 +60,7 @@ public partial class UpdateDialog : Form
     private void UpdateDialog_Load(object? sender, EventArgs e)
     {
 
-        Icon = VelveVo.WindowIcon;
+        Icon = IxneVioAppContext.WindowIcon;
         picLogo.Image = DialogHelper.Logo(LogicalToDeviceUnits(48));
 
         lblInstalled.Text = DialogHelper.AppVersion;

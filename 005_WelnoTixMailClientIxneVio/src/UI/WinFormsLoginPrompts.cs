@@ -5,7 +5,7 @@ using WelnoTix.MailClient.IxneVio.Services;
 namespace WelnoTix.MailClient.IxneVio.UI;
 
 /// <summary>Die Nachfragen der Anmeldung mit den WinForms-Dialogen, über dem zuletzt aktiven Hauptfenster.</summary>
-public sealed class WinFormsLoginPrompts(VelveVo app) : ILoginPrompts
+public sealed class WinFormsLoginPrompts(IxneVioAppContext app) : ILoginPrompts
 {
     /// <summary>Das zuletzt aktive Hauptfenster; <c>null</c>, solange keines offen ist.</summary>
     private Form? Owner => Control.FromHandle(app.OwnerWindowHandle) as Form;

@@ -43,7 +43,7 @@ public class WordArtDialog : Form
 
   private void WordArtDialog_Load(object? sender, EventArgs e)
   {
-    Icon = VelveVo.WindowIcon;
+    Icon = IxneVioAppContext.WindowIcon;
     if (DesignMode) return;
 
     cmbFont.Items.AddRange(FontFamily.Families.Select(f => f.Name).ToArray());

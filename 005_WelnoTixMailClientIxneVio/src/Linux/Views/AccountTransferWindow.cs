@@ -27,7 +27,7 @@ public partial class AccountTransferWindow : Window
     /// </summary>
     private readonly ProfileSession? _session;
 
-    private static IBrush Danger => SeldaZo.Brush("Danger");
+    private static IBrush Danger => AppTheme.Brush("Danger");
     private List<MailAccount> _accounts = new();
     private readonly List<CheckBox> _checks = new();
     private List<SignatureItem> _signatures = new();

@@ -78,5 +78,5 @@ public sealed class SetupChoiceRow
     /// <summary>The text weight.</summary>
     public FontWeight Weight { get; init; } = FontWeight.Normal;
     /// <summary>The text colour.</summary>
-    public IBrush Brush { get; init; } = SeldaZo.Brush("Text");
+    public IBrush Brush { get; init; } = AppTheme.Brush("Text");
 }

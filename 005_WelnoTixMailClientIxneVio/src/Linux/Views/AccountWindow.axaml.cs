@@ -28,9 +28,9 @@ public partial class AccountWindow : Window
     private bool _calendarChoice;
     private bool _contactChoice;
 
-    private static Avalonia.Media.IBrush Danger => SeldaZo.Brush("Danger");
-    private static Avalonia.Media.IBrush Accent => SeldaZo.Brush("Accent");
-    private static Avalonia.Media.IBrush Muted => SeldaZo.Brush("TextMuted");
+    private static Avalonia.Media.IBrush Danger => AppTheme.Brush("Danger");
+    private static Avalonia.Media.IBrush Accent => AppTheme.Brush("Accent");
+    private static Avalonia.Media.IBrush Muted => AppTheme.Brush("TextMuted");
     private string _googleLoginClientId = string.Empty;
 
     /// <summary>vom Aufrufer vorgeschlagene DAV-Adresse</summary>

@@ -17,8 +17,8 @@ namespace WelnoTix.MailClient.IxneVio.Linux.Views;
 /// <summary>Kontoeinrichtung in drei Schritten: zuerst E-Mail-Adresse, dann Kontoart, dann Anmeldedaten. Legt selbst nichts an: das Ergebnis holt die aufrufende Seite ab.</summary>
 public partial class AccountWizardWindow : Window
 {
-    private static IBrush Danger => SeldaZo.Brush("Danger");
-    private static IBrush Muted => SeldaZo.Brush("TextMuted");
+    private static IBrush Danger => AppTheme.Brush("Danger");
+    private static IBrush Muted => AppTheme.Brush("TextMuted");
 
     private List<SetupChoice> _choices = new();
     private string _choicesFor = string.Empty;
@@ -192,7 +192,7 @@ public partial class AccountWizardWindow : Window
                 Title = c.Title,
                 Detail = c.Detail,
                 Weight = i == 0 ? Avalonia.Media.FontWeight.Bold : Avalonia.Media.FontWeight.Normal,
-                Brush = c.Found ? SeldaZo.Brush("Text") : Muted
+                Brush = c.Found ? AppTheme.Brush("Text") : Muted
             }).ToList();
             ChoiceList.ItemsSource = rows;
             // The first entry is preselected because it is the recommended one. With an empty list

@@ -32,15 +32,15 @@ public partial class AccountsWindow : Window
     private bool _hintAccent;
     private string? _defaultAccountId;
 
-    private static IBrush Danger => SeldaZo.Brush("Danger");
+    private static IBrush Danger => AppTheme.Brush("Danger");
 
-    private static IBrush Muted => SeldaZo.Brush("TextMuted");
+    private static IBrush Muted => AppTheme.Brush("TextMuted");
 
-    private static IBrush Text => SeldaZo.Brush("Text");
+    private static IBrush Text => AppTheme.Brush("Text");
 
-    private static IBrush AccentDark => SeldaZo.Brush("AccentDark");
+    private static IBrush AccentDark => AppTheme.Brush("AccentDark");
 
-    private static IBrush Accent => SeldaZo.Brush("Accent");
+    private static IBrush Accent => AppTheme.Brush("Accent");
 
     public AccountsWindow()
     {

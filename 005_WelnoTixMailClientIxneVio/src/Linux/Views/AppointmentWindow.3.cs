@@ -25,7 +25,7 @@ public partial class AppointmentWindow : Window
         CategoryPanel.Children.Clear();
         if (_categories.Count == 0)
         {
-            CategoryPanel.Children.Add(new TextBlock { Text = L.T("Keine"), Foreground = SeldaZo.Brush("TextMuted"), VerticalAlignment = VerticalAlignment.Center });
+            CategoryPanel.Children.Add(new TextBlock { Text = L.T("Keine"), Foreground = AppTheme.Brush("TextMuted"), VerticalAlignment = VerticalAlignment.Center });
             return;
         }
         foreach (var name in _categories)

@@ -18,17 +18,17 @@ internal static class CalendarPaint
 
     // Theme tokens come from the active palette, so this reads live — a repaint after a theme
     // change picks up the new scheme.
-    public static IBrush Line => SeldaZo.Brush("Border");
-    public static IBrush LineLight => SeldaZo.Brush("LineLight");
-    public static IBrush OffHours => SeldaZo.Brush("Pane");
-    public static IBrush TodayBack => SeldaZo.Brush("TodayBack");
-    public static IBrush Selection => SeldaZo.Brush("Selection");
-    public static IBrush Text => SeldaZo.Brush("Text");
-    public static IBrush Muted => SeldaZo.Brush("TextMuted");
-    public static IBrush Accent => SeldaZo.Brush("Accent");
-    public static IBrush OnAccent => SeldaZo.Brush("OnAccent");
-    public static IBrush Background => SeldaZo.Brush("Background");
-    public static IBrush NowLine => SeldaZo.Brush("Danger");
+    public static IBrush Line => AppTheme.Brush("Border");
+    public static IBrush LineLight => AppTheme.Brush("LineLight");
+    public static IBrush OffHours => AppTheme.Brush("Pane");
+    public static IBrush TodayBack => AppTheme.Brush("TodayBack");
+    public static IBrush Selection => AppTheme.Brush("Selection");
+    public static IBrush Text => AppTheme.Brush("Text");
+    public static IBrush Muted => AppTheme.Brush("TextMuted");
+    public static IBrush Accent => AppTheme.Brush("Accent");
+    public static IBrush OnAccent => AppTheme.Brush("OnAccent");
+    public static IBrush Background => AppTheme.Brush("Background");
+    public static IBrush NowLine => AppTheme.Brush("Danger");
 
     /// <summary>
     /// With no maxHeight the text is one line. A max of 0 leaves that side unbounded, and overflow
@@ -53,11 +53,11 @@ internal static class CalendarPaint
     {
         if (rect.Width < 2 || rect.Height < 2) return;
         var e = o.Event;
-        var dark = SeldaZo.Current.IsDark;
+        var dark = AppTheme.Current.IsDark;
 
         // Tentative gets the background.
         var fill = e.ShowAs == ShowAs.Tentative
-            ? SeldaZo.ColorOf("Background")
+            ? AppTheme.ColorOf("Background")
             : dark ? Colors2.Dark(color, 0.6) : Colors2.Light(color, 0.78);
         ctx.FillRectangle(new SolidColorBrush(fill), rect, 3);
 

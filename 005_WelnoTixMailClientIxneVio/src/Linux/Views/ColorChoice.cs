@@ -35,7 +35,7 @@ public static class ColorChoice
                     Width = 22, Height = 22, Margin = new Thickness(2), Padding = new Thickness(0),
                     MinWidth = 0, MinHeight = 0,
                     Background = new SolidColorBrush(color),
-                    BorderBrush = same ? SeldaZo.Brush("Text") : SeldaZo.Brush("BorderStrong"),
+                    BorderBrush = same ? AppTheme.Brush("Text") : AppTheme.Brush("BorderStrong"),
                     BorderThickness = new Thickness(same ? 2 : 1),
                 };
                 ToolTip.SetTip(button, $"#{color.R:X2}{color.G:X2}{color.B:X2}");

@@ -41,7 +41,7 @@ public static class ColorMenu
                 Width = 22, Height = 22, Margin = new Thickness(2), Padding = new Thickness(0),
                 MinWidth = 0, MinHeight = 0,
                 Background = new SolidColorBrush(Color.Parse(color)),
-                BorderBrush = SeldaZo.Brush("BorderStrong"),
+                BorderBrush = AppTheme.Brush("BorderStrong"),
                 BorderThickness = new Thickness(1)
             };
             ToolTip.SetTip(swatch, color);

@@ -38,8 +38,8 @@ public partial class ComposeWindow
                 Padding = new Thickness(8, 4),
                 MinWidth = 180,
                 MaxWidth = 280,
-                Background = SeldaZo.Brush("Background"),
-                BorderBrush = SeldaZo.Brush("Border"),
+                Background = AppTheme.Brush("Background"),
+                BorderBrush = AppTheme.Brush("Border"),
                 Content = new StackPanel
                 {
                     Orientation = Orientation.Horizontal,

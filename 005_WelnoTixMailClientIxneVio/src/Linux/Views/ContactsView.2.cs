@@ -30,7 +30,7 @@ namespace WelnoTix.MailClient.IxneVio.Linux.Views
         static Control Link(string text, string target)
         {
             var b = new HyperlinkButton { Content = text, Padding = new Thickness(0, 4),
-                Foreground = SeldaZo.Brush("Accent") };
+                Foreground = AppTheme.Brush("Accent") };
             // Opens the target with the shell rather than inside the client.
             b.Click += (_, _) => Shell.Open(target);
             return b;
@@ -41,7 +41,7 @@ namespace WelnoTix.MailClient.IxneVio.Linux.Views
         Control MailLink(AddressInfo address)
         {
             var b = new HyperlinkButton { Content = address.Address, Padding = new Thickness(0, 4),
-                Foreground = SeldaZo.Brush("Accent") };
+                Foreground = AppTheme.Brush("Accent") };
             // Starts a new message with this single address as the recipient.
             b.Click += (_, _) => ComposeWindow.NewAsync(Owner, Session, new[] { address });
             return b;

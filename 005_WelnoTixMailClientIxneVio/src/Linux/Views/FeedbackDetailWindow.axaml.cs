@@ -21,7 +21,7 @@ public partial class FeedbackDetailWindow : Window, IFeedbackWindow
     // nur unter diesen Byte-Zahlen wird das Bild zur Vorschau geholt
     private const int PreviewBytes = 10 * 1024 * 1024;
 
-    private static IBrush GrayBrush => SeldaZo.Brush("TextMuted");
+    private static IBrush GrayBrush => AppTheme.Brush("TextMuted");
     private static readonly IBrush TeamBrush = new SolidColorBrush(Color.FromRgb(0x00, 0x66, 0xcc));
 
     private readonly FeedbackUi? _ui;

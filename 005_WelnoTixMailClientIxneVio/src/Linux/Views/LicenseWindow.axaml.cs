@@ -22,7 +22,7 @@ public partial class LicenseWindow : Window
 	private bool _closed;
 
 	/// <summary>Akzentfarbe des Statustextes bei gültiger Lizenz (Ressource DcAccentDark).</summary>
-	private static IBrush? Accent => SeldaZo.Brush("AccentDark");
+	private static IBrush? Accent => AppTheme.Brush("AccentDark");
 
 	/// <summary>Die Lizenzanforderung – wird in OnOpened geladen.</summary>
 	private LicenseData _data = new();

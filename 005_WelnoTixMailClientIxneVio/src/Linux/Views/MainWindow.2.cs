@@ -199,7 +199,7 @@ public partial class MainWindow : Window
         ProfileText.Text = session.Profile.Name;
 
         _options = await AppOptions.LoadAsync(session.Store);
-        SeldaZo.Apply(_options.Colors);
+        AppTheme.Apply(_options.Colors);
         ShortcutMap.Current = _options.BuildShortcuts();
         ApplyShortcutLabels();
         SpellChecking.Configure(_options.SpellAutoDetect, _options.SpellExtraLanguages);

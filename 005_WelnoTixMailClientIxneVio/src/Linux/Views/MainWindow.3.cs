@@ -254,7 +254,7 @@ public partial class MainWindow : Window
         {
             var options = await AppOptions.LoadAsync(Session.Store);
             Session.ApplyServerOptions(options);
-            SeldaZo.Apply(options.Colors);
+            AppTheme.Apply(options.Colors);
             LinuxServices.UseLicenseServer(Session.LicenseApiUrl);
             ReminderService.CheckNowAsync();
             // Includes this window.

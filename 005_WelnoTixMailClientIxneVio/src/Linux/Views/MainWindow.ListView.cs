@@ -209,7 +209,7 @@ public partial class MainWindow
         return _options.UnreadBarColor.Length > 0
                    && Color.TryParse(_options.UnreadBarColor, out var color)
             ? new SolidColorBrush(color)
-            : SeldaZo.Brush("Accent");
+            : AppTheme.Brush("Accent");
     }
 
     /// Die Kennzeichnungsfarben der Postfächer in „Alle Posteingänge“ nach Ordner-ID;

@@ -137,7 +137,7 @@ public partial class MeetingProposalsWindow : Window
             };
             if (gray)
             {
-                cell.Foreground = SeldaZo.Brush("TextMuted");
+                cell.Foreground = AppTheme.Brush("TextMuted");
             }
             Grid.SetColumn(cell, i);
             grid.Children.Add(cell);

@@ -600,7 +600,7 @@ public partial class MessageReader : UserControl, ITextFindTarget
             {
                 Content = hit.Text,
                 Padding = new Thickness(0),
-                Foreground = SeldaZo.Brush("Accent"),
+                Foreground = AppTheme.Brush("Accent"),
                 VerticalAlignment = VerticalAlignment.Center,
             };
             // The clicked hit is stored so the shared menu items act on this number.
@@ -646,7 +646,7 @@ public partial class MessageReader : UserControl, ITextFindTarget
         {
             RememberFocusBeforeBrowser();
             _documentPending = true;
-            _browser.NavigateToString(MessageView.WithContentPolicy(SeldaZo.MessageDocument(html), _allowExternal));
+            _browser.NavigateToString(MessageView.WithContentPolicy(AppTheme.MessageDocument(html), _allowExternal));
             return;
         }
         string prepared = SimpleHtml.Prepare(html, 800);

@@ -57,11 +57,11 @@ public partial class OptionsWindow : Window {
         IBrush swatch = _unreadBarColor.Length > 0
             && Avalonia.Media.Color.TryParse(_unreadBarColor, out var c)
                 ? new SolidColorBrush(c)
-                : SeldaZo.Brush("Accent");
+                : AppTheme.Brush("Accent");
         UnreadBarColorButton.Content = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6,
             Children = {
                 new Border { Width = 12, Height = 12, Background = swatch,
-                    BorderBrush = SeldaZo.Brush("BorderStrong"), BorderThickness = new(1),
+                    BorderBrush = AppTheme.Brush("BorderStrong"), BorderThickness = new(1),
                     VerticalAlignment = VerticalAlignment.Center },
                 new TextBlock { Text = L.T("Balkenfarbe…"), VerticalAlignment = VerticalAlignment.Center }
             } };

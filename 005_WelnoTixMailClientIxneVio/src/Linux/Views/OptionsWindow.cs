@@ -325,7 +325,7 @@ public partial class OptionsWindow
         SchemeBox.SelectedIndex = _schemeIndex;
         ThemeModeBox.SelectedIndex = Math.Clamp((int)_colors.Mode, 0, 2);
         DarkMessagesBox.IsChecked = _colors.DarkMessages;
-        var dark = SeldaZo.Current.IsDark;
+        var dark = AppTheme.Current.IsDark;
         EditDarkBox.IsChecked = dark;
         EditLightBox.IsChecked = !dark;
         _colorsUpdating = false;

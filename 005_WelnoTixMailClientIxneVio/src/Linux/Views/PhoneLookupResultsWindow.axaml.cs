@@ -39,7 +39,7 @@ public partial class PhoneLookupResultsWindow : Window
         // Colours the whole summary, including the load report.
         if (directory.HasErrors)
         {
-            SummaryText.Foreground = SeldaZo.Brush("Danger");
+            SummaryText.Foreground = AppTheme.Brush("Danger");
         }
 
         // Newest message first. Every hit becomes its own row, so a message with three hits gives

@@ -200,7 +200,7 @@ public partial class ProfileEditWindow : Window
         }
 
         TestButton.IsEnabled = false;
-        TestResultText.Foreground = SeldaZo.Brush("TextMuted");
+        TestResultText.Foreground = AppTheme.Brush("TextMuted");
         TestResultText.Text = L.T("Verbindung wird geprüft …");
         try
         {
@@ -243,7 +243,7 @@ public partial class ProfileEditWindow : Window
     /// <summary>Färbt das Testergebnis in der Akzentfarbe (Erfolg) bzw. rot (Fehler).</summary>
     internal static void ShowTestResult(TextBlock target, string text, bool ok)
     {
-        target.Foreground = ok ? SeldaZo.Brush("Accent") : SeldaZo.Brush("Danger");
+        target.Foreground = ok ? AppTheme.Brush("Accent") : AppTheme.Brush("Danger");
         target.Text = text;
     }
 

@@ -148,7 +148,7 @@ public static class QuickPartsPopup
             return button;
         }
 
-        Control Line() => new Border {Height = 1, Margin = new Thickness(0, 3), Background = SeldaZo.Brush("BorderStrong")};
+        Control Line() => new Border {Height = 1, Margin = new Thickness(0, 3), Background = AppTheme.Brush("BorderStrong")};
     }
 
     /// <summary>Ein Befehl im Popup (Signatur, Kalender ...).</summary>

@@ -59,12 +59,12 @@ public sealed class RecipientBox : UserControl
             Child = _panel,
             MinHeight = 30,
         };
-        SeldaZo.Bind(_frame, Border.BorderBrushProperty, "BorderStrong");
-        SeldaZo.Bind(_frame, Border.BackgroundProperty, "Background");
+        AppTheme.Bind(_frame, Border.BorderBrushProperty, "BorderStrong");
+        AppTheme.Bind(_frame, Border.BackgroundProperty, "Background");
 
         var dropWrap = new Border { BorderThickness = new Thickness(1), Child = _suggestions };
-        SeldaZo.Bind(dropWrap, Border.BackgroundProperty, "Background");
-        SeldaZo.Bind(dropWrap, Border.BorderBrushProperty, "BorderStrong");
+        AppTheme.Bind(dropWrap, Border.BackgroundProperty, "Background");
+        AppTheme.Bind(dropWrap, Border.BorderBrushProperty, "BorderStrong");
         _popup = new Popup
         {
             PlacementTarget = _frame, Placement = PlacementMode.BottomEdgeAlignedLeft,
@@ -77,10 +77,10 @@ public sealed class RecipientBox : UserControl
         Content = grid;
 
         _frame.PointerPressed += (_, _) => _input.Focus();
-        _input.GotFocus += (_, _) => SeldaZo.Bind(_frame, Border.BorderBrushProperty, "Accent");
+        _input.GotFocus += (_, _) => AppTheme.Bind(_frame, Border.BorderBrushProperty, "Accent");
         _input.LostFocus += (_, _) =>
         {
-            SeldaZo.Bind(_frame, Border.BorderBrushProperty, "BorderStrong");
+            AppTheme.Bind(_frame, Border.BorderBrushProperty, "BorderStrong");
             // When focus moves into the suggestion list, nothing is committed, so the user can
             // still pick a suggestion there.
             if (!_suggestions.IsKeyboardFocusWithin)
@@ -431,7 +431,7 @@ public sealed class RecipientBox : UserControl
         {
             Text = address.Name.Length > 0 && address.Name != address.Address ? address.Name : address.Address,
             VerticalAlignment = VerticalAlignment.Center,
-            Foreground = valid ? SeldaZo.Brush("Text") : SeldaZo.Brush("Danger"),
+            Foreground = valid ? AppTheme.Brush("Text") : AppTheme.Brush("Danger"),
             TextDecorations = valid ? null : TextDecorations.Underline,
         };
         var remove = new Button
@@ -445,8 +445,8 @@ public sealed class RecipientBox : UserControl
 
         var chip = new Border
         {
-            Background = marked ? SeldaZo.Brush("AccentBorder")
-                : valid ? SeldaZo.Brush("AccentLight") : SeldaZo.Brush("DangerLight"),
+            Background = marked ? AppTheme.Brush("AccentBorder")
+                : valid ? AppTheme.Brush("AccentLight") : AppTheme.Brush("DangerLight"),
             CornerRadius = new CornerRadius(11), Padding = new Thickness(9, 1, 2, 1),
             Margin = new Thickness(0, 2, 4, 2), Height = 22,
             Child = new StackPanel

@@ -121,8 +121,8 @@ public sealed class TaskEntry : Observable
     /// <summary>
     /// The brush is looked up on every read, so a theme change shows on the next Refresh.
     /// </summary>
-    private static IBrush Danger => SeldaZo.Brush("Danger");
-    private static IBrush Muted => SeldaZo.Brush("TextMuted");
-    private static IBrush Accent => SeldaZo.Brush("AccentDark");
-    private static IBrush Normal => SeldaZo.Brush("Text");
+    private static IBrush Danger => AppTheme.Brush("Danger");
+    private static IBrush Muted => AppTheme.Brush("TextMuted");
+    private static IBrush Accent => AppTheme.Brush("AccentDark");
+    private static IBrush Normal => AppTheme.Brush("Text");
 }

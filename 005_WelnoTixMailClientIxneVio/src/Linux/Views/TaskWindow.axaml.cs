@@ -285,8 +285,8 @@ public partial class TaskWindow : Window
 
     private void UpdateInfo()
     {
-        IBrush background = SeldaZo.Brush("AccentLight");
-        IBrush foreground = SeldaZo.Brush("AccentDark");
+        IBrush background = AppTheme.Brush("AccentLight");
+        IBrush foreground = AppTheme.Brush("AccentDark");
         string text;
         if (StatusBox.SelectedIndex == (int)TaskState.Completed)
             text = _task.CompletedUtc is { } done ? L.T("Erledigt am {0:dddd, dd.MM.yyyy}", done.ToLocalTime()) : L.T("Erledigt");
@@ -306,8 +306,8 @@ public partial class TaskWindow : Window
                             : L.T("Fällig in {0} Tagen", days);
             if (days < 0)
             {
-                background = SeldaZo.Brush("DangerLight");
-                foreground = SeldaZo.Brush("Danger");
+                background = AppTheme.Brush("DangerLight");
+                foreground = AppTheme.Brush("Danger");
             }
         }
         else

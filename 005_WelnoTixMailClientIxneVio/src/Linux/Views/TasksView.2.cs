@@ -29,7 +29,7 @@ public partial class TasksView : UserControl, IModuleView
 		var entry = rows[0];
 		DetailSubject.Text = entry.Subject;
 		DetailDue.Text = entry.DueDate is null ? L.T("Kein Fälligkeitsdatum") : entry.Overdue ? L.T("Überfällig seit {0:dddd, dd.MM.yyyy}", entry.DueDate.Value) : L.T("Fällig: {0:dddd, dd.MM.yyyy}", entry.DueDate.Value);
-		DetailDue.Foreground = entry.Overdue ? SeldaZo.Brush("Danger") : SeldaZo.Brush("Text");
+		DetailDue.Foreground = entry.Overdue ? AppTheme.Brush("Danger") : AppTheme.Brush("Text");
 		if (entry.Task is { } task)
 		{
 			DetailStatus.Text = task.IsCompleted && task.CompletedUtc is { } done

@@ -115,7 +115,7 @@ public partial class TemplateStorageWindow : Window
         }
 
         TestButton.IsEnabled = false;
-        TestResultText.Foreground = SeldaZo.Brush("TextMuted");
+        TestResultText.Foreground = AppTheme.Brush("TextMuted");
         TestResultText.Text = L.T("Verbindung wird geprüft …");
         try
         {

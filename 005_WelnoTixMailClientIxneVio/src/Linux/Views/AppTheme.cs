@@ -16,7 +16,7 @@ namespace WelnoTix.MailClient.IxneVio.Linux.Views;
 /// color is written as a <c>Dc…</c> brush into the application resources, and the
 /// accent color is also written into Fluent’s palettes for each theme variant.
 /// </summary>
-public static class SeldaZo
+public static class AppTheme
 {
     /// <summary>
     /// Defaults apply until Apply runs, so DarkMessages and palette resolution have settings from

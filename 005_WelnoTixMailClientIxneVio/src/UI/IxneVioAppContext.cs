@@ -10,9 +10,9 @@ using WelnoTix.Localization;
 
 namespace WelnoTix.MailClient.IxneVio.UI;
 
-public sealed class VelveVo : ApplicationContext, ISyncHost
+public sealed class IxneVioAppContext : ApplicationContext, ISyncHost
 {
-    public static VelveVo? Current { get; private set; }
+    public static IxneVioAppContext? Current { get; private set; }
     static System.Drawing.Icon? _icon;
     public static System.Drawing.Icon WindowIcon => _icon ??= LoadIcon();
 
@@ -55,7 +55,7 @@ public sealed class VelveVo : ApplicationContext, ISyncHost
     readonly ApiChannel? _apiChannel;
     readonly IDisposable _exitListener;
 
-    public VelveVo(ProfileSession session, AppSettings settings, StartOptions options)
+    public IxneVioAppContext(ProfileSession session, AppSettings settings, StartOptions options)
     {
         Current = this;
         Session = session;
