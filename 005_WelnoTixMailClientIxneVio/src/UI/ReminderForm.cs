@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using WelnoTix.Localization;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Services;
-using LControl = WelnoTix.Localization.WinForms.Localizer;
+using WelnoTix.Localization.WinForms;
 
 namespace WelnoTix.MailClient.IxneVio.UI;
 
@@ -60,7 +60,7 @@ public class ReminderForm : Form
 	public ReminderForm()
 	{
 		InitializeComponent();
-		LControl.Apply(this);
+		Localizer.Apply(this);
 
 		Icon = IxneVioAppContext.WindowIcon;
 		// Index 0 is minutes, the unit CustomDuration falls back to.

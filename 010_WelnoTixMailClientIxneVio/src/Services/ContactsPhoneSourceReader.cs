@@ -1,7 +1,7 @@
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Session;
 using WelnoTix.MailClient.IxneVio.Storage;
-using LocalizationStrings = WelnoTix.Localization.L;
+using WelnoTix.Localization;
 
 namespace WelnoTix.MailClient.IxneVio.Services;
 
@@ -23,7 +23,7 @@ public sealed class ContactsPhoneSourceReader : IPhoneSourceReader
         // The store sits on the session, so without an open profile there is nothing to read.
         if (session is null)
         {
-            throw new InvalidOperationException(LocalizationStrings.T("Die Kontakte sind nur mit geöffnetem Profil verfügbar."));
+            throw new InvalidOperationException(L.T("Die Kontakte sind nur mit geöffnetem Profil verfügbar."));
         }
         var records = (await session.Store.QueryAsync<ContactItem>(Collections.Contacts, StoreQuery.All()).ConfigureAwait(false))
             .Where(c => !c.IsGroup)

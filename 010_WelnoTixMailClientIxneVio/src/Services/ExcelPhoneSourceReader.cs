@@ -4,7 +4,7 @@ using System.Xml.Linq;
 
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Session;
-using LocalizationStrings = WelnoTix.Localization.L;
+using WelnoTix.Localization;
 
 namespace WelnoTix.MailClient.IxneVio.Services;
 
@@ -22,7 +22,7 @@ public sealed class ExcelPhoneSourceReader : IPhoneSourceReader
     public async Task<PhoneSourceData> ReadAsync(ProfileSession session, PhoneSource source, CancellationToken ct)
     {
         if (source.Path.EndsWith(".xls", StringComparison.OrdinalIgnoreCase))
-            throw new NotSupportedException(LocalizationStrings.T("Das alte Excel-Format (.xls) wird nicht unterstützt. Bitte die Datei als .xlsx speichern."));
+            throw new NotSupportedException(L.T("Das alte Excel-Format (.xls) wird nicht unterstützt. Bitte die Datei als .xlsx speichern."));
         // Only the old binary format is refused up front; any other file is opened as a ZIP, so a
         // non-workbook fails later with the "not an Excel workbook" message.
         var bytes = await CsvPhoneSourceReader.ReadFileAsync(source.Path, ct).ConfigureAwait(false);
@@ -64,26 +64,26 @@ public sealed class ExcelPhoneSourceReader : IPhoneSourceReader
     {
         using var zip = new ZipArchive(new MemoryStream(workbook), ZipArchiveMode.Read);
         var workbookXml = Load(zip, "xl/workbook.xml")
-            ?? throw new InvalidDataException(LocalizationStrings.T("Die Datei ist keine Excel-Arbeitsmappe (.xlsx)."));
+            ?? throw new InvalidDataException(L.T("Die Datei ist keine Excel-Arbeitsmappe (.xlsx)."));
         var sheets = workbookXml.Descendants(Main + "sheet").ToList();
         if (sheets.Count == 0)
-            throw new InvalidDataException(LocalizationStrings.T("Die Arbeitsmappe enthält kein Tabellenblatt."));
+            throw new InvalidDataException(L.T("Die Arbeitsmappe enthält kein Tabellenblatt."));
         // A blank or whitespace-only name picks the first sheet in workbook order; any other name
         // must match after trimming, ignoring case under the current culture.
         var sheet = sheetName.Trim().Length == 0
             ? sheets[0]
             : sheets.FirstOrDefault(s => string.Equals((string?)s.Attribute("name"), sheetName.Trim(), StringComparison.CurrentCultureIgnoreCase))
-              ?? throw new InvalidOperationException(LocalizationStrings.T("Das Tabellenblatt „{0}“ gibt es nicht. Vorhanden: {1}", sheetName, string.Join(", ", sheets.Select(s => (string?)s.Attribute("name")))));
+              ?? throw new InvalidOperationException(L.T("Das Tabellenblatt „{0}“ gibt es nicht. Vorhanden: {1}", sheetName, string.Join(", ", sheets.Select(s => (string?)s.Attribute("name")))));
         // The sheet entry only holds a relationship id; the actual part path comes from the
         // workbook relationships file.
         var relId = (string?)sheet.Attribute(OfficeRel + "id");
         var target = Load(zip, "xl/_rels/workbook.xml.rels")?.Descendants(PackageRel + "Relationship")
             .FirstOrDefault(r => (string?)r.Attribute("Id") == relId)?.Attribute("Target")?.Value
-            ?? throw new InvalidDataException(LocalizationStrings.T("Das Tabellenblatt wurde in der Arbeitsmappe nicht gefunden."));
+            ?? throw new InvalidDataException(L.T("Das Tabellenblatt wurde in der Arbeitsmappe nicht gefunden."));
         // An absolute target is rooted at the package root, and a relative one is relative to the
         // "xl" folder that holds workbook.xml.
         var path = target.StartsWith('/') ? target.TrimStart('/') : "xl/" + target;
-        var sheetXml = Load(zip, path) ?? throw new InvalidDataException(LocalizationStrings.T("„{0}“ fehlt in der Arbeitsmappe.", path));
+        var sheetXml = Load(zip, path) ?? throw new InvalidDataException(L.T("„{0}“ fehlt in der Arbeitsmappe.", path));
         // Die gemeinsamen Zeichenfolgen: Excel legt Texte einmal ab, die Zellen
         // verweisen nur per Nummer darauf.
         var shared = Load(zip, "xl/sharedStrings.xml")?.Root?.Elements(Main + "si").Select(Text).ToList() ?? [];

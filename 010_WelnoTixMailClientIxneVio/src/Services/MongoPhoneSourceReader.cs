@@ -3,7 +3,7 @@ using System.Globalization;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Profiles;
 using WelnoTix.MailClient.IxneVio.Session;
-using LocalizationStrings = WelnoTix.Localization.L;
+using WelnoTix.Localization;
 using MongoDB.Bson;
 using MongoDB.Driver;
 
@@ -23,11 +23,11 @@ public sealed class MongoPhoneSourceReader : IPhoneSourceReader
         var uri = SecretProtector.Unprotect(source.ProtectedConnectionString);
         if (uri.Length == 0)
         {
-            throw new InvalidOperationException(LocalizationStrings.T("Es ist keine Verbindungszeichenfolge angegeben (oder sie wurde auf einem anderen Gerät gespeichert)."));
+            throw new InvalidOperationException(L.T("Es ist keine Verbindungszeichenfolge angegeben (oder sie wurde auf einem anderen Gerät gespeichert)."));
         }
         if (source.Table.Trim().Length == 0)
         {
-            throw new InvalidOperationException(LocalizationStrings.T("Es ist keine Collection angegeben."));
+            throw new InvalidOperationException(L.T("Es ist keine Collection angegeben."));
         }
         // A database named in the connection string is used only when the source names none
         // itself.
@@ -35,7 +35,7 @@ public sealed class MongoPhoneSourceReader : IPhoneSourceReader
         var databaseName = source.Database.Trim().Length > 0 ? source.Database.Trim() : url.DatabaseName;
         if (string.IsNullOrEmpty(databaseName))
         {
-            throw new InvalidOperationException(LocalizationStrings.T("Es ist keine Datenbank angegeben."));
+            throw new InvalidOperationException(L.T("Es ist keine Datenbank angegeben."));
         }
         var settings = MongoClientSettings.FromUrl(url);
         // Server selection is capped at ten seconds, so an unreachable server fails within that

@@ -10,7 +10,6 @@ using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Session;
 using FluentIcons.Common;
 using FluentIcons.Avalonia;
-using ClipboardText = Avalonia.Controls.TopLevel;
 using WelnoTix.Localization;
 
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;

@@ -4,7 +4,7 @@ using Avalonia.Media;
 
 using WelnoTix.Feedback.Client;
 
-using RRText = WelnoTix.Localization.L;
+using WelnoTix.Localization;
 
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;
 
@@ -62,7 +62,7 @@ public partial class FeedbackListWindow : Window, IFeedbackWindow {
             return;
         }
         select ??= (SuggestionList.SelectedItem as FeedbackListRow)?.Summary.Id;
-        StatusText.Text = RRText.T("Wird geladen …");
+        StatusText.Text = L.T("Wird geladen …");
         Cursor = new Avalonia.Input.Cursor(Avalonia.Input.StandardCursorType.Wait);
         RefreshButton.IsEnabled = false;
         bool retry = false;
@@ -79,10 +79,10 @@ public partial class FeedbackListWindow : Window, IFeedbackWindow {
             int unread = list.Count(s => s.Unread);
             StatusText.Text = list.Count == 0
                 ? _ui.Texts.ListEmpty
-                : _ui.Texts.Count(list.Count) + (unread > 0 ? RRText.T(", {0} mit Neuigkeiten (fett)", unread) : string.Empty) + RRText.T(" – Doppelklick öffnet Verlauf und Antworten.");
+                : _ui.Texts.Count(list.Count) + (unread > 0 ? L.T(", {0} mit Neuigkeiten (fett)", unread) : string.Empty) + L.T(" – Doppelklick öffnet Verlauf und Antworten.");
         } catch (FeedbackException f) {
             if (!_closed) {
-                StatusText.Text = RRText.T("Die {0} konnten nicht geladen werden: ", _ui.Texts.Many) + f.Message;
+                StatusText.Text = L.T("Die {0} konnten nicht geladen werden: ", _ui.Texts.Many) + f.Message;
             }
             // A new sign-in is offered only for a refused request with a verified e-mail identity.
             retry = f.IsUnauthorized && _ui.Client.Identity is VerifiedEmailIdentity && !_closed;

@@ -16,7 +16,6 @@ using WelnoTix.Localization;
 using WelnoTix.MailClient.IxneVio.Model;
 using WelnoTix.MailClient.IxneVio.Services;
 using WelnoTix.MailClient.IxneVio.Session;
-using DLocalizationStatic = WelnoTix.Localization.L;
 
 namespace WelnoTix.MailClient.IxneVio.Linux.Views;
 
@@ -368,7 +367,7 @@ public partial class MainWindow : Window
         }
         catch (Exception ex)
         {
-            await Dialogs.ErrorAsync(this, DLocalizationStatic.T("Entwurf öffnen"), ex);
+            await Dialogs.ErrorAsync(this, L.T("Entwurf öffnen"), ex);
         }
     }
 
