@@ -17,7 +17,7 @@ namespace WelnoTix.MailClient.IxneVio.UI;
 /// <summary>E-Mail-Modul: Ordnerbaum, Nachrichtenliste und Lesefenster.</summary>
 public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
 {
-    private void mnuHeaderColumn_Click(object sender, EventArgs e) // Mail-Delta #24
+    private void mnuHeaderColumn_Click(object sender, EventArgs e)
     {
         // The column menu items carry their column in Tag; any other sender is ignored.
         if (sender is not ToolStripMenuItem { Tag: MailListColumn column }) return;
@@ -50,7 +50,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
 
     private void mnuHeaderGroups_Click(object sender, EventArgs e)
     {
-        messageList.ShowGroups = !messageList.ShowGroups; // Mail-Delta #26
+        messageList.ShowGroups = !messageList.ShowGroups;
         SaveListView();
     }
 
@@ -516,7 +516,7 @@ public partial class MailModuleView : UserControl, IModuleView, IMessageFilter
             await tree.SetInAllInboxesAsync(Session, inbox, !tree.IsInAllInboxes(inbox));
             await ReloadFoldersAsync();
             // steht gerade die Sammelansicht offen, ändert sich ihr Inhalt
-            if (_list.CurrentFolderId == AllInboxesId) await ReloadMessagesAsync(keepSelection: true); // Mail-Delta #13
+            if (_list.CurrentFolderId == AllInboxesId) await ReloadMessagesAsync(keepSelection: true);
         }
         catch (Exception exception) { Program.ShowError(L.T("In „Alle Posteingänge“ anzeigen"), exception); }
     }

@@ -7,7 +7,7 @@ using WelnoTix.MailClient.IxneVio.Storage;
 namespace WelnoTix.MailClient.IxneVio.Services;
 
 /// <summary>
-/// Regeln „Namen zu Telefonnummern“ (#89): die Einträge der Quellen als <see cref="PhoneDirectory"/>
+/// Regeln „Namen zu Telefonnummern“: die Einträge der Quellen als <see cref="PhoneDirectory"/>
 /// und die Suche im Nachrichtentext. Die Namensvarianten (Umlaute, Titel, Namensteile) baut das
 /// <see cref="PhoneDirectory"/> selbst; hier geht es um Regel, Quellen und Cache.
 /// </summary>
