@@ -12,7 +12,7 @@ namespace WelnoTix.WinForm.Controls
         public enum MoveDirection { Up = -1, Down = 1 }
         public static void MoveItems(this SearchableListView lv, MoveDirection direction)
         {
-            int num = (int)direction;
+            int offset = (int)direction;
             var lvData = lv.lvData;
             if (lvData.SelectedItems.Count > 0)
             {
@@ -32,17 +32,16 @@ namespace WelnoTix.WinForm.Controls
                     {
                         // The target index is taken before removal. For example, an entry at 3
                         // moving down is removed and reinserted at 4.
-                        int num2 = lvItem.Index + num;
+                        int targetIndex = lvItem.Index + offset;
                         lvData.Items.RemoveAt(lvItem.Index);
-                        lvData.Items.Insert(num2, lvItem);
+                        lvData.Items.Insert(targetIndex, lvItem);
                     }
                 }
             }
         }
-        public static void MoveItems(this ListBox lb, MoveDirection direction)
+        public static void MoveItems(this ListBox listBox, MoveDirection direction)
         {
-            int num = (int)direction;
-            var listBox = lb;
+            int offset = (int)direction;
             if (listBox.SelectedItems.Count > 0)
             {
                 if ((direction == MoveDirection.Down
@@ -60,9 +59,9 @@ namespace WelnoTix.WinForm.Controls
                     foreach (var item in ordered)
                     {
                         int index = listBox.Items.IndexOf(item);
-                        int num2 = index + num;
+                        int targetIndex = index + offset;
                         listBox.Items.RemoveAt(index);
-                        listBox.Items.Insert(num2, item);
+                        listBox.Items.Insert(targetIndex, item);
                     }
                     // Each moved entry is selected again at its new position.
                     foreach (var item in items)

@@ -620,14 +620,14 @@ namespace WelnoTix.WinForm.Controls
                     var column = new System.Windows.Forms.ColumnHeader();
                     column.Text = name;
                     column.Tag = name;
-                    var test = JsonSerializer.Deserialize<Dictionary<string, object>>(JsonSerializer.Serialize(d))![name];
+                    var firstValue = JsonSerializer.Deserialize<Dictionary<string, object>>(JsonSerializer.Serialize(d))![name];
                     // After deserializing into object, values are JsonElement, so the numeric and
                     // bool checks do not match here and alignment stays at the default.
-                    if (test != null)
+                    if (firstValue != null)
                     {
-                        if (test.GetType() == typeof(decimal) | test.GetType() == typeof(int) | test.GetType() == typeof(float))
+                        if (firstValue.GetType() == typeof(decimal) | firstValue.GetType() == typeof(int) | firstValue.GetType() == typeof(float))
                             column.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
-                        if (test.GetType() == typeof(bool))
+                        if (firstValue.GetType() == typeof(bool))
                             column.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
                     }
                     lv.Columns.Add(column);
@@ -668,7 +668,7 @@ namespace WelnoTix.WinForm.Controls
                 {
                     foreach (System.Windows.Forms.ColumnHeader col in lv.Columns)
                         width += col.Width;
-                    lv.Width = width + lv.Columns.Count + 20;
+                    lv.Width = width + lv.Columns.Count + ColumnPadding;
                 }
             }
             else
@@ -729,7 +729,7 @@ namespace WelnoTix.WinForm.Controls
             {
                 foreach (System.Windows.Forms.ColumnHeader col in lv.Columns)
                     width += col.Width;
-                lv.Width = width + lv.Columns.Count + 20;
+                lv.Width = width + lv.Columns.Count + ColumnPadding;
             }
         }
 

@@ -94,12 +94,12 @@ public static class StringExtensions
 
         // 🔧 Hilfsfunktion für ReneClientValue (virtueller Zugriff auf den Value)
 
-        var (typeName2, valueProp) = reneClientValueTypes.GetOrAdd(valueType, GetReneClientValueType);
+        var (innerTypeName, valueProp) = reneClientValueTypes.GetOrAdd(valueType, GetReneClientValueType);
         // A wrapped value is unwrapped so the switch below checks the inner type name, and an
         // inner null also gives "".
-        if (typeName2 != null)
+        if (innerTypeName != null)
         {
-            typeName =  typeName2;
+            typeName =  innerTypeName;
             // valueProp is taken as non-null here; a wrapper type without a public "Value"
             // property throws at this point.
             value = valueProp!.GetValue(value);
@@ -485,9 +485,7 @@ public static class StringExtensions
         // unchanged, still with backslashes.
         if (Regex.IsMatch(mypath, @"^[a-zA-Z]:\\"))
         {
-            string temp = mypath.Substring(2);
-            string retval = temp.Replace('\\', '/');
-            return retval;
+            return mypath.Substring(2).Replace('\\', '/');
         }
         else
             return mypath;
@@ -517,7 +515,7 @@ public static class StringExtensions
         if (string.IsNullOrEmpty(normalized)) return string.Empty;
 
         // der Prefix kann auch Müll enthalten. Säubern von nicht-numerischen Zeichen.
-        string sechterPrefix = new string(prefix.Where(c => char.IsDigit(c)).ToArray());
+        string digitsPrefix = new string(prefix.Where(c => char.IsDigit(c)).ToArray());
         
         // Formatierung für die Rückgabe je nach Original-Format
         if (isInternational)
@@ -533,12 +531,12 @@ public static class StringExtensions
         else if (normalized.StartsWith("0"))
         {
             // "0" am Anfang entfernen und Standard-Vorwahl hinzufügen
-            return "+" + sechterPrefix + normalized.Substring(1); 
+            return "+" + digitsPrefix + normalized.Substring(1); 
         }
         else
         {
             // Keine Vorwahl, Standard-Vorwahl hinzufügen
-            return "+" + sechterPrefix + normalized; 
+            return "+" + digitsPrefix + normalized; 
         }
     }
 

@@ -28,20 +28,20 @@ public static class VariableFunctions
     {
         var hashSet = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
-        var sysVarsomatch = Regex.Match(content, @"<div[^>]*id=""nl_sysvars""[^>]*>(.*?)</div>"
+        var sysVarsDivMatch = Regex.Match(content, @"<div[^>]*id=""nl_sysvars""[^>]*>(.*?)</div>"
             , RegexOptions.Singleline);
 
-        if (sysVarsomatch.Success)
+        if (sysVarsDivMatch.Success)
         {
-            foreach (Match match in Regex.Matches(sysVarsomatch.Groups[1].Value, @"\{\{([^}]+)\}\}"))
+            foreach (Match match in Regex.Matches(sysVarsDivMatch.Groups[1].Value, @"\{\{([^}]+)\}\}"))
                 hashSet.Add(match.Groups[1].Value.Trim());
         }
 
-        var sysVarscomomatch = Regex.Match(content, @"<!--\s*nl_sysvars:\s*(.*?)\s*-->", RegexOptions.Singleline);
+        var sysVarsCommentMatch = Regex.Match(content, @"<!--\s*nl_sysvars:\s*(.*?)\s*-->", RegexOptions.Singleline);
 
-        if (sysVarscomomatch.Success)
+        if (sysVarsCommentMatch.Success)
         {
-            foreach (Match match in Regex.Matches(sysVarscomomatch.Groups[1].Value, @"\{\{([^}]+)\}\}"))
+            foreach (Match match in Regex.Matches(sysVarsCommentMatch.Groups[1].Value, @"\{\{([^}]+)\}\}"))
                 hashSet.Add(match.Groups[1].Value.Trim());
         }
 
@@ -127,8 +127,7 @@ public static class VariableFunctions
                         }
 
                         // Ersetze die Variablen der Zeile im Template
-                        string processedTemplate = ReplaceVariables(template, lineVariables);
-                        return processedTemplate;
+                        return ReplaceVariables(template, lineVariables);
                     });
 
 
@@ -205,8 +204,8 @@ public static class VariableFunctions
                                 var barCodeBuilder = new Barcode();
                                 barCodeBuilder.ImageFormat = SkiaSharp.SKEncodedImageFormat.Jpeg;
                                 
-                                var qrCodeWidth = 0;
-                                var qrCodeHeight = 0;
+                                var barcodeWidth = 0;
+                                var barcodeHeight = 0;
 
                                 // Barcode size is used only when both width and height are given;
                                 // otherwise 0x0 is passed to the encoder.
@@ -215,20 +214,20 @@ public static class VariableFunctions
                                     // The width is at least 13 per character plus 45; for "ABC"
                                     // the minimum is 84.
                                     var minWidth = (13 * variable.Value.Length) + 45;
-                                    qrCodeWidth = (effectiveWidth > minWidth) ? (int)effectiveWidth : minWidth;
-                                    qrCodeHeight = (int)effectiveHeight;
+                                    barcodeWidth = (effectiveWidth > minWidth) ? (int)effectiveWidth : minWidth;
+                                    barcodeHeight = (int)effectiveHeight;
                                 }
                                 
-                                var barCode = barCodeBuilder.Encode(Type.Code39, variable.Value, qrCodeWidth, qrCodeHeight);
+                                var barCode = barCodeBuilder.Encode(Type.Code39, variable.Value, barcodeWidth, barcodeHeight);
                                 var barCodeData = barCode.Encode();
                                 using (Stream stream = barCodeData.AsStream())
                                 {
-                                    var strim = new MemoryStream();
-                                    stream.CopyTo(strim);
+                                    var memory = new MemoryStream();
+                                    stream.CopyTo(memory);
                                     // The JPEG bytes are embedded as a base64 data URI, so the
                                     // HTML needs no separate image file.
                                     replaceString =
-                                        "<img src=\"data:image/jpg;base64," + Convert.ToBase64String(strim.ToArray()) + "\" />";
+                                        "<img src=\"data:image/jpg;base64," + Convert.ToBase64String(memory.ToArray()) + "\" />";
                                 }
 
                                 break;

@@ -576,17 +576,17 @@ public class RulesDialog : Form
 			return;
 		}
 		// The editor works on a clone, so cancelling leaves the listed rule untouched.
-		MailRule rule2 = DialogHelper.Clone(rule)!;
-		if (Server && rule2.ServerNote.Length > 0)
+		MailRule edited = DialogHelper.Clone(rule)!;
+		if (Server && edited.ServerNote.Length > 0)
 		{
-			string text = TextInputDialog.Ask(this, L.T("Serverregel umbenennen"), L.T("Diese Regel enthält Teile, die hier nicht bearbeitet werden können ({0}). Nur der Name lässt sich ändern, Reihenfolge und Aktiv ebenfalls in der Liste.", rule2.ServerNote), rule2.Name);
-			if (string.IsNullOrWhiteSpace(text) || text == rule2.Name)
+			string text = TextInputDialog.Ask(this, L.T("Serverregel umbenennen"), L.T("Diese Regel enthält Teile, die hier nicht bearbeitet werden können ({0}). Nur der Name lässt sich ändern, Reihenfolge und Aktiv ebenfalls in der Liste.", edited.ServerNote), edited.Name);
+			if (string.IsNullOrWhiteSpace(text) || text == edited.Name)
 			{
 				return;
 			}
-			rule2.Name = text.Trim();
+			edited.Name = text.Trim();
 		}
-		else if (!EditRule(rule2))
+		else if (!EditRule(edited))
 		{
 			return;
 		}
@@ -594,13 +594,13 @@ public class RulesDialog : Form
 		{
 			if (Server)
 			{
-				await _session.ServerRules.UpdateAsync(_serverAccountId, rule2);
-				await ReloadAsync(rule2.Id);
+				await _session.ServerRules.UpdateAsync(_serverAccountId, edited);
+				await ReloadAsync(edited.Id);
 			}
 			else
 			{
-				await _session.Items.SaveRuleAsync(rule2);
-				await ReloadAsync(rule2.Id);
+				await _session.Items.SaveRuleAsync(edited);
+				await ReloadAsync(edited.Id);
 			}
 		});
 	}

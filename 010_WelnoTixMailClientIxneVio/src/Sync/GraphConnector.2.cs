@@ -218,16 +218,16 @@ public sealed partial class GraphConnector : IAccountConnector, IAsyncDisposable
                 {
                     var bytes = Convert.FromBase64String(Str(a, "contentBytes"));
                     var name = Str(a, "name") is { Length: > 0 } nm ? nm : L.T("Anhang");
-                    var ct2 = MimeKit.ContentType.TryParse(Str(a, "contentType"), out var c)
+                    var contentType = MimeKit.ContentType.TryParse(Str(a, "contentType"), out var c)
                                   ? c : new MimeKit.ContentType("application", "octet-stream");
                     var cid = Str(a, "contentId");
                     // Inline parts become linked resources only when there is an HTML body to
                     // reference them and they have a content id. Otherwise they are kept as
                     // ordinary attachments.
                     if (Bool(a, "isInline") && cid.Length > 0 && builder.HtmlBody is not null)
-                        builder.LinkedResources.Add(name, bytes, ct2).ContentId = cid;
+                        builder.LinkedResources.Add(name, bytes, contentType).ContentId = cid;
                     else
-                        builder.Attachments.Add(name, bytes, ct2);
+                        builder.Attachments.Add(name, bytes, contentType);
                 }
             }
             catch (Exception ex) when ((ex is GraphException or FormatException) && !Bool(post, "hasAttachments")) { /* body without images */ }
