@@ -760,27 +760,27 @@ public class BoundPanel : UserControl, IInitializable
 
         bool ownButtons = false;
 
-        ((Control)btnSave).Click -= new EventHandler(btnSave_Click);
-        ((Control)btnDelete).Click -= new EventHandler(btnDelete_Click);
-        ((Control)btnNew).Click -= new EventHandler(btnNew_Click);
+        btnSave.Click -= new EventHandler(btnSave_Click);
+        btnDelete.Click -= new EventHandler(btnDelete_Click);
+        btnNew.Click -= new EventHandler(btnNew_Click);
 
 
         if (ShowDefaultButtons)
         {
-            ((Control)btnSave).Click += new EventHandler(btnSave_Click);
-            ((Control)btnSave).Visible = true;
-            ((Control)btnDelete).Click += new EventHandler(btnDelete_Click);
-            ((Control)btnDelete).Visible = true;
-            ((Control)btnNew).Click += new EventHandler(btnNew_Click);
-            ((Control)btnNew).Visible = true;
+            btnSave.Click += new EventHandler(btnSave_Click);
+            btnSave.Visible = true;
+            btnDelete.Click += new EventHandler(btnDelete_Click);
+            btnDelete.Visible = true;
+            btnNew.Click += new EventHandler(btnNew_Click);
+            btnNew.Visible = true;
             this.btnCopy.Visible = ShowCopyButton;
             this.btnCopy.Click -= new EventHandler(this.btnCopy_Click);
             this.btnCopy.Click += new EventHandler(this.btnCopy_Click);
             ownButtons = true;
         }
-        ((Control)btnNew).Left = ((Control)btnSave).Left + ((Control)btnSave).Width + 10;
-        ((Control)btnDelete).Left = ((Control)btnNew).Left + ((Control)btnNew).Width + 10;
-        ((Control)this.btnCopy).Left = ((Control)btnDelete).Left + ((Control)btnDelete).Width + 10;
+        btnNew.Left = btnSave.Left + btnSave.Width + 10;
+        btnDelete.Left = btnNew.Left + btnNew.Width + 10;
+        this.btnCopy.Left = btnDelete.Left + btnDelete.Width + 10;
 
         int CanvasHeight = 0;
 
@@ -802,8 +802,8 @@ public class BoundPanel : UserControl, IInitializable
 
         foreach (System.Windows.Forms.Control c in Canvas.Controls)
         {
-            if (((Control)c).Location.Y + ((Control)c).Height > CanvasHeight)
-                CanvasHeight = ((Control)c).Location.Y + ((Control)c).Height;
+            if (c.Location.Y + c.Height > CanvasHeight)
+                CanvasHeight = c.Location.Y + c.Height;
 
         }
 
@@ -1100,8 +1100,7 @@ public class BoundPanel : UserControl, IInitializable
             var objectType = MyObject.GetType();
             // The copy replaces both MyObject and the form field, so the next save goes through
             // Upsert with the copied values.
-            var obj2 = MyObject.Clone();
-            MyObject = obj2;
+            MyObject = MyObject.Clone();
             SetParentObject();
             FormFunctions.GetBoundValues(MyParentForm);
 
@@ -1118,7 +1117,7 @@ public class BoundPanel : UserControl, IInitializable
     /// </summary>
     public Control GetControlByPropertyName(string propertyName)
     {
-        var cbx = ((Control)this.Canvas).Controls.OfType<BoundComboBox>().FirstOrDefault(c =>
+        var cbx = this.Canvas.Controls.OfType<BoundComboBox>().FirstOrDefault(c =>
             c.PropertyName == propertyName ||
             c.DataBindings.Cast<System.Windows.Forms.Binding>().Any(b => b.BindingMemberInfo.BindingMember == propertyName));
         if (cbx != null)
@@ -1126,14 +1125,14 @@ public class BoundPanel : UserControl, IInitializable
             return cbx;
 
         }
-        var txt = ((Control)this.Canvas).Controls.OfType<BoundTextBox>().FirstOrDefault(c =>
+        var txt = this.Canvas.Controls.OfType<BoundTextBox>().FirstOrDefault(c =>
             c.PropertyName == propertyName ||
             c.DataBindings.Cast<System.Windows.Forms.Binding>().Any(b => b.BindingMemberInfo.BindingMember == propertyName));
         if (txt != null)
         {
             return txt;
         }
-        return ((Control)this.Canvas).Controls
+        return this.Canvas.Controls
             .Find(propertyName, true)
             .FirstOrDefault();
     }

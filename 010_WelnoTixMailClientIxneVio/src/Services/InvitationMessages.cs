@@ -99,7 +99,7 @@ public static class InvitationMessages
             : new List<CalendarEvent>();
         if (matches.Count == 0 && ev.Subject.Length > 0)
         {
-            matches = (await session.Store.QueryAsync<CalendarEvent>(Collections.Events, StoreQuery.By("StartUtc", (object)ev.StartUtc)))
+            matches = (await session.Store.QueryAsync<CalendarEvent>(Collections.Events, StoreQuery.By("StartUtc", ev.StartUtc)))
                 .Where(e => e.Subject.Equals(ev.Subject, StringComparison.OrdinalIgnoreCase)).ToList();
         }
         // A REPLY belongs to the organizer's own copy; anything else prefers the series over an occurrence.

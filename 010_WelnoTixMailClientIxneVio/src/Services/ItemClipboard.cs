@@ -122,10 +122,9 @@ public static class ItemClipboard
         // start is a single day and shows only the start date. Start 2024-05-03 with end
         // 2024-05-04 shows one date, while end 2024-05-06 shows a range. Equal start and end dates
         // also count as one day.
-        var days = e.StartUtc.Date != e.EndUtc.Date.AddDays(-1) && e.StartUtc.Date != e.EndUtc.Date
+        return e.StartUtc.Date != e.EndUtc.Date.AddDays(-1) && e.StartUtc.Date != e.EndUtc.Date
             ? e.StartUtc.ToLocalTime().ToString("d") + " – " + e.EndUtc.ToLocalTime().ToString("d")
             : e.StartUtc.ToLocalTime().ToString("d");
-        return days;
     }
 
     /// <summary>

@@ -95,7 +95,7 @@ public static partial class MessageMapper
             {
                 FileName = a.FileName ?? L.T("Anhang"),
                 ContentType = a.ContentType?.MimeType ?? "application/octet-stream",
-                Size = (long)a.Octets,
+                Size = a.Octets,
             }).ToList();
         }
 

@@ -72,10 +72,9 @@ public static partial class MessageRenderer
         string html = BodyHtml(message);
         if (!html.Contains("<html", StringComparison.OrdinalIgnoreCase))
         {
-            string wrapper = "<!DOCTYPE html><html><head>"
+            return "<!DOCTYPE html><html><head>"
                 + "<meta charset=\"utf-8\"><base target=\"_blank\">" + Style + "</head>"
                 + $"<body>{html}</body></html>";
-            return wrapper;
         }
 
         // External documents: always make links open in the system browser

@@ -170,8 +170,7 @@ public static partial class QuoteStyles
         var bodyMatch = Regex.Match(unrooted, @"^body\b(?<more>[^\s>+~]*)\s*(?<tail>.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         if (bodyMatch.Success)
         {
-            var wrapper = (scope + bodyMatch.Groups["more"].Value + (bodyMatch.Groups["tail"].Value.Length > 0 ? " " + bodyMatch.Groups["tail"].Value : string.Empty)).Trim();
-            return wrapper;
+            return (scope + bodyMatch.Groups["more"].Value + (bodyMatch.Groups["tail"].Value.Length > 0 ? " " + bodyMatch.Groups["tail"].Value : string.Empty)).Trim();
         }
 
         return unrooted.Length == 0 ? scope : $"{scope} {unrooted}";

@@ -310,7 +310,6 @@ public sealed partial class GraphConnector : IAccountConnector, IAsyncDisposable
         item.IsRead = seen;
         var http = Http(ctx);
         // Returns the server id of the stored message, or null if none was created.
-        string? id = await CreateMessageAsync(http, folder, item, mime, ct).ConfigureAwait(false);
-        return id;
+        return await CreateMessageAsync(http, folder, item, mime, ct).ConfigureAwait(false);
     }
 }

@@ -243,9 +243,8 @@ public partial class ComposeWindow : Window
     /// </summary>
     private async Task<List<QuickPart>> LoadQuickPartsAsync()
     {
-        var parts = (await Session.Items.GetTemplatesAsync(TemplateKind.Snippet))
+        return (await Session.Items.GetTemplatesAsync(TemplateKind.Snippet))
             .Select(t => new QuickPart(t.Name, t.Html)).ToList();
-        return parts;
     }
 
     /// <summary>

@@ -363,13 +363,13 @@ public partial class MainWindow : Window
         if (_paneLayout.FolderWidth > 0)
             MailGrid.ColumnDefinitions[0].Width = new GridLength(_paneLayout.FolderWidth);
 
-        ((Avalonia.Controls.Primitives.Thumb)FolderSplitter).DragCompleted +=
+        FolderSplitter.DragCompleted +=
             (_, _) =>
             {
                 _paneLayout.FolderWidth = (int)FolderTree.Bounds.Width;
                 _paneLayout.Save();
             };
-        ((Avalonia.Controls.Primitives.Thumb)ReadingSplitter).DragCompleted +=
+        ReadingSplitter.DragCompleted +=
             (_, _) =>
             {
                 if (_options.ReadingPane == ReadingPanePosition.Bottom)

@@ -183,10 +183,10 @@ public partial class SalutationDataWindow : Window
         // Own title changes count both changed and removed titles; templates count the general
         // ones plus those of every language.
         InfoText.Text = L.T("Grundfassung {0} ({1}{2}): {3:N0} Vornamen, {4:N0} Titel.", VersionText(_base.Version), source,
-                last, (object)_base.Names.Count, (object)_base.Titles.Count) + Environment.NewLine +
+                last, _base.Names.Count, _base.Titles.Count) + Environment.NewLine +
                        L.T("Eigene Änderungen: {0} Vornamen, {1} Titel, {2} Vorlagen – sie gehen der Grundfassung vor. ",
-                           (object)own.Names.Count, (object)(own.Titles.Count + own.RemovedTitles.Count),
-                           (object)(own.Templates.Count + own.LanguageTemplates.Values.Sum(t => t.Count))) +
+                           own.Names.Count, own.Titles.Count + own.RemovedTitles.Count,
+                           own.Templates.Count + own.LanguageTemplates.Values.Sum(t => t.Count)) +
                        L.T("Neue Fassungen kommen einmal am Tag vom Lizenzserver.");
     }
 

@@ -347,7 +347,7 @@ public partial class TaskWindow : Window
         // the due day.
         if (ReminderBox.IsChecked != true && DueCheck.IsChecked == true
             && DuePicker.SelectedDate is { } selected)
-            ReminderDate.SelectedDate = ((DateTime)selected).Date;
+            ReminderDate.SelectedDate = selected.Date;
         UpdateInfo();
     }
 

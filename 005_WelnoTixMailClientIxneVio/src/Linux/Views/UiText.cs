@@ -53,7 +53,7 @@ public static class UiText
                 // andere Textblöcke bleiben unverändert.
                 case TextBlock { Text: { Length: > 0 } text } textBlock
                     when (!string.IsNullOrEmpty(control.Name)
-                        || ((AvaloniaList<string>)control.Classes).Contains("caption")):
+                        || control.Classes.Contains("caption")):
                     textBlock.Text = L.T(text);
                     break;
                 case TextBox { PlaceholderText: string p } textBox:

@@ -234,7 +234,7 @@ internal sealed class DemoController
         _context.Highlighter = null;
         // The exit is posted through BeginInvoke so it runs after the current demo loop has
         // unwound.
-        if (_exitWhenDone && !_main.IsDisposed) _main.BeginInvoke(() => ((IxneVioAppContext)IxneVioAppContext.Current).ExitThread());
+        if (_exitWhenDone && !_main.IsDisposed) _main.BeginInvoke(() => IxneVioAppContext.Current!.ExitThread());
         else if (!_main.IsDisposed) _main.SetStatus(L.T("Demo beendet – probieren Sie die Beispieldaten selbst aus. Hilfe → Demo starten zeigt die Demo erneut."));
     }
 }

@@ -345,7 +345,7 @@ public sealed class EwsClient : IDisposable
     {
         var itemChange = new XElement(TypesNamespace + "ItemChange", ItemId(id),
             new XElement(TypesNamespace + "Updates", updates.Select(u => u.Name.LocalName == "Delete"
-                ? (XElement) new XElement(TypesNamespace + "DeleteItemField", u.Elements().First())
+                ? new XElement(TypesNamespace + "DeleteItemField", u.Elements().First())
                 : new XElement(TypesNamespace + "SetItemField", u.Elements().First(),
                     new XElement(TypesNamespace + itemElement, u.Elements().Skip(1))))));
         var update = new XElement(MessagesNamespace + "UpdateItem", new XAttribute("ConflictResolution", "AlwaysOverwrite"));

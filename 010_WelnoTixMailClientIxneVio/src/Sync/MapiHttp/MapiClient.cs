@@ -168,7 +168,7 @@ public sealed partial class MapiClient : IDisposable
             && codes.FirstOrDefault() is { } code && code != "0")
         {
             throw new MapiException(string.Format(Localization.L.T("Der Server lehnte {0} ab (Antwortcode {1})."), requestType, code),
-                uint.TryParse(code, out var value) ? (uint)value : 0);
+                uint.TryParse(code, out var value) ? value : 0);
         }
         return StripMetaTags(await response.Content.ReadAsByteArrayAsync(ct).ConfigureAwait(false));
     }
