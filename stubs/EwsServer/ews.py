@@ -1,6 +1,6 @@
 #!/usr/bin/python3
 # Stand-in for an Exchange server's EWS endpoint (Exchange Web Services, SOAP 1.1 over HTTP POST), for the tests
-# of IxneVio's EWS accounts (010_WelnoTixMailClientIxneVio/src/Sync/Ews). A small working replacement written from
+# of IxneVio's EWS accounts (IxneVio.Core/src/Sync/Ews). A small working replacement written from
 # the client's requests: only the operations EwsClient sends, over in-memory mailboxes (one per user). Basic
 # authentication; sync states move on with a change log; mail it is asked to send goes on to an SMTP server
 # (AUTH with the mailbox user's own name and password). Standard library only, run with /usr/bin/python3:

@@ -1,5 +1,5 @@
 // Stand-in for a MongoDB server (wire protocol), for the IxneVio tests: MongoMailStore (MongoDB profiles),
-// MongoPhoneSourceReader, the 013 MongoMailTemplateStore and the 009 WelnoTix.MongoDbFramework talk to it
+// MongoPhoneSourceReader, the WelnoTix.MailClient MongoMailTemplateStore and WelnoTix.MongoDbFramework talk to it
 // through the real MongoDB.Driver. Standalone server, no authentication, no sessions, data in memory only.
 // Answers only the commands these callers send: hello/isMaster, ping, createIndexes, listIndexes,
 // listCollections, find, getMore, killCursors, aggregate, insert, update, delete, findAndModify.
