@@ -267,6 +267,7 @@ namespace WelnoTix.ObjectExtensions
                 targetDirectory = directory;
             else
                 targetDirectory = Path.Combine(directory, targetSubDirectory);
+            var result = new ConversionResult();
 
             // Bei Unterverzeichniss rekursiv vorgehen
             if (includeSubDirectories)
@@ -282,6 +283,9 @@ namespace WelnoTix.ObjectExtensions
                     callback?.Invoke($"Konvertierung  {_statusCounter.DirectoriesProcessed++} Verzeichnisse, {_statusCounter.FilesProcessed} Dateien)...");
 
                     ConversionResult subResult = await ConvertDirectoryToTargetFormat(subDir, targetFormat, includeSubDirectories, targetSubDirectory, callback);
+                    foreach (var (file, text) in subResult.Converted) result.Converted[file] = text;
+                    foreach (var (file, text) in subResult.Skipped) result.Skipped[file] = text;
+                    foreach (var (file, text) in subResult.Failed) result.Failed[file] = text;
                 }
             }
 
@@ -291,7 +295,6 @@ namespace WelnoTix.ObjectExtensions
             if (!Directory.Exists(directory))
                 throw new DirectoryNotFoundException($"Das Verzeichnis '{directory}' wurde nicht gefunden.");
 
-            var result = new ConversionResult();
             string targetExtension = targetFormat.ToExtension();
 
 

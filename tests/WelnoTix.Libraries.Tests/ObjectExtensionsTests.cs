@@ -103,6 +103,18 @@ public class ObjectExtensionsTests
     }
 
     [Fact]
+    public async Task DirectoryConversionCountsTheFilesOfSubdirectories()
+    {
+        var folder = Directory.CreateTempSubdirectory("bilder").FullName;
+        Directory.CreateDirectory(Path.Combine(folder, "unter"));
+        using var image = new MagickImage(MagickColors.Red, 10, 10);
+        await image.WriteAsync(Path.Combine(folder, "oben.png"));
+        await image.WriteAsync(Path.Combine(folder, "unter", "unten.png"));
+        var result = await ImageFormatExtensions.ConvertDirectoryToTargetFormat(folder, TargetImageFormats.Jpg, includeSubDirectories: true);
+        Assert.Equal(2, result.ConvertedCount);
+    }
+
+    [Fact]
     public void ListOfNumbersIsFilledFromRepeatedElements()
     {
         var order = (Order)XmlFunctions.CreateInstanceFromXml("<order><menge>2</menge><menge>5</menge></order>", typeof(Order).AssemblyQualifiedName!);
