@@ -72,12 +72,14 @@ namespace WelnoTix.ObjectExtensions
                         try
                         {
                             // A row with fewer fields than headers throws IndexOutOfRange; only
-                            // FormatException is caught per cell. Quoted delimiters are not
-                            // handled.
-                            var value = Convert.ChangeType(values[j], prop.PropertyType);
+                            // unreadable cell text is caught per cell. Nullable properties take
+                            // their underlying type, enums their member name or number. Quoted
+                            // delimiters are not handled.
+                            var target = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
+                            var value = target.IsEnum ? Enum.Parse(target, values[j]) : Convert.ChangeType(values[j], target);
                             prop.SetValue(obj, value);
                         }
-                        catch (FormatException)
+                        catch (Exception ex) when (ex is FormatException or ArgumentException)
                         {
                             Console.WriteLine($"Konvertierungsfehler für Spalte {headers[j]} in Zeile {i + 1}");
                         }

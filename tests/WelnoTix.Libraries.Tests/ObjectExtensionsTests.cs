@@ -115,6 +115,21 @@ public class ObjectExtensionsTests
     }
 
     [Fact]
+    public void CsvFillsNullableAndEnumColumns()
+    {
+        var file = Path.Combine(Directory.CreateTempSubdirectory("csv").FullName, "liste.csv");
+        File.WriteAllLines(file, ["Menge;Art", "3;Gif", ";Png"]);
+        var rows = ObjectExtenders.CsvToObjectList(file, typeof(CsvRow)).Cast<CsvRow>().ToList();
+        Assert.Equal(new (int?, TargetImageFormats)[] { (3, TargetImageFormats.Gif), (null, TargetImageFormats.Png) }, rows.Select(r => (r.Menge, r.Art)));
+    }
+
+    public class CsvRow
+    {
+        [CsvColumName("Menge")] public int? Menge { get; set; }
+        [CsvColumName("Art")] public TargetImageFormats Art { get; set; }
+    }
+
+    [Fact]
     public void ListOfNumbersIsFilledFromRepeatedElements()
     {
         var order = (Order)XmlFunctions.CreateInstanceFromXml("<order><menge>2</menge><menge>5</menge></order>", typeof(Order).AssemblyQualifiedName!);
