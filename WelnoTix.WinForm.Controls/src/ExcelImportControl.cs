@@ -259,9 +259,10 @@ public class ExcelImportControl : UserControl
                 return;
             }
 
-            // ChangeType fails for nullable or enum targets and for unconvertible text; such
-            // failures are only logged and the row continues.
-            object convertedValue = Convert.ChangeType(value, property.PropertyType);
+            // Nullable properties take their underlying type, enums their member name or number.
+            // Unconvertible text is only logged and the row continues.
+            var type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+            object convertedValue = type.IsEnum ? Enum.Parse(type, Convert.ToString(value)!) : Convert.ChangeType(value, type);
             property.SetValue(target, convertedValue);
         }
         catch (Exception ex)
@@ -278,9 +279,9 @@ public class ExcelImportControl : UserControl
         }
         else if (propertyType.IsValueType)
         {
-            // A value type counts as empty when it equals its default, so 0 or false is always
-            // overwritten.
-            return currentValue.Equals(Activator.CreateInstance(propertyType));
+            // A value type counts as empty when it equals its default, so 0, false or a nullable's
+            // null is always overwritten.
+            return currentValue == null || currentValue.Equals(Activator.CreateInstance(propertyType));
         }
         else
         {
