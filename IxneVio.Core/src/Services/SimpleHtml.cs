@@ -11,11 +11,13 @@ namespace WelnoTix.MailClient.IxneVio.Services;
 public static partial class SimpleHtml
 {
     /// <summary>
-    /// A CSS `background` shorthand declaration, such as `background:#0f62fe`. It is rewritten as
-    /// _background-color_ with the first colour it holds. Regex, not a CSS parser: where no colour
-    /// is found, the declaration simply stays as it was.
+    /// A CSS `background` shorthand declaration, such as `background:#0f62fe`, where a declaration
+    /// starts: after a brace, a semicolon or a style attribute's quote, so body text such as
+    /// "Background: …" is left alone. It is rewritten as _background-color_ with the first colour
+    /// it holds. Regex, not a CSS parser: where no colour is found, the declaration simply stays as
+    /// it was.
     /// </summary>
-    [GeneratedRegex(@"(?<![-\w])background\s*:\s*(?<value>[^;""'}]+)", RegexOptions.IgnoreCase)]
+    [GeneratedRegex(@"(?<=[{;""']\s*)background\s*:\s*(?<value>[^;""'}]+)", RegexOptions.IgnoreCase)]
     private static partial Regex BackgroundShorthand();
     /// <summary>
     /// Alternatives are tried left to right, so a hex value or a functional colour wins over the
@@ -25,10 +27,12 @@ public static partial class SimpleHtml
     private static partial Regex ColorToken();
 
     /// <summary>
-    /// A table row. Where the row carries a background colour, every cell of it that has none of
-    /// its own gets the row's colour.
+    /// A table row, up to its own closing tag: rows of tables nested in its cells are counted, so
+    /// their closing tags don't end it. Where the row carries a background colour, every cell of it
+    /// that has none of its own gets the row's colour.
     /// </summary>
-    [GeneratedRegex(@"<tr\b(?<attrs>[^>]*)>(?<cells>.*?)</tr>", RegexOptions.IgnoreCase | RegexOptions.Singleline)]
+    [GeneratedRegex(@"<tr\b(?<attrs>[^>]*)>(?<cells>(?>[^<]+|<tr\b(?<open>)|</tr>(?<-open>)|<(?!/?tr\b))*)(?(open)(?!))</tr>",
+        RegexOptions.IgnoreCase | RegexOptions.Singleline)]
     private static partial Regex TableRow();
     /// <summary>
     /// Accepts either a CSS background-color or a bgcolor attribute. The first group that matches
@@ -175,13 +179,15 @@ public static partial class SimpleHtml
     private static string PropagateRowColor(Match row)
     {
         var attrs = row.Groups["attrs"].Value;
-        // Only the row's own attributes are checked, never its cells. Rows without a colour are
-        // returned untouched.
+        // Rows nested in the cells are done first, so their own colour wins in their cells.
+        var content = TableRow().Replace(row.Groups["cells"].Value, m => PropagateRowColor(m));
+        // Only the row's own attributes are checked, never its cells. Rows without a colour keep
+        // their cells as they were.
         var owner = RowColor().Match(attrs);
         if (!owner.Success)
-            return row.Value;
+            return "<tr" + attrs + ">" + content + "</tr>";
         var color = owner.Groups["color"].Value.Trim();
-        var cells = Cell().Replace(row.Groups["cells"].Value, cell =>
+        var cells = Cell().Replace(content, cell =>
         {
             var cellAttrs = cell.Groups["attrs"].Value;
             // A cell with its own background-color or bgcolor keeps it.

@@ -145,4 +145,16 @@ public sealed class ServiceRuleTests
         var run = HelpRtf.Parse("{\\rtf1\\ansi \\'84Gr\\'fc\\'dfe\\'93 \\u8364\\'80 5\\par}").Single().Runs.Single();
         Assert.Equal("\u201EGrüße\u201C € 5", run.Text);
     }
+
+    [Fact]
+    public void SimpleHtml_ColoursCellsAndKeepsBodyText()
+    {
+        const string text = "<p>Background: the project started in May.</p>";
+        Assert.Equal(text, SimpleHtml.Prepare(text));
+        Assert.Equal("<td style=\"color:red;background-color:#0f62fe\">", SimpleHtml.Prepare("<td style=\"color:red;background:#0f62fe url(x.png)\">"));
+
+        var html = SimpleHtml.Prepare("<table><tr bgcolor=\"#ff0000\"><td>A</td><td><table><tr bgcolor=\"#00ff00\"><td>in</td></tr></table></td><td>C</td></tr></table>");
+        Assert.Contains("<td style=\"background-color:#00ff00\">in", html);
+        Assert.Contains("<td style=\"background-color:#ff0000\">C", html);
+    }
 }
