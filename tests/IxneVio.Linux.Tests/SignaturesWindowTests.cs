@@ -13,7 +13,7 @@ public sealed class SignaturesWindowTests : IDisposable
 
     public void Dispose() => DeleteFolder(_folder);
 
-    /// <summary>Signatures only shown, one after the other, are left as stored on OK.</summary>
+    /// <summary>Signatures only shown, one after the other, are left as stored on OK; the editor shows the last one chosen.</summary>
     [Fact]
     public async Task Shown_signatures_stay_as_stored_on_OK()
     {
@@ -32,6 +32,11 @@ public sealed class SignaturesWindowTests : IDisposable
                 await Pump();
                 list.SelectedIndex = 1;
                 await Pump();
+                // A signature chosen while the editor still loads the one before is shown as well.
+                list.SelectedIndex = 0;
+                list.SelectedIndex = 1;
+                var editor = window.FindControl<HtmlEditor>("Editor")!;
+                await Until(async () => (await editor.GetHtmlAsync()).Contains("B."));
                 Click(window.FindControl<Button>("OkButton")!);
                 await Until(() => !window.IsVisible);
                 Assert.Equal(stored.Select(s => (s.Html, s.ModifiedUtc)), (await session.Items.GetSignaturesAsync()).Select(s => (s.Html, s.ModifiedUtc)));

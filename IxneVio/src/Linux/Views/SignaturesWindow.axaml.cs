@@ -167,6 +167,8 @@ public partial class SignaturesWindow : Window
         _loading = false;
         Editor.IsEnabled = _shown is not null;
         RenameButton.IsEnabled = DeleteButton.IsEnabled = _shown is not null;
+        // A selection made while the editor was loading was skipped above; it is shown now.
+        if (Selected != _shown) await ShowSelectedAsync();
     }
 
     private async Task NewAsync()
