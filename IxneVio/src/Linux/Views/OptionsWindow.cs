@@ -27,7 +27,8 @@ public partial class OptionsWindow
     {
         if (_session == null) return;
         try { _options = await AppOptions.LoadAsync(_session.Store); }
-        catch (Exception ex) { await Dialogs.ErrorAsync(this, L.T("Optionen laden"), ex); }
+        // Without the stored options, OK stays disabled, so the defaults never overwrite them.
+        catch (Exception ex) { await Dialogs.ErrorAsync(this, L.T("Optionen laden"), ex); return; }
 
         var o = _options;
         ReadingPaneBox.SelectedIndex = Math.Clamp((int)o.ReadingPane, 0, 2);
