@@ -250,12 +250,12 @@ public static class ServiceCollectionExtensions
 
         // Register Graph implementation (nutzt IOptions<MailConfig>)
         services.AddTransient<GraphMailClient>();
-        services.AddTransient<IMailClient, GraphMailClient>();
 
         services.AddTransient<GraphMailClientDelegated>();
-        // Added after the app-only client, so a single IMailClient resolve returns the delegated
-        // client, while resolving all implementations yields both.
         services.AddTransient<IMailClient, GraphMailClientDelegated>();
+        // Added after the delegated client, so a single IMailClient resolve returns the app-only
+        // client, while resolving all implementations yields both.
+        services.AddTransient<IMailClient, GraphMailClient>();
     }
 
     /// <summary>

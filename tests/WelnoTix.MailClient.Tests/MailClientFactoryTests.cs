@@ -27,4 +27,20 @@ public class MailClientFactoryTests
 
         Assert.IsType<GraphMailClientDelegated>(provider.GetRequiredService<IMailClient>());
     }
+
+    /// <summary>The app-only registration hands out the app-only client, which needs no signed-in user.</summary>
+    [Fact]
+    public void App_only_graph_registration_resolves_the_app_only_client()
+    {
+        IConfiguration configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["MailConfig:Graph:TenantId"] = "contoso.test",
+            ["MailConfig:Graph:ClientId"] = "00000000-0000-0000-0000-000000000001",
+            ["MailConfig:Graph:ClientSecret"] = "secret",
+        }).Build();
+
+        using ServiceProvider provider = new ServiceCollection().AddGraphMailClient(configuration).BuildServiceProvider();
+
+        Assert.IsType<GraphMailClient>(provider.GetRequiredService<IMailClient>());
+    }
 }
