@@ -83,10 +83,11 @@ public sealed class ServerAccountTests : ProfileSessionTests
         var account = Dovecot(AccountKind.Imap, "pw1");
         account.SaveSentOnServer = false;
         await using var session = await OpenAsync(account);
+        // Sent once the folders are known: mail sent before the first sync has no Sent folder to stay in.
+        var sent = await UntilAsync(() => session.Store.GetSpecialFolderAsync(account.Id, SpecialFolder.Sent));
 
         await session.Mail.QueueSendAsync(account, Outgoing("local sent " + _tag));
         await SentThroughSmtpAsync("local sent " + _tag);
-        var sent = await session.Store.GetSpecialFolderAsync(account.Id, SpecialFolder.Sent);
         await UntilAsync(async () => (await session.Store.QueryAsync<MailItem>(Collections.Messages, StoreQuery.By("FolderId", sent.Id)))
             .FirstOrDefault(m => m.Subject == "local sent " + _tag));
     }
